@@ -1,0 +1,47 @@
+namespace Bingo.SFX {
+	
+	/// <summary>
+	/// Shout keys for the 75-ball game: game flow sounds, then power-up sounds, then special round
+	/// and bingo sounds.
+	/// </summary>
+	public enum Bingo75ShouterKeys {
+		CanPushBingo,
+		BingoSung,
+		MarkedNumber,
+		SlotHint,
+		BuyCards,
+		GameOver,
+		StartMission,
+		NewMission,
+		OpenCards,
+		CloseCard,
+		BINGO_BALL_HALO,
+		POWERUP_RANDOM_COINS,
+		POWERUP_RANDOM_CREDITS,
+		POWERUP_RANDOM_POINTS,
+		POWERUP_REPLACE_CARD,
+		POWERUP_SHUFFLE_CARD,
+		POWERUP_MARK_2_RANDOM,
+		POWERUP_MARK_3_RANDOM,
+		POWERUP_MARK_4_RANDOM_ON_MARK,
+		POWERUP_MARK_ADJACENT_ON_MARK,
+		POWERUP_BINGO_MULTIPLIER_CARD,
+		POWERUP_CANT_USE,
+		POWERUPS_ENTER,
+		POWERUP_MIRROR,
+		POWERUP_DIRECT_MARK,
+		POWERUP_EXTRA_NUMBER_DIRECT_BINGO,
+		POWERUP_RANDOM_PRIZES,
+		POWERUP_MARK_1_RANDOM,
+		POWERUP_FIXED_BALL_MULTIPLIER,
+		POWERUP_MARK_UP_TO_5_RANDOM,
+		POWERUP_BUY_PACK_5,
+		POWERUP_BUY_PACK_10,
+		POWERUP_BUY_PACK_15,
+		BACKGROUND_MUSIC_SPECIAL_ROUND,
+		BINGO,
+		DOUBLE_BINGO,
+		SPECIAL_PRIZE
+	}
+
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Returns the current access token.
+/// </summary>
+public interface ITokenProvider {
+	IAccessToken GetToken();
+}

@@ -1,0 +1,422 @@
+using UnityEngine;
+using TaldaRio;
+using TaldaRio.UI.Behaviours;
+using TaldaRio.Extensions;
+using System.Collections.Generic;
+using Sfs2X.Entities;
+
+/// <summary>
+/// Lets the player pick other players in the last joined room, choose how many cards to gift to
+/// each, see the coin cost, and send the request.
+/// </summary>
+public class PopupBingoGiftCards : Popup
+{
+  public GameObject UserWidget;
+  
+  private BingoGameClient bingoGameClient;
+  
+  private tk2dTextMesh labelTotalGifts;
+
+  private int totalGifts;
+  
+  private tk2dTextMesh labelTotalPrice;
+
+  private tk2dTextMesh labelRemainingCards;
+  
+  private Transform scrollZone;
+
+  private tk2dSprite tabsArrow;
+
+  public List<Button> tabButtons;
+
+  private CheckBox checkAllWidget;
+
+  private Button buttonAll;
+  
+  private Button buttonFriends;
+  
+  private Button giftButton;
+  
+  public List<WidgetUserGiftCard> nonFriends;
+  
+  public List<WidgetUserGiftCard> friends;
+  
+  public List<WidgetUserGiftCard> selectedPlayers;
+  
+  private float spacingX = 185f;
+  
+  public Slider slider
+  {
+    get;
+    private set;
+  }
+  
+  protected override void OnAwake()
+  {
+    base.OnAwake();
+    this.bingoGameClient = this.gameClient as BingoGameClient;
+    this.nonFriends = new List<WidgetUserGiftCard>();
+    this.selectedPlayers = new List<WidgetUserGiftCard>();
+    this.scrollZone = this.GetChildTransform("UsersScrollZone");
+    ScrollSnap snapWidget = this.GetChildWidget<ScrollSnap>("Body");
+    this.tabsArrow = GetChildSprite("Arrow");
+    // Removing the handler before adding it keeps it from being attached twice.
+    snapWidget.OnTabChanged -= OnTabsChanged;
+    snapWidget.OnTabChanged += OnTabsChanged;
+    if (tabButtons != null)
+    {
+      for (int i = 0; i < this.tabButtons.Count; i++)
+      {
+        // A per-loop copy, so each tab button moves to its own screen and not to the final value
+        // of i.
+        int screen = i;
+        tabButtons[i].OnTouched += delegate(Button _)
+        {
+          snapWidget.MoveTo(screen, true);
+        };
+      }
+    }
+    this.slider = this.GetChildWidget<Slider>("Slider");
+    this.labelTotalGifts = this.GetChildLabel("LabelTotalGifts");
+    this.labelTotalPrice = this.GetChildLabel("LabelTotalPrice");
+    this.checkAllWidget = GetChildCheckBox("CheckBoxSelectAll");
+    this.GetChildButton("ButtonClose").OnTouched = delegate (Button _)
+    {
+      this.Close();
+    };
+  }
+  
+  /// <summary>
+  /// remainingCardsToGive caps the slider. With 0, Max is below Min and the out-of-cards text is
+  /// shown.
+  /// </summary>
+  public void Init(int remainingCardsToGive)
+  {
+    this.slider.DefaultValue = 1f;
+    this.slider.SliderValue = 1f;
+    this.labelTotalGifts.text = this.slider.DefaultValue.ToString();
+    this.totalGifts = (int)this.slider.DefaultValue;
+    int max = remainingCardsToGive;
+    this.slider.Min = 1f;
+    this.slider.Max = max;
+    this.slider.Continous = true;
+    this.slider.Step = 1f;
+    this.slider.UnitIncrementButtons = true;
+
+    int cardPrize = bingoGameClient.GetRoomCardPrize();
+    // At first this shows the price of one card, whoever is selected. It changes once the slider
+    // moves.
+    int totalCost = cardPrize;
+    this.labelTotalPrice.text = totalCost.ToString();
+    this.labelRemainingCards = this.GetChildLabel("RemainingCardsLabel");
+    if (this.labelRemainingCards)
+    {
+      if (remainingCardsToGive > 0)
+      {
+        this.labelRemainingCards.text = Locales.Instance.Get("PopupBingoGiftCards.remaining", new object[]
+        {
+          remainingCardsToGive
+        });
+      }
+      else
+      {
+        this.labelRemainingCards.text = Locales.Instance.Get("PopupBingoGiftCards.outOfCardsTitle", new object[0]);
+      }
+    }
+    this.slider.OnValueChanged += delegate(float oldValue, float newValue, float sanitizedValue)
+    {
+      this.labelTotalGifts.text = sanitizedValue.ToString();
+      this.totalGifts = (int)sanitizedValue;
+      // Cost is price times players times cards each. Example: price 5, 3 players, 2 cards gives
+      // 30.
+      totalCost = cardPrize * this.selectedPlayers.Count * this.totalGifts;
+      this.labelTotalPrice.text = totalCost.ToString();
+      // Shares the cap between selected players using integer division. Example: 10 remaining and
+      // 3 players gives a max of 3 cards each.
+      this.slider.Max = ((this.selectedPlayers.Count > 1) ? remainingCardsToGive / selectedPlayers.Count : remainingCardsToGive);
+    };
+    this.InitLists();
+    this.giftButton = this.GetChildButton("ButtonGift");
+    this.buttonAll = GetChildButton("ButtonAll");
+    this.buttonAll.OnTouched += delegate (Button _)
+    {
+      Node node = this.tabsArrow.GetOrAddComponent<Node>();
+      node.StopAllActions();
+      NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(this.buttonAll.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
+      a.Interpolator = new Interpolator.ElasticOut(0.7f);
+      node.RunAction(a, null);
+      tk2dBaseSprite component = this.buttonAll.GetComponent<tk2dBaseSprite>();
+      tk2dTextMesh childLabel = this.GetChildLabel(this.buttonAll.name + "/Label");
+      tk2dBaseSprite component2 = this.buttonFriends.GetComponent<tk2dBaseSprite>();
+      tk2dTextMesh childLabel2 = this.GetChildLabel(this.buttonFriends.name + "/Label");
+      component.color = new Color32(27, 48, 115, 255);
+      childLabel.color = new Color32(255, 172, 0, 255);
+      component2.color = new Color32(36, 64, 145, 255);
+      childLabel2.color = new Color32(74, 100, 158, 255);
+      this.ShowAllPlayersList();
+    };
+    this.buttonFriends = this.GetChildButton("ButtonFriends");
+    this.buttonFriends.OnTouched += delegate (Button _)
+    {
+      Node node = this.tabsArrow.GetOrAddComponent<Node>();
+      node.StopAllActions();
+      NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(this.buttonFriends.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
+      a.Interpolator = new Interpolator.ElasticOut(0.7f);
+      node.RunAction(a, null);
+      tk2dBaseSprite component = this.buttonFriends.GetComponent<tk2dBaseSprite>();
+      tk2dTextMesh childLabel = this.GetChildLabel(this.buttonFriends.name + "/Label");
+      tk2dBaseSprite component2 = this.buttonAll.GetComponent<tk2dBaseSprite>();
+      tk2dTextMesh childLabel2 = this.GetChildLabel(this.buttonAll.name + "/Label");
+      component.color = new Color32(27, 48, 115, 255);
+      childLabel.color = new Color32(255, 172, 0, 255);
+      component2.color = new Color32(36, 64, 145, 255);
+      childLabel2.color = new Color32(74, 100, 158, 255);
+      this.ShowFriendList();
+    };
+    this.giftButton.OnTouched = delegate(Button _)
+    {
+      int num = totalGifts;
+      // Only the card count is compared with the player's coins, not the total cost.
+      if (num > this.gameClient.Player.UserVariables.Coins)
+      {
+        this.OpenPopup<PopupSystem>(delegate(PopupSystem p)
+        {
+          p.Init(Locales.Instance.Get("PopupSystem.ErrorMessage.2", new object[]
+          {}), 2, null, false, null, true, null, false, true, PopupSystem.AdviceType.Warning);
+        }, null, null, null);
+      }
+      else
+      {
+        long[] usersSelected = this.GetUsersSelected();
+        if (usersSelected.Length > 0)
+        {
+          // Integer division, so this is true only when there are more selected players than
+          // remaining cards.
+          if (remainingCardsToGive / usersSelected.Length <= 0f)
+          {
+            this.ShowMessage(Locales.Instance.Get("PopupBingoGiftCards.tooMany", new object[]
+            {}), null, null, null, true, null, false, true);
+          }
+          else
+          {
+            this.bingoGameClient.RequestGiftCards(usersSelected, this.totalGifts);
+            this.Close();
+          }
+        }
+      }
+    };
+  }
+  
+  protected override void AddDim()
+  {
+    base.AddDim();
+    // The dim is moved one sorting order lower, behind its usual place.
+    Dim.SetSortingOrder(Dim.GetSortingOrder() - 1);
+  }
+  
+  public override void IntroTween()
+  {
+    // Starts 1000 units below the screen and springs up to the origin.
+    base.transform.position = new Vector3(0f, -1000f, 0f);
+    NodeActionMoveTo a = NodeActionMoveTo.Create(1f, Vector2.zero, false, Interpolator.Elastic06OutInst);
+    base.RunAction(a, null);
+  }
+  
+  public override void OutroTween()
+  {
+    NodeActionMoveTo a = NodeActionMoveTo.Create(0.4f, new Vector2(0f, -1000f), false, Interpolator.Elastic06OutInst);
+    NodeActionInvoke a2 = NodeActionInvoke.Create(delegate
+    {
+      UnityEngine.Object.Destroy(base.gameObject);
+    });
+    NodeActionSequence a3 = NodeActionSequence.Create(new NodeAction[]
+    {
+      a,
+      a2
+    });
+    base.RunAction(a3, null);
+  }
+  
+  private void InitLists()
+  {
+    List<Sfs2X.Entities.User> playerList = this.bingoGameClient.GetLastJoinedRoom().PlayerList;
+    long playerTalsavikId = this.gameClient.GetPlayerTalsavikId();
+    List<Friend> friends = this.gameClient.Player.Friends;
+    bool flag = false;
+    // Builds the widget lists. The local player is left out, and repeated ids are shown only once.
+    for (int i = 0; i < playerList.Count; i++)
+    {
+      flag = false;
+      Sfs2X.Entities.SFSUser sfsuser = playerList[i] as Sfs2X.Entities.SFSUser;
+      if (sfsuser != null)
+      {
+        long talsavikId = this.gameClient.GetTalsavikId(sfsuser);
+        if (talsavikId != playerTalsavikId)
+        {
+          GameObject obj = this.InstantiateObject(this.UserWidget, this.scrollZone.gameObject.transform);
+          WidgetUserGiftCard component = obj.GetComponent<WidgetUserGiftCard>();
+          component.Init(talsavikId, playerList[i].Name);
+          bool flag2 = false;
+          for (int j = 0; j < friends.Count; j++)
+          {
+            if (talsavikId == friends[j].TalsavikId)
+            {
+              flag = true;
+              break;
+            }
+          }
+          // Checks the ids already placed in either list, so a user who appears twice in the room
+          // list gets one widget and the extra one is destroyed.
+          for(int d = 0; d < this.friends.Count; d++)
+          {
+            if (talsavikId == this.friends[d].userId)
+            {
+              flag2 = true;
+              break;
+            }
+          }
+          for(int k = 0; k < this.nonFriends.Count; k++)
+          {
+            if (talsavikId == this.nonFriends[k].userId)
+            {
+              flag2 = true;
+              break;
+            }
+          }
+          if (!flag2)
+          {
+            if (flag)
+            {
+              this.friends.Add(component);
+            }
+            else
+            {
+              this.nonFriends.Add(component);
+            }
+          }
+          else
+          {
+            UnityEngine.Object.Destroy(obj);
+          }
+        }
+      }
+    }
+    ShowAllPlayersList();
+    checkAllWidget.Uncheck(true);
+    checkAllWidget.OnTouched = delegate (Button _)
+    {
+      ToggleCheckAll();
+    };
+  }
+  
+  private void ShowFriendList()
+  {
+    for (int i = 0; i < this.nonFriends.Count; i++)
+    {
+      this.nonFriends[i].SetActive(false);
+    }
+    for (int j = 0; j < this.friends.Count; j++)
+    {
+      this.friends[j].SetActive(true);
+      // Friends are packed from the left edge of the scroll zone at spacingX apart, and z is fixed
+      // at 50.
+      this.friends[j].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * (float)j, friends[j].transform.position.y, 50f);
+    }
+  }
+  
+  private void ShowAllPlayersList()
+  {
+    // One running index across both lists, so non-friends follow the friends without a gap.
+    int num = 0;
+    for (int i = 0; i < this.friends.Count; i++)
+    {
+      this.friends[i].SetActive(true);
+      this.friends[i].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * (float)num, friends[i].transform.position.y, 50f);
+      num++;
+    }
+    for (int j = 0; j < this.nonFriends.Count; j++)
+    {
+      this.nonFriends[j].SetActive(true);
+      this.nonFriends[j].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * (float)num, nonFriends[j].transform.position.y, 50f);
+      num++;
+    }
+  }
+  
+  private void ToggleCheckAll()
+  {
+    // The selection is rebuilt from scratch. The widgets' Select calls are then the only way it
+    // fills again, so the price is recomputed after them.
+    this.selectedPlayers = null;
+    this.selectedPlayers = new List<WidgetUserGiftCard>();
+    foreach (WidgetUserGiftCard widgetUserGiftCard in this.nonFriends)
+    {
+      if (widgetUserGiftCard.IsActive)
+      {
+        // Only visible widgets follow the select-all box, so on the friends tab non-friends keep
+        // their state.
+        widgetUserGiftCard.Select(this.checkAllWidget.IsChecked());
+      }
+    }
+    foreach (WidgetUserGiftCard widgetUserGiftCard2 in this.friends)
+    {
+      if (widgetUserGiftCard2.IsActive)
+      {
+        widgetUserGiftCard2.Select(this.checkAllWidget.IsChecked());
+      }
+    }
+    UpdatePriceLabel();
+    this.RefreshSlider();
+  }
+  
+  private long[] GetUsersSelected()
+  {
+    // One id per selected widget, in selection order. If nothing is selected the array is empty
+    // and no request is sent.
+    long[] array = new long[this.selectedPlayers.Count];
+    int num = 0;
+    foreach (WidgetUserGiftCard widgetUserGiftCard in this.selectedPlayers)
+    {
+      array[num] = widgetUserGiftCard.userId;
+      num++;
+    }
+    return array;
+  }
+  
+  public void UpdatePriceLabel()
+  {
+    int roomCardPrize = bingoGameClient.GetRoomCardPrize();
+    int totalCost = roomCardPrize * this.selectedPlayers.Count * this.totalGifts;
+    this.labelTotalPrice.text = totalCost.ToString();
+  }
+
+  private void OnTabsChanged(GameObject newTab, List<GameObject> tabs)
+  {
+    Node node = this.tabsArrow.GetOrAddComponent<Node>();
+    node.StopAllActions();
+    NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(newTab.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
+    a.Interpolator = new Interpolator.ElasticOut(0.7f);
+    node.RunAction(a, null);
+    for (int i = 0; i < tabs.Count; i++)
+    {
+      if (tabs[i].name.Equals(newTab.name))
+      {
+        tk2dBaseSprite component = newTab.GetComponent<tk2dBaseSprite>();
+        tk2dTextMesh childLabel = this.GetChildLabel(newTab.name + "/Label");
+        component.color = new Color32(27, 48, 115, 255);
+        childLabel.color = new Color32(255, 172, 0, 255);
+      }
+      else
+      {
+        tk2dBaseSprite component2 = tabs[i].GetComponent<tk2dBaseSprite>();
+        tk2dTextMesh childLabel2 = this.GetChildLabel(tabs[i].name + "/Label");
+        component2.color = new Color32(36, 64, 145, 255);
+        childLabel2.color = new Color32(74, 100, 158, 255);
+      }
+    }
+  }
+  
+  public void RefreshSlider()
+  {
+    this.slider.Resfresh();
+  }
+}

@@ -1,0 +1,10 @@
+namespace TaldaRio.Events
+{
+    public class AppLoginEvent : BaseEvent
+    {
+        /// <summary>
+        /// Login notice with no payload.
+        /// </summary>
+        public AppLoginEvent() : base(null) { }
+    }
+}

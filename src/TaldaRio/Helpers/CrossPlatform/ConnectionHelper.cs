@@ -1,0 +1,7 @@
+namespace TaldaRio.Helpers.CrossPlatform
+{
+	/// <summary> Connection state queries. </summary>
+	public static class ConnectionHelper
+	{
+	}
+}

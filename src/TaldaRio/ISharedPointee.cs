@@ -1,0 +1,10 @@
+namespace TaldaRio {
+	/// <summary>
+	/// An object shared by pointer, identified by a shared hash.
+	/// </summary>
+	public interface ISharedPointee : ISizeble {
+		void OnDisposed();
+		int GetSharedHash();
+		bool IsValid();
+	}
+}

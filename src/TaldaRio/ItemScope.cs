@@ -1,0 +1,10 @@
+namespace TaldaRio {
+    /// <summary>
+    /// Scope where an item applies.
+    /// </summary>
+    public enum ItemScope {
+        Global,
+        Lobby,
+        Game
+    }
+}

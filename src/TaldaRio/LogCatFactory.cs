@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using TaldaRio.Extensions;
+using TaldaRio.Factories;
+using UnityEngine;
+
+namespace TaldaRio
+{
+    public static class LogCatFactory
+    {
+        public static List<LogCatItem> GetCategories(ILogCatProvider provider)
+        {
+            return provider.GetCategories();
+        }
+    }
+}

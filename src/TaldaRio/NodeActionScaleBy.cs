@@ -1,0 +1,58 @@
+using UnityEngine;
+using TaldaRio.Extensions;
+
+namespace TaldaRio {
+	/// <summary>
+	/// Scales x and y by factors of the scale at each run start.
+	/// </summary>
+	public class NodeActionScaleBy : NodeAction {
+		private float initialScaleX;
+		private float initialScaleY;
+		private float finalScaleX;
+		private float finalScaleY;
+
+		public override void Init(params object[] args) {
+			base.Init(args.GetOrDefault(0, 0f));
+			// Exactly two arguments mean one uniform factor.
+			if(args.Length == 2) {
+				finalScaleX = args.GetOrDefault(1, 1f);
+				finalScaleY = finalScaleX;
+			} else {
+				finalScaleX = args.GetOrDefault(1, 1f);
+				finalScaleY = args.GetOrDefault(2, 1f);
+			}
+		}
+
+		protected override void FetchNodeProperties() {
+			initialScaleX = GameObject.transform.localScale.x;
+			initialScaleY = GameObject.transform.localScale.y;
+			// The factor fields are overwritten with the target scale, so a second fetch
+			// multiplies again; a repeat with factor 2 from scale 1 goes 1 to 2, then 2 to 8.
+			finalScaleX = initialScaleX*finalScaleX;
+			finalScaleY = initialScaleY*finalScaleY;
+		}
+
+
+		public override void Run() {
+			propsFetched = false;
+			base.Run();
+		}
+
+		protected override void PerformActionLogic() {
+			var x = Interpolator.Eval(initialScaleX, finalScaleX, Percent);
+			var y = Interpolator.Eval(initialScaleY, finalScaleY, Percent);
+
+			var val = new Vector2(x,y);
+			// Assigning a Vector2 sets z scale to 0.
+			GameObject.transform.localScale = val;
+		}
+
+		public static NodeActionScaleBy Create(float duration, float scaleX, float scaleY) {
+			return NodeActionFactory.BuildNodeAction<NodeActionScaleBy>(duration, scaleX, scaleY);
+		}
+		
+		public static NodeActionScaleBy Create(float duration, float scale) {
+			return NodeActionFactory.BuildNodeAction<NodeActionScaleBy>(duration, scale);
+		}
+	}
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace TaldaRio
+{
+	public class ShaderFixer : MonoBehaviour
+	{
+        void Start () {}
+	}
+}

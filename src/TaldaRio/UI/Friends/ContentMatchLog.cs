@@ -1,0 +1,123 @@
+using System.Collections.Generic;
+using System.Linq;
+
+using UnityEngine;
+using TaldaRio.Model.Match;
+using TaldaRio.Extensions;
+
+namespace TaldaRio.UI.Friends
+{
+	public class ContentMatchLog : TabContent
+	{
+		[Header("ContentMatchLog:")]
+		public GameObject PrefabMatchLogBarWidget = null;
+
+		private List<GameObject> matchBars;
+		private GameObject selectedBar;
+
+		private ScrollRegion scrollRegion;
+
+		private WidgetFriendList widgetFriendList;
+
+		public void Init(WidgetFriendList friendList)
+		{
+			matchBars = new List<GameObject>(5);
+			widgetFriendList = friendList;
+			scrollRegion = GetChildWidget<ScrollRegion>("ScrollMatchLog");
+
+			scrollRegion.OnDrag += OnScrolled;
+		}
+
+		/// <summary>
+		/// Every call adds new bars after those already held; none are reused or removed.
+		/// </summary>
+		public void UpdateMatches(List<Game> gameList)
+		{
+			for(int i = 0; i < gameList.Count; i++)
+			{
+				Game game = gameList[i];
+					
+				Transform transToUse = (i == 0) ? scrollRegion.Content : matchBars.Last().GetComponent<WidgetMatchLogBar>().GetChildTransform("NextPosition");
+
+				string matchBarName = string.Format("WidgetMatchLogBar0{0}", i);
+				GameObject obj = InstantiateMatchBar(transToUse, game, matchBarName);
+				obj.GetComponent<WidgetMatchLogBar>().OnTouched = BarSelected;
+				matchBars.Add(obj);
+			}
+		}
+
+		/// <summary>
+		/// Only one match bar is selected; touching it again deselects it.
+		/// </summary>
+		private void BarSelected(Button barSelected)
+		{
+			(selectedBar.IsNull() ? null : selectedBar.GetComponent<WidgetMatchLogBar>()).Map(bar => {
+				bar.Unselect();
+				bar.OnTouched = BarSelected;
+			});
+
+			selectedBar = barSelected.gameObject;
+
+			WidgetMatchLogBar wmlb = selectedBar.GetComponent<WidgetMatchLogBar>();
+			wmlb.Select();
+
+			wmlb.OnTouched = _ => {
+				BarUnselected();
+			};
+		}
+
+		private void BarUnselected()
+		{
+			if(selectedBar == null) return;
+
+			WidgetMatchLogBar wmlb = selectedBar.GetComponent<WidgetMatchLogBar>();
+			wmlb.Unselect();
+			wmlb.OnTouched = BarSelected;
+
+			selectedBar = null;
+
+			widgetFriendList.HideMenu();
+		}
+
+		private GameObject InstantiateMatchBar(Transform parent, Game game, string barName)
+		{
+			GameObject friendBar = InstantiateObject(PrefabMatchLogBarWidget.gameObject, parent, Vector3.zero);
+			friendBar.GetComponent<WidgetMatchLogBar>().Init(game);
+
+			friendBar.transform.parent = scrollRegion.Content;
+			friendBar.transform.localScale = Vector3.one;
+			friendBar.name = barName;
+
+			return friendBar;
+		}
+
+		public void OnHideWidget()
+		{
+			BarUnselected();
+		}
+
+		private void OnScrolled(ScrollRegion region, Vector2 newPosition)
+		{
+			if(region)
+			{
+				BarUnselected();
+			}
+		}
+
+		public override void OnTabChangedCompleted(bool active)
+		{
+			base.OnTabChangedCompleted(active);
+			BarUnselected();
+
+			if(!active)
+			{
+				scrollRegion.ScrollPositionVertical = 1.0f;
+
+				Vector3 initialPosition = scrollRegion.Content.localPosition;
+				float hardcodedUglyValueToScrollToTopAndWorks = initialPosition.y * 0.787f;
+
+				scrollRegion.Content.localPosition = new Vector3(initialPosition.x, hardcodedUglyValueToScrollToTopAndWorks, initialPosition.z);
+			}
+		}
+	}
+}

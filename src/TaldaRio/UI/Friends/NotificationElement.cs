@@ -1,0 +1,24 @@
+using Boom.UI.Util;
+using TaldaRio.UI.Events;
+using TaldaRio.UI.UITypes;
+using UnityEngine;
+
+using Extensions = TaldaRio.Extensions.SharedExtensions;
+
+namespace TaldaRio.UI.Friends
+{
+    /// <summary>
+    /// Widget that keeps its provider cast to TData.
+    /// </summary>
+    public class NotificationElement<TData> : UIWidget where TData : IDataProvider
+    {
+        protected override void UpdateProvider(IDataProvider provider)
+        {
+            base.UpdateProvider(provider);
+            // The cast throws if the provider is not a TData.
+            Data = (TData)Provider;
+        }
+
+        public TData Data { get; private set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace TaldaRio.UI
+{
+    public static class UIUtils
+    {
+        public static bool IsMobilePlatform()
+        {
+            // Always reports a mobile platform.
+            return true;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+namespace TaldaRio.UI
+{
+    using UnityEngine;
+
+    /// <summary>
+    /// Has no members of its own.
+    /// </summary>
+    public class UIWidgetPool : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,18 @@
+using TaldaRio.Extensions;
+using TaldaRio.Utils;
+
+namespace TaldaRio
+{
+    public class WidgetBlockInput : Widget
+    {
+        public WidgetBlockInput() : base() { }
+
+        protected override void OnAwake()
+        {
+            // Its own input flags are set after base.OnAwake has run.
+            base.OnAwake();
+            MoveEventInside = true;
+            UseMaxBounds = true;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// None means no edge is used for a transition.
+/// </summary>
+public enum UniWebViewTransitionEdge {
+	None = 0,
+	Top = 1,
+	Left = 2,
+	Bottom = 3,
+	Right = 4
+}
