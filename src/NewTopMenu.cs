@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TaldaRio;
-using Boomlagoon.JSON;
 using TaldaRio.Extensions;
 
 

@@ -1,5 +1,4 @@
 using Sfs2X.Entities.Data;
-using Json = MiniJSON.Json;
 using UnityEngine;
 using DG.Tweening;
 using TaldaRio;

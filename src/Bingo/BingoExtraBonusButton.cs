@@ -1,4 +1,3 @@
-using Json = MiniJSON.Json;
 using TaldaRio;
 using Sfs2X.Entities.Data;
 using UnityEngine;

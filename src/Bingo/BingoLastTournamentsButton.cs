@@ -1,4 +1,3 @@
-using Json = MiniJSON.Json;
 using TaldaRio.Extensions;
 using UnityEngine;
 

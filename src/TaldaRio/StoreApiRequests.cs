@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using TaldaRio.REST;
-using SimpleJSON;
 
 namespace TaldaRio
 {

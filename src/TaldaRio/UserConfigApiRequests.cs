@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 
 using TaldaRio.Extensions;
-using SimpleJSON;
 using TaldaRio.REST;
 
 namespace TaldaRio

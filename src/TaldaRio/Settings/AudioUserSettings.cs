@@ -1,5 +1,4 @@
 namespace TaldaRio.Settings {
-	using SimpleJSON;
 	using System.Linq.Expressions;
 
 	public class AudioUserSettingsChangedEvent : BaseSettingsChangedEvent<AudioUserSettings> {

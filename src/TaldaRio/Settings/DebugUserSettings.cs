@@ -1,7 +1,6 @@
 namespace TaldaRio.Settings {
 	using UnityEngine;
 	using System.Collections;
-	using SimpleJSON;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq.Expressions;

@@ -1,6 +1,5 @@
 namespace TaldaRio.Settings {
 	using UnityEngine;
-	using SimpleJSON;
 	using System;
 	using System.Collections.Generic;
 	using System.Linq.Expressions;

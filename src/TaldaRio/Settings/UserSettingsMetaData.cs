@@ -1,5 +1,4 @@
 namespace TaldaRio.Settings {
-	using SimpleJSON;
 
 	[Setting(true)]
 	public class UserSettingsMetaData : MetaData<UserSettingsMetaData> {
