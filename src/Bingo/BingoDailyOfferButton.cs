@@ -1,6 +1,5 @@
 using Sfs2X.Entities.Data;
 using UnityEngine;
-using DG.Tweening;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Store;

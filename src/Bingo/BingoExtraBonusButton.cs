@@ -3,7 +3,6 @@ using Sfs2X.Entities.Data;
 using UnityEngine;
 using TaldaRio.Extensions;
 using TaldaRio.REST.Minigames;
-using DG.Tweening;
 
 namespace Bingo
 {

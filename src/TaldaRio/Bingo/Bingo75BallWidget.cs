@@ -1,6 +1,5 @@
 using UnityEngine;
 using TaldaRio;
-using DG.Tweening;
 using TaldaRio.Extensions;
 using Bingo.SFX;
 

@@ -3,7 +3,6 @@ using UnityEngine;
 using TaldaRio;
 using Spine;
 using Spine.Unity;
-using DG.Tweening;
 using TaldaRio.Extensions;
 
 namespace TaldaRio.Bingo
