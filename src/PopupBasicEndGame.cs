@@ -3,7 +3,6 @@ using TaldaRio;
 using TaldaRio.Extensions;
 using Sfs2X.Entities.Data;
 using SWRVEHelpers;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 
 /// <summary>

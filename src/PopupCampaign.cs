@@ -2,7 +2,6 @@ using System.Collections.Generic;
 
 using Sfs2X.Entities.Data;
 
-using tk2dRuntime.TileMap;
 
 using TaldaRio.Extensions;
 

@@ -1,5 +1,4 @@
 using TaldaRio;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 
 

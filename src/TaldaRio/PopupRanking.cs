@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using TaldaRio;
-using tk2dRuntime.TileMap;
 
 namespace TaldaRio
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TaldaRio.Extensions;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 
 namespace TaldaRio.UI.Achievements
