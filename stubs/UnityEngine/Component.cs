@@ -1,0 +1,48 @@
+// Stands in for Unity's UnityEngine.Component and Behaviour (a part of a GameObject).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Component : Object
+	{
+		internal GameObject m_GameObject;
+		public GameObject gameObject => m_GameObject;
+		public Transform transform => m_GameObject?.transform;
+		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
+		internal override string GetName() => m_GameObject != null ? m_GameObject.name : m_Name;
+		internal override void SetName(string n) { if (m_GameObject != null) m_GameObject.name = n; else m_Name = n; }
+		internal override bool IsAlive => !m_Destroyed && (m_GameObject is null || !m_GameObject.m_Destroyed);
+		public bool CompareTag(string t) => m_GameObject.tag == t;
+
+		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
+		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
+		public Component GetComponent(string type) => m_GameObject.GetComponent(type);
+		public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
+		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
+		public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
+		public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
+		public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
+		public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
+		public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentInChildren(type, includeInactive);
+		public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
+		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
+		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
+		public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
+		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
+		public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
+		public Component GetComponentInParent(Type type) => m_GameObject.GetComponentInParent(type);
+		public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessage(methodName, value, options);
+		public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
+		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.BroadcastMessage(methodName, parameter, options);
+		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessageUpwards(methodName, value, options);
+	}
+
+	public class Behaviour : Component
+	{
+		internal bool m_Enabled = true;
+		public bool enabled { get { return m_Enabled; } set { if (m_Enabled == value) return; m_Enabled = value; if (m_GameObject != null) Engine.Sync(m_GameObject); } }
+		public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
+	}
+}
