@@ -26,6 +26,10 @@ namespace UnityEngine
 		static string s_PendingScene;
 		static AsyncOperation s_PendingOp;
 
+		static readonly System.Collections.Concurrent.ConcurrentQueue<Action> s_MainThread = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+		// work finished on other threads (web requests) is handed to the game at the start of the next frame, as Unity does
+		internal static void Post(Action action) => s_MainThread.Enqueue(action);
+
 		internal class Invocation { public MonoBehaviour owner; public string method; public float at, repeat; }
 
 		public static void SetPointer(Vector2 screenPosition, bool pressed) => Input.Feed(screenPosition, pressed);
@@ -34,6 +38,7 @@ namespace UnityEngine
 		{
 			Time.Advance(deltaTime);
 			Input.BeginFrame();
+			while (s_MainThread.TryDequeue(out Action posted)) posted();
 			for (int guard = 0; guard < 10; guard++)
 			{
 				MonoBehaviour[] starting = s_Behaviours.Where(b => !b.m_Started && Ready(b)).ToArray();

@@ -67,16 +67,7 @@ namespace UnityEngine
 			if (type == typeof(TextAsset) && other == null && File.Exists(json)) other = json;
 			if (File.Exists(json) && type != typeof(TextAsset))
 			{
-				JObject jo = JObject.Parse(File.ReadAllText(json));
-				if (jo["components"] != null || jo["children"] != null || (jo["name"] != null && jo["type"] == null))
-					return AsType(BuildPrefab(jo), type);
-				if (jo["type"] != null)
-				{
-					Type t = Engine.FindType((string)jo["type"]);
-					if (t == null || !typeof(ScriptableObject).IsAssignableFrom(t)) { Debug.LogError("Resources: unknown asset type " + jo["type"] + " in " + json); return null; }
-					ScriptableObject so = ScriptableObject.Create(t, x => { x.m_Name = Path.GetFileName(path); Populate(x, jo["fields"] as JObject, null); });
-					return type.IsInstanceOfType(so) ? so : null;
-				}
+				if (TryAsset(File.ReadAllText(json), Path.GetFileName(path), type, out Object asset)) return asset;
 				other = json;
 			}
 			if (other != null && (type == typeof(TextAsset) || type == typeof(Object)))
@@ -91,6 +82,30 @@ namespace UnityEngine
 				return blank;
 			}
 			return null;
+		}
+		// a file of an asset bundle, in the same format
+		internal static Object FromBytes(string fileName, byte[] bytes, Type type)
+		{
+			string name = Path.GetFileNameWithoutExtension(fileName);
+			if (fileName.EndsWith(".json", StringComparison.OrdinalIgnoreCase) && type != typeof(TextAsset) && TryAsset(System.Text.Encoding.UTF8.GetString(bytes), name, type, out Object asset)) return asset;
+			return type == typeof(TextAsset) || type == typeof(Object) ? new TextAsset(bytes) { m_Name = name } : null;
+		}
+		static bool TryAsset(string text, string name, Type type, out Object asset)
+		{
+			asset = null;
+			JObject jo;
+			try { jo = JObject.Parse(text); } catch (JsonReaderException) { return false; }
+			if (jo["components"] != null || jo["children"] != null || (jo["name"] != null && jo["type"] == null))
+			{
+				asset = AsType(BuildPrefab(jo), type);
+				return true;
+			}
+			if (jo["type"] == null || jo["fields"] == null) return false;
+			Type t = Engine.FindType((string)jo["type"]);
+			if (t == null || !typeof(ScriptableObject).IsAssignableFrom(t)) { Debug.LogError("Resources: unknown asset type " + jo["type"] + " in " + name); return true; }
+			ScriptableObject so = ScriptableObject.Create(t, x => { x.m_Name = name; Populate(x, jo["fields"] as JObject, null); });
+			asset = type.IsInstanceOfType(so) ? so : null;
+			return true;
 		}
 		static Object AsType(GameObject go, Type type) => type == typeof(Object) || type == typeof(GameObject) ? go : go.GetComponent(type);
 
