@@ -12,7 +12,7 @@ namespace UnityEngine
 		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 		internal override string GetName() => m_GameObject != null ? m_GameObject.name : m_Name;
 		internal override void SetName(string n) { if (m_GameObject != null) m_GameObject.name = n; else m_Name = n; }
-		internal override bool IsAlive => !m_Destroyed && (m_GameObject is null || !m_GameObject.m_Destroyed);
+		internal override bool Alive => !m_Destroyed && (m_GameObject is null || !m_GameObject.m_Destroyed);
 		public bool CompareTag(string t) => m_GameObject.tag == t;
 
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();

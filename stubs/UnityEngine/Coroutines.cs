@@ -57,6 +57,7 @@ namespace UnityEngine
 		internal string m_Method;
 		internal readonly System.Collections.Generic.Stack<IEnumerator> m_Stack = new System.Collections.Generic.Stack<IEnumerator>();
 		internal Func<bool> m_Ready;
+		internal Coroutine m_WaitingOn;
 		internal int m_Phase, m_LastFrame = -1;
 		internal bool m_Done;
 		internal void Stop() { m_Done = true; Engine.s_Coroutines.Remove(this); }

@@ -5,7 +5,7 @@ namespace UnityEngine
 {
 	public static class Debug
 	{
-		public static bool isDebugBuild => true;
+		public static bool isDebugBuild => false;
 		static void Write(LogType type, object message, Exception e = null)
 		{
 			string text = message?.ToString() ?? "Null";

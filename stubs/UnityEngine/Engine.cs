@@ -143,10 +143,15 @@ namespace UnityEngine
 		}
 		static void Run(Coroutine c)
 		{
-			c.m_LastFrame = Time.frameCount; c.m_Ready = null; c.m_Phase = 0;
+			c.m_LastFrame = Time.frameCount; c.m_Ready = null; c.m_Phase = 0; c.m_WaitingOn = null;
 			while (!c.m_Done)
 			{
-				if (c.m_Stack.Count == 0) { c.Stop(); return; }
+				if (c.m_Stack.Count == 0)
+				{
+					c.Stop();
+					foreach (Coroutine w in s_Coroutines.ToArray()) if (w.m_WaitingOn == c && !w.m_Done) Run(w);
+					return;
+				}
 				IEnumerator e = c.m_Stack.Peek();
 				bool more;
 				try { more = e.MoveNext(); }
@@ -159,7 +164,7 @@ namespace UnityEngine
 					case WaitForSeconds w: float until = Time.time + w.m_Seconds; c.m_Ready = () => Time.time >= until; return;
 					case WaitForFixedUpdate _: c.m_Phase = 1; return;
 					case WaitForEndOfFrame _: c.m_Phase = 2; return;
-					case Coroutine o: c.m_Ready = () => o.m_Done; return;
+					case Coroutine o: c.m_Ready = () => o.m_Done; c.m_WaitingOn = o; return;
 					case AsyncOperation op: c.m_Ready = () => op.isDone; return;
 					default: return;
 				}
@@ -288,7 +293,7 @@ namespace UnityEngine
 		}
 		static readonly HashSet<Type> s_CoreTypes = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(Transform), typeof(object) };
 		internal static bool IsSerialized(FieldInfo f) =>
-			!f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
+			!f.IsStatic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
 		internal static IEnumerable<FieldInfo> Fields(Type type, bool all)
 		{
 			for (Type t = type; t != null && !s_CoreTypes.Contains(t); t = t.BaseType)
@@ -301,7 +306,7 @@ namespace UnityEngine
 			foreach (FieldInfo f in Fields(src.GetType(), all))
 				if (all || IsSerializableType(f.FieldType)) f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
 		}
-		static bool IsSerializableClass(Type t) => t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System") && !typeof(Object).IsAssignableFrom(t);
+		internal static bool IsSerializableClass(Type t) => t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System") && !typeof(Object).IsAssignableFrom(t);
 		static bool IsSerializableType(Type t) =>
 			t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || IsSerializableClass(t)
 			|| (t.IsArray && IsSerializableType(t.GetElementType()))

@@ -15,13 +15,13 @@ namespace UnityEngine
 		public string name { get { return GetName(); } set { SetName(value); } }
 		internal virtual string GetName() => m_Name;
 		internal virtual void SetName(string n) { m_Name = n; }
-		internal virtual bool IsAlive => !m_Destroyed;
+		internal virtual bool Alive => !m_Destroyed;
 		public int GetInstanceID() => m_Id;
 		public override int GetHashCode() => m_Id;
-		public override bool Equals(object o) => o is Object other ? this == other : o == null && !IsAlive;
+		public override bool Equals(object o) => o is Object other ? this == other : o == null && !Alive;
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 
-		public static implicit operator bool(Object o) => !(o is null) && o.IsAlive;
+		public static implicit operator bool(Object o) => !(o is null) && o.Alive;
 		public static bool operator ==(Object a, Object b)
 		{
 			bool an = !a, bn = !b;

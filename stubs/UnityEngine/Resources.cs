@@ -166,10 +166,12 @@ namespace UnityEngine
 					if (t == typeof(string)) v = "";
 					else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
 					else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
-					else if (t.IsClass && !t.IsAbstract && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System")) { v = Engine.New(t); Defaults(v, depth + 1); }
+					else if (Engine.IsSerializableClass(t)) v = Engine.New(t);
 					else continue;
 					f.SetValue(target, v);
 				}
+				if (Engine.IsSerializableClass(v.GetType())) Defaults(v, depth + 1);
+				else if (v is IList l && !(v is Object)) foreach (object e in l) if (e != null && Engine.IsSerializableClass(e.GetType())) Defaults(e, depth + 1);
 			}
 		}
 
