@@ -1,0 +1,11 @@
+// Stand-in for Sfs2X.Util.ByteArray (SmartFoxServer 2X client): a byte buffer.
+namespace Sfs2X.Util
+{
+	public class ByteArray
+	{
+		public byte[] Bytes { get; set; }
+		public ByteArray() { Bytes = new byte[0]; }
+		public ByteArray(byte[] buf) { Bytes = buf ?? new byte[0]; }
+		public int Length => Bytes.Length;
+	}
+}
