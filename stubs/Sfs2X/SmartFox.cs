@@ -168,9 +168,11 @@ namespace Sfs2X
 			});
 		}
 
+		// The socket closed: what the server had not yet delivered is gone.
 		internal void Detach()
 		{
 			IsConnected = false;
+			lock (inbox) inbox.Clear();
 			server?.Disconnected(this);
 		}
 

@@ -1,0 +1,69 @@
+// Stand-in for the game's servers (REST back end and SmartFox game server): one entry that starts both on 127.0.0.1,
+// answering from JSON data files (data folder: the argument, else GAME_SERVER_DATA, else ServerData next to the binaries).
+using System;
+using System.IO;
+
+namespace Server
+{
+	public class GameServer
+	{
+		static readonly object gate = new object();
+		static GameServer running;
+		RestServer rest;
+		SfsServer sfs;
+
+		public string DataFolder { get; private set; }
+		public int HttpPort { get; private set; }
+		public int SfsPort { get; private set; }
+		public string HttpUrl => "http://127.0.0.1:" + HttpPort;
+
+		// Starts the stand-in once; later calls return the running one. Ports: GAME_SERVER_HTTP_PORT (8089), GAME_SERVER_SFS_PORT (9933).
+		public static GameServer Start(string dataFolder = null)
+		{
+			lock (gate)
+			{
+				if (running != null) return running;
+				var s = new GameServer
+				{
+					DataFolder = Path.GetFullPath(dataFolder ?? Environment.GetEnvironmentVariable("GAME_SERVER_DATA") ?? Path.Combine(AppContext.BaseDirectory, "ServerData")),
+					HttpPort = Port("GAME_SERVER_HTTP_PORT", 8089),
+					SfsPort = Port("GAME_SERVER_SFS_PORT", 9933)
+				};
+				s.rest = new RestServer(s);
+				s.sfs = new SfsServer(s);
+				Log("started: http " + s.HttpUrl + ", smartfox 127.0.0.1:" + s.SfsPort + ", data " + s.DataFolder);
+				return running = s;
+			}
+		}
+
+		public static void Stop()
+		{
+			lock (gate)
+			{
+				if (running == null) return;
+				running.rest.Stop();
+				running.sfs.Stop();
+				running = null;
+			}
+		}
+
+		static int Port(string name, int fallback) => int.TryParse(Environment.GetEnvironmentVariable(name), out int p) ? p : fallback;
+
+		internal static void Log(string message) => Console.Error.WriteLine("[server] " + message);
+
+		// A data file's text with ${name} filled from the given values (ports, request parameters).
+		internal string Read(string path, Func<string, string> value)
+		{
+			string text = File.ReadAllText(path);
+			for (int i = text.IndexOf("${", StringComparison.Ordinal); i >= 0; i = text.IndexOf("${", i + 1, StringComparison.Ordinal))
+			{
+				int end = text.IndexOf('}', i);
+				if (end < 0) break;
+				string name = text.Substring(i + 2, end - i - 2);
+				string v = name == "httpPort" ? HttpPort.ToString() : name == "sfsPort" ? SfsPort.ToString() : value?.Invoke(name);
+				if (v != null) text = text.Substring(0, i) + v + text.Substring(end + 1);
+			}
+			return text;
+		}
+	}
+}
