@@ -51,7 +51,7 @@ namespace Server
 
 		internal static void Log(string message) => Console.Error.WriteLine("[server] " + message);
 
-		// A data file's text with ${name} filled from the given values (ports, request parameters).
+		// A data file's text with ${name} filled in: httpPort, sfsPort, now (Unix ms), else the given values (request parameters).
 		internal string Read(string path, Func<string, string> value)
 		{
 			string text = File.ReadAllText(path);
@@ -60,7 +60,8 @@ namespace Server
 				int end = text.IndexOf('}', i);
 				if (end < 0) break;
 				string name = text.Substring(i + 2, end - i - 2);
-				string v = name == "httpPort" ? HttpPort.ToString() : name == "sfsPort" ? SfsPort.ToString() : value?.Invoke(name);
+				string v = name == "httpPort" ? HttpPort.ToString() : name == "sfsPort" ? SfsPort.ToString()
+					: name == "now" ? DateTimeOffset.UtcNow.ToUnixTimeMilliseconds().ToString() : value?.Invoke(name);
 				if (v != null) text = text.Substring(0, i) + v + text.Substring(end + 1);
 			}
 			return text;

@@ -6,6 +6,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Sfs2X;
 using Sfs2X.Core;
@@ -53,7 +54,13 @@ namespace Server
 			string path = Path.Combine(owner.DataFolder, "sfs", name + ".json");
 			if (!File.Exists(path)) { GameServer.Log("smartfox: no data for " + name); return null; }
 			GameServer.Log("smartfox: " + name + " -> sfs/" + name + ".json");
-			return JObject.Parse(owner.Read(path, key => parameters != null && parameters.ContainsKey(key) ? Convert.ToString(parameters.GetData(key).Data, System.Globalization.CultureInfo.InvariantCulture) : null));
+			return JObject.Parse(owner.Read(path, key => parameters != null && parameters.ContainsKey(key) ? Escape(parameters.GetData(key).Data) : null));
+		}
+
+		static string Escape(object v)
+		{
+			string json = JsonConvert.ToString(Convert.ToString(v, System.Globalization.CultureInfo.InvariantCulture));
+			return json.Substring(1, json.Length - 2);
 		}
 
 		void Login(SmartFox client, LoginRequest req)
