@@ -1,0 +1,9 @@
+namespace TaldaRio.Plugins.FirebaseIntegration
+{
+    /// <summary>
+    /// Firebase push messaging feature.
+    /// </summary>
+    public interface IFirebaseMessaging
+    {
+    }
+}
