@@ -1,7 +1,5 @@
 using Sfs2X.Entities.Data;
-using Json = MiniJSON.Json;
 using UnityEngine;
-using DG.Tweening;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Store;
