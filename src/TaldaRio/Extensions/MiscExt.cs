@@ -12,7 +12,7 @@ namespace TaldaRio.Extensions
     /// <summary>
     /// Grab bag of string, number, enum, URL and Hashtable (JSON tree) helpers.
     /// </summary>
-    public static partial class MiscExt
+    public static class MiscExt
     {
         #region Strings
 
@@ -177,9 +177,34 @@ namespace TaldaRio.Extensions
             return (sorted ? names.OrderBy(n => n) : names).ToArray();
         }
 
+        public static string Name(this Enum value)
+        {
+            return value.ToString();
+        }
+
         public static Array EnumValues(this Type enumType)
         {
             return Enum.GetValues(enumType);
+        }
+
+        #endregion
+
+        #region Objects
+
+        /// <summary>
+        /// "Root/Child/Object": the object's place in the scene hierarchy.
+        /// </summary>
+        public static string GetGameObjectPath(this UnityEngine.GameObject go)
+        {
+            string path = go.name;
+            for (var parent = go.transform.parent; parent != null; parent = parent.parent)
+                path = parent.name + "/" + path;
+            return path;
+        }
+
+        public static string GetGameObjectPath(this UnityEngine.Component comp)
+        {
+            return comp.gameObject.GetGameObjectPath();
         }
 
         #endregion
