@@ -1,0 +1,45 @@
+namespace TaldaRio
+{
+    /// <summary>
+    /// Feedback notice: a message, an icon for its kind (ok, neutral, error, currency) and an accept
+    /// button that closes it.
+    /// </summary>
+    public class PopupError : Popup
+    {
+        public enum FeedbackType
+        {
+            Ok,
+            Neutral,
+            Error,
+            CURRENCY,
+            ERROR = Error
+        }
+
+        tk2dTextMesh labelText;
+
+        protected override void OnAwake()
+        {
+            base.OnAwake();
+
+            labelText = GetChildLabel("LabelText");
+            GetChildButton("ButtonAccept").OnTouched = _ => Close();
+            SetFeedback(FeedbackType.Error);
+        }
+
+        public void SetText(string text)
+        {
+            labelText.text = text;
+        }
+
+        /// <summary>
+        /// Shows the icon named Icon&lt;Type&gt; and hides the others.
+        /// </summary>
+        public void SetFeedback(FeedbackType type)
+        {
+            foreach (FeedbackType t in new[] { FeedbackType.Ok, FeedbackType.Neutral, FeedbackType.Error, FeedbackType.CURRENCY })
+            {
+                GetChildGameObject("Icon" + t).SetActive(t == type);
+            }
+        }
+    }
+}
