@@ -1,0 +1,38 @@
+using UnityEngine;
+
+namespace TaldaRio
+{
+    /// <summary>
+    /// Quick play: one button per game mode; the chosen mode is requested at once and, with the
+    /// remember box checked, kept in "lobby.playnow.remember" so later requests skip this popup.
+    /// </summary>
+    public class PopupPlayNow : Popup
+    {
+        public GameObject ButtonModePrefab;
+
+        public void Init()
+        {
+            CheckBox remember = GetChildCheckBox("CheckBoxRemember");
+            GridLayout modes = GetChildWidget<GridLayout>("Modes");
+
+            foreach (GameMode mode in gameClient.GameModes)
+            {
+                GameMode gameMode = mode;
+                Button button = InstantiateObject(ButtonModePrefab, modes.transform).GetComponent<Button>();
+                button.SetLabel(Locales.Instance.Get(gameMode.LocaleKey));
+                button.OnTouched = _ =>
+                {
+                    if (remember.IsChecked())
+                    {
+                        PlayerPrefs.SetString("lobby.playnow.remember", gameMode.Name);
+                    }
+                    gameClient.RequestPlayNow(gameMode);
+                    Close();
+                };
+            }
+            modes.Layout();
+
+            GetChildButton("ButtonClose").OnTouched = _ => Close();
+        }
+    }
+}

@@ -1,0 +1,29 @@
+namespace TaldaRio
+{
+    /// <summary>
+    /// Outcome of a tournament round for the player: won the tournament, won a round (with the
+    /// next round), or lost.
+    /// </summary>
+    public class PopupTournamentResult : Popup
+    {
+        public enum Result
+        {
+            WinTournament,
+            WinRound,
+            LoseRound
+        }
+
+        /// <summary>
+        /// nextRound is -1 when there is no next round to show.
+        /// </summary>
+        public void Init(Result result, long nextRound)
+        {
+            GetChildLabel("LabelTitle").text = Locales.Instance.Get("PopupTournamentResult." + result + ".Title");
+            GetChildLabel("LabelText").text = nextRound < 0
+                ? Locales.Instance.Get("PopupTournamentResult." + result)
+                : Locales.Instance.Get("PopupTournamentResult." + result, nextRound);
+
+            GetChildButton("ButtonAccept").OnTouched = _ => Close();
+        }
+    }
+}
