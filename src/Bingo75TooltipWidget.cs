@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Bingo;
 using TaldaRio;
 

@@ -6,7 +6,7 @@ using Bingo;
 using Bingo.SFX;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.Interpolator;
+using static TaldaRio.Interpolator;
 using Sfs2X.Entities.Data;
 using Sfs2X.Requests;
 using UnityEngine;

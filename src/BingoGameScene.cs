@@ -15,6 +15,7 @@ using Bingo;
 using Bingo.SFX;
 using Bingo.Settings;
 using Assets.Scripts.Bingo;
+using Jobs = TaldaRio.Jobs;
 
 public class BingoGameScene : BingoBaseGameScene
 {

@@ -1,9 +1,7 @@
 using System;
-using Bingo.GifSystem;
 using System.Collections.Generic;
 
 using TaldaRio;
-using TaldaRio.Settings.Definitions;
 using TaldaRio.Extensions;
 
 using Sfs2X.Entities.Data;

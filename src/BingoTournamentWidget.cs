@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Bingo;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;

@@ -4,9 +4,8 @@ using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Scripts.Popups;
-using TaldaRio.GameObjectPool;
+using static TaldaRio.GameObjectPool;
 using Bingo.SFX;
-using Bingo.Passes;
 using System.Linq;
 
 public class CardBoardWidget : Button, IPooledGameObject {

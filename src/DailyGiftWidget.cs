@@ -7,7 +7,6 @@ using TaldaRio.FacebookSDK;
 using Facebook.Unity;
 using TaldaRio.REST;
 using TaldaRio.FacebookSDK.MiniJSON;
-using TaldaRio.Logging;
 using UnityEngine;
 
 

@@ -1,12 +1,13 @@
 using System;
 using TaldaRio.Minigames;
 using TaldaRio;
-using TaldaRio.Utils;
+using static TaldaRio.Utils;
 using TaldaRio.Model.Store;
 using System.Collections;
 using TaldaRio.REST.Minigames;
 using TaldaRio.Extensions;
 using UnityEngine;
+using REST = TaldaRio.REST;
 
 /// <summary>
 /// Bonus wheel minigame. With no config it runs the free wheel through the base play flow; with a

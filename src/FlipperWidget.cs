@@ -1,8 +1,6 @@
 using TaldaRio;
 using TaldaRio.Profiling;
-using TaldaRio.Logging;
 using TaldaRio.Extensions;
-using TaldaRio.Timing;
 using TaldaRio.Model;
 
 using UnityEngine;

@@ -2,6 +2,7 @@ using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Scripts.Popups;
 using UnityEngine;
+using Settings = TaldaRio.Settings;
 
 /// <summary>
 /// In-game button that opens the minislots popup, hidden when the scene has no minislots button or,

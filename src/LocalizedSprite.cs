@@ -1,4 +1,4 @@
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 using System.Linq;
 

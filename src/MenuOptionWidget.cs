@@ -5,9 +5,7 @@ using System.Collections.Generic;
 using TaldaRio.Scripts.Popups;
 using TaldaRio.Tournaments;
 using TaldaRio.Extensions;
-using TaldaRio.CampaignManagerData;
 using TaldaRio.Settings;
-using TaldaRio.GameObjectWidget;
 using TaldaRio.Guest;
 using XUPorterJSON;
 

@@ -1,3 +1,4 @@
+using TaldaRio;
 using System.Collections.Generic;
 using TaldaRio.Events;
 using TaldaRio.Extensions;

@@ -3,7 +3,6 @@ using UnityEngine.SceneManagement;
 using System.Collections;
 using System.Collections.Generic;
 using TaldaRio;
-using PSECommon;
 
 /// <summary>
 /// Particle effect that can stream its live particles toward a destination object, then kill them

@@ -2,10 +2,8 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using TaldaRio;
-using PSECommon;
-using TaldaRio.GameObjectPool;
+using static TaldaRio.GameObjectPool;
 using TaldaRio.Extensions;
-using TaldaRio.Simple;
 
 /// <summary>
 /// Loads particle settings, pre-builds one pool per settings entry when pooling is on, and spawns

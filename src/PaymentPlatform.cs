@@ -1,4 +1,3 @@
-using PSECommon;
 
 /// <summary>
 /// Read-only view of the payment platform object sent by the server.

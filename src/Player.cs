@@ -6,7 +6,6 @@ using TaldaRio.Model.Friend;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
-using Toolbox;
 using UnityEngine;
 
 public class Player

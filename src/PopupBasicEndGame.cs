@@ -5,6 +5,7 @@ using Sfs2X.Entities.Data;
 using SWRVEHelpers;
 using tk2dRuntime.TileMap;
 using UnityEngine;
+using Settings = TaldaRio.Settings;
 
 /// <summary>
 /// End-of-match results screen: avatars, earned rewards, the outcome band and the rematch /

@@ -3,7 +3,7 @@ using UnityEngine;
 using System;
 using TaldaRio;
 using TaldaRio.UI.Events;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Extensions;
 using TaldaRio.Events;
 

@@ -3,7 +3,7 @@ using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Events;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.UI.Events;
 
 /// <summary>

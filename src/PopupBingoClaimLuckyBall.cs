@@ -2,7 +2,6 @@ using TaldaRio;
 using UnityEngine;
 using Sfs2X.Entities.Data;
 using TaldaRio.Extensions;
-using Bingo.Extensions;
 
 /// <summary>
 /// Popup en caso de que tengamos luckyball pendiente por recoger en bingo.

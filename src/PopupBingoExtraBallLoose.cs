@@ -1,6 +1,6 @@
 using TaldaRio;
 using UnityEngine;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 public class PopupBingoExtraBallLoose : Popup
 {

@@ -2,7 +2,6 @@ using System;
 using TaldaRio;
 using TaldaRio.Analytics;
 using Bingo.SFX;
-using SmartFoxClientAPI.Data;
 using UnityEngine;
 
 /// <summary>

@@ -4,7 +4,7 @@ using Bingo;
 using TaldaRio.Events;
 using TaldaRio.Extensions;
 using TaldaRio;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.UI.Events;
 
 /// <summary>

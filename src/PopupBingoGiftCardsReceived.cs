@@ -1,5 +1,4 @@
 using System;
-using Bingo.PickyFramework;
 using Sfs2X.Entities.Data;
 using TaldaRio;
 using TaldaRio.Extensions;

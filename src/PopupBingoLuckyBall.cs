@@ -1,5 +1,4 @@
 using Bingo;
-using Bingo.PickyFramework;
 using TaldaRio;
 using TaldaRio.Extensions;
 

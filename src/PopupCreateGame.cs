@@ -7,6 +7,7 @@ using PriroVio;
 using Sfs2X.Entities.Data;
 using TaldaRio.FacebookSDK;
 using System.Linq;
+using Settings = TaldaRio.Settings;
 
 
 

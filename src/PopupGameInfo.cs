@@ -3,6 +3,7 @@ using TaldaRio.Extensions;
 using Sfs2X.Entities.Variables;
 using System.Collections.Generic;
 using UnityEngine;
+using Settings = TaldaRio.Settings;
 
 /// <summary>
 /// Info popup for the running game: mode, type, stake, round and the close, away and ranking

@@ -2,7 +2,7 @@ using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Settings;
 using TaldaRio.UI;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using System;
 using UnityEngine;
 

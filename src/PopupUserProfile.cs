@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Settings = TaldaRio.Settings;
 
 /// <summary>
 /// Controller of UserProfile popup, showing the information of this user.

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using TaldaRio.Extensions;
 using UnityEngine;
 
-using TweenerNS;
 using TaldaRio;
+using Settings = TaldaRio.Settings;
 
 /// <summary>
 /// Waiting-room popup for a match that has not started yet: lists joined players, shows the match

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Helpers.CrossPlatform;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using Sfs2X.Entities.Data;
 using Sfs2X.Util;
 using UnityEngine;

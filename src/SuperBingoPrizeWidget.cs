@@ -1,7 +1,6 @@
 using UnityEngine;
 using TaldaRio;
-using TaldaRio.Model.Users;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Extensions;
 using Sfs2X.Entities.Data;
 

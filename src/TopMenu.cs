@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.Scripts.UI;
 using TaldaRio.Settings;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -1,7 +1,7 @@
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Scripts.Popups;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 using GridLayout = TaldaRio.GridLayout;
 

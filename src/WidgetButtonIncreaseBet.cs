@@ -1,6 +1,7 @@
 using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
+using Settings = TaldaRio.Settings;
 
 public class WidgetButtonIncreaseBet : Button
 {

@@ -2,6 +2,7 @@ using TaldaRio;
 using TaldaRio.Extensions;
 
 using Object = UnityEngine.Object;
+using Settings = TaldaRio.Settings;
 
 /// <summary>
 /// Opens the room rules popup.

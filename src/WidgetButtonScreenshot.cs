@@ -3,6 +3,7 @@ using TaldaRio.Extensions;
 
 using System;
 using UnityEngine;
+using Settings = TaldaRio.Settings;
 
 /// <summary>
 /// Covers the screen with a white flash that fades out, then opens the share popup for the saved

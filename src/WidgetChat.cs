@@ -12,6 +12,7 @@ using TaldaRio.Model.Twitter;
 using Sfs2X.Entities.Data;
 using TaldaRio.Model.Friend;
 using GameObject = UnityEngine.GameObject;
+using Settings = TaldaRio.Settings;
 
 public class WidgetChat : TaldaRio.Widget
 {

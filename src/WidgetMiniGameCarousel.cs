@@ -7,6 +7,7 @@ using TaldaRio.Model.Minigame;
 using TaldaRio.REST.Minigames;
 using TaldaRio.Scripts.Popups;
 using UnityEngine;
+using Settings = TaldaRio.Settings;
 
 public class WidgetMiniGameCarousel : Node
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using TaldaRio;
-using unitylistview;
 using System.Collections.Generic;
 
 /// <summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 using TaldaRio;
-using TaldaRio.Resources;
 
 namespace Bingo
 {

@@ -5,7 +5,6 @@ using DG.Tweening;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Store;
-using Bingo.GameEvents;
 using Bingo.Settings;
 
 namespace Bingo

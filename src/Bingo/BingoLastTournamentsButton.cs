@@ -1,3 +1,4 @@
+using TaldaRio;
 using Json = MiniJSON.Json;
 using TaldaRio.Extensions;
 using UnityEngine;

@@ -8,7 +8,6 @@ using TaldaRio.Settings;
 using TaldaRio.Scripts.Popups;
 using Bingo.Settings;
 using TaldaRio.Model.Store;
-using TaldaRio.Model.Benefits;
 using TaldaRio.REST.Minigames;
 using TaldaRio.Extensions;
 using System.Linq;

@@ -1,7 +1,7 @@
 using TaldaRio;
 using System.Collections.Generic;
 using Prefs = TaldaRio.Settings.Prefs;
-using TaldaRio.Utils;
+using static TaldaRio.Utils;
 
 namespace Bingo
 {

@@ -5,12 +5,9 @@ using System.Collections.Generic;
 using TaldaRio;
 using TaldaRio.Model;
 using TaldaRio.Model.Store;
-using TaldaRio.Model.SmartFox;
 using TaldaRio.UI;
 using TaldaRio.Extensions;
 using TaldaRio.Analytics;
-using TaldaRio.Campaign;
-using TaldaRio.Assets;
 
 namespace Bingo
 {

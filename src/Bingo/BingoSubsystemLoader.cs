@@ -3,8 +3,6 @@ using Bingo.SFX;
 
 using TaldaRio;
 using TaldaRio.Settings;
-using TaldaRio.Settings.Definitions;
-using TaldaRio.Settings.GeneralMessaging;
 using TaldaRio.IOC;
 
 namespace Bingo

@@ -1,7 +1,5 @@
 using TaldaRio;
 using TaldaRio.Extensions;
-using DB;
-using Session;
 using UnityEngine;
 
 namespace Bingo {

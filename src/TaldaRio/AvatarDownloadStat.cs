@@ -1,4 +1,3 @@
-using TaldaRio.Core;
 
 namespace TaldaRio
 {

@@ -1,7 +1,6 @@
 using TaldaRio.Extensions;
 using UnityEngine;
 using System.Collections.Generic;
-using PSECommon;
 using UnityEngine.SceneManagement;
 
 namespace TaldaRio

@@ -5,7 +5,6 @@ using System.Linq;
 using TalsaVik.Actors.Campaign;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Campaign;
-using TaldaRio.Model.JSON;
 using TaldaRio.Profiling;
 
 namespace TaldaRio

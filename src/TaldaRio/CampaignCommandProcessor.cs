@@ -5,7 +5,6 @@ using System.Text;
 using TalsaVik.Actors.Campaign;
 using TaldaRio.Extensions;
 using TaldaRio.FacebookSDK;
-using TaldaRio.Model.JSON;
 using TaldaRio.Scripts.Popups;
 using TaldaRio.Widgets.Toasts;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using TalsaVik.Actors.Campaign;
-using TaldaRio.Logging;
 using System.Collections;
 using TaldaRio.Model.Campaign;
 using System.Collections.Generic;
@@ -11,9 +10,7 @@ using TaldaRio.Connection;
 using TaldaRio.Events;
 using TaldaRio.Extensions;
 using TaldaRio.Settings;
-using TaldaRio.Integration.Facebook;
 using TaldaRio.Plugins.FirebaseIntegration;
-using Stores;
 
 namespace TaldaRio
 {

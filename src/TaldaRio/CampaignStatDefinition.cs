@@ -1,4 +1,3 @@
-using TaldaRio.Logging;
 using TaldaRio.Profiling;
 using TaldaRio.Settings;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Security.AccessControl;
-using TaldaRio.Collections;
 using TaldaRio.Extensions;
 using TaldaRio.Guest;
 using TaldaRio.UI;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using TaldaRio.Security;
 using TaldaRio.Extensions;
 
 namespace TaldaRio

@@ -1,5 +1,4 @@
 using TaldaRio.Events;
-using TaldaRio.Events.Data;
 using TaldaRio.Extensions;
 
 namespace TaldaRio

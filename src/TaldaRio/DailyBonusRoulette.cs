@@ -1,11 +1,9 @@
 using System.Linq;
-using TaldaRio.DevOptions;
 using TaldaRio.REST;
 using TaldaRio.REST.Minigames;
 using TaldaRio.Extensions;
 using TaldaRio.Model;
 using UnityEngine;
-using TaldaRio.Logging;
 using System;
 
 namespace TaldaRio

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using UnityEngine;
 using TaldaRio.Extensions;
 using TaldaRio.Events;
-using SmartFox2X;
 
 using TaldaRio.UI;
 using TaldaRio.Jobs;

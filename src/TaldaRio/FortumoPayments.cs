@@ -1,5 +1,4 @@
 using System;
-using PSECommon;
 
 namespace TaldaRio
 {

@@ -3,11 +3,10 @@ using TaldaRio.Events;
 using TaldaRio.Extensions;
 using TaldaRio.IOC;
 using TaldaRio.Jobs;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Settings;
 using TaldaRio.Tournaments;
 using TaldaRio.Furniture;
-using TaldaRio.Store;
 using TaldaRio.Simulation;
 using TaldaRio.Guest;
 

@@ -6,17 +6,13 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
-using TaldaRio.API.Common.Version;
 using PriroVio;
 using TaldaRio.FacebookSDK;
 using TaldaRio.Settings;
-using TaldaRio.Tokens.API;
 using TaldaRio.Analytics;
-using TaldaRio.Util;
 using TaldaRio.Events;
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
-using TaldaRio.Tokens;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio
 {

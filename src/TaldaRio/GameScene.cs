@@ -1,7 +1,6 @@
-using Talsavik;
+using TalsaVik;
 using TaldaRio.Extensions;
 using TaldaRio.Settings;
-using TaldaRio.Widgets.Popups;
 using TaldaRio.Widgets.Toasts;
 using Sfs2X.Core;
 using Sfs2X.Entities;
@@ -13,7 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using static Popup;
+using static TaldaRio.Popup;
 
 namespace TaldaRio
 {

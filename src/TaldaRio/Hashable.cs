@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using System.Text;
-using TaldaRio.Security;
 using TaldaRio.Helpers.CrossPlatform;
 using TaldaRio.Extensions;
 

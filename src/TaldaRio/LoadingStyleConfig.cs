@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using TaldaRio.Settings;
 
 namespace TaldaRio
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TaldaRio.Extensions;
-using TaldaRio.Factories;
 using UnityEngine;
 
 namespace TaldaRio

@@ -1,4 +1,3 @@
-using TaldaRio.AppData;
 using TaldaRio.Quests;
 using UnityEngine;
 

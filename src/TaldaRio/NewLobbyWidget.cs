@@ -296,7 +296,7 @@ namespace TaldaRio {
             Invoke("CheckForDailyGift", CHECK_DAILY_GIFT_PERIOD);
 
             if (buttonDailyGift) {
-                Minigames.Api.GetExtrabonus((success, response) => {
+                REST.Minigames.Api.GetExtrabonus((success, response) => {
                     if (success && response != null) {
                         if (response.CanCollect) {
                             EnableDailyGift(true);

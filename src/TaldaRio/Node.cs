@@ -6,7 +6,7 @@ using Facebook.Unity;
 using TaldaRio.Extensions;
 using TaldaRio.Helpers.CrossPlatform;
 using TaldaRio.UI;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using Spine.Unity;
 using Sfs2X.Entities.Data;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using TaldaRio.Components;
 using TaldaRio.Extensions;
 using UnityEngine;
 

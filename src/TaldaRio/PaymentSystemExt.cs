@@ -1,4 +1,3 @@
-using TaldaRio.Namespaces;
 using UnityEngine;
 
 namespace TaldaRio

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using TaldaRio;
 using Sfs2X.Entities.Data;
-using Toolbox;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,5 @@
 using TaldaRio.Extensions;
-using TaldaRio.Model.Minigames;
+using TaldaRio.Model.Minigame;
 using TaldaRio.Model.Store;
 using TaldaRio.REST.Minigames;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TweenerNS;
 
 namespace TaldaRio
 {

@@ -5,7 +5,6 @@ using TaldaRio.Extensions;
 using TaldaRio;
 using Sfs2X.Entities.Data;
 
-using Serialization;
 
 namespace TaldaRio
 {

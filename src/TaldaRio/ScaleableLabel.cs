@@ -1,5 +1,5 @@
 using TaldaRio.UI;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 using TaldaRio.Extensions;
 

@@ -8,6 +8,7 @@ using TaldaRio.Jobs;
 using TaldaRio.Model;
 using TaldaRio.Model.Friend;
 using TaldaRio.Model.Store;
+using TaldaRio.Model.Campaign;
 using TaldaRio.Profiling;
 using Sfs2X;
 using Sfs2X.Core;

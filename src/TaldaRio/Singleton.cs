@@ -1,5 +1,5 @@
 using TaldaRio.Helpers.CrossPlatform;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio
 {

@@ -2,7 +2,7 @@ using System;
 
 using UnityEngine;
 
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.UI.Shaders;
 using TaldaRio.Extensions;
 

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Extensions;
 
 namespace TaldaRio

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Store;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio
 {

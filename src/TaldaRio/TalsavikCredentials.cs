@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using TaldaRio.Extensions;
-using TaldaRio.MiniJSON;
 
 namespace TaldaRio
 {

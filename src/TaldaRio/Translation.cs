@@ -1,6 +1,5 @@
 using System;
 
-using TaldaRio.SmartFoxAPI;
 
 namespace TaldaRio
 {

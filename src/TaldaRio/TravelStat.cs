@@ -1,4 +1,3 @@
-using TaldaRio.Network;
 using TaldaRio.Profiling;
 
 namespace TaldaRio

@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Extension;
 using UnityEngine.Purchasing.Security;
-using static StoreSKUManager;
+using static TaldaRio.StoreSKUManager;
 
 namespace TaldaRio
 {

@@ -4,7 +4,6 @@ namespace TaldaRio
     using Extensions;
     using Helpers.CrossPlatform;
     using UI;
-    using UI.Extensions;
     using System;
     using System.Collections.Generic;
     using UnityEngine;

@@ -1,5 +1,5 @@
 using TaldaRio.Extensions;
-using TaldaRio.Utils;
+using static TaldaRio.Utils;
 
 namespace TaldaRio
 {

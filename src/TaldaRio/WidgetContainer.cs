@@ -3,12 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using JetBrains.Annotations;
-using TaldaRio.Common.Log;
 using TaldaRio.Extensions;
 using TaldaRio.Events;
 using TaldaRio.Profiling;
 using TaldaRio.UI.Events;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 using Input = UnityEngine.Input;
 

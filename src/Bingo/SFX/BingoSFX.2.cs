@@ -1,5 +1,4 @@
 using TaldaRio;
-using Bingo.GameSounds;
 
 namespace Bingo.SFX
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using TaldaRio;
 using TaldaRio.Extensions;
-using TaldaRio.Resources;
 using System;
 using TaldaRio.Bingo;
 

@@ -4,7 +4,6 @@ using Bingo.SFX;
 using TaldaRio;
 using UnityEngine;
 using TaldaRio.Extensions;
-using WaitForSeconds = TaldaRio.Coroutines.WaitForSeconds;
 
 namespace TaldaRio.Bingo
 {

@@ -3,7 +3,6 @@ namespace TaldaRio.Bingo {
     using System.Collections.Generic;
     using global::Bingo.SFX;
     using TaldaRio.Extensions;
-    using TaldaRio.Translations;
     using PriroVio;
     using Sfs2X.Entities.Data;
     using Spine.Unity;

@@ -1,5 +1,4 @@
 using TaldaRio.Extensions;
-using TaldaRio.ResourceManager;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -5,7 +5,7 @@ using Sfs2X.Entities.Data;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using static Bingo;
+using Bingo;
 
 namespace TaldaRio.Bingo
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TaldaRio.Process;
 using TaldaRio.Events;
 
 namespace TaldaRio.Bingo

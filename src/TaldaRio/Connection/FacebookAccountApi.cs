@@ -6,7 +6,6 @@ using TaldaRio.Connection.Account;
 using TaldaRio.Extensions;
 using TaldaRio.Profiling;
 using TaldaRio.REST;
-using Stores;
 using UnityEngine;
 
 namespace TaldaRio.Connection

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TaldaRio.UI.Extensions;
 using TaldaRio.UI;
 using System.Collections.Generic;
 using System.Collections;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using UnityEngine;
 using TaldaRio.Helpers.CrossPlatform;
-using TaldaRio.Enums;
 
 namespace TaldaRio.Jobs
 {

@@ -2,7 +2,6 @@ using Newtonsoft.Json.Linq;
 using TaldaRio.Extensions;
 using System;
 using UnityEngine;
-using TaldaRio.Signups;
 
 namespace TaldaRio.Popups
 {

@@ -2,13 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using Power.IoC;
 
 using TaldaRio;
 using TaldaRio.Extensions;
 
 using TaldaRio.Events;
-using TaldaRio.MiniJSON;
 
 namespace TaldaRio.Properties
 {

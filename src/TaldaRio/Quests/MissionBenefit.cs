@@ -1,4 +1,3 @@
-using TaldaRio.AppData;
 using UnityEngine;
 
 namespace TaldaRio.Quests

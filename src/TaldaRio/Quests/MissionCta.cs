@@ -1,5 +1,4 @@
 using System.Collections;
-using TaldaRio.AppData;
 using UnityEngine;
 
 namespace TaldaRio.Quests

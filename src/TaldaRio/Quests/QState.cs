@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TaldaRio.AppData;
 using TaldaRio.Extensions;
 
 namespace TaldaRio.Quests

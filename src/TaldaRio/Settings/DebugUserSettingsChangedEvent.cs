@@ -1,9 +1,6 @@
 namespace TaldaRio.Settings
 {
-	using TaldaRio.Debugging;
 	using TaldaRio.Extensions;
-	using TaldaRio.Promotions;
-	using TaldaRio.RateFlow;
 	using UnityEngine;
 
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
 using TaldaRio.Events;
 using UnityEngine;
-using Boo.Lang;
 
 namespace TaldaRio.Settings
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TaldaRio.Events;
 using TaldaRio.Jobs;
-using TaldaRio.Network.Responses;
 using static TaldaRio.Extensions.FuncExt;
 using static TaldaRio.Extensions.MiscExt;
 

@@ -1,5 +1,3 @@
-using TaldaRio.DataStructures;
-using TaldaRio.Singletons;
 using UnityEngine;
 
 namespace TaldaRio.States

@@ -1,5 +1,4 @@
 using TaldaRio.Extensions;
-using TaldaRio.Namespaces;
 using UnityEngine;
 
 namespace TaldaRio.States

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TaldaRio.DataStructures;
 using TaldaRio.Extensions;
 
 namespace TaldaRio.States

@@ -1,6 +1,3 @@
-using TaldaRio.Namespaces;
-using TaldaRio.Patterns;
-using TaldaRio.Singletons;
 
 namespace TaldaRio.States
 {

@@ -1,5 +1,5 @@
 using TaldaRio;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using Sfs2X.Entities.Data;
 using System.Collections.Generic;
 

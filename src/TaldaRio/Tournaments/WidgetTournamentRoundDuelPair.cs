@@ -1,6 +1,6 @@
 using TaldaRio.Extensions;
 using TaldaRio.UI;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio.Tournaments
 {

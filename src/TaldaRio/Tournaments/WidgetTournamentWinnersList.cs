@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.UI;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio.Tournaments
 {

@@ -1,6 +1,5 @@
 using System;
 using TaldaRio.Extensions;
-using TaldaRio.Localization.Language;
 using TaldaRio.Settings;
 using UnityEngine;
 

@@ -1,5 +1,5 @@
 using TaldaRio.Events;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 
 namespace TaldaRio.UI

@@ -1,5 +1,5 @@
 using UnityEngine;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Extensions;
 
 namespace TaldaRio.UI

@@ -2,7 +2,6 @@ namespace TaldaRio.UI
 {
     using TaldaRio.Events;
     using TaldaRio.Extensions;
-    using TaldaRio.UI.Extensions;
     using System;
     using UnityEngine;
 

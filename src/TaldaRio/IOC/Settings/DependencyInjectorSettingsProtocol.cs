@@ -1,8 +1,6 @@
 namespace TaldaRio.IOC.Settings
 {
 	using TaldaRio.Settings;
-	using TaldaRio.Settings.DataTypes;
-	using TaldaRio.Settings.Exceptions;
 	using System.Collections.Generic;
 	using UnityEngine;
 	

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio.Model.Friend
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using TaldaRio.Model.Match;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 
 namespace TaldaRio.Model.Match
 {

@@ -7,7 +7,6 @@ using TaldaRio;
 using TaldaRio.Jobs;
 using TaldaRio.REST;
 using TaldaRio.Plugins.FirebaseIntegration;
-using SmartFox2X.Util;
 using Firebase.Messaging;
 using Debug = UnityEngine.Debug;
 using TaldaRio.Settings;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TaldaRio.Extensions;
-using TaldaRio.Namespaces;
 using UnityEngine;
 
 namespace TaldaRio.States.Quests

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using TaldaRio.DataStructures;
 using TaldaRio.Events;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using TaldaRio.Extensions;
 using System;
 using System.Collections.Generic;
-using UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 using UnityEngine.Events;
 

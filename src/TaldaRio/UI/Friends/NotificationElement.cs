@@ -1,6 +1,5 @@
-using Boom.UI.Util;
 using TaldaRio.UI.Events;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using UnityEngine;
 
 using Extensions = TaldaRio.Extensions.SharedExtensions;

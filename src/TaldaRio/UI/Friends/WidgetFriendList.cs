@@ -5,7 +5,6 @@ using TaldaRio.Controller;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Friend;
 using TaldaRio.Model.Match;
-using TaldaRio.Model.User;
 
 namespace TaldaRio.UI.Friends
 {

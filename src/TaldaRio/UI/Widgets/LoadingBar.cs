@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using TaldaRio.Extensions;
-using TaldaRio.Interop;
 using UnityEngine;
 
 namespace TaldaRio.UI.Widgets

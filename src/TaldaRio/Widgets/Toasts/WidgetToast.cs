@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using TaldaRio.Extensions;
-using TaldaRio.UI.UITypes;
+using static TaldaRio.UI.UITypes;
 using TaldaRio.Widgets.Toasts;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using TaldaRio;
-using TaldaRio.CampaignManager;
+using static TaldaRio.CampaignManager;
 using TaldaRio.Model.Campaign;
 using UnityEngine;
 
