@@ -1,6 +1,7 @@
 using Sfs2X.Entities.Data;
 using UnityEngine;
 using System.Xml.Serialization;
+using TaldaRio.Model.Store;
 
 /// <summary>
 /// Server record of a completed payment with its platform and pack.

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using TaldaRio;
+using TaldaRio.Model.Friend;
 using System;
 
 namespace TaldaRio

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Collections;
 using TaldaRio;
+using TaldaRio.Model.Friend;
 
 namespace TaldaRio.Model.Match
 {

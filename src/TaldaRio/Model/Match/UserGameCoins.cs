@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using TaldaRio;
+using TaldaRio.Model.Friend;
 
 namespace TaldaRio.Model.Match
 {
