@@ -3,7 +3,6 @@ using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Store;
-using Bingo.GameEvents;
 using Bingo.Settings;
 
 namespace Bingo
