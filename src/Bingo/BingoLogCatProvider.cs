@@ -1,6 +1,5 @@
 using TaldaRio;
 using System.Collections.Generic;
-using Prefs = TaldaRio.Settings.Prefs;
 using TaldaRio.Utils;
 
 namespace Bingo
