@@ -28,7 +28,7 @@ namespace PlayerHost
 			{ "Bingo75GameScene", "TaldaRio.Bingo.Bingo75GameScene" },
 		};
 
-		static readonly Assembly game = typeof(TaldaRio.StartupScene).Assembly;
+		static readonly Assembly game = Assembly.Load("Game");
 
 		// Frames follow the clock; off, they run as fast as they can (tests).
 		public static bool Paced = true;
@@ -50,9 +50,8 @@ namespace PlayerHost
 			if (typeName == null) return true;
 			var camera = new GameObject("GameCamera");
 			camera.tag = "MainCamera";
-			camera.AddComponent<Camera>();
-			var tk2dCamera = Type.GetType("tk2dCamera, Stubs");
-			if (tk2dCamera != null) camera.AddComponent(tk2dCamera);
+			foreach (var component in new[] { "UnityEngine.Camera", "tk2dCamera" })
+				if (Type.GetType(component + ", Stubs") is Type type) camera.AddComponent(type);
 			new GameObject(name).AddComponent(game.GetType(typeName, true));
 			return true;
 		}
