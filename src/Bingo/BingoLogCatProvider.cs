@@ -1,6 +1,6 @@
 using TaldaRio;
 using System.Collections.Generic;
-using TaldaRio.Utils;
+using static TaldaRio.Utils;
 
 namespace Bingo
 {
