@@ -42,12 +42,3 @@ namespace UnityEngine
 		public UnityException(string message, Exception inner) : base(message, inner) { }
 	}
 }
-
-namespace UnityEngine.CrashLog
-{
-	// Stands in for Unity's performance-reporting crash log: nothing is sent.
-	public static class CrashReporting
-	{
-		public static void Init(string cloudProjectId, string appVersion = "", string userMetadata = "") { }
-	}
-}
