@@ -1,4 +1,5 @@
-// Stands in for Unity's serialization helpers: JsonUtility (Newtonsoft with Unity's field rules), ISerializationCallbackReceiver, UnityException.
+// Stands in for Unity's serialization helpers: JsonUtility (Newtonsoft with Unity's field rules), ISerializationCallbackReceiver,
+// UnityException, StackTraceUtility, FormerlySerializedAs; and the namespace UnityEngine.SocialPlatforms that a using names.
 using System;
 using Newtonsoft.Json;
 
@@ -41,4 +42,24 @@ namespace UnityEngine
 		public UnityException(string message) : base(message) { }
 		public UnityException(string message, Exception inner) : base(message, inner) { }
 	}
+
+	public static class StackTraceUtility
+	{
+		public static string ExtractStackTrace() => Environment.StackTrace;
+	}
+}
+
+namespace UnityEngine.Serialization
+{
+	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+	public class FormerlySerializedAsAttribute : Attribute
+	{
+		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+		public string oldName { get; }
+	}
+}
+
+namespace UnityEngine.SocialPlatforms
+{
+	public interface ISocialPlatform { }
 }
