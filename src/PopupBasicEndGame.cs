@@ -4,6 +4,7 @@ using TaldaRio.Extensions;
 using Sfs2X.Entities.Data;
 using SWRVEHelpers;
 using UnityEngine;
+using Settings = TaldaRio.Settings;
 
 /// <summary>
 /// End-of-match results screen: avatars, earned rewards, the outcome band and the rematch /
