@@ -36,7 +36,7 @@ public class tk2dTextMesh : MonoBehaviour
 		int lines = 0, longest = 0;
 		foreach (string line in str.Split('\n'))
 		{
-			lines += line.Length == 0 ? 1 : (line.Length + perLine - 1) / perLine;
+			lines += 1 + Mathf.Max(0, line.Length - 1) / perLine;
 			longest = Mathf.Max(longest, Mathf.Min(line.Length, perLine));
 		}
 		float w = longest * CharWidth * _scale.x, h = lines * LineHeight * _scale.y;
