@@ -8,7 +8,6 @@ using TaldaRio.Profiling;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
-using Sfs2X.Requests.MMO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

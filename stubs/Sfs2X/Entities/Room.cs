@@ -21,6 +21,7 @@ namespace Sfs2X.Entities
 		int MaxSpectators { get; set; }
 		int Capacity { get; }
 		List<User> UserList { get; }
+		List<User> PlayerList { get; }
 		RoomVariable GetVariable(string name);
 		List<RoomVariable> GetVariables();
 		bool ContainsVariable(string name);
@@ -50,6 +51,7 @@ namespace Sfs2X.Entities
 		public int MaxSpectators { get; set; }
 		public int Capacity => MaxUsers + MaxSpectators;
 		public List<User> UserList => users.ToList();
+		public List<User> PlayerList => users.Where(u => u.IsPlayer).ToList();
 
 		public SFSRoom(int id, string name, string groupId = "default") { Id = id; Name = name; GroupId = groupId; }
 
