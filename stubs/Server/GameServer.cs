@@ -17,7 +17,7 @@ namespace Server
 		public int SfsPort { get; private set; }
 		public string HttpUrl => "http://127.0.0.1:" + HttpPort;
 
-		// Starts the stand-in once; later calls return the running one. Ports: GAME_SERVER_HTTP_PORT (8089), GAME_SERVER_SFS_PORT (9933).
+		// Starts the stand-in once; later calls return the running one. Ports: GAME_SERVER_HTTP_PORT (8080), GAME_SERVER_SFS_PORT (9933).
 		public static GameServer Start(string dataFolder = null)
 		{
 			lock (gate)
@@ -26,7 +26,7 @@ namespace Server
 				var s = new GameServer
 				{
 					DataFolder = Path.GetFullPath(dataFolder ?? Environment.GetEnvironmentVariable("GAME_SERVER_DATA") ?? Path.Combine(AppContext.BaseDirectory, "ServerData")),
-					HttpPort = Port("GAME_SERVER_HTTP_PORT", 8089),
+					HttpPort = Port("GAME_SERVER_HTTP_PORT", 8080),
 					SfsPort = Port("GAME_SERVER_SFS_PORT", 9933)
 				};
 				s.rest = new RestServer(s);
