@@ -12,17 +12,21 @@ namespace Server
 		RestServer rest;
 		SfsServer sfs;
 
-		public string DataFolder { get; private set; }
+		public string DataFolder { get; set; }
 		public int HttpPort { get; private set; }
 		public int SfsPort { get; private set; }
 		public string HttpUrl => "http://127.0.0.1:" + HttpPort;
 
-		// Starts the stand-in once; later calls return the running one. Ports: GAME_SERVER_HTTP_PORT (8080), GAME_SERVER_SFS_PORT (9933).
+		// Starts the stand-in once; later calls return the running one (switched to their data folder, if given). Ports: GAME_SERVER_HTTP_PORT (8080), GAME_SERVER_SFS_PORT (9933).
 		public static GameServer Start(string dataFolder = null)
 		{
 			lock (gate)
 			{
-				if (running != null) return running;
+				if (running != null)
+				{
+					if (dataFolder != null) running.DataFolder = Path.GetFullPath(dataFolder);
+					return running;
+				}
 				var s = new GameServer
 				{
 					DataFolder = Path.GetFullPath(dataFolder ?? Environment.GetEnvironmentVariable("GAME_SERVER_DATA") ?? Path.Combine(AppContext.BaseDirectory, "ServerData")),
