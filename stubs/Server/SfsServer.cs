@@ -48,13 +48,14 @@ namespace Server
 			}
 		}
 
-		// ${name} in a data file is filled from the request's parameters.
-		JObject Load(string name, ISFSObject parameters)
+		// ${name} in a data file is filled from the request's parameters (and the login's userName).
+		JObject Load(string name, ISFSObject parameters, string userName = null)
 		{
 			string path = Path.Combine(owner.DataFolder, "sfs", name + ".json");
 			if (!File.Exists(path)) { GameServer.Log("smartfox: no data for " + name); return null; }
 			GameServer.Log("smartfox: " + name + " -> sfs/" + name + ".json");
-			return JObject.Parse(owner.Read(path, key => parameters != null && parameters.ContainsKey(key) ? Escape(parameters.GetData(key).Data) : null));
+			return JObject.Parse(owner.Read(path, key => key == "userName" && userName != null ? Escape(userName)
+				: parameters != null && parameters.ContainsKey(key) ? Escape(parameters.GetData(key).Data) : null));
 		}
 
 		static string Escape(object v)
@@ -65,9 +66,7 @@ namespace Server
 
 		void Login(SmartFox client, LoginRequest req)
 		{
-			var p = new SFSObject();
-			p.PutUtfString("userName", req.UserName);
-			var data = Load("login", p);
+			var data = Load("login", req.Params, req.UserName);
 			if (data == null || data["error"] is JObject)
 			{
 				var err = data?["error"] as JObject;
