@@ -163,7 +163,7 @@ namespace Server
 		{
 			var room = new SFSRoom((int?)r["id"] ?? nextRoomId++, (string)r["name"] ?? "lobby", (string)r["groupId"] ?? "default")
 			{
-				IsGame = (bool?)r["isGame"] ?? false, IsHidden = (bool?)r["isHidden"] ?? false,
+				IsGame = (bool?)r["isGame"] ?? false,
 				IsPasswordProtected = (bool?)r["isPasswordProtected"] ?? false,
 				MaxUsers = (int?)r["maxUsers"] ?? 100, MaxSpectators = (int?)r["maxSpectators"] ?? 0
 			};

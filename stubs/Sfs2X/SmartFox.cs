@@ -46,14 +46,9 @@ namespace Sfs2X
 			listeners.TryGetValue(eventType, out var d);
 			listeners[eventType] = d + listener;
 		}
-		public void RemoveEventListener(string eventType, EventListenerDelegate listener)
-		{
-			if (listeners.TryGetValue(eventType, out var d)) listeners[eventType] = d - listener;
-		}
 		public void RemoveAllEventListeners() => listeners.Clear();
 		public void AddLogListener(LogLevel level, EventListenerDelegate listener) => logListeners.Add((level, listener));
 
-		public Room GetRoomById(int id) => RoomManager.GetRoomById(id);
 		public Room GetRoomByName(string name) => RoomManager.GetRoomByName(name);
 
 		public void Connect(string host, int port)
@@ -145,8 +140,7 @@ namespace Sfs2X
 
 		internal void Joined(Room room)
 		{
-			if (LastJoinedRoom != null && LastJoinedRoom != room) { LastJoinedRoom.IsJoined = false; LastJoinedRoom.RemoveUser(MySelf); }
-			room.IsJoined = true;
+			if (LastJoinedRoom != null && LastJoinedRoom != room) LastJoinedRoom.RemoveUser(MySelf);
 			if (MySelf != null) room.AddUser(MySelf);
 			foreach (var u in room.UserList) UserManager.AddUser(u);
 			RoomManager.AddRoom(room);

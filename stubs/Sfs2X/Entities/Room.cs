@@ -9,26 +9,20 @@ namespace Sfs2X.Entities
 	public interface Room
 	{
 		int Id { get; }
-		string Name { get; set; }
+		string Name { get; }
 		string GroupId { get; }
-		bool IsGame { get; set; }
-		bool IsHidden { get; set; }
-		bool IsJoined { get; set; }
-		bool IsPasswordProtected { get; set; }
+		bool IsGame { get; }
+		bool IsPasswordProtected { get; }
 		int UserCount { get; }
-		int MaxUsers { get; set; }
-		int SpectatorCount { get; set; }
-		int MaxSpectators { get; set; }
+		int MaxUsers { get; }
+		int MaxSpectators { get; }
 		int Capacity { get; }
 		List<User> UserList { get; }
 		List<User> PlayerList { get; }
 		RoomVariable GetVariable(string name);
-		List<RoomVariable> GetVariables();
 		bool ContainsVariable(string name);
 		void SetVariable(RoomVariable roomVariable);
 		User GetUserById(int id);
-		User GetUserByName(string name);
-		bool ContainsUser(User user);
 		void AddUser(User user);
 		void RemoveUser(User user);
 	}
@@ -42,12 +36,9 @@ namespace Sfs2X.Entities
 		public string Name { get; set; }
 		public string GroupId { get; }
 		public bool IsGame { get; set; }
-		public bool IsHidden { get; set; }
-		public bool IsJoined { get; set; }
 		public bool IsPasswordProtected { get; set; }
-		public int UserCount { get => IsJoined ? users.Count : userCount; set => userCount = value; }
+		public int UserCount { get => users.Count > 0 ? users.Count : userCount; set => userCount = value; }
 		public int MaxUsers { get; set; }
-		public int SpectatorCount { get; set; }
 		public int MaxSpectators { get; set; }
 		public int Capacity => MaxUsers + MaxSpectators;
 		public List<User> UserList => users.ToList();
@@ -61,7 +52,7 @@ namespace Sfs2X.Entities
 		{
 			var room = new SFSRoom(sfsa.GetInt(0), sfsa.GetUtfString(1), sfsa.GetUtfString(2))
 			{
-				IsGame = sfsa.GetBool(3), IsHidden = sfsa.GetBool(4), IsPasswordProtected = sfsa.GetBool(5),
+				IsGame = sfsa.GetBool(3), IsPasswordProtected = sfsa.GetBool(5),
 				UserCount = sfsa.GetShort(6), MaxUsers = sfsa.GetShort(7)
 			};
 			ISFSArray vars = sfsa.GetSFSArray(8);
@@ -70,12 +61,11 @@ namespace Sfs2X.Entities
 				ISFSArray v = vars.GetSFSArray(i);
 				room.SetVariable(new SFSRoomVariable(v.GetUtfString(0), v.GetElementAt(2)));
 			}
-			if (room.IsGame && sfsa.Size() > 10) { room.SpectatorCount = sfsa.GetShort(9); room.MaxSpectators = sfsa.GetShort(10); }
+			if (room.IsGame && sfsa.Size() > 10) room.MaxSpectators = sfsa.GetShort(10);
 			return room;
 		}
 
 		public RoomVariable GetVariable(string name) => variables.TryGetValue(name, out var v) ? v : null;
-		public List<RoomVariable> GetVariables() => variables.Values.ToList();
 		public bool ContainsVariable(string name) => variables.ContainsKey(name);
 		public void SetVariable(RoomVariable roomVariable)
 		{
@@ -83,8 +73,6 @@ namespace Sfs2X.Entities
 			else variables[roomVariable.Name] = roomVariable;
 		}
 		public User GetUserById(int id) => users.FirstOrDefault(u => u.Id == id);
-		public User GetUserByName(string name) => users.FirstOrDefault(u => u.Name == name);
-		public bool ContainsUser(User user) => users.Contains(user);
 		public void AddUser(User user) { if (!users.Contains(user)) users.Add(user); }
 		public void RemoveUser(User user) => users.Remove(user);
 		public override string ToString() => "[Room: " + Name + ", Id: " + Id + ", GroupId: " + GroupId + "]";

@@ -12,11 +12,8 @@ namespace Sfs2X.Entities
 		int PlayerId { get; }
 		bool IsPlayer { get; }
 		bool IsItMe { get; }
-		int PrivilegeId { get; set; }
 		bool IsAdmin();
-		bool IsGuest();
 		UserVariable GetVariable(string name);
-		List<UserVariable> GetVariables();
 		bool ContainsVariable(string name);
 		void SetVariable(UserVariable userVariable);
 	}
@@ -34,9 +31,7 @@ namespace Sfs2X.Entities
 		public SFSUser(int id, string name, bool isItMe = false) { Id = id; Name = name; IsItMe = isItMe; }
 
 		public bool IsAdmin() => PrivilegeId == 3;
-		public bool IsGuest() => PrivilegeId == 0;
 		public UserVariable GetVariable(string name) => variables.TryGetValue(name, out var v) ? v : null;
-		public List<UserVariable> GetVariables() => variables.Values.ToList();
 		public bool ContainsVariable(string name) => variables.ContainsKey(name);
 		public void SetVariable(UserVariable userVariable)
 		{

@@ -24,9 +24,8 @@ namespace Sfs2X.Requests
 		public string ExtCmd { get; }
 		public ISFSObject Params { get; }
 		public Room Room { get; }
-		public bool UseUDP { get; }
 		public ExtensionRequest(string extCmd, ISFSObject parameters = null, Room room = null, bool useUDP = false)
-		{ ExtCmd = extCmd; Params = parameters ?? new SFSObject(); Room = room; UseUDP = useUDP; }
+		{ ExtCmd = extCmd; Params = parameters ?? new SFSObject(); Room = room; }
 	}
 
 	public class SubscribeRoomGroupRequest : IRequest

@@ -4,8 +4,7 @@ namespace Sfs2X.Util
 	public class ByteArray
 	{
 		public byte[] Bytes { get; set; }
-		public ByteArray() { Bytes = new byte[0]; }
-		public ByteArray(byte[] buf) { Bytes = buf ?? new byte[0]; }
-		public int Length => Bytes.Length;
+		public ByteArray(byte[] buf) { Bytes = buf; }
+		public int Length => Bytes?.Length ?? 0;
 	}
 }

@@ -9,7 +9,6 @@ namespace Sfs2X.Entities.Data
 		bool IsNull(string key);
 		string[] GetKeys();
 		int Size();
-		void RemoveElement(string key);
 		SFSDataWrapper GetData(string key);
 		string GetDump(bool format = true);
 		string ToJson();
@@ -34,7 +33,6 @@ namespace Sfs2X.Entities.Data
 		ISFSArray GetSfsArray(string key);
 		ISFSObject GetSFSObject(string key);
 		void Put(string key, SFSDataWrapper val);
-		void PutNull(string key);
 		void PutBool(string key, bool val);
 		void PutByte(string key, byte val);
 		void PutShort(string key, short val);

@@ -19,7 +19,6 @@ namespace Sfs2X.Entities.Data
 		public bool IsNull(string key) => !ContainsKey(key) || data[key].Data == null;
 		public string[] GetKeys() => data.Keys.ToArray();
 		public int Size() => data.Count;
-		public void RemoveElement(string key) => data.Remove(key);
 		public SFSDataWrapper GetData(string key) => key != null && data.TryGetValue(key, out var w) ? w : null;
 		public string GetDump(bool format = true)
 		{
@@ -54,7 +53,6 @@ namespace Sfs2X.Entities.Data
 
 		public void Put(string key, SFSDataWrapper val) => data[key] = val;
 		void Put(string key, SFSDataType t, object v) => data[key] = new SFSDataWrapper(v == null ? SFSDataType.NULL : t, v);
-		public void PutNull(string key) => Put(key, SFSDataType.NULL, null);
 		public void PutBool(string key, bool val) => Put(key, SFSDataType.BOOL, val);
 		public void PutByte(string key, byte val) => Put(key, SFSDataType.BYTE, val);
 		public void PutShort(string key, short val) => Put(key, SFSDataType.SHORT, val);

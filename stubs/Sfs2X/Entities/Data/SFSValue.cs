@@ -61,7 +61,7 @@ namespace Sfs2X.Entities.Data
 			{
 				case ISFSObject o: var jo = new JObject(); foreach (var k in o.GetKeys()) jo[k] = ToJson(o.GetData(k).Data); return jo;
 				case ISFSArray a: var ja = new JArray(); for (int i = 0; i < a.Size(); i++) ja.Add(ToJson(a.GetWrappedElementAt(i).Data)); return ja;
-				case ByteArray b: return new JArray(b.Bytes.Select(x => (int)x));
+				case ByteArray b: return new JArray((b.Bytes ?? new byte[0]).Select(x => (int)x));
 				case Array arr: return new JArray(arr.Cast<object>().Select(ToJson));
 				case null: return JValue.CreateNull();
 				default: return new JValue(v);
