@@ -1,12 +1,10 @@
 using System.Collections.Generic;
-using tk2dRuntime.TileMap;
 using UnityEngine;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Scripts.Popups;
-using TaldaRio.GameObjectPool;
+using static TaldaRio.GameObjectPool;
 using Bingo.SFX;
-using Bingo.Passes;
 using System.Linq;
 
 public class CardBoardWidget : Button, IPooledGameObject {

@@ -1,10 +1,8 @@
-using Json = MiniJSON.Json;
 using TaldaRio;
 using Sfs2X.Entities.Data;
 using UnityEngine;
 using TaldaRio.Extensions;
 using TaldaRio.REST.Minigames;
-using DG.Tweening;
 
 namespace Bingo
 {

@@ -1,11 +1,8 @@
 using Sfs2X.Entities.Data;
-using Json = MiniJSON.Json;
 using UnityEngine;
-using DG.Tweening;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Store;
-using Bingo.GameEvents;
 using Bingo.Settings;
 
 namespace Bingo

@@ -1,4 +1,4 @@
-using Json = MiniJSON.Json;
+using TaldaRio;
 using TaldaRio.Extensions;
 using UnityEngine;
 
