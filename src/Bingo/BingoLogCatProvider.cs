@@ -1,7 +1,6 @@
 using TaldaRio;
 using System.Collections.Generic;
-using Prefs = TaldaRio.Settings.Prefs;
-using TaldaRio.Utils;
+using static TaldaRio.Utils;
 
 namespace Bingo
 {

@@ -1,67 +1,76 @@
-using System.Net;
-using TaldaRio.Extensions;
+using System;
+using System.IO;
+using System.Net.Sockets;
+using UnityEngine;
 
-namespace TaldaRio
-{
-    /// <summary>
-    /// Admin tab that connects this game, as a remote admin tool, to another game's admin server.
-    /// The connection is remembered (Prefs "remote_admin.*") and reopened on the next start; with
-    /// LoggingRemotely the other game's log lines are written to this game's log.
-    /// </summary>
-    public class AdminRemoteClientMenu : AdminMenuCategory<AdminRemoteClientMenu>
-    {
-        public const string MENU_TITLE = "Remote admin";
-        public const string MENU_PREFAB = "AdminMenu/Menus/AdminRemoteClientMenu";
+namespace TaldaRio {
 
-        private static NetActorClient client;
+	/// <summary>
+	/// Connects this client to a remote admin at ip:port and, while LoggingRemotely is on, sends
+	/// every log line there.
+	/// </summary>
+	public class AdminRemoteClientMenu : AdminMenuCategory<AdminRemoteClientMenu>
+	{
+		public const string MENU_TITLE = "Remote Client";
+		public const string MENU_PREFAB = "AdminMenu/Menus/AdminRemoteClientMenu";
 
-        public static AdminMenu.Category CreateCategory()
-        {
-            var category = new AdminMenu.Category();
-            category.AdminOnly = true;
-            category.Title = MENU_TITLE;
-            category.PrefabResource = MENU_PREFAB;
-            return category;
-        }
+		private TcpClient client;
+		private StreamWriter writer;
+		private bool loggingRemotely;
 
-        public bool LoggingRemotely
-        {
-            get { return Prefs.Get<bool>("remote.admin.logging_remotely"); }
-            set { Prefs.Set("remote.admin.logging_remotely", value); }
-        }
+		public static AdminMenu.Category CreateCategory()
+		{
+			var category = new AdminMenu.Category();
+			category.AdminOnly = false;
+			category.Title = MENU_TITLE;
+			category.PrefabResource = MENU_PREFAB;
+			return category;
+		}
 
-        public void Connect(string ip, string port)
-        {
-            if (client != null)
-                client.Close();
-            client = new NetActorClient("AdminRemoteClient");
-            client.OnConnected = () =>
-            {
-                Prefs.Set("remote_admin.connected", true);
-                Prefs.Set("remote_admin.ip", ip);
-                Prefs.Set("remote_admin.port", port);
-            };
-            client.OnConnectionError = e => Prefs.Set("remote_admin.connected", false);
-            client.OnReceiveData = OnMessage;
-            IPAddress address;
-            int portNumber;
-            if (!IPAddress.TryParse(ip, out address) || !int.TryParse(port, out portNumber) || !client.Connect<NetAdminServer.NetAdminMessage>(address, portNumber))
-                Prefs.Set("remote_admin.connected", false);
-        }
+		public bool LoggingRemotely
+		{
+			get { return loggingRemotely; }
+			set
+			{
+				Application.logMessageReceivedThreaded -= SendLog;
+				if (value)
+				{
+					Application.logMessageReceivedThreaded += SendLog;
+				}
+				loggingRemotely = value;
+			}
+		}
 
-        private void OnMessage(INetMessage message)
-        {
-            var adminMessage = (NetAdminServer.NetAdminMessage)message;
-            if (adminMessage.Type == NetAdminServer.AdminServerMessageType.Log && LoggingRemotely)
-            {
-                var item = Logger.LogItem.CreateOrNull(adminMessage.Data);
-                if (item != null)
-                    UnityEngine.Debug.Log("[remote] " + item);
-            }
-            else if (adminMessage.Type == NetAdminServer.AdminServerMessageType.AdminCommandResponse)
-            {
-                UnityEngine.Debug.Log("[remote] command " + adminMessage.Id + " answered: " + adminMessage.Data.ToJSONString());
-            }
-        }
-    }
+		public void Connect(string ip, string port)
+		{
+			try
+			{
+				client = new TcpClient(ip, int.Parse(port));
+				writer = new StreamWriter(client.GetStream()) { AutoFlush = true };
+			}
+			catch (Exception e)
+			{
+				PSLog.W(CommonLogCategories.Core)(PSLog.Format("Remote admin {0}:{1} not reachable: {2}", new object[] { ip, port, e.Message }));
+			}
+		}
+
+		private void SendLog(string message, string stackTrace, LogType type)
+		{
+			if (writer == null)
+			{
+				return;
+			}
+			lock (writer)
+			{
+				try
+				{
+					writer.WriteLine("{0}: {1}", type, message);
+				}
+				catch (IOException)
+				{
+					writer = null;
+				}
+			}
+		}
+	}
 }
