@@ -48,11 +48,13 @@ namespace PlayerHost
 		{
 			if (!Scenes.TryGetValue(name, out var typeName)) return false;
 			if (typeName == null) return true;
+			var sceneClass = game.GetType(typeName);
+			if (sceneClass == null) return false;
 			var camera = new GameObject("GameCamera");
 			camera.tag = "MainCamera";
 			foreach (var component in new[] { "UnityEngine.Camera", "tk2dCamera" })
 				if (Type.GetType(component + ", Stubs") is Type type) camera.AddComponent(type);
-			new GameObject(name).AddComponent(game.GetType(typeName, true));
+			new GameObject(name).AddComponent(sceneClass);
 			return true;
 		}
 
