@@ -1,6 +1,7 @@
 using System.IO;
 using PlayerHost;
 using TaldaRio;
+using TaldaRio.IOC;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -8,13 +9,18 @@ namespace Game.Tests
 {
 	public class StartupTests
 	{
+		// The game started from StartupScene, as the player starts it, reaches the Entry scene with its subsystems loaded.
 		[Fact]
 		public void StartupSceneReachesEntrySceneWithSubsystemsLoaded()
 		{
 			Player.Paced = false;
 			Player.Start(Path.Combine(Path.GetTempPath(), "bingo-start-test-" + Path.GetRandomFileName()));
-			Assert.True(Player.WaitFor(() => Scene.CurrentScene is EntryScene, 30f), "EntryScene was not reached");
+
+			Assert.True(Player.WaitFor(() => GameController.GetCurrentScene() is EntryScene, 30f), "EntryScene was not reached");
 			Assert.Equal("EntryScene", SceneManager.GetActiveScene().name);
+			Assert.IsType<Bingo.BingoSubsystemLoader>(SubsystemRegistry.Loader);
+			Assert.NotNull(SubsystemRegistry.ServerSettingsManager);
+			Assert.NotNull(SubsystemRegistry.UserSettingsManager);
 		}
 	}
 }
