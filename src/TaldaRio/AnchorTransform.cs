@@ -1,0 +1,22 @@
+using UnityEngine;
+
+namespace TaldaRio
+{
+    /// <summary>
+    /// Handle on a transform used as an anchor for other content (a scroll region's content rect):
+    /// its local position and its children.
+    /// </summary>
+    public class AnchorTransform : MonoBehaviour
+    {
+        public Vector3 LocalPosition
+        {
+            get { return transform.localPosition; }
+            set { transform.localPosition = value; }
+        }
+
+        public int ChildCount
+        {
+            get { return transform.childCount; }
+        }
+    }
+}
