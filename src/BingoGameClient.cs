@@ -531,7 +531,7 @@ public class BingoGameClient : GameClient
 		smartfox.Send(CreateExtensionRequest("room.unlock", dataObj));
 	}
 
-	public void RequestRoomJoin(BingoRoom room, string password, bool unlockRoom = false, bool queue = false, string nameDynRoom = "")
+	public void RequestRoomJoin(BingoRoom room, string password = null, bool unlockRoom = false, bool queue = false, string nameDynRoom = "")
 	{
 		SetBingoMode(room.GetRoomType());
 		RequestRoomJoin(room.RoomName, password, unlockRoom, queue, nameDynRoom);
@@ -951,7 +951,7 @@ public class BingoGameClient : GameClient
 		AddEventToQueue("bingo75.addPlayer", dataObj);
 	}
 
-	public void RequestBingo75MarkNumber(int number, int card)
+	public void RequestBingo75MarkNumber(int number, int card = -1)
 	{
 		var dataObj = new SFSObject();
 		dataObj.PutInt("number", number);

@@ -31,7 +31,7 @@ namespace Bingo
 
             RESTClient.Post(
                 generatedPath,
-                body,
+                body, null, null,
                 response =>
                 {
                     // Any non-empty error goes to onError, even if a result is also present.

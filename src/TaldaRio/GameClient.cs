@@ -254,7 +254,7 @@ namespace TaldaRio
             get {
                 if (gameVersionSV == null)
                 {
-                    gameVersionSV = new SemVer(BaseSettings<ProjectSettings>.GetBundleVersion());
+                    gameVersionSV = new SemVer(ProjectSettings.GetBundleVersion());
                 }
 
                 return gameVersionSV;

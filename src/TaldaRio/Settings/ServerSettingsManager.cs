@@ -28,7 +28,7 @@ namespace TaldaRio.Settings
         /// Runs a complete sync. The event and the callback fire whatever the sync result, because
         /// the success flag is ignored.
         /// </summary>
-        public void InitializeSettingsFromServer(InitializationHandler OnInitialized)
+        public void InitializeSettingsFromServer(InitializationHandler OnInitialized = null)
         {
             SyncSettings(SyncSettingsState.CompleteSync, success =>
             {

@@ -204,7 +204,7 @@ namespace TaldaRio.Settings
     public interface IServerSettingsManager : ISettingsManager
     {
         //Initializes settings from the server.
-        void InitializeSettingsFromServer(InitializationHandler OnInitialized);
+        void InitializeSettingsFromServer(InitializationHandler OnInitialized = null);
 
         //Retrieves the game server settings, quick convenience method.
         IGameServerSettings GetGameSettings();
