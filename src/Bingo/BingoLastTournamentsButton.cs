@@ -1,5 +1,4 @@
 using TaldaRio;
-using Json = MiniJSON.Json;
 using TaldaRio.Extensions;
 using UnityEngine;
 
