@@ -51,6 +51,15 @@ namespace TaldaRio
                 }
             }
 
+            public void SetColorVal(Color color)
+            {
+                ColorVal = color;
+                if (Owner != null)
+                {
+                    Owner.Dirty = true;
+                }
+            }
+
             public CustomParam Copy()
             {
                 return (CustomParam)MemberwiseClone();

@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace TaldaRio
 {
     /// <summary>
@@ -24,6 +26,25 @@ namespace TaldaRio
             labelText = GetChildLabel("LabelText");
             GetChildButton("ButtonAccept").OnTouched = _ => Close();
             SetFeedback(FeedbackType.Error);
+        }
+
+        /// <summary>
+        /// A modal notice can't be closed by the player: its accept button is hidden.
+        /// </summary>
+        public void SetModal(bool modal)
+        {
+            Closable = !modal;
+            GetChildButton("ButtonAccept").gameObject.SetActive(!modal);
+        }
+
+        /// <summary>
+        /// Shows the "ProgressBar" child filled to progress (0..1).
+        /// </summary>
+        public void SetProgress(float progress)
+        {
+            ProgressBar progressBar = GetChildWidget<ProgressBar>("ProgressBar");
+            progressBar.gameObject.SetActive(true);
+            progressBar.SetProgress(Mathf.Clamp01(progress));
         }
 
         public void SetText(string text)

@@ -63,7 +63,42 @@ namespace TaldaRio.UI
 
         public float ScrollPositionVertical
         {
-            set { ScrollPosition = new Vector2(ScrollPosition.x, value); }
+            set { SetScrollPosition(value, Axis2D.Y); }
+        }
+
+        public Bounds ContentBounds
+        {
+            get { return Content.GetMaxBounds(); }
+        }
+
+        public bool IsDragging { get; private set; }
+
+        /// <summary>
+        /// True while a MoveTo runs.
+        /// </summary>
+        public bool IsMoving
+        {
+            get { return HasRunningActions(); }
+        }
+
+        public void SetScrollPosition(float value, Axis2D axis)
+        {
+            Vector2 position = ScrollPosition;
+            ScrollPosition = axis == Axis2D.X ? new Vector2(value, position.y) : new Vector2(position.x, value);
+        }
+
+        /// <summary>
+        /// Drags and moves run on both axes together, so stopping one axis stops both.
+        /// </summary>
+        public void StopDrag(Axis2D axis)
+        {
+            IsDragging = false;
+            UnTouch();
+        }
+
+        public void StopMoveTo(Axis2D axis)
+        {
+            StopAllActions();
         }
 
         protected override void OnAwake()
@@ -137,6 +172,7 @@ namespace TaldaRio.UI
             {
                 return;
             }
+            IsDragging = true;
             Vector3 delta = transform.InverseTransformVector(ClearAxis(input.TouchPos - lastTouch));
             lastTouch = input.TouchPos;
             Content.localPosition += delta;
@@ -155,6 +191,7 @@ namespace TaldaRio.UI
         public override void OnTouchEnded(InputData input)
         {
             bool wasTouching = IsTouching;
+            IsDragging = false;
             base.OnTouchEnded(input);
             if (wasTouching && OnEndDrag != null)
             {
