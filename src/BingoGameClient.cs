@@ -1,5 +1,4 @@
 using Bingo;
-using Bingo.Popup;
 using Bingo.Settings;
 using Bingo.SFX;
 using Facebook.Unity;
@@ -16,6 +15,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 public class BingoGameClient : GameClient
 {

@@ -3,6 +3,7 @@ using TaldaRio.Extensions;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 public class BingoPlayWidget : Node
 {

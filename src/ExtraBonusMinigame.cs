@@ -7,6 +7,7 @@ using System.Collections;
 using TaldaRio.REST.Minigames;
 using TaldaRio.Extensions;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using REST = TaldaRio.REST;
 
 /// <summary>

@@ -1,5 +1,6 @@
 using TaldaRio.Bingo;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using System;
 using TaldaRio;
 using TaldaRio.UI.Events;

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using Bingo;
 using TaldaRio.Events;
 using TaldaRio.Extensions;

@@ -2,6 +2,7 @@ using System;
 using TaldaRio;
 using TaldaRio.Extensions;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using UnityEngine.Assertions;
 
 /// <summary>

@@ -1,6 +1,7 @@
 using TaldaRio;
 using Sfs2X.Entities.Data;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 using TaldaRio.Extensions;
 using TaldaRio.REST.Minigames;
 

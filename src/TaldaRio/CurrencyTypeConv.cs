@@ -49,7 +49,7 @@ namespace TaldaRio
         /// <summary>
         /// Coins maps to Credits; every other type maps to Coins.
         /// </summary>
-        public static CurrencyType Inverse(CurrencyType c)
+        public static CurrencyType Inverse(this CurrencyType c)
         {
             return c != CurrencyType.Coins ? CurrencyType.Coins : CurrencyType.Credits;
         }

@@ -6,13 +6,9 @@ using TaldaRio.Jobs;
 using static TaldaRio.UI.UITypes;
 using TaldaRio.Settings;
 using TaldaRio.Tournaments;
-using TaldaRio.Furniture;
-using TaldaRio.Simulation;
 using TaldaRio.Guest;
 
 using PriroVio;
-using TaldaRio.Log;
-using global::Log;
 
 using UnityEngine;
 
@@ -26,6 +22,7 @@ using System.Timers;
 
 using Sfs2X;
 using Sfs2X.Core;
+using BaseEvent = Sfs2X.Core.BaseEvent;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;

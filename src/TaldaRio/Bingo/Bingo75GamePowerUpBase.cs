@@ -67,7 +67,7 @@ namespace TaldaRio.Bingo
 		{
 			currencyAmount = playerPowerUp.CurrencyAmount;
 			// Any currency string other than "COINS" is treated as credits.
-			currencyType = playerPowerUp.CurrencyType == "COINS" ? CurrencyType.COINS : CurrencyType.CREDITS;
+			currencyType = playerPowerUp.CurrencyType == "COINS" ? CurrencyType.Coins : CurrencyType.Credits;
 
 			if (spriteItem != null)
 				spriteItem.SetSprite("Booster-" + playerPowerUp.AlternativeUid);

@@ -73,7 +73,7 @@ namespace TaldaRio.Bingo
 			{
 				this.WithScene<Bingo75GameScene>(s =>
 				{
-					if (currencyType == CurrencyType.COINS)
+					if (currencyType == CurrencyType.Coins)
 						s.CurrentRoom75Statistics.AttemptedItemBuyCoins = true;
 					else
 						s.CurrentRoom75Statistics.AttemptedItemBuyCredits = true;

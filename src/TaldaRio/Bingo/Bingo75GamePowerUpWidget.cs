@@ -101,7 +101,7 @@ namespace TaldaRio.Bingo {
 					UsePowerUp();
 				}, () => {
 					this.WithScene<Bingo75GameScene>(s => {
-						if (currencyType == global::CurrencyType.COINS) {
+						if (currencyType == CurrencyType.Coins) {
 							// Records which currency the failed purchase used for room statistics.
 							s.CurrentRoom75Statistics.AttemptedItemBuyCoins = true;
 						} else {

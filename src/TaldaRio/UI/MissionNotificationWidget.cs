@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using TaldaRio.Extensions;
-using TaldaRio.Actions;
 using TaldaRio;
 
 namespace TaldaRio.UI{

@@ -6,6 +6,7 @@ using TaldaRio;
 using static TaldaRio.CampaignManager;
 using TaldaRio.Model.Campaign;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 namespace TalsaVik.Actors.Campaign
 {
