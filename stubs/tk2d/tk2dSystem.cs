@@ -7,7 +7,10 @@ public class tk2dSystem : ScriptableObject
 
 	public static T LoadResourceByName<T>(string name) where T : Object
 	{
-		Object o = Resources.Load(name, typeof(T));
-		return o as T ?? (o is GameObject go ? go.GetComponent<T>() : null);
+		if (!typeof(Component).IsAssignableFrom(typeof(T))) return Resources.Load<T>(name);
+		var go = Resources.Load<GameObject>(name);
+		if (!go) return null;
+		// A resource that is not shipped comes as a blank placeholder object, which gets the component asked for.
+		return go.GetComponent<T>() ?? (T)(Object)go.AddComponent(typeof(T));
 	}
 }
