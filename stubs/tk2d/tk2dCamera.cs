@@ -13,7 +13,7 @@ public class tk2dCameraAnchor : MonoBehaviour
 {
 	[SerializeField] tk2dBaseSprite.Anchor anchor = tk2dBaseSprite.Anchor.UpperLeft;
 	[SerializeField] Vector2 offset;
-	[SerializeField] Camera anchorCamera;
+	Camera anchorCamera; // set by the game; not serialized here, so a placeholder anchor gets no blank camera of its own
 
 	public tk2dBaseSprite.Anchor AnchorPoint { get { return anchor; } set { anchor = value; Place(); } }
 	public Vector2 AnchorOffsetPixels { get { return offset; } set { offset = value; Place(); } }
