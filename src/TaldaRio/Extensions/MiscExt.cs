@@ -157,6 +157,23 @@ namespace TaldaRio.Extensions
             return (value - from1) / (to1 - from1) * (to2 - from2) + from2;
         }
 
+        /// <summary>
+        /// Remainder that is never negative: -1.Mod(4) is 3.
+        /// </summary>
+        public static int Mod(this int value, int modulus)
+        {
+            int r = value % modulus;
+            return r < 0 ? r + modulus : r;
+        }
+
+        /// <summary>
+        /// The asset bundle cache hash of a bundle version number.
+        /// </summary>
+        public static UnityEngine.Hash128 Hash(this int version)
+        {
+            return new UnityEngine.Hash128(0, 0, 0, (uint)version);
+        }
+
         public static TimeSpan Minutes(this int minutes)
         {
             return TimeSpan.FromMinutes(minutes);
