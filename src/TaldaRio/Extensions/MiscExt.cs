@@ -40,6 +40,14 @@ namespace TaldaRio.Extensions
         }
 
         /// <summary>
+        /// The text count times over: " ".Repeat(3) is three spaces.
+        /// </summary>
+        public static string Repeat(this string s, int count)
+        {
+            return count <= 0 ? string.Empty : new StringBuilder(s.Length * count).Insert(0, s, count).ToString();
+        }
+
+        /// <summary>
         /// "lobby_room" and "LOBBY ROOM" give "Lobby_room" and "Lobby Room".
         /// </summary>
         public static string ToTitleCase(this string s)
