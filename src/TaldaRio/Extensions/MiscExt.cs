@@ -40,6 +40,14 @@ namespace TaldaRio.Extensions
         }
 
         /// <summary>
+        /// The text count times over: " ".Repeat(3) is three spaces.
+        /// </summary>
+        public static string Repeat(this string s, int count)
+        {
+            return count <= 0 ? string.Empty : new StringBuilder(s.Length * count).Insert(0, s, count).ToString();
+        }
+
+        /// <summary>
         /// "lobby_room" and "LOBBY ROOM" give "Lobby_room" and "Lobby Room".
         /// </summary>
         public static string ToTitleCase(this string s)
@@ -155,6 +163,23 @@ namespace TaldaRio.Extensions
         public static float Remap(float value, float from1, float to1, float from2, float to2)
         {
             return (value - from1) / (to1 - from1) * (to2 - from2) + from2;
+        }
+
+        /// <summary>
+        /// Remainder that is never negative: -1.Mod(4) is 3.
+        /// </summary>
+        public static int Mod(this int value, int modulus)
+        {
+            int r = value % modulus;
+            return r < 0 ? r + modulus : r;
+        }
+
+        /// <summary>
+        /// The asset bundle cache hash of a bundle version number.
+        /// </summary>
+        public static UnityEngine.Hash128 Hash(this int version)
+        {
+            return new UnityEngine.Hash128(0, 0, 0, (uint)version);
         }
 
         public static TimeSpan Minutes(this int minutes)
