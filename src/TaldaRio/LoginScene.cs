@@ -1,0 +1,28 @@
+using TaldaRio.Guest;
+using TaldaRio.Popups;
+
+namespace TaldaRio
+{
+    /// <summary>
+    /// The scene the Entry scene travels to when there is no auto-login: once shown it offers the
+    /// login choices (PopupLoginSelector), and Login connects with the chosen provider.
+    /// </summary>
+    public class LoginScene : Scene
+    {
+        public override SceneType GetSceneType()
+        {
+            return SceneType.Login;
+        }
+
+        public override void TravelTransitionFinished()
+        {
+            base.TravelTransitionFinished();
+            OpenPopupUnique<PopupLoginSelector>();
+        }
+
+        public void Login(TalsavikConnection.LoginType provider)
+        {
+            GuestUIControler.Login(provider);
+        }
+    }
+}
