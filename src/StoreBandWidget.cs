@@ -18,6 +18,6 @@ public class StoreBandWidget : Widget
         GetChildLabel("LabelPrice").text = PacksManager.Instance.GetExternalPrice(pack);
         GetChildLabel("LabelPosition").text = position.ToString();
 
-        GetChildButton("ButtonBuy").OnTouched = _ => PacksManager.Instance.BeginPurchase(pack, result => PopupStore.CurrentStore.Map(store => store.Close()));
+        GetChildButton("ButtonBuy").OnTouched = _ => PacksManager.Instance.BeginPurchase(pack, result => { });
     }
 }
