@@ -306,20 +306,20 @@ public class BingoRoomCoverHolder : Node
 		{
 			Node movableNode = t.GetOrAddComponent<Node>();
 			movableNode.StopAllActions();
-			movableNode.RunAction(NodeActionMoveTo.Create(1f, new Vector2(0f - CurrentScene.MainCamera.ScreenExtents.width, 0f), EaseFree: true, Interpolator.Exp5Out));
+			movableNode.RunAction(NodeActionMoveTo.Create(1f, new Vector2(0f - CurrentScene.MainCamera.ScreenExtents.width, 0f), absolut: true, Interpolator.Exp5Out));
 		});
 		TopBar.Map(delegate(Transform t)
 		{
 			Node orAddComponent = t.GetOrAddComponent<Node>();
 			orAddComponent.StopAllActions();
-			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, 180f), EaseFree: false, Interpolator.Exp5Out));
+			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, 180f), absolut: false, Interpolator.Exp5Out));
 		});
 		RoomCoversLayout.Map(delegate(Transform t)
 		{
 			Node orAddComponent = t.GetOrAddComponent<Node>();
 			orAddComponent.StopAllActions();
 			RoomContainer.SnapTo(0);
-			orAddComponent.RunAction(NodeActionMoveTo.Create(1f, new Vector2(0f, t.position.y), EaseFree: true, Interpolator.Exp5Out).OnFinish(delegate
+			orAddComponent.RunAction(NodeActionMoveTo.Create(1f, new Vector2(0f, t.position.y), absolut: true, Interpolator.Exp5Out).OnFinish(delegate
 			{
 				buttonBackToLobby.Enable();
 				UpdateLobbyBackground();
@@ -329,7 +329,7 @@ public class BingoRoomCoverHolder : Node
 		{
 			Node orAddComponent = t.GetOrAddComponent<Node>();
 			orAddComponent.StopAllActions();
-			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, t.localPosition.y), EaseFree: false, Interpolator.Exp5Out));
+			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, t.localPosition.y), absolut: false, Interpolator.Exp5Out));
 		});
 		RoomCoversLayoutActive = true;
 	}
@@ -357,7 +357,7 @@ public class BingoRoomCoverHolder : Node
 		{
 			Node topBarNode = t.GetOrAddComponent<Node>();
 			topBarNode.StopAllActions();
-			topBarNode.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, 0f), EaseFree: false, Interpolator.Exp5Out));
+			topBarNode.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, 0f), absolut: false, Interpolator.Exp5Out));
 		});
 		RoomCoversLayout.Map(delegate(Transform t)
 		{
@@ -365,7 +365,7 @@ public class BingoRoomCoverHolder : Node
 			orAddComponent.StopAllActions();
 			// Slides out offset by the current scroll, so the covers leave from where they are
 			// shown. The reset to the start position happens after the slide finishes.
-			orAddComponent.RunAction(NodeActionMoveTo.Create(1f, new Vector2(CurrentScene.MainCamera.ScreenExtents.width + RoomContainer.ScrollPanel.ContentBounds.size.x * RoomContainer.ScrollPanel.ScrollPosition.x, t.position.y), EaseFree: true, Interpolator.Exp5Out).OnFinish(delegate
+			orAddComponent.RunAction(NodeActionMoveTo.Create(1f, new Vector2(CurrentScene.MainCamera.ScreenExtents.width + RoomContainer.ScrollPanel.ContentBounds.size.x * RoomContainer.ScrollPanel.ScrollPosition.x, t.position.y), absolut: true, Interpolator.Exp5Out).OnFinish(delegate
 			{
 				RoomContainer.SnapTo(0);
 				t.position = new Vector2(CurrentScene.MainCamera.ScreenExtents.width, t.position.y);
@@ -380,7 +380,7 @@ public class BingoRoomCoverHolder : Node
 		{
 			Node orAddComponent = t.GetOrAddComponent<Node>();
 			orAddComponent.StopAllActions();
-			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(-180f, t.localPosition.y), EaseFree: false, Interpolator.Exp5Out));
+			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(-180f, t.localPosition.y), absolut: false, Interpolator.Exp5Out));
 		});
 		RoomCoversLayoutActive = false;
 	}
@@ -565,15 +565,15 @@ public class BingoRoomCoverHolder : Node
 		downloadController.DownloadImage(GetBackgroundPath(PageTypes.Lounge, BingoGameClient.BingoGameMode.TOMBOLA), DownloadController.CacheType.Version, null, delegate
 		{
 			preLoadGate.Knock();
-		}, cacheMemory: false, DownloadController.FileType.texture);
+		}, tryLocalizedUrl: false, DownloadController.FileType.texture);
 		downloadController.DownloadImage(GetBackgroundPath(PageTypes.Lounge, BingoGameClient.BingoGameMode.BINGO), DownloadController.CacheType.Version, null, delegate
 		{
 			preLoadGate.Knock();
-		}, cacheMemory: false, DownloadController.FileType.texture);
+		}, tryLocalizedUrl: false, DownloadController.FileType.texture);
 		downloadController.DownloadImage(GetBackgroundPath(PageTypes.Lobby, BingoGameClient.BingoGameMode.NONE), DownloadController.CacheType.Version, null, delegate
 		{
 			preLoadGate.Knock();
-		}, cacheMemory: false, DownloadController.FileType.texture);
+		}, tryLocalizedUrl: false, DownloadController.FileType.texture);
 		int loadedCount = 0;
 		foreach (GameMode mode in list)
 		{
@@ -581,7 +581,7 @@ public class BingoRoomCoverHolder : Node
 			{
 				preLoadGate.Knock();
 				loadedCount++;
-			}, cacheMemory: false, DownloadController.FileType.PriorityHigh);
+			}, tryLocalizedUrl: false, DownloadController.FileType.PriorityHigh);
 		}
 	}
 

@@ -309,7 +309,7 @@ public class BingoTutorialUtils : Node
 	}
 
 
-	public void OpenLobbyExtraFeaturesTutorial(string[] highlightedObj, int step)
+	public void OpenLobbyExtraFeaturesTutorial(string[] highlightedObj, int step = 0)
 	{
 		if (currentTutorialCoroutine != null)
 		{

@@ -150,7 +150,7 @@ public class CardCellWidget : MonoBehaviour {
   /// <summary>
   /// PopCard plays only on an unmarked-to-marked transition. Marking again gives no pop.
   /// </summary>
-  public BingoSFX.CellAudioSFX Mark(bool marked) {
+  public BingoSFX.CellAudioSFX Mark(bool marked = true) {
     BingoSFX.CellAudioSFX sound = BingoSFX.CellAudioSFX.None;
     if (!IsMarked &&
       marked == true) {

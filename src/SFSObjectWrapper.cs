@@ -211,7 +211,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public string GetString(string key, string defaultValue)
+    public string GetString(string key, string defaultValue = null)
     {
         switch (WrapperType)
         {
@@ -224,7 +224,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public bool GetBool(string key, bool defaultValue)
+    public bool GetBool(string key, bool defaultValue = false)
     {
         switch (WrapperType)
         {
@@ -237,7 +237,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public long GetLong(string key, long defaultValue)
+    public long GetLong(string key, long defaultValue = 0)
     {
         switch (WrapperType)
         {
@@ -263,7 +263,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public int GetInt(string key, int defaultValue)
+    public int GetInt(string key, int defaultValue = 0)
     {
         switch (WrapperType)
         {
@@ -302,7 +302,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public byte GetByte(string key, byte defaultValue)
+    public byte GetByte(string key, byte defaultValue = 0)
     {
         switch (WrapperType)
         {
@@ -315,7 +315,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public double GetDouble(string key, double defaultValue)
+    public double GetDouble(string key, double defaultValue = 0)
     {
         switch (WrapperType)
         {
@@ -341,7 +341,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public object GetObject(string key, object defaultValue)
+    public object GetObject(string key, object defaultValue = null)
     {
         switch (WrapperType)
         {
@@ -400,7 +400,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         return hashObj.GetHash(key, defaultValue);
     }
 
-    public ICollection GetCollection(string key, ICollection defaultValue)
+    public ICollection GetCollection(string key, ICollection defaultValue = null)
     {
         switch (WrapperType)
         {

@@ -12,7 +12,7 @@ namespace TaldaRio
 		public int Port;
 		public short Id;
 
-		public HostItem(string name, string host, int port, short id)
+		public HostItem(string name, string host, int port, short id = 0)
 		{
 			this.Name 		= name;
 			this.Host 		= host;

@@ -1906,7 +1906,7 @@ namespace TaldaRio
     /// <param name="locale"> Use the locale table.</param>
     /// <param name="popupTag">Identifier to help match different instances of 
     /// the same popup type</param>
-    public void ShowErrorMessage(string text, PopupError.FeedbackType type, bool locale = true, string popupTag = null)
+    public void ShowErrorMessage(string text, PopupError.FeedbackType type = PopupError.FeedbackType.Error, bool locale = true, string popupTag = null)
     {
       // While the splash screen is visible, popups are not used and a native dialog is shown
       // instead.

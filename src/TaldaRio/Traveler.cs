@@ -701,7 +701,7 @@ namespace TaldaRio {
                           onCancel();
                         }
                       },
-                      false, locale, popupTag, prefabCreated: (PopupGeneric dialog) => {
+                      false, locale, popupTag, onInit: (PopupGeneric dialog) => {
                         GameObject pop = dialog.GetGameObjectSafe();
                         pop.SetSortingLayerRecursively("System popups");
                         pop.IncSortingOrderRecursively(incBy: 1000);

@@ -638,7 +638,7 @@ namespace TaldaRio {
             PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.CurrentScene.Map((Scene scene) => {
                 scene.OpenPopup<PopupCampaignWebview>((p) => {
                     p.Init(campaign);
-                }, alias: campaignPopupAlias);
+                }, popupTag: campaignPopupAlias);
             });
         }
 

@@ -90,7 +90,7 @@ namespace TaldaRio.AdminCommands {
                 AdminCommandResponse commandResponse = new AdminCommandResponse(response, data);
                 Client.Send(new NetAdminServer.NetAdminMessage(Id, NetAdminServer.AdminServerMessageType.AdminCommandResponse, commandResponse.ToHash()));
             }
-            PSLog.W(CommonLogCategories.Admin, group:true).Invoke(PSLog.Format("Admin Command finished: {0} response {1}", Type, response));
+            PSLog.W(CommonLogCategories.Admin, true).Invoke(PSLog.Format("Admin Command finished: {0} response {1}", Type, response));
             // This always returns false.
             return false;
         }

@@ -27,7 +27,7 @@ namespace TaldaRio.Analytics {
                 StartSdk();
             }
             catch(System.Exception exc) {
-                PSLog.E(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: Caught exception in login completed callback"));
+                PSLog.E(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: Caught exception in login completed callback"));
                 Debug.LogException(exc);
             }
             return this;
@@ -57,7 +57,7 @@ namespace TaldaRio.Analytics {
 
         private static void UpdateServerDeviceId() {
             DeviceIdentification.Instance.SetTalsaVikIdentifier("appsflyer", AppsFlyer.getAppsFlyerId(), (bool ok) => {
-                if(!ok) PSLog.E(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: Error setting appsflyer identifier in server"));
+                if(!ok) PSLog.E(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: Error setting appsflyer identifier in server"));
             });
         }
 
@@ -67,7 +67,7 @@ namespace TaldaRio.Analytics {
             AppsFlyer.setAppID(appid);
             AppsFlyer.setIsDebug(debug);
             AppsFlyer.trackAppLaunch();
-            PSLog.L(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: DebugMode = {0}", debug));
+            PSLog.L(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: DebugMode = {0}", debug));
         }
 
         private void SetUserId(long id) {
@@ -76,14 +76,14 @@ namespace TaldaRio.Analytics {
 
         private static void RegisterForUninstallTracking() {
             if(BaseSettings<ProjectSettings>.GetInstance().GameSettings.PushNotifications.GoogleConsoleProjectId == null) {
-                PSLog.W(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: Google sender id is null, uninstalls will not be tracked"));
+                PSLog.W(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: Google sender id is null, uninstalls will not be tracked"));
                 return;
             }
             AppsFlyer.updateServerUninstallToken(BaseSettings<ProjectSettings>.GetInstance().GameSettings.PushNotifications.GoogleConsoleProjectId);
         }
 
         private void SendTestEvent() {
-            PSLog.L(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: Sending test event"));
+            PSLog.L(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: Sending test event"));
             Dictionary<string, string> dict = new Dictionary<string, string>();
 #if UNITY_EDITOR || UNITY_IOS || UNITY_STANDALONE || UNITY_STANDALONE_OSX || UNITY_WSA || UNITY_WSA_8_1 || UNITY_WSA_10_0 || UNITY_WP8 || UNITY_WP10 || UNITY_BLACKBERRY
             string eventName = EVENT_NAME_TEST_OTHER;
@@ -95,7 +95,7 @@ namespace TaldaRio.Analytics {
 
         private bool Check(long id) {
             if(id <= 0) {
-                PSLog.W(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: TalsaVikId = {0}", id));
+                PSLog.W(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: TalsaVikId = {0}", id));
                 return false;
             }
             return true;
@@ -106,24 +106,24 @@ namespace TaldaRio.Analytics {
                 SendInviteEvent(amount);
             }
             catch(System.Exception exc) {
-                PSLog.E(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: Caught exception in friends invited callback"));
+                PSLog.E(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: Caught exception in friends invited callback"));
                 Debug.LogException(exc);
             }
         }
 
         private void SendInviteEvent(int amount) {
-            PSLog.L(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: Sending invite event"));
+            PSLog.L(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: Sending invite event"));
             Dictionary<string, string> dict = new Dictionary<string, string>();
             dict.Add(EVENT_ARGUMENT_AMOUNT, string.Format("{0}", amount));
             AppsFlyer.trackRichEvent(EVENT_NAME_INVITE, dict);
         }
 
         void didReceiveConversionData(string conversionData) {
-            PSLog.L(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: got conversion data = {0}", conversionData));
+            PSLog.L(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: got conversion data = {0}", conversionData));
         }
 
         public void didReceiveConversionDataWithError(string error) {
-            PSLog.L(CommonLogCategories.Tracking, group: true).Invoke(PSLog.Format(":AppsFlyer: got conversion data error = {0}", error));
+            PSLog.L(CommonLogCategories.Tracking, true).Invoke(PSLog.Format(":AppsFlyer: got conversion data error = {0}", error));
         }
         #endregion
     }

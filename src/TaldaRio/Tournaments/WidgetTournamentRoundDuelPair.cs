@@ -8,7 +8,7 @@ namespace TaldaRio.Tournaments
     /// Pooled row holding two duels; a null game hides its half.
     /// </summary>
     [UIWidget("UICoreLib", "Tournaments", false, false)]
-    [UIWidgetPooled(prewarm: false, preloadAssets: false, initialCount: 6, maxCount: -1, poolBehaviorType: GameObjectPool.PoolBehaviorType.AutoGrow)]
+    [UIWidgetPooled(false, false, 6, -1, GameObjectPool.PoolBehaviorType.AutoGrow)]
     public class WidgetTournamentRoundDuelPair : ScrollListPooledElement<TournamentGamePair>
     {
         private WidgetTournamentRoundDuel duel1;

@@ -5,7 +5,7 @@ using TaldaRio.UI;
 namespace TaldaRio.Tournaments
 {
     [UIWidget("UICoreLib", "Tournaments", false, false)]
-    [UIWidgetPooled(prewarm: false, preloadAssets: false, initialCount: 6, maxCount: -1, poolBehaviorType: GameObjectPool.PoolBehaviorType.AutoGrow)]
+    [UIWidgetPooled(false, false, 6, -1, GameObjectPool.PoolBehaviorType.AutoGrow)]
     public class WidgetTournamentWinnerRow : ScrollListPooledElement<TournamentPlayerGroup>
     {
         private List<WidgetTournamentPlayer> winnerList = new List<WidgetTournamentPlayer>();

@@ -88,7 +88,7 @@ namespace TaldaRio.UI
             /// Dirtiness moves up the parent chain. A parent that is already dirty stays dirty, so
             /// clearing a child never clears its parent.
             /// </summary>
-            public virtual void SetDirty(bool dirty)
+            public virtual void SetDirty(bool dirty = true)
             {
                 this.isDirty = dirty;
                 if (this.Parent != null)
@@ -169,7 +169,7 @@ namespace TaldaRio.UI
                 return this.data as List<UITypes.IDataProvider>;
             }
 
-            public virtual List<T> GetListData(Pair<int, int> range)
+            public virtual List<T> GetListData(Pair<int, int> range = null)
             {
                 return this.data;
             }

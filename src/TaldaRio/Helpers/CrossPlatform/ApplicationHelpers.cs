@@ -52,7 +52,7 @@ namespace TaldaRio.Helpers.CrossPlatform
                         }
                         catch (Exception ex)
                         {
-                            PSLog.F(CommonLogCategories.Connection, ex: ex)($"Not enough required space to allocate {RequiredMB} MB");
+                            PSLog.F(CommonLogCategories.Connection, e: ex)($"Not enough required space to allocate {RequiredMB} MB");
                             return false;
                         }
                         finally
@@ -68,7 +68,7 @@ namespace TaldaRio.Helpers.CrossPlatform
                 {
                     // Failing to create the file at all, for example for lack of permission, is
                     // treated as not enough space.
-                    PSLog.F(CommonLogCategories.Connection, ex: ex)($"Failed to check for required disk space, might need some permissions?");
+                    PSLog.F(CommonLogCategories.Connection, e: ex)($"Failed to check for required disk space, might need some permissions?");
                 }
             }
 

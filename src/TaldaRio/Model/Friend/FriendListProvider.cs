@@ -24,7 +24,7 @@ namespace TaldaRio.Model.Friend
         /// All entries with this id are removed, and a change is reported only when something was
         /// removed and notify is set. The method always returns false, whatever the outcome.
         /// </summary>
-        public bool RemoveWithId(long id, bool notify)
+        public bool RemoveWithId(long id, bool notify = true)
         {
             if (RemoveAll(user => (user.Relationship.Friend.Id == id)))
             {

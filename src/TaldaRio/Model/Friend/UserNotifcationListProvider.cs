@@ -28,7 +28,7 @@ namespace TaldaRio.Model.Friend
         /// All matches are removed, and a notification is sent only on an actual removal when
         /// notify is set. The method always returns false.
         /// </summary>
-        public bool RemoveWithId(long id, bool notify)
+        public bool RemoveWithId(long id, bool notify = true)
         {
             if (RemoveAll(user => (user.User.Id == id)))
             {

@@ -5,7 +5,7 @@ using UnityEngine;
 namespace TaldaRio.UI.Achievements
 {
     [UIWidget( "UICoreLib", "Achievements" )]
-    [UIWidgetPooled( poolSize: 10 )]
+    [UIWidgetPooled( initialSize: 10 )]
     public class WidgetAchievementListElement : ScrollListPooledElement<AchievementCategoryData>
     {
         public GameObject widgetAchievementSubcategory;
