@@ -5,15 +5,12 @@ namespace UnityEngine
 {
 	public class AndroidJavaObject : IDisposable
 	{
-		public AndroidJavaObject(string className, params object[] args) { ClassName = className; }
-		internal string ClassName { get; }
+		public AndroidJavaObject(string className, params object[] args) { }
 		static T Answer<T>(string method) => typeof(T) == typeof(string) && method.IndexOf("locale", StringComparison.OrdinalIgnoreCase) >= 0 ? (T)(object)"en_US" : default(T);
 		public void Call(string methodName, params object[] args) { }
 		public T Call<T>(string methodName, params object[] args) => Answer<T>(methodName);
 		public void CallStatic(string methodName, params object[] args) { }
 		public T CallStatic<T>(string methodName, params object[] args) => Answer<T>(methodName);
-		public T Get<T>(string fieldName) => default(T);
-		public void Set<T>(string fieldName, T val) { }
 		public T GetStatic<T>(string fieldName) => default(T);
 		public void SetStatic<T>(string fieldName, T val) { }
 		public void Dispose() { }
@@ -22,11 +19,5 @@ namespace UnityEngine
 	public class AndroidJavaClass : AndroidJavaObject
 	{
 		public AndroidJavaClass(string className) : base(className) { }
-	}
-
-	public class AndroidJavaProxy
-	{
-		public readonly string javaInterface;
-		public AndroidJavaProxy(string javaInterface) { this.javaInterface = javaInterface; }
 	}
 }

@@ -13,7 +13,6 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, KeyValuePair<string, byte[]>> m_Files = new Dictionary<string, KeyValuePair<string, byte[]>>(StringComparer.OrdinalIgnoreCase);
 		readonly Dictionary<string, Object> m_Loaded = new Dictionary<string, Object>();
-		public bool isStreamedSceneAssetBundle => false;
 
 		public static AssetBundle LoadFromMemory(byte[] binary) => LoadFromMemory(binary, 0);
 		public static AssetBundle LoadFromMemory(byte[] binary, uint crc)
@@ -36,14 +35,10 @@ namespace UnityEngine
 		}
 		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => LoadFromMemoryAsync(binary, 0);
 		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary, uint crc) { AssetBundleCreateRequest r = new AssetBundleCreateRequest { assetBundle = LoadFromMemory(binary, crc) }; r.Finish(); return r; }
-		public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? WithName(LoadFromMemory(File.ReadAllBytes(path)), Path.GetFileName(path)) : null;
-		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { AssetBundleCreateRequest r = new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) }; r.Finish(); return r; }
 		static AssetBundle WithName(AssetBundle b, string n) { if (b != null) b.m_Name = n; return b; }
 		static string Key(string path) { string f = path.Replace('\\', '/').Split('/').Last(); int dot = f.IndexOf('.'); return dot > 0 ? f.Substring(0, dot) : f; }
 
 		public bool Contains(string name) => m_Files.ContainsKey(Key(name));
-		public string[] GetAllAssetNames() => m_Files.Values.Select(v => v.Key.ToLowerInvariant()).ToArray();
-		public string[] GetAllScenePaths() => new string[0];
 		public Object LoadAsset(string name) => LoadAsset(name, typeof(Object));
 		public T LoadAsset<T>(string name) where T : Object => (T)LoadAsset(name, typeof(T));
 		public Object LoadAsset(string name, Type type)
@@ -54,21 +49,15 @@ namespace UnityEngine
 				m_Loaded[key + "|" + type.FullName] = o = Resources.FromBytes(f.Key, f.Value, type);
 			return o;
 		}
-		public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(Object));
-		public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => LoadAssetAsync(name, typeof(T));
-		public AssetBundleRequest LoadAssetAsync(string name, Type type) { AssetBundleRequest r = new AssetBundleRequest { m_Asset = LoadAsset(name, type) }; r.Finish(); return r; }
 		public Object[] LoadAllAssets() => LoadAllAssets(typeof(Object));
 		public T[] LoadAllAssets<T>() where T : Object => LoadAllAssets(typeof(T)).Cast<T>().ToArray();
 		public Object[] LoadAllAssets(Type type) => m_Files.Keys.Select(k => LoadAsset(k, type)).Where(o => o != null && type.IsInstanceOfType(o)).ToArray();
-		public AssetBundleRequest LoadAllAssetsAsync() { AssetBundleRequest r = new AssetBundleRequest { m_All = LoadAllAssets() }; r.Finish(); return r; }
 		public void Unload(bool unloadAllLoadedObjects)
 		{
 			if (unloadAllLoadedObjects) foreach (Object o in m_Loaded.Values) if (o) Engine.DestroyNow(o);
 			m_Loaded.Clear(); m_Files.Clear();
 			Engine.DestroyNow(this);
 		}
-		public static void UnloadAllAssetBundles(bool unloadAllObjects) { foreach (AssetBundle b in Engine.s_Assets.OfType<AssetBundle>().ToArray()) b.Unload(unloadAllObjects); }
-		public static IEnumerable<AssetBundle> GetAllLoadedAssetBundles() => Engine.s_Assets.OfType<AssetBundle>().Where(b => b).ToArray();
 	}
 
 	public class AssetBundleCreateRequest : AsyncOperation
@@ -78,7 +67,6 @@ namespace UnityEngine
 	public class AssetBundleRequest : ResourceRequest
 	{
 		internal Object[] m_All;
-		public Object[] allAssets => m_All ?? (m_Asset != null ? new[] { m_Asset } : new Object[0]);
 	}
 
 	public struct CachedAssetBundle
@@ -97,7 +85,6 @@ namespace UnityEngine
 		public static bool IsVersionCached(CachedAssetBundle b) => IsVersionCached(b.name, b.hash);
 		public static bool ClearCache() { lock (s_Cached) s_Cached.Clear(); return true; }
 		public static bool ready => true;
-		public static bool compressionEnabled { get; set; } = true;
 	}
 
 	[Serializable]
@@ -111,11 +98,6 @@ namespace UnityEngine
 			string h = (hashString ?? "").PadRight(32, '0').Substring(0, 32);
 			uint P(int i) { uint v = 0; for (int k = 7; k >= 0; k--) { int c = Convert.ToInt32(h.Substring(i * 8 + k, 1), 16); v = (v << 4) | (uint)c; } return v; }
 			try { return new Hash128(P(0), P(1), P(2), P(3)); } catch (FormatException) { return new Hash128(); }
-		}
-		public static Hash128 Compute(string data)
-		{
-			byte[] md5 = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(data ?? ""));
-			return new Hash128(BitConverter.ToUInt32(md5, 0), BitConverter.ToUInt32(md5, 4), BitConverter.ToUInt32(md5, 8), BitConverter.ToUInt32(md5, 12));
 		}
 		public override string ToString()
 		{

@@ -13,12 +13,10 @@ namespace UnityEngine
 		internal override string GetName() => m_GameObject != null ? m_GameObject.name : m_Name;
 		internal override void SetName(string n) { if (m_GameObject != null) m_GameObject.name = n; else m_Name = n; }
 		internal override bool Alive => !m_Destroyed && (m_GameObject is null || !m_GameObject.m_Destroyed);
-		public bool CompareTag(string t) => m_GameObject.tag == t;
 
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
 		public Component GetComponent(string type) => m_GameObject.GetComponent(type);
-		public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
 		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 		public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
 		public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
@@ -33,10 +31,6 @@ namespace UnityEngine
 		public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
 		public Component GetComponentInParent(Type type) => m_GameObject.GetComponentInParent(type);
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessage(methodName, value, options);
-		public void SendMessage(string methodName, SendMessageOptions options) => m_GameObject.SendMessage(methodName, options);
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.BroadcastMessage(methodName, parameter, options);
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => m_GameObject.SendMessageUpwards(methodName, value, options);
 	}
 
 	public class Behaviour : Component

@@ -66,18 +66,9 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		internal bool m_Done;
-		internal float m_Progress;
 		public bool isDone => m_Done;
-		public float progress => m_Done ? 1f : m_Progress;
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
-		public event Action<AsyncOperation> completed
-		{
-			add { if (m_Done) value(this); else m_Completed += value; }
-			remove { m_Completed -= value; }
-		}
-		Action<AsyncOperation> m_Completed;
-		internal void Finish() { if (m_Done) return; m_Done = true; m_Progress = 1f; m_Completed?.Invoke(this); }
+		public float progress => m_Done ? 1f : 0.9f;
+		internal void Finish() { m_Done = true; }
 	}
 
 	public class ResourceRequest : AsyncOperation

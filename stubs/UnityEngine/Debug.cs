@@ -17,18 +17,14 @@ namespace UnityEngine
 		public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
 		public static void LogWarning(object message) => Write(LogType.Warning, message);
 		public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
-		public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
 		public static void LogError(object message) => Write(LogType.Error, message);
 		public static void LogError(object message, Object context) => Write(LogType.Error, message);
 		public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
 		public static void LogException(Exception exception) => Write(LogType.Exception, exception, exception);
 		public static void LogException(Exception exception, Object context) => LogException(exception);
-		public static void LogAssertion(object message) => Write(LogType.Assert, message);
 		public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
 		public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
 		public static void Break() { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f) { }
 	}
 
 	public enum LogType { Error, Assert, Warning, Log, Exception }

@@ -13,7 +13,6 @@ namespace UnityEngine
 		public static string ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 		public static string DataPath = Path.Combine(Directory.GetCurrentDirectory(), "PlayerData");
 		public static Func<string, bool> LoadSceneHook;
-		public static List<string> BuildScenes = new List<string>();
 		public static IEnumerable<GameObject> RootObjects => s_Objects.Where(g => g && g.transform.m_Parent == null).ToArray();
 
 		internal static readonly List<GameObject> s_Objects = new List<GameObject>();
@@ -46,6 +45,7 @@ namespace UnityEngine
 				foreach (MonoBehaviour b in starting)
 					if (!b.m_Started && Ready(b)) { b.m_Started = true; if (Invoke(b, "Start", null) is IEnumerator e) StartCoroutine(b, e, "Start"); }
 			}
+			Rigidbody2D.StepAll(Time.deltaTime);
 			Each("FixedUpdate");
 			Resume(1);
 			Each("Update");
@@ -61,7 +61,7 @@ namespace UnityEngine
 			Resume(2);
 			foreach (KeyValuePair<Object, float> d in s_DestroyQueue.ToArray())
 				if (d.Value <= Time.time) { s_DestroyQueue.Remove(d); DestroyNow(d.Key); }
-			if (s_PendingScene != null && (s_PendingOp == null || s_PendingOp.allowSceneActivation)) LoadPendingScene();
+			if (s_PendingScene != null) LoadPendingScene();
 		}
 
 		public static void Reset()
@@ -232,11 +232,9 @@ namespace UnityEngine
 			s_PendingScene = null; s_PendingOp = null;
 			foreach (GameObject r in RootObjects) if (!r.m_DontDestroy) DestroyNow(r);
 			SceneManagement.SceneManager.SetActive(name);
-			Time.s_LevelLoadTime = Time.time;
 			if (LoadSceneHook == null || !LoadSceneHook(name))
 				Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
 			op?.Finish();
-			SceneManagement.SceneManager.RaiseLoaded();
 		}
 
 		// copies of objects (Instantiate): the tree, its components and their serialized fields
@@ -321,6 +319,12 @@ namespace UnityEngine
 			{
 				Array n = Array.CreateInstance(t.GetElementType(), a.Length);
 				for (int i = 0; i < a.Length; i++) n.SetValue(CopyValue(a.GetValue(i), map, depth), i);
+				return n;
+			}
+			if (v is IDictionary d && t.IsGenericType)
+			{
+				IDictionary n = (IDictionary)Activator.CreateInstance(t);
+				foreach (DictionaryEntry e in d) n[e.Key] = CopyValue(e.Value, map, depth);
 				return n;
 			}
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))

@@ -26,11 +26,9 @@ namespace UnityEngine
 		public GameObject gameObject => this;
 		public string tag { get; set; } = "Untagged";
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 		public bool activeSelf => m_ActiveSelf;
 		public bool activeInHierarchy => m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy);
-		public bool CompareTag(string t) => tag == t;
 
 		public void SetActive(bool value)
 		{
@@ -65,7 +63,6 @@ namespace UnityEngine
 		public T GetComponent<T>() { foreach (Component c in m_Components) if (c is T t && c) return t; return default(T); }
 		public Component GetComponent(Type type) { foreach (Component c in m_Components) if (type.IsInstanceOfType(c) && c) return c; return null; }
 		public Component GetComponent(string type) => m_Components.FirstOrDefault(c => c && c.GetType().Name == type);
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
 		public T[] GetComponents<T>() => m_Components.Where(c => c).OfType<T>().ToArray();
 		public Component[] GetComponents(Type type) => m_Components.Where(c => c && type.IsInstanceOfType(c)).ToArray();
 		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
@@ -92,23 +89,6 @@ namespace UnityEngine
 		public Component GetComponentInParent(Type type) => Ancestors().Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => Ancestors().SelectMany(g => g.GetComponents<T>()).ToArray();
 
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool found = false;
-			foreach (Component c in m_Components.ToArray())
-				if (c is MonoBehaviour mb && c) found |= Engine.CallMessage(mb, methodName, value);
-			if (!found && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (GameObject g in Tree(false).ToArray()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver);
-		}
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
-		public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			foreach (GameObject g in Ancestors().ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-		}
 
 		public static GameObject Find(string name)
 		{
@@ -125,10 +105,7 @@ namespace UnityEngine
 			}
 			return Engine.s_Objects.FirstOrDefault(g => g && g.name == name && g.activeInHierarchy);
 		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-		public static GameObject FindGameObjectWithTag(string tag) => Engine.s_Objects.FirstOrDefault(g => g && g.tag == tag && g.activeInHierarchy);
 		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.s_Objects.Where(g => g && g.tag == tag && g.activeInHierarchy).ToArray();
 	}
 
-	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
 	public class MonoBehaviour : Behaviour
 	{
 		internal bool m_Awoken, m_Started, m_OnEnableCalled;
-		public bool useGUILayout { get; set; } = true;
 		public static void print(object message) => Debug.Log(message);
 
 		public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine, null);
@@ -27,7 +26,5 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.s_Invokes.Add(new Engine.Invocation { owner = this, method = methodName, at = Time.time + time, repeat = repeatRate });
 		public void CancelInvoke() => Engine.s_Invokes.RemoveAll(i => i.owner == this);
 		public void CancelInvoke(string methodName) => Engine.s_Invokes.RemoveAll(i => i.owner == this && i.method == methodName);
-		public bool IsInvoking() => Engine.s_Invokes.Any(i => i.owner == this);
-		public bool IsInvoking(string methodName) => Engine.s_Invokes.Any(i => i.owner == this && i.method == methodName);
 	}
 }

@@ -45,16 +45,6 @@ namespace UnityEngine
 			r.Finish();
 			return r;
 		}
-		public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-		public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
-		public static Object[] LoadAll(string path, Type type)
-		{
-			string dir = Path.Combine(Engine.ResourcesPath, path);
-			if (!Directory.Exists(dir)) return new Object[0];
-			return Directory.GetFiles(dir).Select(Path.GetFileNameWithoutExtension).Distinct().OrderBy(n => n)
-				.Select(n => LoadFile(path.TrimEnd('/') + "/" + n, type, false)).Where(o => o != null && type.IsInstanceOfType(o)).ToArray();
-		}
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.FindObjectsOfType<T>();
 		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Finish(); return op; }
 		public static void UnloadAsset(Object assetToUnload) { }
 

@@ -22,27 +22,16 @@ namespace UnityEngine
 		public static string deviceName => Environment.MachineName;
 		public static DeviceType deviceType => DeviceType.Handheld;
 		public static string operatingSystem => "Android OS 8.0.0 / API-26";
-		public static OperatingSystemFamily operatingSystemFamily => OperatingSystemFamily.Other;
 		public static int systemMemorySize => 4096;
 		public static int graphicsMemorySize => 1024;
-		public static string graphicsDeviceName => "None";
 		public static int processorCount => Environment.ProcessorCount;
 		public static string processorType => "ARM64";
-		public static int processorFrequency => 2000;
-		public static int maxTextureSize => 4096;
-		public static bool supportsVibration => false;
-		public static bool SupportsTextureFormat(TextureFormat format) => true;
 	}
 	public enum DeviceType { Unknown, Handheld, Console, Desktop }
-	public enum OperatingSystemFamily { Other, MacOSX, Windows, Linux }
 
 	public static class QualitySettings
 	{
 		public static int vSyncCount { get; set; } = 1;
-		public static int antiAliasing { get; set; }
-		public static int masterTextureLimit { get; set; }
-		public static int GetQualityLevel() => 0;
-		public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
 	}
 
 	public static class GUIUtility
@@ -50,24 +39,15 @@ namespace UnityEngine
 		public static string systemCopyBuffer { get; set; } = "";
 	}
 
-	// the on-screen keyboard: nothing shows; the text is what the code (or a test) sets, and done is set by Close
+	// the on-screen keyboard: nothing shows and nobody types, so it stays open
 	public class TouchScreenKeyboard
 	{
-		public static bool isSupported => true;
-		public static bool hideInput { get; set; }
-		public static bool visible { get; private set; }
-		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false, string textPlaceholder = "", int characterLimit = 0)
-		{
-			visible = true;
-			return new TouchScreenKeyboard { text = text, active = true };
-		}
+		public enum Status { Visible, Done, Canceled, LostFocus }
+		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false) => new TouchScreenKeyboard { text = text };
 		public string text { get; set; }
-		public bool active { get; set; }
+		public Status status => Status.Visible;
 		public bool done => status == Status.Done;
 		public bool wasCanceled => status == Status.Canceled;
-		public Status status { get; private set; }
-		public void Close(bool canceled = false) { status = canceled ? Status.Canceled : Status.Done; active = visible = false; }
-		public enum Status { Visible, Done, Canceled, LostFocus }
 	}
 	public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress, Social = 9, Search = 10 }
 
@@ -76,7 +56,7 @@ namespace UnityEngine
 		static readonly System.Collections.Generic.Dictionary<string, Color> s_Named = new System.Collections.Generic.Dictionary<string, Color>(StringComparer.OrdinalIgnoreCase)
 		{
 			{ "red", Color.red }, { "cyan", Color.cyan }, { "blue", Color.blue }, { "darkblue", new Color(0, 0, 160 / 255f) }, { "lightblue", new Color(173 / 255f, 216 / 255f, 230 / 255f) },
-			{ "purple", new Color(128 / 255f, 0, 128 / 255f) }, { "yellow", new Color(1, 1, 0) }, { "lime", Color.green }, { "fuchsia", Color.magenta }, { "magenta", Color.magenta },
+			{ "purple", new Color(128 / 255f, 0, 128 / 255f) }, { "yellow", new Color(1, 1, 0) }, { "lime", Color.green }, { "fuchsia", new Color(1, 0, 1, 1) }, { "magenta", new Color(1, 0, 1, 1) },
 			{ "white", Color.white }, { "silver", new Color(192 / 255f, 192 / 255f, 192 / 255f) }, { "grey", new Color(128 / 255f, 128 / 255f, 128 / 255f) }, { "gray", new Color(128 / 255f, 128 / 255f, 128 / 255f) },
 			{ "black", Color.black }, { "orange", new Color(1, 165 / 255f, 0) }, { "brown", new Color(165 / 255f, 42 / 255f, 42 / 255f) }, { "maroon", new Color(128 / 255f, 0, 0) },
 			{ "green", new Color(0, 128 / 255f, 0) }, { "olive", new Color(128 / 255f, 128 / 255f, 0) }, { "navy", new Color(0, 0, 128 / 255f) }, { "teal", new Color(0, 128 / 255f, 128 / 255f) }, { "aqua", Color.cyan },
@@ -94,7 +74,5 @@ namespace UnityEngine
 			color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
 			return true;
 		}
-		public static string ToHtmlStringRGB(Color color) { Color32 c = color; return string.Format("{0:X2}{1:X2}{2:X2}", c.r, c.g, c.b); }
-		public static string ToHtmlStringRGBA(Color color) { Color32 c = color; return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a); }
 	}
 }

@@ -1,4 +1,4 @@
-// Stands in for Unity's Texture, Texture2D and Sprite: pixel data kept in memory, PNG written by a small encoder.
+// Stands in for Unity's Texture, Texture2D and Sprite: pixels kept in memory, a PNG written by a small encoder, nothing drawn.
 using System;
 using System.IO;
 using System.IO.Compression;
@@ -8,40 +8,23 @@ namespace UnityEngine
 	public class Texture : Object
 	{
 		internal int m_Width, m_Height;
-		public virtual int width { get { return m_Width; } set { m_Width = value; } }
-		public virtual int height { get { return m_Height; } set { m_Height = value; } }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; } = 1;
+		public int width => m_Width;
+		public int height => m_Height;
 	}
 
 	public class Texture2D : Texture
 	{
 		Color32[] m_Pixels;
-		public TextureFormat format { get; private set; }
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-		public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.format = format; Alloc(width, height); }
-		public Texture2D(int width, int height, TextureFormat format, bool mipChain, bool linear) : this(width, height, format, mipChain) { }
+		public Texture2D(int width, int height) { Alloc(width, height); }
+		public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
 		internal Texture2D() : this(2, 2) { }
 		void Alloc(int w, int h) { m_Width = Math.Max(w, 0); m_Height = Math.Max(h, 0); m_Pixels = new Color32[m_Width * m_Height]; }
-		public static Texture2D whiteTexture { get { Texture2D t = new Texture2D(4, 4); t.SetPixels32(System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Repeat((Color32)Color.white, 16))); return t; } }
-		public Color GetPixel(int x, int y) => m_Pixels.Length == 0 ? Color.clear : (Color)m_Pixels[Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1)];
 		public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) m_Pixels[y * m_Width + x] = c; }
-		public Color[] GetPixels() => Array.ConvertAll(m_Pixels, p => (Color)p);
-		public Color32[] GetPixels32() => (Color32[])m_Pixels.Clone();
-		public void SetPixels(Color[] colors) { for (int i = 0; i < m_Pixels.Length && i < colors.Length; i++) m_Pixels[i] = colors[i]; }
-		public void SetPixels32(Color32[] colors) { Array.Copy(colors, m_Pixels, Math.Min(colors.Length, m_Pixels.Length)); }
 		// the screen draws nothing: what is read is blank
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps = true) { }
+		public void ReadPixels(Rect source, int destX, int destY) { }
 		public void Apply() { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable = false) { }
-		public bool Resize(int width, int height) { Alloc(width, height); return true; }
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return Resize(width, height); }
-		public byte[] GetRawTextureData() { byte[] b = new byte[m_Pixels.Length * 4]; for (int i = 0; i < m_Pixels.Length; i++) { b[i * 4] = m_Pixels[i].r; b[i * 4 + 1] = m_Pixels[i].g; b[i * 4 + 2] = m_Pixels[i].b; b[i * 4 + 3] = m_Pixels[i].a; } return b; }
-		public void LoadRawTextureData(byte[] data) { for (int i = 0; i < m_Pixels.Length && i * 4 + 3 < data.Length; i++) m_Pixels[i] = new Color32(data[i * 4], data[i * 4 + 1], data[i * 4 + 2], data[i * 4 + 3]); }
 
 		// reads the size from a PNG or JPEG header; the pixels stay blank (no image decoder here)
-		public bool LoadImage(byte[] data) => LoadImage(data, false);
 		public bool LoadImage(byte[] data, bool markNonReadable)
 		{
 			if (data == null || data.Length < 24) return false;
@@ -58,7 +41,7 @@ namespace UnityEngine
 		}
 		static int BE(byte[] d, int o) => (d[o] << 24) | (d[o + 1] << 16) | (d[o + 2] << 8) | d[o + 3];
 
-		// a real PNG of the pixels (RGBA, rows bottom-up as Unity keeps them, written top-down)
+		// a real PNG of the pixels (RGBA; Unity keeps rows bottom-up, a PNG top-down)
 		public byte[] EncodeToPNG()
 		{
 			MemoryStream raw = new MemoryStream();
@@ -75,7 +58,6 @@ namespace UnityEngine
 			Chunk(png, "IHDR", ihdr); Chunk(png, "IDAT", raw.ToArray()); Chunk(png, "IEND", new byte[0]);
 			return png.ToArray();
 		}
-		public byte[] EncodeToJPG() => EncodeToPNG();
 		static void WriteBE(byte[] b, int o, int v) { b[o] = (byte)(v >> 24); b[o + 1] = (byte)(v >> 16); b[o + 2] = (byte)(v >> 8); b[o + 3] = (byte)v; }
 		static void Chunk(Stream s, string type, byte[] data)
 		{
@@ -94,20 +76,13 @@ namespace UnityEngine
 
 	public sealed class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-		public Rect rect { get; private set; }
-		public Rect textureRect => rect;
-		public Vector2 pivot { get; private set; }
-		public float pixelsPerUnit { get; private set; } = 100f;
-		public Bounds bounds => new Bounds(new Vector3((rect.width / 2 - pivot.x) / pixelsPerUnit, (rect.height / 2 - pivot.y) / pixelsPerUnit), new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit));
-		internal Sprite() { rect = new Rect(0, 0, 100, 100); pivot = new Vector2(50, 50); }
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
+		Rect m_Rect = new Rect(0, 0, 100, 100);
+		float m_PixelsPerUnit = 100f;
+		public Bounds bounds => new Bounds(Vector3.zero, new Vector3(m_Rect.width / m_PixelsPerUnit, m_Rect.height / m_PixelsPerUnit));
+		internal Sprite() { }
 		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-			new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, m_Name = texture != null ? texture.name : "" };
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit);
+			new Sprite { m_Rect = rect, m_PixelsPerUnit = pixelsPerUnit, m_Name = texture != null ? texture.name : "" };
 	}
 
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13, BGRA32 = 14, PVRTC_RGB2 = 30, PVRTC_RGBA2 = 31, PVRTC_RGB4 = 32, PVRTC_RGBA4 = 33, ETC_RGB4 = 34, ETC2_RGBA8 = 47 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+	public enum TextureFormat { ARGB32 = 5, RGB24 = 3 }
 }

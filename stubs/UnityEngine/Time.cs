@@ -3,30 +3,25 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		internal static float s_LevelLoadTime;
 		public static float time { get; private set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float unscaledDeltaTime { get; private set; }
 		public static float smoothDeltaTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
-		public static float fixedTime => time;
-		public static float timeSinceLevelLoad => time - s_LevelLoadTime;
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
-		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
 		internal static void Advance(float dt)
 		{
 			frameCount++;
-			unscaledDeltaTime = dt; unscaledTime += dt; realtimeSinceStartup += dt;
+			unscaledDeltaTime = dt; realtimeSinceStartup += dt;
 			deltaTime = dt * timeScale; time += deltaTime;
 			smoothDeltaTime = frameCount == 1 ? deltaTime : smoothDeltaTime * 0.8f + deltaTime * 0.2f;
 		}
 		internal static void Reset()
 		{
-			time = deltaTime = unscaledTime = unscaledDeltaTime = smoothDeltaTime = realtimeSinceStartup = s_LevelLoadTime = 0;
+			time = deltaTime = unscaledDeltaTime = smoothDeltaTime = realtimeSinceStartup = 0;
 			frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f;
 		}
 	}

@@ -14,8 +14,6 @@ namespace UnityEngine.Events
 	public abstract class UnityEventBase
 	{
 		[NonSerialized] internal readonly List<Delegate> m_Calls = new List<Delegate>();
-		public void RemoveAllListeners() => m_Calls.Clear();
-		public int GetPersistentEventCount() => 0;
 		internal void Each<T>(Action<T> call) where T : Delegate { foreach (Delegate d in m_Calls.ToArray()) call((T)d); }
 	}
 
