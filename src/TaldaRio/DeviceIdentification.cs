@@ -12,19 +12,13 @@ namespace TaldaRio
     /// number the game server hands out per device ("device/{game}/{platform}" answers
     /// {"idDevice": ...}). The TalsaVik id is kept in the player prefs once known.
     /// </summary>
-    public class DeviceIdentification
+    public class DeviceIdentification : Singleton<DeviceIdentification, SingletonNoFeatures>
     {
         private const string DEVICE_ID_PREF = "talsavik.device_id";
 
-        private static DeviceIdentification instance;
-
-        public static DeviceIdentification Instance
+        protected override void Initialize()
         {
-            get { return instance ?? (instance = new DeviceIdentification()); }
-        }
-
-        private DeviceIdentification()
-        {
+            base.Initialize();
             Application.RequestAdvertisingIdentifierAsync((id, trackingEnabled, error) => AdvertisingId = id);
         }
 
@@ -96,6 +90,11 @@ namespace TaldaRio
         {
             PlayerPrefs.DeleteKey(DEVICE_ID_PREF);
             PlayerPrefs.Save();
+        }
+
+        public void ClearData()
+        {
+            ClearSavedData();
         }
 
         private static string DevicePath()

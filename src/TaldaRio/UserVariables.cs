@@ -16,7 +16,8 @@ namespace TaldaRio
     ///         [4] country, [5] level
     ///   "p"   longs: [0] coins, [1] credits, [2] next level %, [3] user points, [4] points of the
     ///         next level, [5] max coins, [6] week points
-    ///   "g"   ints: games played, won; "ach" ints: achievements won, total; "trophies" int;
+    ///   "realName" string; "g" ints: games played, won; "ach" ints: achievements won, total;
+    ///   "trophies" int;
     ///   "lr", "sr" ints: loyalty and status range index; "elt" economic log type; "newbie" bool;
     ///   "lives" longs: lives, max lives, infinite lives until (0: none); "ben" array of benefits.
     /// Changes made here (spends, bonuses) are local until the server sends its values.
@@ -47,6 +48,7 @@ namespace TaldaRio
         public int Z { get; private set; }
         public long TalsavikId { get; private set; }
         public string NickName { get; private set; }
+        public string RealName { get; private set; }
         public string Country { get; private set; }
         public int Level { get; private set; }
         public long Coins { get; private set; }
@@ -79,6 +81,7 @@ namespace TaldaRio
             Z = z;
             TalsavikId = 0;
             NickName = string.Empty;
+            RealName = string.Empty;
             Country = string.Empty;
             Level = 0;
             Coins = Credits = NextLevelPct = UserPoints = LevelPointsMax = MaxCoins = WeekPoints = 0;
@@ -171,6 +174,7 @@ namespace TaldaRio
                 AchievementsWon = achievements[0];
                 AchievementsTotal = achievements[1];
             }
+            RealName = data.GetString("realName", RealName);
             Trophies = data.GetInt("trophies", Trophies);
             LoyaltyRangeIndex = data.GetInt("lr", LoyaltyRangeIndex);
             StatusRangeIndex = data.GetInt("sr", StatusRangeIndex);
