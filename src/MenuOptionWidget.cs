@@ -476,7 +476,7 @@ public class MenuOptionWidget : Button
 			break;
 		case "store_webview":
 			PopupWebview.OpenWebview<PopupStoreWebview>(p => {
-				p.Init(reloadData: false);
+				p.Init(openInventory: false);
 			});
 			break;
 		}

@@ -614,7 +614,7 @@ public class PopupCreateGame : Popup
         if (sampleScope != null && sampleEquipmentTypes.Length == 1) {
             gameClient.RequestInventory(sampleScope.Value, sampleEquipmentTypes[0], requestId);
         } else {
-            PSLog.L(CommonLogCategories.Inventory, forceShowLogScreen: true)(PSLog.Format("RequestInventory: Not the item you're looking for: " + sample.GetDump()));
+            PSLog.L(CommonLogCategories.Inventory, true)(PSLog.Format("RequestInventory: Not the item you're looking for: " + sample.GetDump()));
         }
     }
 
@@ -831,7 +831,7 @@ public class PopupCreateGame : Popup
     /// requested.
     /// </summary>
     private void CreateGame() {
-        Traveler.Instance.PerformIntro(new Traveler.TravelStyle(Traveler.TravelType.SolidColor, Color.black, true, null), delegate {
+        Traveler.Instance.PerformIntro(new Traveler.TravelStyle(1, Color.black, true, null), delegate {
             bool privateGame = privateGameItem != null && checkBoxPrivateGame.IsChecked();
             bool roundsGame = checkBoxRoundsGame.IsChecked();
             bool pairsGame = pairsGameItem != null && checkBoxPairsGame.IsChecked();

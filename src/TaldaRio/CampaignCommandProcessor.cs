@@ -404,7 +404,7 @@ namespace TaldaRio
 			string text = ((num < 0 || num > list.Count - 1) ? list[0] : list[num]);
 			if (flag)
 			{
-				Utils.OpenInWebView(text, isOtherPage: false, isWithCloseButton: true, isModal: true);
+				Utils.OpenInWebView(text, transparent: false, showCloseButton: true, showDim: true);
 			}
 			else
 			{

@@ -756,7 +756,7 @@ namespace TaldaRio
 
         public void UnMuteNotifications() {
             if (this.haveNotifactionMutex) {
-                this.Client.Player.EnableNotifications(deferUpdate: false);
+                this.Client.Player.EnableNotifications(force: false);
                 this.haveNotifactionMutex = false;
                 if (this.OnNotificationsUnMuted != null) {
                     this.OnNotificationsUnMuted();

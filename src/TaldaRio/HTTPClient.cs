@@ -849,7 +849,7 @@ namespace TaldaRio {
 				return resultString;
 			}
 
-			public Texture2D GetTexture(bool markNonReadable) {
+			public Texture2D GetTexture(bool markNonReadable = false) {
 				// A texture is built only for a successful reply that has data; otherwise null is
 				// returned.
 				return (!HasError && HasData) ? Utils.LoadTexture(Data, markNonReadable) : null;

@@ -56,7 +56,7 @@ namespace TaldaRio {
 
 		bool IsMusicPlaying();
 		void MuteMusic(bool mute);
-		void EnableMusic(bool enable);
+		void EnableMusic(bool enable = true);
 		/// <summary>
 		/// A volume of -1 is the default; the bool reports whether the music started.
 		/// </summary>

@@ -48,7 +48,7 @@ namespace TaldaRio
 		/// </summary>
 		/// <param name="array">An array of items</param>
 		/// <returns>A new LoopQueue containing all of the items in the given array</returns>
-		public static LoopQueue<T> FromArray(T[] array)
+		public static LoopQueue<T> FromArray(params T[] array)
 		{
 			// Items go in array order, so the first array element is the first one Next returns.
 			var queue = new LoopQueue<T>();

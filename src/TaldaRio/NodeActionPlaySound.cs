@@ -20,7 +20,7 @@ namespace TaldaRio {
 			AudioManager.GetInstance().PlaySound(sound, common);
 		}
 
-		public static NodeActionPlaySound Create(string sound, bool common) {
+		public static NodeActionPlaySound Create(string sound, bool common = false) {
 			return NodeActionFactory.BuildNodeAction<NodeActionPlaySound>(sound, common);
 		}
 	}

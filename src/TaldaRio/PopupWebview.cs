@@ -112,7 +112,7 @@ namespace TaldaRio
             buttonClose.transform.position = new Vector3(ScreenSize.x / 2 - b.extents.x, ScreenSize.y / 2 - b.extents.y, 0);
         }
 
-        protected virtual void ConfigureWidgetWebview(Transform box, bool transparent, bool forceFullScreen = false)
+        protected virtual void ConfigureWidgetWebview(Transform box = null, bool transparent = false, bool forceFullScreen = false)
         {
             widgetWebview = this.GetChildWidget<WidgetWebview>("WidgetWebview");
             widgetWebview.Init(false, box, forceFullScreen);

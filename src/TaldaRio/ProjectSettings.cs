@@ -1493,7 +1493,7 @@ public class ProjectSettings : BaseSettings<ProjectSettings> {
         return cachedConfigName;
     }
 
-    public static string GetResourceFolder(bool common)
+    public static string GetResourceFolder(bool common = false)
     {
         if (common && !string.IsNullOrEmpty(cachedResourceFolderCommon))
             return cachedResourceFolderCommon;

@@ -480,8 +480,7 @@ namespace TaldaRio
                 PSLog.E(CommonLogCategories.AssetBundles).Invoke(
                     PSLog.Format("Failed to download required bundles for scene: {0}",
                         () => new object[] { UnityEngine.SceneManagement.SceneManager.GetActiveScene().name }));
-                ShowErrorDialog(ReloadScene, "PopupError.GenericTitle", "PopupGeneric.FailedToLoadRequiredContent",
-                    permanent: true);
+                ShowErrorDialog(ReloadScene, "PopupError.GenericTitle", "PopupGeneric.FailedToLoadRequiredContent");
             }
         }
 
@@ -1523,7 +1522,7 @@ namespace TaldaRio
             // ids show nothing, and all paths close the loading UI.
             if (msgID == 2 || msgID == 27 || msgID == 15)
             {
-                OpenPopup<PopupSystem>(p => p.Init(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupSystem.ErrorMessage.{0}".Fmt(msgID)), msgID: msgID, advice: PopupSystem.AdviceType.Warning));
+                OpenPopup<PopupSystem>(p => p.Init(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupSystem.ErrorMessage.{0}".Fmt(msgID)), type: msgID, adviceType: PopupSystem.AdviceType.Warning));
             }
             else if (msgID>=0 && msgID != 999)
             {

@@ -113,7 +113,7 @@ namespace Bingo.SFX
 		#endregion
 		#region Buy Cards
 
-		public static void PlayBuyCards( int numCards, bool hasPowerUp )
+		public static void PlayBuyCards( int numCards, bool hasPowerUp = false )
 		{
 			if( hasPowerUp )
 			{

@@ -888,7 +888,7 @@ namespace TaldaRio.Bingo
                 {
                     popup.Init(objectsToHighlight, step, preAutoCloseAction);
                 },
-                tag: tag);
+                popupTag: tag);
 
             yield return new WaitForSeconds(autoCloseTime);
             if (autoClose && IsPopupOpen<PopupBingo75Tutorial>())

@@ -60,7 +60,7 @@ namespace TaldaRio.Connection
 
         public void OnAuthenticationError(IAuthenticationProvider provider, IAuthenticationError error)
         {
-            PSLog.E(CommonLogCategories.FacebookAuth).Invoke("Facebook authentication error: {0}", error.Message );
+            PSLog.E(CommonLogCategories.FacebookAuth).Invoke(PSLog.Format("Facebook authentication error: {0}", error.Message));
 
             Scene.UnblockInputStatic();
 

@@ -51,7 +51,7 @@ namespace TaldaRio.Extensions
 #pragma warning disable 0168
             catch (Exception e)
             {
-                PSLog.F(CommonLogCategories.Core, breakpoint: true, e: e)(PSLog.Format("Exception thrown in SafeInvoke"));
+                PSLog.F(CommonLogCategories.Core, cond: true, e: e)(PSLog.Format("Exception thrown in SafeInvoke"));
             }
 #pragma warning restore 0168
         }

@@ -129,7 +129,7 @@ namespace TaldaRio.FacebookSDK
                 ParseDeepLink(null);
         }
 
-        public void RequestFacebookAppInfo(System.Action<bool> Callback)
+        public void RequestFacebookAppInfo(System.Action<bool> Callback = null)
         {
             Callback = Callback ?? (_ => { });
 

@@ -45,7 +45,7 @@ namespace TaldaRio.Minigames
             OnAction();
         }
 
-        protected void TriggerOnBetSelected(int bet, bool shuffle)
+        protected void TriggerOnBetSelected(int bet, bool shuffle = false)
         {
             OnBetSelected(bet, shuffle);
         }

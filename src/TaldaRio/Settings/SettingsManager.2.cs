@@ -188,7 +188,7 @@ namespace TaldaRio.Settings
         TSettings GetSettings<TSettings>() where TSettings : ISettingsGroup;
 
         //Sets all settings to the supplied defaults.
-        void SetToDefaults(bool wipe);
+        void SetToDefaults(bool wipe = false);
 
         //Sync settings across with the remote server
         void SyncSettings(SyncSettingsState syncState, Action<bool> onFinished = null);

@@ -63,7 +63,7 @@ namespace TaldaRio.Settings
 		/// data as well.
 		/// </summary>
 		/// <param name="wipe">When set to ``true`` wipe. Default ``false``.</param>
-		public void SetToDefaults(bool wipe)
+		public void SetToDefaults(bool wipe = false)
 		{
 			settingsDefinition.SetToDefault(wipe);
 		}

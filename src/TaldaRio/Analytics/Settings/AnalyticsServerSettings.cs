@@ -16,7 +16,7 @@ namespace TaldaRio.Analytics.Settings
     }
 
     [System.Serializable]
-    [Setting(active: false)]
+    [Setting(isRemote: false)]
     [Name(name: "analytics")]
     public class AnalyticsServerSettings : SettingsGroup<AnalyticsServerSettings, AnalyticsSettingsChangedEvent>
     {

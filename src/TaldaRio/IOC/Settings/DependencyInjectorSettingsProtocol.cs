@@ -20,7 +20,7 @@ namespace TaldaRio.IOC.Settings
 	/// Dependency injector settings.
 	/// </summary>
 	[Name("injector")]
-	[Setting(saveable:false)]
+	[Setting(isRemote:false)]
 	[System.Serializable]
 	public class DependencyInjectorSettings : SettingsGroup<DependencyInjectorSettings, DependencyInjectorSettingsChangedEvent>
 	{
@@ -28,7 +28,7 @@ namespace TaldaRio.IOC.Settings
 		/// Not saveable, so this list comes from the settings asset and is never written back as a
 		/// user setting.
 		/// </summary>
-		[HashableField("collections", fieldName:"Collections")]
+		[HashableField("collections", name:"Collections")]
 		[SerializeField]
 		private List<DependencyBucketCollection> collections;
 
