@@ -253,8 +253,8 @@ namespace TaldaRio
 
         protected virtual void OnScreenSizeChanged()
         {
-            tk2dCamera cam = ScreenUtils.GetGameCamera().GetComponent<tk2dCamera>();
-            ScreenSize = new Vector2(cam.ScreenExtents.width, cam.ScreenExtents.height);
+            Rect screen = ScreenUtils.GetScreenRect();
+            ScreenSize = new Vector2(screen.width, screen.height);
             if (Dim != null)
             {
                 // A 16 unit margin keeps the screen edges covered.
@@ -270,8 +270,8 @@ namespace TaldaRio
             {
                 return;
             }
-            tk2dCamera cam = ScreenUtils.GetGameCamera().GetComponent<tk2dCamera>();
-            if (Mathf.Abs(cam.ScreenExtents.width - ScreenSize.x) > 0.001f || Mathf.Abs(cam.ScreenExtents.height - ScreenSize.y) > 0.001f)
+            Rect screen = ScreenUtils.GetScreenRect();
+            if (Mathf.Abs(screen.width - ScreenSize.x) > 0.001f || Mathf.Abs(screen.height - ScreenSize.y) > 0.001f)
             {
                 OnScreenSizeChanged();
             }
