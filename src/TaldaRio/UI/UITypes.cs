@@ -5,7 +5,7 @@ namespace TaldaRio.UI
     using System.Collections.Generic;
     using UnityEngine;
 
-    public static class UITypes
+    public static partial class UITypes
     {
         /// <summary>
         /// Input handlers are sorted with the highest order first, so the large constants place the
