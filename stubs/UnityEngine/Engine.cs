@@ -26,6 +26,10 @@ namespace UnityEngine
 		static string s_PendingScene;
 		static AsyncOperation s_PendingOp;
 
+		static readonly System.Collections.Concurrent.ConcurrentQueue<Action> s_MainThread = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+		// work finished on other threads (web requests) is handed to the game at the start of the next frame, as Unity does
+		internal static void Post(Action action) => s_MainThread.Enqueue(action);
+
 		internal class Invocation { public MonoBehaviour owner; public string method; public float at, repeat; }
 
 		public static void SetPointer(Vector2 screenPosition, bool pressed) => Input.Feed(screenPosition, pressed);
@@ -34,6 +38,7 @@ namespace UnityEngine
 		{
 			Time.Advance(deltaTime);
 			Input.BeginFrame();
+			while (s_MainThread.TryDequeue(out Action posted)) posted();
 			for (int guard = 0; guard < 10; guard++)
 			{
 				MonoBehaviour[] starting = s_Behaviours.Where(b => !b.m_Started && Ready(b)).ToArray();
@@ -138,10 +143,15 @@ namespace UnityEngine
 		}
 		static void Run(Coroutine c)
 		{
-			c.m_LastFrame = Time.frameCount; c.m_Ready = null; c.m_Phase = 0;
+			c.m_LastFrame = Time.frameCount; c.m_Ready = null; c.m_Phase = 0; c.m_WaitingOn = null;
 			while (!c.m_Done)
 			{
-				if (c.m_Stack.Count == 0) { c.Stop(); return; }
+				if (c.m_Stack.Count == 0)
+				{
+					c.Stop();
+					foreach (Coroutine w in s_Coroutines.ToArray()) if (w.m_WaitingOn == c && !w.m_Done) Run(w);
+					return;
+				}
 				IEnumerator e = c.m_Stack.Peek();
 				bool more;
 				try { more = e.MoveNext(); }
@@ -154,7 +164,7 @@ namespace UnityEngine
 					case WaitForSeconds w: float until = Time.time + w.m_Seconds; c.m_Ready = () => Time.time >= until; return;
 					case WaitForFixedUpdate _: c.m_Phase = 1; return;
 					case WaitForEndOfFrame _: c.m_Phase = 2; return;
-					case Coroutine o: c.m_Ready = () => o.m_Done; return;
+					case Coroutine o: c.m_Ready = () => o.m_Done; c.m_WaitingOn = o; return;
 					case AsyncOperation op: c.m_Ready = () => op.isDone; return;
 					default: return;
 				}
@@ -283,7 +293,7 @@ namespace UnityEngine
 		}
 		static readonly HashSet<Type> s_CoreTypes = new HashSet<Type> { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(Transform), typeof(object) };
 		internal static bool IsSerialized(FieldInfo f) =>
-			!f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
+			!f.IsStatic && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !typeof(Delegate).IsAssignableFrom(f.FieldType);
 		internal static IEnumerable<FieldInfo> Fields(Type type, bool all)
 		{
 			for (Type t = type; t != null && !s_CoreTypes.Contains(t); t = t.BaseType)
@@ -296,7 +306,7 @@ namespace UnityEngine
 			foreach (FieldInfo f in Fields(src.GetType(), all))
 				if (all || IsSerializableType(f.FieldType)) f.SetValue(dst, CopyValue(f.GetValue(src), map, depth));
 		}
-		static bool IsSerializableClass(Type t) => t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System") && !typeof(Object).IsAssignableFrom(t);
+		internal static bool IsSerializableClass(Type t) => t.IsClass && !t.IsAbstract && t.IsDefined(typeof(SerializableAttribute), false) && !(t.Namespace ?? "").StartsWith("System") && !typeof(Object).IsAssignableFrom(t);
 		static bool IsSerializableType(Type t) =>
 			t.IsValueType || t == typeof(string) || typeof(Object).IsAssignableFrom(t) || IsSerializableClass(t)
 			|| (t.IsArray && IsSerializableType(t.GetElementType()))
