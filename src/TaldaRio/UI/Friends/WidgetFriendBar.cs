@@ -14,17 +14,17 @@ namespace TaldaRio.UI.Friends
 		public Color SelectedColor = new Color32(174, 229, 254, 255);
 		public Color UnselectedColor = new Color32(235, 235, 235, 255);
 
-		private FriendExtract friend;
+		public FriendExtract friendInfo { get; private set; }
 
 		public void Init(FriendExtract friendExtract)
 		{
-			friend = friendExtract;
-			var player = friend.Relationship;
+			friendInfo = friendExtract;
+			var player = friendInfo.Relationship;
 
 			GetChildLabel("LabelRealName").text = player.GetDisplayName();
 			GetChildLabel("LabelNickname").text = player.Friend.Nickname;
 			GetChildSprite("SpriteFavourite").SetActive(player.Favourite);
-			GetChildSlicedSprite("OfflineMask").SetActive(friend.Server == null);
+			GetChildSlicedSprite("OfflineMask").SetActive(friendInfo.Server == null);
 			GetChildWidget<AvatarRemoteSprite>("Avatar").SetAvatarSprite(player.Friend.Id, AvatarRemoteSprite.AvatarType.MediumAvatar);
 		}
 
@@ -37,7 +37,7 @@ namespace TaldaRio.UI.Friends
 		public void Unselect()
 		{
 			GetComponent<tk2dSlicedSprite>().color = UnselectedColor;
-			GetChildSlicedSprite("OfflineMask").SetActive(friend.Server == null);
+			GetChildSlicedSprite("OfflineMask").SetActive(friendInfo.Server == null);
 		}
 	}
 }
