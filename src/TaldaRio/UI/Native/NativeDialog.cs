@@ -34,7 +34,7 @@ namespace TaldaRio.UI.Native {
 		}
 		
 		void Init(string _title, string _content, Action callback){
-			MakePersistent();
+			this.MakePersistent();
 
 			// The single-callback form is OK-only.
 			buttonCancel.gameObject.SetActive(false);
@@ -50,7 +50,7 @@ namespace TaldaRio.UI.Native {
 		}
 
 		void Init (string _title, string _content, Action<bool> callback, string _acceptText, string _cancelText, bool _closeOnResult){
-			MakePersistent();
+			this.MakePersistent();
 
 			buttonCancel.gameObject.SetActive(false);
 
