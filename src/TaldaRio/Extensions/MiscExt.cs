@@ -196,15 +196,55 @@ namespace TaldaRio.Extensions
 
         #region Enums and types
 
-        public static string[] EnumNames(this Type enumType, bool lowerCase = false, bool sorted = false)
+        // Names already worked out, per enum value / type and case (cached lookups).
+        private static readonly Dictionary<object, string> nameCache = new Dictionary<object, string>();
+        private static readonly Dictionary<object, string[]> namesCache = new Dictionary<object, string[]>();
+
+        /// <summary>
+        /// The names of the enum's values, lower-cased when asked; cached keeps them for the next
+        /// call.
+        /// </summary>
+        public static string[] EnumNames(this Type enumType, bool lowerCase = false, bool cached = false)
         {
-            var names = Enum.GetNames(enumType).Select(n => lowerCase ? n.ToLowerInvariant() : n);
-            return (sorted ? names.OrderBy(n => n) : names).ToArray();
+            var key = new Pair<Type, bool>(enumType, lowerCase);
+            string[] names;
+            lock (namesCache)
+            {
+                if (cached && namesCache.TryGetValue(key, out names))
+                    return (string[])names.Clone();
+            }
+            names = Enum.GetNames(enumType).Select(n => lowerCase ? n.ToLowerInvariant() : n).ToArray();
+            if (cached)
+            {
+                lock (namesCache)
+                {
+                    namesCache[key] = (string[])names.Clone();
+                }
+            }
+            return names;
         }
 
-        public static string Name(this Enum value)
+        /// <summary>
+        /// The value's name, lower-cased when asked; cached keeps it for the next call.
+        /// </summary>
+        public static string Name(this Enum value, bool lowerCase = false, bool cached = false)
         {
-            return value.ToString();
+            var key = new Pair<Enum, bool>(value, lowerCase);
+            string name;
+            lock (nameCache)
+            {
+                if (cached && nameCache.TryGetValue(key, out name))
+                    return name;
+            }
+            name = lowerCase ? value.ToString().ToLowerInvariant() : value.ToString();
+            if (cached)
+            {
+                lock (nameCache)
+                {
+                    nameCache[key] = name;
+                }
+            }
+            return name;
         }
 
         public static Array EnumValues(this Type enumType)
