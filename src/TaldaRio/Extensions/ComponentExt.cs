@@ -53,10 +53,10 @@ namespace TaldaRio.Extensions
             return comp != null && comp.gameObject.activeInHierarchy;
         }
 
-        public static void SetActive(this Component comp, bool active)
+        public static void SetActive(this Component comp, bool isActive)
         {
             if (comp != null)
-                comp.gameObject.SetActive(active);
+                comp.gameObject.SetActive(isActive);
         }
 
         /// <summary>

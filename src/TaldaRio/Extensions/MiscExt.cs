@@ -196,55 +196,27 @@ namespace TaldaRio.Extensions
 
         #region Enums and types
 
-        // Names already worked out, per enum value / type and case (cached lookups).
-        private static readonly Dictionary<object, string> nameCache = new Dictionary<object, string>();
-        private static readonly Dictionary<object, string[]> namesCache = new Dictionary<object, string[]>();
-
         /// <summary>
-        /// The names of the enum's values, lower-cased when asked; cached keeps them for the next
-        /// call.
+        /// The names of the enum's values (see Name).
         /// </summary>
-        public static string[] EnumNames(this Type enumType, bool lowerCase = false, bool cached = false)
+        public static string[] EnumNames(this Type enumType, bool asCode = true, bool overwriteEmpty = true)
         {
-            var key = new Pair<Type, bool>(enumType, lowerCase);
-            string[] names;
-            lock (namesCache)
-            {
-                if (cached && namesCache.TryGetValue(key, out names))
-                    return (string[])names.Clone();
-            }
-            names = Enum.GetNames(enumType).Select(n => lowerCase ? n.ToLowerInvariant() : n).ToArray();
-            if (cached)
-            {
-                lock (namesCache)
-                {
-                    namesCache[key] = (string[])names.Clone();
-                }
-            }
-            return names;
+            return Enum.GetValues(enumType).Cast<Enum>().Select(v => v.Name(asCode, overwriteEmpty)).ToArray();
         }
 
         /// <summary>
-        /// The value's name, lower-cased when asked; cached keeps it for the next call.
+        /// The value's name as written in code ("CoreTrackMutex"), or readable ("Core Track
+        /// Mutex") when asCode is false. A value the enum does not name gets its number with
+        /// overwriteEmpty, else an empty name.
         /// </summary>
-        public static string Name(this Enum value, bool lowerCase = false, bool cached = false)
+        public static string Name(this Enum value, bool asCode = true, bool overwriteEmpty = true)
         {
-            var key = new Pair<Enum, bool>(value, lowerCase);
-            string name;
-            lock (nameCache)
-            {
-                if (cached && nameCache.TryGetValue(key, out name))
-                    return name;
-            }
-            name = lowerCase ? value.ToString().ToLowerInvariant() : value.ToString();
-            if (cached)
-            {
-                lock (nameCache)
-                {
-                    nameCache[key] = name;
-                }
-            }
-            return name;
+            string name = Enum.GetName(value.GetType(), value);
+            if (name == null)
+                return overwriteEmpty ? value.ToString() : string.Empty;
+            if (asCode)
+                return name;
+            return System.Text.RegularExpressions.Regex.Replace(name.Replace('_', ' '), "(?<=[a-z0-9])(?=[A-Z])", " ");
         }
 
         public static Array EnumValues(this Type enumType)
