@@ -55,6 +55,11 @@ namespace TaldaRio.Extensions
             return items.Select(s => s == null ? null : s.ToLowerInvariant()).ToList();
         }
 
+        public static string Join(this IEnumerable<string> items, string separator)
+        {
+            return string.Join(separator, items);
+        }
+
         /// <summary>
         /// Copies the items into a list of another type (each item cast).
         /// </summary>
@@ -78,9 +83,12 @@ namespace TaldaRio.Extensions
             }
         }
 
-        public static List<T> ToList<T>(this Queue<T> queue)
+        /// <summary>
+        /// The items of an untyped queue, in order, as T.
+        /// </summary>
+        public static List<T> ToList<T>(this Queue queue)
         {
-            return new List<T>(queue);
+            return queue.Cast<T>().ToList();
         }
 
         /// <summary>
@@ -116,7 +124,7 @@ namespace TaldaRio.Extensions
         /// <summary>
         /// Value at index in an argument list, or the default when absent or of another type.
         /// </summary>
-        public static T GetOrDefault<T>(this object[] args, int index, T defaultValue)
+        public static T GetOrDefault<T>(this object[] args, int index, T defaultValue = default(T))
         {
             return args != null && index < args.Length && args[index] is T ? (T)args[index] : defaultValue;
         }
