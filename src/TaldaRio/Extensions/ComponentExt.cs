@@ -53,7 +53,7 @@ namespace TaldaRio.Extensions
             return comp != null && comp.gameObject.activeInHierarchy;
         }
 
-        public static void SetActive(this Component comp, bool isActive)
+        public static void SetActive(this Component comp, bool isActive = true)
         {
             if (comp != null)
                 comp.gameObject.SetActive(isActive);
@@ -115,6 +115,11 @@ namespace TaldaRio.Extensions
         {
             var renderer = go.GetComponent<Renderer>();
             return renderer != null ? renderer.bounds : new Bounds(go.transform.position, Vector3.zero);
+        }
+
+        public static Bounds GetBounds(this Component comp)
+        {
+            return comp.gameObject.GetBounds();
         }
 
         /// <summary>

@@ -54,11 +54,12 @@ namespace TaldaRio.Extensions
         }
 
         /// <summary>
-        /// Calls the action once the clip has had time to play through.
+        /// Calls the action once the clip has had time to play through, or timeBeforeEnd seconds
+        /// before that.
         /// </summary>
-        public static Coroutine WaitForAudioAndExec(this MonoBehaviour mb, AudioClip clip, Action action)
+        public static Coroutine WaitForAudioAndExec(this MonoBehaviour mb, AudioClip clip, Action action, float timeBeforeEnd = 0f)
         {
-            return mb.WaitForSecondsAndExec(clip != null ? clip.length : 0f, action);
+            return mb.WaitForSecondsAndExec(Math.Max(0f, (clip != null ? clip.length : 0f) - timeBeforeEnd), action);
         }
 
         private static IEnumerator WaitFrames(int frames, Action action)
