@@ -22,6 +22,14 @@ namespace TaldaRio.Extensions
             return PSLog.E(logCat, cond);
         }
 
+        /// <summary>
+        /// PSLog.Format for this category.
+        /// </summary>
+        public static string Format(this Enum logCat, string message, params object[] args)
+        {
+            return PSLog.Format(logCat, message, args);
+        }
+
         public static PSLog.DebugLogger F(this Enum logCat, Exception e)
         {
             return PSLog.F(logCat, true, e);

@@ -29,6 +29,14 @@ namespace TaldaRio.Extensions
             return string.Format(format, args());
         }
 
+        /// <summary>
+        /// string.Format called on the format itself: "{0}-{1}".Format(a, b).
+        /// </summary>
+        public static string Format(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
         public static bool EqualsIgnoreCase(this string s, string other)
         {
             return string.Equals(s, other, StringComparison.OrdinalIgnoreCase);
