@@ -117,6 +117,14 @@ namespace TaldaRio.Extensions
             return renderer != null ? renderer.bounds : new Bounds(go.transform.position, Vector3.zero);
         }
 
+        /// <summary>
+        /// Size of the object's max bounds.
+        /// </summary>
+        public static Vector3 GetSize(this GameObject go)
+        {
+            return go.GetMaxBounds().size;
+        }
+
         public static Bounds GetBounds(this Component comp)
         {
             return comp.gameObject.GetBounds();
