@@ -26,5 +26,11 @@ namespace TaldaRio
         {
             Debug.LogException(e);
         }
+
+        public static void LogException(string message, Exception e)
+        {
+            Debug.LogError(message);
+            Debug.LogException(e);
+        }
     }
 }
