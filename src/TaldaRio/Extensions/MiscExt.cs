@@ -29,6 +29,14 @@ namespace TaldaRio.Extensions
             return string.Format(format, args());
         }
 
+        /// <summary>
+        /// string.Format called on the format itself: "{0}-{1}".Format(a, b).
+        /// </summary>
+        public static string Format(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
         public static bool EqualsIgnoreCase(this string s, string other)
         {
             return string.Equals(s, other, StringComparison.OrdinalIgnoreCase);
@@ -196,15 +204,27 @@ namespace TaldaRio.Extensions
 
         #region Enums and types
 
-        public static string[] EnumNames(this Type enumType, bool lowerCase = false, bool sorted = false)
+        /// <summary>
+        /// The names of the enum's values (see Name).
+        /// </summary>
+        public static string[] EnumNames(this Type enumType, bool asCode = true, bool overwriteEmpty = true)
         {
-            var names = Enum.GetNames(enumType).Select(n => lowerCase ? n.ToLowerInvariant() : n);
-            return (sorted ? names.OrderBy(n => n) : names).ToArray();
+            return Enum.GetValues(enumType).Cast<Enum>().Select(v => v.Name(asCode, overwriteEmpty)).ToArray();
         }
 
-        public static string Name(this Enum value)
+        /// <summary>
+        /// The value's name as written in code ("CoreTrackMutex"), or readable ("Core Track
+        /// Mutex") when asCode is false. A value the enum does not name gets its number with
+        /// overwriteEmpty, else an empty name.
+        /// </summary>
+        public static string Name(this Enum value, bool asCode = true, bool overwriteEmpty = true)
         {
-            return value.ToString();
+            string name = Enum.GetName(value.GetType(), value);
+            if (name == null)
+                return overwriteEmpty ? value.ToString() : string.Empty;
+            if (asCode)
+                return name;
+            return System.Text.RegularExpressions.Regex.Replace(name.Replace('_', ' '), "(?<=[a-z0-9])(?=[A-Z])", " ");
         }
 
         public static Array EnumValues(this Type enumType)
