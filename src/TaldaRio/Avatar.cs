@@ -28,6 +28,15 @@ namespace TaldaRio
             LoadImage(url.BuildURL(queryStrings, false), scaleX, scaleY, z, pos, sortingLayer, order, null);
         }
 
+        /// <summary>
+        /// Drops the downloaded picture, back to the look of the prefab.
+        /// </summary>
+        public void ResetState()
+        {
+            Utils.Destroy(image);
+            image = null;
+        }
+
         void LoadImage(string url, float scaleX, float scaleY, float z, Vector3 pos, string sortingLayer, int order, Action<bool, GameObject> onCompleted)
         {
             if (image == null)
