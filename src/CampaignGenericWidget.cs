@@ -1,16 +1,20 @@
+using System.Collections.Generic;
 using Sfs2X.Entities.Data;
 using TaldaRio;
+using UnityEngine;
 
 /// <summary>
 /// Body of a generic campaign: its title, its picture and its banner. PostInit downloads the
-/// pictures; once IsReady, CanShow tells whether the banner arrived, and OnReady shows the body,
-/// where touching the banner accepts the campaign.
+/// pictures (the popup may still be inactive); once IsReady, CanShow tells whether the banner
+/// arrived, and OnReady puts the pictures on their "Image" and "Banner" children, where touching
+/// the banner accepts the campaign.
 /// </summary>
 public class CampaignGenericWidget : Widget
 {
     public bool IsReady { get { return pendingDownloads == 0; } }
     public bool CanShow { get; private set; }
 
+    readonly Dictionary<string, Texture2D> pictures = new Dictionary<string, Texture2D>();
     string imageUrl;
     string bannerUrl;
     int pendingDownloads;
@@ -20,26 +24,42 @@ public class CampaignGenericWidget : Widget
         GetChildLabel("LabelTitle").text = title;
         this.imageUrl = imageUrl;
         this.bannerUrl = bannerUrl;
-        gameObject.SetActive(false);
     }
 
     public void PostInit()
     {
-        pendingDownloads = string.IsNullOrEmpty(imageUrl) ? 1 : 2;
         if (!string.IsNullOrEmpty(imageUrl))
         {
-            DownloadImage(imageUrl, GetChildGameObject("Image"), OnCompleted: (success, image) => pendingDownloads--);
+            Download(imageUrl, "Image");
         }
-        DownloadImage(bannerUrl, GetChildGameObject("Banner"), OnCompleted: (success, banner) =>
+        Download(bannerUrl, "Banner");
+    }
+
+    void Download(string url, string holder)
+    {
+        pendingDownloads++;
+        GameController.GetInstance().DownloadController.DownloadImage(url, DownloadController.CacheType.ExpireTime, 3600, (success, texture) =>
         {
-            CanShow = success;
+            if (success && texture != null)
+            {
+                pictures[holder] = texture;
+            }
+            if (holder == "Banner")
+            {
+                CanShow = success && texture != null;
+            }
             pendingDownloads--;
         });
     }
 
     public void OnReady()
     {
-        gameObject.SetActive(true);
+        foreach (KeyValuePair<string, Texture2D> picture in pictures)
+        {
+            GameObject holder = GetChildGameObject(picture.Key);
+            RenderUtils.ConvertToQuadMesh(holder);
+            RenderUtils.CreateSpriteFromTexture(picture.Value, holder.GetComponent<Renderer>());
+        }
         GetChildButton("ButtonBanner").OnTouched = _ => GetComponentInParent<PopupCampaign>().Close(true);
     }
 }
