@@ -24,6 +24,14 @@ namespace TaldaRio.UI
         public Action<ScrollRegion, Vector2> OnDrag;
         public Action<ScrollRegion, Vector2> OnEndDrag;
 
+        /// <summary>
+        /// The scroll modes under the name the lists use.
+        /// </summary>
+        protected static class Scroll
+        {
+            public const ScrollDirection Vertical = ScrollDirection.Vertical;
+        }
+
         Vector3 contentStart;
         Vector2 lastTouch;
 
