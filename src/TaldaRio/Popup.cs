@@ -31,6 +31,8 @@ namespace TaldaRio
         public bool Closable = true;
         public bool applyDim = true;
         public bool UnloadAssetsOnClose = true;
+        [Tooltip("A popup that is not stackable closes the closable popups open under it")]
+        public bool isStackable = true;
         public TweenSettings outroAnimation = new TweenSettings();
 
         [HideInInspector]
@@ -79,6 +81,17 @@ namespace TaldaRio
         {
             IsClosing = false;
             released = false;
+            if (!isStackable)
+            {
+                foreach (UnityEngine.Object other in FindPopups<Popup>())
+                {
+                    Popup popup = (Popup)other;
+                    if (popup != this && popup.Closable)
+                    {
+                        popup.Close();
+                    }
+                }
+            }
             depth += DEPTH_STEP;
             popupZ = depth;
             defaultZ = popupZ;
