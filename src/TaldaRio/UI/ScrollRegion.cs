@@ -115,6 +115,8 @@ namespace TaldaRio.UI
             Content = Content ?? GetChildTransform("Content");
             View = View ?? GetChildTransform("View");
             contentStart = Content.localPosition;
+            // Drags inside the view are what scroll it.
+            MoveEventInside = true;
         }
 
         /// <summary>
