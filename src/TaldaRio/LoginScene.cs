@@ -1,3 +1,4 @@
+using TaldaRio.Extensions;
 using TaldaRio.Guest;
 using TaldaRio.Popups;
 
@@ -5,13 +6,23 @@ namespace TaldaRio
 {
     /// <summary>
     /// The scene the Entry scene travels to when there is no auto-login: once shown it offers the
-    /// login choices (PopupLoginSelector), and Login connects with the chosen provider.
+    /// login choices (PopupLoginSelector: Facebook, guest, mail or phone), its buttons open them
+    /// again or the mail login and sign-up popups, and Login connects with the chosen provider.
     /// </summary>
     public class LoginScene : Scene
     {
         public override SceneType GetSceneType()
         {
             return SceneType.Login;
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+
+            GetChildButton("ButtonLoginSelector").Map(b => b.OnTouched = _ => OpenPopupUnique<PopupLoginSelector>());
+            GetChildButton("ButtonLogin").Map(b => b.OnTouched = _ => OpenPopupUnique<PopupLogin>());
+            GetChildButton("ButtonSignUp").Map(b => b.OnTouched = _ => OpenPopupUnique<PopupSignUp>());
         }
 
         public override void TravelTransitionFinished()
