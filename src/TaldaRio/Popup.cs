@@ -103,7 +103,7 @@ namespace TaldaRio
             OnScreenSizeChanged();
             EnableInput(true);
 
-            if (ShouldAddToPopupCount())
+            if (ShouldAddToPopupCount() && !counted)
             {
                 counted = true;
                 popusVisibleCount++;
