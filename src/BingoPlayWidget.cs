@@ -3,7 +3,6 @@ using TaldaRio.Extensions;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 public class BingoPlayWidget : Node
 {

@@ -12,7 +12,6 @@ using static TaldaRio.UI.UITypes;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 public class BingoRoomCoverHolder : Node
 {

@@ -8,7 +8,6 @@ using Facebook.Unity;
 using TaldaRio.REST;
 using TaldaRio.FacebookSDK.MiniJSON;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 
 public class DailyGiftWidget : Widget {

@@ -7,7 +7,6 @@ using System.Collections;
 using TaldaRio.REST.Minigames;
 using TaldaRio.Extensions;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using REST = TaldaRio.REST;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using TaldaRio;
 using System.Collections.Generic;
 using TaldaRio.Scripts.Popups;

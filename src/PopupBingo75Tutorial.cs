@@ -1,6 +1,5 @@
 using TaldaRio.Bingo;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using System;
 using TaldaRio;
 using TaldaRio.UI.Events;

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using Bingo;
 using TaldaRio.Events;
 using TaldaRio.Extensions;

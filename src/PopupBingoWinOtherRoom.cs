@@ -1,5 +1,4 @@
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Settings;

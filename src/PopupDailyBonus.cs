@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using Sfs2X.Entities.Data;
 using TaldaRio;
 

@@ -1,7 +1,6 @@
 using TaldaRio;
 using TaldaRio.Extensions;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// Away-from-table warning shown above other popups; dismissing it tells the server the player is

@@ -5,7 +5,6 @@ using TaldaRio.UI;
 using static TaldaRio.UI.UITypes;
 using System;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 /// <summary>
 /// This is PopupMenuOptions class.

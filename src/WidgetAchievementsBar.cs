@@ -2,7 +2,6 @@ using System;
 using TaldaRio;
 using TaldaRio.Extensions;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using UnityEngine.Assertions;
 
 /// <summary>

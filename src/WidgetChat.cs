@@ -6,7 +6,6 @@ using UnityEngine;
 using TaldaRio;
 using TaldaRio.Events;
 using TaldaRio.Extensions;
-using TaldaRio.UI.Chat;
 using TaldaRio.UI.Events;
 using TaldaRio.Model.Twitter;
 using Sfs2X.Entities.Data;

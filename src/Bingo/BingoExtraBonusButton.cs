@@ -1,7 +1,6 @@
 using TaldaRio;
 using Sfs2X.Entities.Data;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using TaldaRio.Extensions;
 using TaldaRio.REST.Minigames;
 

@@ -1,7 +1,6 @@
 using Sfs2X.Entities.Data;
 using TaldaRio;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using System.Collections;
 using System;
 using Sfs2X.Protocol.Serialization;

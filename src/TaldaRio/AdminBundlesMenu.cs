@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using TaldaRio.Settings;
 using UnityEngine;
 using UnityEngine.UI;
-using Debug = TaldaRio.Debug;
 
 namespace TaldaRio
 {

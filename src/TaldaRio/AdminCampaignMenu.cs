@@ -1,5 +1,4 @@
 using System.Linq;
-using Debug = TaldaRio.Debug;
 using TaldaRio.Extensions;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using System;
-using Debug = TaldaRio.Debug;
 using Facebook.Unity;
 using UnityEngine;
 using UnityEngine.UI;

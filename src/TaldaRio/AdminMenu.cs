@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Debug = TaldaRio.Debug;
 using TaldaRio.Extensions;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Debug = TaldaRio.Debug;
 using UnityEngine;
 
 namespace TaldaRio {

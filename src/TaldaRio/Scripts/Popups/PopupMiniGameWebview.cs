@@ -7,8 +7,6 @@ using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Jobs;
 using TaldaRio.Settings;
-using TaldaRio.VideoGames;
-using TaldaRio.RemoteConfig;
 
 namespace TaldaRio.Scripts.Popups
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
-using TaldaRio.Controller;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Friend;
 using TaldaRio.Model.Match;

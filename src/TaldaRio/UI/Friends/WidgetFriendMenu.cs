@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using TaldaRio.Extensions;
-using TaldaRio.Controller;
 using TaldaRio.Model.Match;
 using TaldaRio.Model.Friend;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using TaldaRio.Model.Match;
 using TaldaRio.Extensions;
-using TaldaRio.Controller;
 
 namespace TaldaRio.UI.Friends
 {

@@ -6,7 +6,6 @@ using TaldaRio;
 using static TaldaRio.CampaignManager;
 using TaldaRio.Model.Campaign;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 namespace TalsaVik.Actors.Campaign
 {
