@@ -196,6 +196,12 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
 
     public static T CreateOrEmpty(object obj) => obj != null ? (T)Activator.CreateInstance(typeof(T), new object[] { obj }) : (T)Activator.CreateInstance(typeof(T), new object[] { new SFSObject() });
 
+    public static U CreateOrNull<U>(object obj) where U : class => SFSObjectWrapper<U>.CreateOrNull(obj);
+
+    public static U CreateOrEmpty<U>(object obj) where U : class => SFSObjectWrapper<U>.CreateOrEmpty(obj);
+
+    public static List<U> CreateFromArray<U>(ICollection array) where U : class => SFSObjectWrapper<U>.CreateFromArray(array);
+
     #region PROXYS AND SHORTCUTS
 
     public bool ContainsKey(string key)

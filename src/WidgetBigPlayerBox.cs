@@ -1,3 +1,4 @@
+using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Settings;
 using UnityEngine;

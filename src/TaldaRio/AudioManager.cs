@@ -485,7 +485,7 @@ namespace TaldaRio
             return bgSource != null && bgSource.isPlaying;
         }
 
-        public AudioSource PlaySound(string key, bool common, float volume = -1f, bool destroy = true)
+        public AudioSource PlaySound(string key, bool common = false, float volume = -1f, bool destroy = true)
         {
             if (!IsSfxEnabled() || string.IsNullOrEmpty(key))
             {

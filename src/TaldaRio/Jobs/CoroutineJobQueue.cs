@@ -69,7 +69,7 @@ namespace TaldaRio.Jobs
             }
             catch (Exception e)
             {
-                Debug.LogException(e);
+                UnityEngine.Debug.LogException(e);
             }
             finally
             {

@@ -265,7 +265,7 @@ namespace TaldaRio.Jobs
                     {
                         // One failing job is logged and the loop goes on, so it does not block the
                         // others.
-                        PSLog.F(CommonLogCategories.Core    , e).Invoke(PSLog.Format("Failed to execute task runner action"));
+                        PSLog.F(CommonLogCategories.Core    , e: e).Invoke(PSLog.Format("Failed to execute task runner action"));
                     }
 
                     _timeTracker += Time.deltaTime;
@@ -285,7 +285,7 @@ namespace TaldaRio.Jobs
             }
             catch(System.Exception e)
             {
-                PSLog.F(CommonLogCategories.Core, e)(PSLog.Format("TaskRunner Error"));
+                PSLog.F(CommonLogCategories.Core, e: e)(PSLog.Format("TaskRunner Error"));
             }
         }
     }

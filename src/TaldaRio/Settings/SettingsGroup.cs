@@ -160,6 +160,8 @@ namespace TaldaRio.Settings
 			Prefs.Set(string.Format("{0}.{1}", Definition.SectionName, Name), Serialize(false), false);
 		}
 
+		public string GetPropertyName<TProperty>(Expression<Func<TSettingsGroup, TProperty>> property) => GetPropertyName<TSettingsGroup, TProperty>(property);
+
 		/// <summary>
 		/// Gets the name of the property based on the information defined by a field's ``HashableField``
 		/// </summary>
