@@ -98,7 +98,7 @@ namespace Bingo.Minigames
                     {
                         // Opacity is forced to exactly 0 when the fade ends.
                         node.SetOpacity(0);
-                    }), null);
+                    }));
             }
         }
 

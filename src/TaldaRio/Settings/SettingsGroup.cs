@@ -160,6 +160,7 @@ namespace TaldaRio.Settings
 			Prefs.Set(string.Format("{0}.{1}", Definition.SectionName, Name), Serialize(false), false);
 		}
 
+		[System.Runtime.CompilerServices.OverloadResolutionPriority(-1)]
 		public string GetPropertyName<TProperty>(Expression<Func<TSettingsGroup, TProperty>> property) => GetPropertyName<TSettingsGroup, TProperty>(property);
 
 		/// <summary>
