@@ -2,6 +2,7 @@ using TaldaRio;
 using TaldaRio.Settings;
 using UnityEngine;
 using UnityEngine.UI;
+using Button = UnityEngine.UI.Button;
 
 /// <summary>
 /// Admin-only menu category that resets the tester's remote preferences and account state from

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Button = UnityEngine.UI.Button;
 using TaldaRio;
 
 namespace Bingo

@@ -2,6 +2,7 @@ using TaldaRio;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Button = UnityEngine.UI.Button;
 using Bingo.Settings;
 using TaldaRio.Extensions;
 

@@ -10,7 +10,7 @@ namespace TaldaRio {
 		public const string MENU_PREFAB = "AdminMenu/Menus/AdminCampaignMenu";
 
 		public Dropdown decisionPointDropdown;
-		public Button decisionPointButton;
+		public UnityEngine.UI.Button decisionPointButton;
 
 		public static AdminMenu.Category CreateCategory()
 		{

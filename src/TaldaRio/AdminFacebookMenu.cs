@@ -17,8 +17,8 @@ namespace TaldaRio {
 		public InputField shareBodyInput;
 		public InputField shareImageInput;
 		public InputField shareLinkInput;
-		public Button shareButton;
-		public Button shareResetButton;
+		public UnityEngine.UI.Button shareButton;
+		public UnityEngine.UI.Button shareResetButton;
 
 		[Header("~ FeedShare refs")]
 		public InputField feedToIdInput;
@@ -28,13 +28,13 @@ namespace TaldaRio {
 		public InputField feedLinkDescInput;
 		public InputField feedImageInput;
 		public InputField feedMediaSrcInput;
-		public Button feedButton;
-		public Button feedResetButton;
+		public UnityEngine.UI.Button feedButton;
+		public UnityEngine.UI.Button feedResetButton;
 
 		[Header("~ AppInvite refs")]
 		public InputField inviteImageInput;
-		public Button inviteButton;
-		public Button inviteResetButton;
+		public UnityEngine.UI.Button inviteButton;
+		public UnityEngine.UI.Button inviteResetButton;
 
 		public static AdminMenu.Category CreateCategory()
 		{

@@ -28,25 +28,25 @@ namespace TaldaRio
 
 		public Dropdown environmentDropdown;
 		public InputField environmentHost;
-		public Button environmentSaveButton;
-		public Button environmentResetButton;
+		public UnityEngine.UI.Button environmentSaveButton;
+		public UnityEngine.UI.Button environmentResetButton;
 		public Dropdown localeDropdown;
-		public Button localeSaveButton;
-		public Button localeResetButton;
+		public UnityEngine.UI.Button localeSaveButton;
+		public UnityEngine.UI.Button localeResetButton;
 
 		private const string THEME_PROP = "theme.override";
 		public Dropdown themeDropdown;
 		public InputField themeCustom;
-		public Button themeSaveButton;
-		public Button themeResetButton;
+		public UnityEngine.UI.Button themeSaveButton;
+		public UnityEngine.UI.Button themeResetButton;
 
         public Dropdown platformDropdown;
-        public Button platformSaveButton;
-        public Button platformResetButton;
+        public UnityEngine.UI.Button platformSaveButton;
+        public UnityEngine.UI.Button platformResetButton;
 
         public InputField psPromoInput;
 
-        public Button reconnectButton;
+        public UnityEngine.UI.Button reconnectButton;
 
         public Toggle showWidgetInfoOnLongPress;
 

@@ -12,8 +12,8 @@ namespace TaldaRio
 		public const string MENU_TITLE = "Global Properties Viewer";
 		public const string MENU_PREFAB = "AdminMenu/Menus/AdminGlobalPropertiesMenu";
 
-        public Button CopyUrlButton;
-        public Button CopyJsonButton;
+        public UnityEngine.UI.Button CopyUrlButton;
+        public UnityEngine.UI.Button CopyJsonButton;
         public Text PropertiesUrlText;
         public Text PropertiesInfoText;
 

@@ -48,9 +48,9 @@ namespace TaldaRio {
 		private IAdminMenuCategory currentSpawnedCategory;
 		private static AdminMenu instance;
 
-		private Button closeButton;
-		private Button hideButton;
-		private Button showButton;
+		private UnityEngine.UI.Button closeButton;
+		private UnityEngine.UI.Button hideButton;
+		private UnityEngine.UI.Button showButton;
 
 		private RectTransform showButtonRect;
 		private ScrollRect categoryPanel;
@@ -68,7 +68,7 @@ namespace TaldaRio {
 
 			[NonSerialized]
 			[HideInInspector]
-			public Button CategoryButton;
+			public UnityEngine.UI.Button CategoryButton;
 
 			public string GetDisplayTitle()
 			{
@@ -111,13 +111,13 @@ namespace TaldaRio {
 
 			mainPanel = GetChild<RectTransform>("MainPanel", false);
 
-			closeButton = GetChild<Button>("CloseButton", false);
+			closeButton = GetChild<UnityEngine.UI.Button>("CloseButton", false);
 			closeButton.onClick.AddListener(() => Close());
 
-			hideButton = GetChild<Button>("HideButton", false);
+			hideButton = GetChild<UnityEngine.UI.Button>("HideButton", false);
 			hideButton.onClick.AddListener(() => Show(false));
 
-			showButton = GetChild<Button>("ShowButton", false);
+			showButton = GetChild<UnityEngine.UI.Button>("ShowButton", false);
 			showButton.onClick.AddListener(() => Show(true));
 			showButtonRect = showButton.GetComponent<RectTransform>();
 
@@ -138,7 +138,7 @@ namespace TaldaRio {
 				// opened.
 				if (!category.AdminOnly || PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.IsPlayerAdmin())
 				{
-					var categoryButton = (Instantiate(CategoryButtonPrefab) as GameObject).GetComponent<Button>();
+					var categoryButton = (Instantiate(CategoryButtonPrefab) as GameObject).GetComponent<UnityEngine.UI.Button>();
 					categoryButton.transform.SetParent(categoryPanel.content, false);
 					categoryButton.GetComponentInChildren<Text>().text = category.GetDisplayTitle();
 					category.CategoryButton = categoryButton;

@@ -17,26 +17,26 @@ namespace TaldaRio
     public class OldAdminMenu : PersistentSingleton<OldAdminMenu, ShowInHierarchyNoSpawn>
     {
         private Transform mainPanel;
-        private Button buttonHideShow;
+        private UnityEngine.UI.Button buttonHideShow;
         private Text labelHideShow;
-        private Button buttonClose;
-        private Button buttonButtonAdminServer;
+        private UnityEngine.UI.Button buttonClose;
+        private UnityEngine.UI.Button buttonButtonAdminServer;
         private Text labelAdminServer;
-        private Button buttonLogger;
+        private UnityEngine.UI.Button buttonLogger;
         private Text labelLogger;
-        private Button buttonSFSLog;
+        private UnityEngine.UI.Button buttonSFSLog;
         private Text labelSFSLog;
-        private Button buttonFSFDebug;
+        private UnityEngine.UI.Button buttonFSFDebug;
         private Text labeFSFDebug;
-        private Button buttonKillConnection;
-        private Button buttonDebugFailPurchases;
+        private UnityEngine.UI.Button buttonKillConnection;
+        private UnityEngine.UI.Button buttonDebugFailPurchases;
         private Text labelDebugFailPurchases;
-        private Button buttonDebugBreakSignature;
+        private UnityEngine.UI.Button buttonDebugBreakSignature;
         private Text labelDebugBreakSignature;
-        private Button buttonVerifyPurchases;
+        private UnityEngine.UI.Button buttonVerifyPurchases;
         private Text labelInfo;
-        private Button buttonProvidersStatus;
-        private Button buttonShowAd;
+        private UnityEngine.UI.Button buttonProvidersStatus;
+        private UnityEngine.UI.Button buttonShowAd;
         private InputField inputAdProvider;
         private bool showing = true;
         private Vector3 initialPos;
@@ -50,43 +50,43 @@ namespace TaldaRio
 
             // Widgets
             mainPanel = node.GetChildTransform("MainPanel");
-            buttonHideShow = node.GetChildWidget<Button>("ButtonHideShow");
+            buttonHideShow = node.GetChildWidget<UnityEngine.UI.Button>("ButtonHideShow");
             buttonHideShow.onClick.AddListener(() => { Toggle(); });
             // This starting offset must match the shown state, since Toggle switches between -300
             // and -25 on the assumption that the panel begins visible.
             buttonHideShow.GetComponent<RectTransform>().anchoredPosition = new Vector3(0f, -300f, 0f);
             labelHideShow = node.GetChildWidget<Text>("LabelHideShow");
-            buttonClose = node.GetChildWidget<Button>("ButtonClose");
+            buttonClose = node.GetChildWidget<UnityEngine.UI.Button>("ButtonClose");
             buttonClose.onClick.AddListener(() => { Close(); });
 
-            buttonButtonAdminServer = node.GetChildWidget<Button>("ButtonAdminServer");
+            buttonButtonAdminServer = node.GetChildWidget<UnityEngine.UI.Button>("ButtonAdminServer");
             buttonButtonAdminServer.onClick.AddListener(() => { ToggleAdminServer(); });
             labelAdminServer = node.GetChildWidget<Text>("LabelAdminServer");
 
-            buttonLogger = node.GetChildWidget<Button>("ButtonLogger");
+            buttonLogger = node.GetChildWidget<UnityEngine.UI.Button>("ButtonLogger");
             buttonLogger.onClick.AddListener(() => { ToggleLogger(); });
             labelLogger = node.GetChildWidget<Text>("LabelLogger");
 
-            buttonSFSLog = node.GetChildWidget<Button>("ButtonSFSLog");
+            buttonSFSLog = node.GetChildWidget<UnityEngine.UI.Button>("ButtonSFSLog");
             buttonSFSLog.onClick.AddListener(() => { ToggleSFSLog(); });
             labelSFSLog = node.GetChildWidget<Text>("LabelSFSLog");
 
-            buttonFSFDebug = node.GetChildWidget<Button>("ButtonFSFDebug");
+            buttonFSFDebug = node.GetChildWidget<UnityEngine.UI.Button>("ButtonFSFDebug");
             buttonFSFDebug.onClick.AddListener(() => { ToggleSFSDebug(); });
             labeFSFDebug = node.GetChildWidget<Text>("LabeFSFDebug");
 
-            buttonKillConnection = node.GetChildWidget<Button>("ButtonKillConnection");
+            buttonKillConnection = node.GetChildWidget<UnityEngine.UI.Button>("ButtonKillConnection");
             buttonKillConnection.onClick.AddListener(() => { KillConnection(); });
 
-            buttonDebugFailPurchases = node.GetChildWidget<Button>("ButtonDebugFailPurchases");
+            buttonDebugFailPurchases = node.GetChildWidget<UnityEngine.UI.Button>("ButtonDebugFailPurchases");
             buttonDebugFailPurchases.onClick.AddListener(() => { ToggleFailPurchases(); });
             labelDebugFailPurchases = node.GetChildWidget<Text>("LabelDebugFailPurchases");
 
-            buttonDebugBreakSignature = node.GetChildWidget<Button>("ButtonDebugBreakSignature");
+            buttonDebugBreakSignature = node.GetChildWidget<UnityEngine.UI.Button>("ButtonDebugBreakSignature");
             buttonDebugBreakSignature.onClick.AddListener(() => { ToggleBreakSignature(); });
             labelDebugBreakSignature = node.GetChildWidget<Text>("LabelDebugBreakSignature");
 
-            buttonVerifyPurchases = node.GetChildWidget<Button>("ButtonVerifyPurchases");
+            buttonVerifyPurchases = node.GetChildWidget<UnityEngine.UI.Button>("ButtonVerifyPurchases");
             buttonVerifyPurchases.onClick.AddListener(() => { VerifyPurchases(); });
                        
             // Registered through the helper, which keeps no reference to the button.
@@ -100,7 +100,7 @@ namespace TaldaRio
 
         private void OnButtonClick(string buttonName, UnityEngine.Events.UnityAction action)
         {
-            Button b = node.GetChildWidget<Button>(buttonName);
+            UnityEngine.UI.Button b = node.GetChildWidget<UnityEngine.UI.Button>(buttonName);
             b.onClick.AddListener(action);
         }
 
