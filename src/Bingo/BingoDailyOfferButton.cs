@@ -16,7 +16,7 @@ namespace Bingo
 			OnTouched = (_) =>
 			{
 				// A campaign decision point takes priority over opening the offers.
-				if (this.buttonConfig.GameUIComponentActionType == GameUIComponentActionType.CAMPAIGN_DECISION_POINT)
+				if (this.buttonConfig.GameUIComponentActionType == ButtonComponent.ActionType.DECISION_POINT)
 				{
 					//The button is action is deciding a decision point for a campaign
 					CampaignManager.KnockDecisionPoint(buttonConfig.CampaignDecisionPoint.DecisionPoint,  null,  null);

@@ -13,7 +13,7 @@ namespace Bingo
 			// Uses += unlike the other buttons, so each Init adds another handler.
 			this.OnTouched += (TaldaRio.Button b) => 
 			{
-				if (this.buttonConfig.GameUIComponentActionType == GameUIComponentActionType.CAMPAIGN_DECISION_POINT)
+				if (this.buttonConfig.GameUIComponentActionType == ButtonComponent.ActionType.DECISION_POINT)
 				{
 					//The button is action is deciding a decision point for a campaign
 					CampaignManager.KnockDecisionPoint(buttonConfig.CampaignDecisionPoint.DecisionPoint,  null,  null);

@@ -244,7 +244,7 @@ namespace TaldaRio
 
 		private void ReloadGame()
 		{
-			GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.USER, (success) =>
+			GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.None, (success) =>
 			{
 				// Quit runs from the disconnect callback whatever its success flag, so the app
 				// closes even if the disconnect reports failure.

@@ -1191,7 +1191,7 @@ public class TalsavikConnection {
             else {
                 Scene.BlockInputStatic();
                 provider.Logout();
-                ForceDisconnect(DisconnectionFlag.Silent, success => {
+                ForceDisconnect(DisconnectionFlag.None, success => {
                     Scene.UnblockInputStatic();
                     if (!success) {
                         ConnectionUI.NotifyNetworkError();
