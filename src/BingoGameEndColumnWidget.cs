@@ -77,7 +77,7 @@ public class BingoGameEndColumnWidget : Node
 				}),
 				blockAction
 			)
-			.Repeat(Repeat: true);
+			.Repeat(repeat: true);
 		
 		// Actions left from an earlier Init are stopped so two cycles never drive the same avatar.
 		avatarImage.StopAllActions();

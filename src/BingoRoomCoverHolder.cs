@@ -873,7 +873,7 @@ public class BingoRoomCoverHolder : Node
 						}
 						PSLog.L(CommonLogCategories.Facebook).Invoke(PSLog.Format("Facebook request response: {0}", result.RawResult));
 					});
-				}, "facebook.loginreminder", "PopupSystem.FacebookLoginReminder", _externalPopupRequiresFilter: false);
+				}, "facebook.loginreminder", "PopupSystem.FacebookLoginReminder", silent: false);
 				break;
 			case BingoRoom.UnlockTypeDefEnum.ITEM:
 				// The VIP purchase popup opens when the "vip" item list arrives, in

@@ -17,7 +17,7 @@ public class BingoTournamentPaytableWidget : Node
 	private const string LOCALE_KEY = "bingo.tournament.paytable.";
 	private const string LOCALE_KEY_WEEKLY = "PopupBingoTournamentPaytable.WeeklyPosition";
 
-	public void Init(string name, long score, int widgetPos, bool isWeeklyPoints)
+	public void Init(string name, long score, int widgetPos, bool isWeeklyPoints = false)
 	{
 		// Even and odd rows alternate between Color1 and Color2, so widgetPos must be the row
 		// index for the striping to hold.

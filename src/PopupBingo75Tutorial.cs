@@ -169,7 +169,7 @@ public class PopupBingo75Tutorial : Popup
             {
                 if (highlightedObject[i] != null)
                 {
-                    Rect b = highlightedObject[i].GetMaxBounds();
+                    Bounds b = highlightedObject[i].GetMaxBounds();
                     if (b.Contains2D(point))
                     {
                         return true;

@@ -11,6 +11,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Settings = TaldaRio.Settings;
+using Guest = TaldaRio.Guest;
 
 /// <summary>
 /// Controller of UserProfile popup, showing the information of this user.

@@ -170,7 +170,7 @@ namespace TaldaRio
     public Action<Node> OnPostReset;
     public Action<Node> OnPostStart;
     public Action<Node> OnPostDie;
-    public Action<Node> OnPostActivate;
+    public Action<Node, bool> OnPostActivate;
     public Action<Node, bool> OnPostVisilibity;
     public Action<Node, bool> OnPostPause;
     #endregion //Callbacks

@@ -8,7 +8,6 @@ using TaldaRio.Jobs;
 using TaldaRio.Model;
 using TaldaRio.Model.Friend;
 using TaldaRio.Model.Store;
-using TaldaRio.Model.Campaign;
 using TaldaRio.Profiling;
 using Sfs2X;
 using Sfs2X.Core;
@@ -860,7 +859,7 @@ namespace TaldaRio
             UserPayments parsedResult = SFSObjectWrapper<UserPayments>.CreateOrEmpty(obj);
             if (parsedResult.Payments != null && parsedResult.Payments.Count > 0)
             {
-                PaymentData payment = parsedResult.Payments[0];
+                Payment payment = parsedResult.Payments[0];
                 if (payment.Pack != null)
                 {
                     OnPurchaseFeedback(payment.Pack);

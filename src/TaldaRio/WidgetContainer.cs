@@ -85,7 +85,7 @@ namespace TaldaRio
         /// The list is sorted only when the add or remove changed it; UpdateSortingOrder runs
         /// either way.
         /// </summary>
-        public void EnableInput(bool enable)
+        public void EnableInput(bool enable = true)
         {
             bool sortRequired = false;
             if (enable)

@@ -18,7 +18,7 @@ namespace Bingo.Settings
 
     [System.Serializable]
     [Name("bingo_game")]
-    [Setting(requiresRestart: false)]
+    [Setting(isRemote: false)]
     public class BingoGameServerSettings : SettingsGroup<BingoGameServerSettings, BingoGameServerSettingsChangedEvent>
     {
         [SerializeField]

@@ -14,7 +14,7 @@ namespace Bingo.Settings
 	}
 
 	[Serializable]
-	[Setting(loadAsync:false)]
+	[Setting(isRemote:false)]
 	[Name("rooms")]
 	public class RoomSettings 
 		: SettingsGroup<RoomSettings, RoomsSettingsChangedEvent>

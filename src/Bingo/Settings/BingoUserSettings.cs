@@ -15,7 +15,7 @@ namespace Bingo.Settings
 	/// One settings group named "bingo" holds the per-user tutorial flags; each flag is a hashable
 	/// field with a default of false.
 	/// </summary>
-	[Name("bingo"), Setting]
+	[Name("bingo"), Setting(true)]
 	public class BingoUserSettings : SettingsGroup<BingoUserSettings, BingoUserSettingsChangedEvent>
 	{
 

@@ -13,7 +13,7 @@ namespace Bingo.Settings
 	}
 
 	[Serializable]
-	[Setting(loadAsync:false)]
+	[Setting(isRemote:false)]
 	[Name("voices")]
 	public class VoicesSettings 
 		: SettingsGroup<VoicesSettings, VoicesSettingsChangedEvent>

@@ -197,7 +197,7 @@ namespace Assets.Scripts.Bingo.Widgets
 													}),
 					blockAction
 				)
-				.Repeat(Repeat: true);
+				.Repeat(repeat: true);
 
 			avatar.StopAllActions();
 			avatar.RunAction(action);
