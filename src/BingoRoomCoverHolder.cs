@@ -860,7 +860,7 @@ public class BingoRoomCoverHolder : Node
 					{
 						if (!result.Cancelled && StringUtils.IsNotValid(result.Error))
 						{
-							ShowMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoInviteFriends.Message"), null, null, null, _closeOtherPopup: true, null, _dontCloseOtherPopupWhenUsingRefDoActionFunc: false, _blockClicks: true);
+							ShowMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoInviteFriends.Message"), null, null, null, hasButton: true, null, autoClose: false, hasCloseButton: true);
 							// The friend count passed is the number of recipients the request
 							// returned.
 							Singleton<UnlockRoomManager, SingletonNoFeatures>.Instance.PostUnlockBingoRoom(bingoRoom.RoomName, BingoRoom.UnlockTypeDefEnum.INVITE_FRIENDS, result.To.ToList().Count, delegate

@@ -126,7 +126,7 @@ public class BingoTournamentWidget : WidgetContainer
 	private void OnBuyCards(ISFSObject obj)
 	{
 		// A purchase with zero cards shows no particles, but player info is still requested.
-		int @int = SmartFoxExt.GetInt(obj, "nCards");
+		int @int = obj.GetInt("nCards");
 		if (@int > 0)
 		{
 			ShowTrophyParticles(BingoTournamentPaytableElementData.PointTypeEnum.BUY_CARD, @int);

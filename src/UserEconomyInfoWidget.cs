@@ -163,7 +163,7 @@ public class UserEconomyInfoWidget : WidgetContainer
                     // and for any loss.
                     if (isPositiveDifference && lastCoinAmount != 0)
                     {
-                        if (IsActive())
+                        if (IsActive)
                         {
                             //if there is an animation, we assume that the currency will be shown there, otherwise we open a popup
                             var winParticle = GameObject.Find("AnimationCoinsExplosion(Clone)");
@@ -202,7 +202,7 @@ public class UserEconomyInfoWidget : WidgetContainer
                     var isPositiveDifference = differenceAmount >= 0;
                     if (isPositiveDifference && lastCreditAmount != 0)
                     {
-                        if (IsActive())
+                        if (IsActive)
                         {
                             //if there is an animation, we assume that the currency will be shown there, otherwise we open a popup
                             var winParticle = GameObject.Find("AnimationCoinsExplosion(Clone)");

@@ -418,6 +418,7 @@ namespace TaldaRio.UI
 
         public enum VisibilityRangeType
         {
+            Null = -1,
             Visible,
             Near,
             Invisible
