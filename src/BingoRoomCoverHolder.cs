@@ -12,7 +12,6 @@ using static TaldaRio.UI.UITypes;
 using Sfs2X.Core;
 using Sfs2X.Entities.Data;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 public class BingoRoomCoverHolder : Node
 {
@@ -861,7 +860,7 @@ public class BingoRoomCoverHolder : Node
 					{
 						if (!result.Cancelled && StringUtils.IsNotValid(result.Error))
 						{
-							ShowMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoInviteFriends.Message"), null, null, null, _closeOtherPopup: true, null, _dontCloseOtherPopupWhenUsingRefDoActionFunc: false, _blockClicks: true);
+							ShowMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoInviteFriends.Message"), null, null, null, hasButton: true, null, autoClose: false, hasCloseButton: true);
 							// The friend count passed is the number of recipients the request
 							// returned.
 							Singleton<UnlockRoomManager, SingletonNoFeatures>.Instance.PostUnlockBingoRoom(bingoRoom.RoomName, BingoRoom.UnlockTypeDefEnum.INVITE_FRIENDS, result.To.ToList().Count, delegate
@@ -874,7 +873,7 @@ public class BingoRoomCoverHolder : Node
 						}
 						PSLog.L(CommonLogCategories.Facebook).Invoke(PSLog.Format("Facebook request response: {0}", result.RawResult));
 					});
-				}, "facebook.loginreminder", "PopupSystem.FacebookLoginReminder", _externalPopupRequiresFilter: false);
+				}, "facebook.loginreminder", "PopupSystem.FacebookLoginReminder", silent: false);
 				break;
 			case BingoRoom.UnlockTypeDefEnum.ITEM:
 				// The VIP purchase popup opens when the "vip" item list arrives, in

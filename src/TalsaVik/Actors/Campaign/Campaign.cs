@@ -6,7 +6,6 @@ using TaldaRio;
 using static TaldaRio.CampaignManager;
 using TaldaRio.Model.Campaign;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 namespace TalsaVik.Actors.Campaign
 {
@@ -118,7 +117,7 @@ namespace TalsaVik.Actors.Campaign
             // Throws if CurrentDecision is already null, which happens once a branch has no next
             // decision.
             var actionData = CurrentDecision.Action.Data;
-            if (decisionType == ActionDecisionType.POSITIVE || decisionType == ActionDecisionType.ALL)
+            if (decisionType == ActionDecisionType.ACCEPT || decisionType == ActionDecisionType.ALL)
             {
                 // The command runs only for POSITIVE or ALL, and before moving on, so it belongs
                 // to the decision being left.
