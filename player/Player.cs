@@ -43,7 +43,7 @@ namespace PlayerHost
 			SceneManager.LoadScene("StartupScene");
 		}
 
-		// Builds a scene: its camera and a GameObject carrying the scene's class (Awake runs as it is added).
+		// Builds a scene: its camera and a GameObject carrying the scene's class (Awake runs as it is added), or its content prefab.
 		public static bool BuildScene(string name)
 		{
 			if (!Scenes.TryGetValue(name, out var typeName)) return false;
@@ -54,7 +54,10 @@ namespace PlayerHost
 			camera.tag = "MainCamera";
 			foreach (var component in new[] { "UnityEngine.Camera", "tk2dCamera" })
 				if (Type.GetType(component + ", Stubs") is Type type) camera.AddComponent(type);
-			new GameObject(name).AddComponent(sceneClass);
+			// The scene's content, where the game needs it (Resources/Scenes/<name>.json, a prefab holding the scene's class); else the class alone.
+			var content = File.Exists(Path.Combine(Engine.ResourcesPath, "Scenes", name + ".json")) ? Resources.Load<GameObject>("Scenes/" + name) : null;
+			if (content != null) UnityEngine.Object.Instantiate(content).name = name;
+			else new GameObject(name).AddComponent(sceneClass);
 			return true;
 		}
 

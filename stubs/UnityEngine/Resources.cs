@@ -3,8 +3,8 @@
 //   settings asset: {"type":"ProjectSettings","fields":{...}} -> ScriptableObject.CreateInstance(type by full or simple name),
 //     fields filled by Unity's rules (public and [SerializeField] fields, nested [Serializable] classes, lists, enums by name or number).
 //   prefab: {"name":"X","active":true,"tag":"T","layer":0,"position":[x,y,z],"rotation":[ex,ey,ez],"scale":[x,y,z],
-//     "components":[{"type":"GameController","enabled":true,"fields":{...}}],"children":[{...}]}  (all keys optional)
-//     -> a template GameObject, not live until Instantiate copies it.
+//     "components":[{"type":"GameController","enabled":true,"fields":{...}}],"children":[{...}],"blank":false}  (all keys optional)
+//     -> a template GameObject, not live until Instantiate copies it; a "blank" object is filled as a missing prefab is (see Placeholder).
 //   In fields, a value for an Object-typed field is either "other/resource/path" (loaded with Resources.Load) or
 //   {"ref":"child/path"} naming an object of the same prefab ("" is its root).
 // Any other file `<path>.<ext>` (.txt, .xml, .bytes, or a .json of another shape) loads as a TextAsset.
@@ -117,7 +117,11 @@ namespace UnityEngine
 			{
 				List<KeyValuePair<Component, JObject>> fields = new List<KeyValuePair<Component, JObject>>();
 				GameObject root = Node(jo, null, fields);
-				foreach (KeyValuePair<Component, JObject> kv in fields) Populate(kv.Key, kv.Value, root);
+				foreach (KeyValuePair<Component, JObject> kv in fields)
+				{
+					Populate(kv.Key, kv.Value, root);
+					if (kv.Key.gameObject.m_Placeholder && kv.Key is MonoBehaviour) FillBlanks(kv.Key, 3);
+				}
 				return root;
 			}
 			finally { Engine.s_TemplateDepth--; }
@@ -126,6 +130,7 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject((string)jo["name"] ?? "GameObject");
 			go.m_ActiveSelf = (bool?)jo["active"] ?? true;
+			go.m_Placeholder = (bool?)jo["blank"] ?? false;
 			if (jo["tag"] != null) go.tag = (string)jo["tag"];
 			if (jo["layer"] != null) go.layer = (int)jo["layer"];
 			if (parent != null) go.transform.SetParent(parent, false);
