@@ -27,7 +27,12 @@ namespace TaldaRio {
 		/// If set, SmartFox tokens will be removed to avoid reconnection
 		/// using them
 		/// </summary>
-		SfsOnly = (1 << 2)
+		SfsOnly = (1 << 2),
+
+		/// <summary>
+		/// Asked for where the disconnect must go unnoticed by the player
+		/// </summary>
+		Silent = (1 << 3)
 	}
 
 }
