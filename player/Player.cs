@@ -39,7 +39,7 @@ namespace PlayerHost
 			Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 			Engine.DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "bingo-player");
 			Engine.LoadSceneHook = BuildScene;
-			// SERVER: start the server stand-in on 127.0.0.1 here once stubs/Server exposes its entry.
+			Server.GameServer.Start();
 			SceneManager.LoadScene("StartupScene");
 		}
 
