@@ -24,5 +24,18 @@ namespace TaldaRio
         {
             GuestUIControler.Login(provider);
         }
+
+        // Once logged in, the server puts the player in the lobby (or back in a game room).
+        protected override void OnLobbyJoin()
+        {
+            base.OnLobbyJoin();
+            GoToLobby();
+        }
+
+        protected override void OnRoomJoin()
+        {
+            base.OnRoomJoin();
+            GoToGame();
+        }
     }
 }
