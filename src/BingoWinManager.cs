@@ -64,7 +64,7 @@ public class BingoWinManager : WidgetContainer
 		{
 			// The end-of-game result is kept only once enough prizes have been reported: 3 in
 			// ROOKIE, 6 in TOMBOLA, or 5 when the ball reports exactly one purchaser.
-			if ((winners[0].RoomType == BingoGameClient.BingoGameMode.ROOKIE && winners.Count >= 3)
+			if ((winners[0].RoomType == BingoGameClient.BingoGameMode.BINGO && winners.Count >= 3)
 			    || (winners[0].RoomType == BingoGameClient.BingoGameMode.TOMBOLA && 
 			        (winners.Count >= 6 || (winners.Count == 5 && ball != null && ball.GetPlayersPurchased() == 1))))
 			{

@@ -163,7 +163,7 @@ public class CardCellWidget : MonoBehaviour {
 
     // When the line has no remaining cells, NearLine wins over PopCard, because GetFeedbackSound
     // prefers its first argument whenever it is not None.
-    BingoSFX.CellAudioSFX soundToPlay = Line.RemainingCells != 0 ? BingoSFX.CellAudioSFX.None : BingoSFX.CellAudioSFX.NearLine;
+    BingoSFX.CellAudioSFX soundToPlay = Line.RemainingCells != 0 ? BingoSFX.CellAudioSFX.None : BingoSFX.CellAudioSFX.Line;
     return GetFeedbackSound(sound, soundToPlay);
   }
 

@@ -20,6 +20,7 @@ public class MenuOptionWidget : Button
 
 	private PopupMenuOptions metroMenu;
 	private string widgetName;
+	private GameController gameServer { get { return GameController.GetInstance(); } }
 
 	//Optional notification templates
 	public GameObject TournamentNotificationTemplate;

@@ -400,7 +400,7 @@ public class PopupBingoBuyCards : Popup
         waitingForRoomJoin = true;
         client.RoomNameToJoin = room.RoomName;
         client.SetBingoMode(room.GetRoomType());
-        Traveler.TravelStyle travelStyle = new Traveler.TravelStyle(close: Traveler.TravelStyleCoverAction.Close, color: Color.black);
+        Traveler.TravelStyle travelStyle = new Traveler.TravelStyle(1, Color.black, true);
         // The join request is sent only after the transition intro finishes covering the screen.
         Traveler.Instance.PerformIntro(travelStyle, delegate
         {

@@ -53,7 +53,7 @@ public class PopupBingoGenericTutorial:Popup
       this.Invoke("FadeInDelayed", 1f);
       this.SetOpacity(0f);
     }
-    else if (this.item.FadeIn == FadeIn.normal)
+    else if (this.item.FadeIn == FadeIn.active)
     {
       this.applyDim = false;
     }
@@ -213,7 +213,7 @@ public class PopupBingoGenericTutorial:Popup
     bool flag = base.RunAction(a4, null);
     // If the fade cannot run or the step has no fade-out, the pre-destroy callbacks run and the
     // object goes at once. Otherwise the sequence does both after a 0.25 second fade.
-    if (!flag || this.item.FadeOut == FadeOut.none)
+    if (!flag || this.item.FadeOut == FadeOut.inactive)
     {
       if (this.OnPreDestroy != null)
       {

@@ -831,7 +831,7 @@ public class PopupCreateGame : Popup
     /// requested.
     /// </summary>
     private void CreateGame() {
-        Traveler.Instance.PerformIntro(new Traveler.TravelStyle(Traveler.TravelType.SolidColor, Color.black, true, null), delegate {
+        Traveler.Instance.PerformIntro(new Traveler.TravelStyle(1, Color.black, true, null), delegate {
             bool privateGame = privateGameItem != null && checkBoxPrivateGame.IsChecked();
             bool roundsGame = checkBoxRoundsGame.IsChecked();
             bool pairsGame = pairsGameItem != null && checkBoxPairsGame.IsChecked();

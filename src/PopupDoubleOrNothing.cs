@@ -98,7 +98,7 @@ public class PopupDoubleOrNothing : Popup
 			}
 			// Play the music from the theme or game
 			CurrentShouter.EnableMusic (true);
-			CurrentShouter.ShoutMusic (curScene.IsGame ? CommonShouterKeys.GameFromTheme : CommonShouterKeys.LobbyFromTheme);
+			CurrentShouter.ShoutMusic (curScene.IsGame ? CommonShouterKeys.BackgroundMusicGame : CommonShouterKeys.BackgroundMusic);
 
 		} else {
 			string path = string.Empty;

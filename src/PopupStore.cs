@@ -56,7 +56,7 @@ public class PopupStore : Popup
             {
                 // storeType is read when the button is touched, not when the handler is set up, so
                 // it uses the value DrawBands gave it from the packs.
-                PaymentZone zone = storeType == 0 ? PaymentZone.StoreCoins : PaymentZone.StoreCredits;
+                PaymentZone zone = storeType == 0 ? PaymentZone.COINS_STORE : PaymentZone.CREDITS_STORE;
 
                 PersistentSingleton<FortumoPayments, HideInHierarchy>.Instance.BeginPurchase(
                     new FortumoPayments.Coins(), zone, (res, receipt) =>
@@ -248,11 +248,11 @@ public class PopupStore : Popup
 
     protected void CampaignsLogic()
     {
-        CampaignManager.KnockDecisionPoint(storeType == 0 ? CampaignManager.DecisionPoint.OPEN_COIN_STORE : CampaignManager.DecisionPoint.OPEN_CREDIT_STORE);
+        CampaignManager.KnockDecisionPoint(storeType == 0 ? CampaignManager.DecisionPoint.OPEN_COINS_STORE : CampaignManager.DecisionPoint.OPEN_CREDITS_STORE);
 
         // The store type is read when the popup closes, so the close point matches the type
         // DrawBands set.
-        OnClosed += _ => CampaignManager.KnockDecisionPoint(storeType == 0 ? CampaignManager.DecisionPoint.CLOSE_COIN_STORE : CampaignManager.DecisionPoint.CLOSE_CREDIT_STORE);
+        OnClosed += _ => CampaignManager.KnockDecisionPoint(storeType == 0 ? CampaignManager.DecisionPoint.CLOSE_COINS_STORE : CampaignManager.DecisionPoint.CLOSE_CREDITS_STORE);
     }
 
     /// <summary>

@@ -196,6 +196,12 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
 
     public static T CreateOrEmpty(object obj) => obj != null ? (T)Activator.CreateInstance(typeof(T), new object[] { obj }) : (T)Activator.CreateInstance(typeof(T), new object[] { new SFSObject() });
 
+    public static List<TItem> CreateFromArray<TItem>(ICollection array) where TItem : class => SFSObjectWrapper<TItem>.CreateFromArray(array);
+
+    public static TItem CreateOrNull<TItem>(object obj) where TItem : class => SFSObjectWrapper<TItem>.CreateOrNull(obj);
+
+    public static TItem CreateOrEmpty<TItem>(object obj) where TItem : class => SFSObjectWrapper<TItem>.CreateOrEmpty(obj);
+
     #region PROXYS AND SHORTCUTS
 
     public bool ContainsKey(string key)

@@ -8,6 +8,7 @@ namespace Bingo {
 		Status,
 		Buy,
 		Timer,
-		Bingo75
+		Bingo75,
+		BINGO
 	}
 }

@@ -159,7 +159,7 @@ namespace Bingo
 
         private bool WonBingo() 
         {
-            return Mode == BingoGameClient.BingoGameMode.NORMAL && PrizesWon.GetGameplayPrizeWon(BingoWinners.Type.Bingo) != BingoPrize.NONE;
+            return Mode == BingoGameClient.BingoGameMode.BINGO && PrizesWon.GetGameplayPrizeWon(BingoWinners.Type.Bingo) != BingoPrize.NONE;
         }
 
         public bool HasWonAnyGameplayPrize()

@@ -31,8 +31,8 @@ namespace Bingo
         public int ArrowXAxis;
 
         [Header ("Other Configs")]
-        public FadeIn FadeIn = FadeIn.None;
-        public FadeOut FadeOut = FadeOut.None;
+        public FadeIn FadeIn = FadeIn.inactive;
+        public FadeOut FadeOut = FadeOut.inactive;
         public bool DisableInputValidate = false;
         public float OpenDelayTime = 0f;
         /// <summary>

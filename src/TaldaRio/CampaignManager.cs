@@ -780,7 +780,10 @@ namespace TaldaRio
             GAMEUI_LOBBY_4,
             GAMEUI_LOBBY_5,
 
-            NONE
+            NONE,
+
+            POWER_UP_BUY_CARDS_STORE_NO_COINS,
+            POWER_UP_BUY_CARDS_STORE_NO_COINS_XP
         }
 
         /// <summary>

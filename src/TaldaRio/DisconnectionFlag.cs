@@ -27,7 +27,17 @@ namespace TaldaRio {
 		/// If set, SmartFox tokens will be removed to avoid reconnection
 		/// using them
 		/// </summary>
-		SfsOnly = (1 << 2)
+		SfsOnly = (1 << 2),
+
+		/// <summary>
+		/// Disconnect asked without notice to the user
+		/// </summary>
+		Silent = (1 << 3),
+
+		/// <summary>
+		/// Disconnect asked by the user
+		/// </summary>
+		USER = (1 << 4)
 	}
 
 }

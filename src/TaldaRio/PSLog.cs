@@ -88,7 +88,7 @@ namespace TaldaRio {
 
 
 		static void OnCategoriesChanged() {
-			PersistentEventManager<GlobalEventManager>.TriggerEvent<OnLogCategoriesChangeEvent>(new OnLogCategoriesChangeEvent());
+			PersistentEventManager<GlobalEventManager>.TriggerEvent(new OnLogCategoriesChangeEvent());
 
 			// Update the CPU profiler with new log categories
 			ScriptProfiler.RefreshLogCat();

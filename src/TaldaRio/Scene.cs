@@ -338,8 +338,8 @@ namespace TaldaRio
                 }
                 CurrentShouter.EnableMusic();
                 CurrentShouter.ShoutMusic(IsGame
-                    ? CommonShouterKeys.MusicGame
-                    : (IsEntry ? CommonShouterKeys.MusicEntry : CommonShouterKeys.MusicLobby));
+                    ? CommonShouterKeys.BackgroundMusicGame
+                    : (IsEntry ? CommonShouterKeys.BackgroundMusicEntry : CommonShouterKeys.BackgroundMusic));
             }
             else
             {

@@ -271,7 +271,7 @@ namespace TaldaRio.Guest
         {
             // Disconnects before logging in as a guest. Both success and failure end in
             // BackToLogin, with an error shown if either step fails.
-            GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.NONE, (success) =>
+            GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.None, (success) =>
             {
                 if (success)
                 {
