@@ -466,7 +466,7 @@ namespace TaldaRio
         {
             switch ( mergeAction )
             {
-                case FacebookAuthentication.MergeAction.WILL_MERGE:
+                case FacebookAuthentication.MergeAction.SHOULD_MERGE:
                 {
                     GuestUIControler.ShowMergeAdvice(() => OnUserResponse(true));
                     break;

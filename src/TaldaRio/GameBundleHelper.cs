@@ -109,7 +109,7 @@ namespace TaldaRio
         /// </summary>
         public static StringAssetRefType ValidateRefType(StringAssetRefType refType, string roomName)
         {
-            return !RoomHasBundles(roomName) ? refType : StringAssetRefType.AssetBundleResource;
+            return !RoomHasBundles(roomName) ? refType : StringAssetRefType.Bundles;
         }
     }
 }

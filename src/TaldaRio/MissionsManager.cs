@@ -71,7 +71,7 @@ namespace TaldaRio {
 				}
 
 				// Every status other than Success, including InProgress, is sent as "FAILED".
-				var missionStatus = status == QuestStatus.Success ? "COMPLETED" : "FAILED";
+				var missionStatus = status == QuestStatus.Accepted ? "COMPLETED" : "FAILED";
 				
 				MissionsApiRequest.UpdateMissionStatus(userMission.Id, missionStatus, hashtable.ToJSONString(), result => {
 					PSLog.L(CommonLogCategories.Missions).Invoke(PSLog.Format("UpdateMissionStatus --> Result: {0}", result.ToJSONString()));

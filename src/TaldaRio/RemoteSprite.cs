@@ -68,7 +68,7 @@ namespace TaldaRio
             if (Application.isPlaying) {
 
                 // create the spinner
-                if(this.Spinner != ProjectSettings.SpinnerType.NONE)
+                if(this.Spinner != ProjectSettings.SpinnerType.None)
                 {
                     spinner = GetChildWidget<Spinner>("Spinner");
 

@@ -346,7 +346,7 @@ public class TalsavikConnection {
     private void MatchFacebookAccount(IAccountMatcher accountMatcher, Action<bool> OnCompleted) {
         accountMatcher.MatchAccount(currentCredentials, (accountsMerged, nextAction, mergeResult) => {
             CurrentGuestInfo.LastMergeResult = mergeResult;
-            if (nextAction == MatchAction.NONE) {
+            if (nextAction == MatchAction.STAYS_IN_CURRENT_ACCOUNT) {
                 OnCompleted.SafeInvoke(accountsMerged);
             } else {
                 CurrentGuestInfo.ShouldKnockPostMergeCampaign = accountsMerged;
@@ -1780,7 +1780,7 @@ public class TalsavikConnection {
             statusError => {
                 // The saved flag 1 means phone (SMS); any other value means email.
                 int savedIsPhone = PlayerPrefs.GetInt("savedIsPhone", 0);
-                TaldaRio.AccountKit.LoginType loginType = (savedIsPhone == 1 ? TaldaRio.AccountKit.LoginType.SMS : TaldaRio.AccountKit.LoginType.EMAIL);
+                TaldaRio.AccountKit.LoginType loginType = (savedIsPhone == 1 ? TaldaRio.AccountKit.LoginType.Phone : TaldaRio.AccountKit.LoginType.Email);
                 string savedEmailOrPhone = PlayerPrefs.GetString("savedEmailOrPhone", null);
                 AccountKitAuthentication.Login(
                     loginType,

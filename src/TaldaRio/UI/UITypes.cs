@@ -420,7 +420,8 @@ namespace TaldaRio.UI
         {
             Visible,
             Near,
-            Invisible
+            Invisible,
+            Null = -1
         }
     }
 }

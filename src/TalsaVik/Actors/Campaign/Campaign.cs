@@ -118,7 +118,7 @@ namespace TalsaVik.Actors.Campaign
             // Throws if CurrentDecision is already null, which happens once a branch has no next
             // decision.
             var actionData = CurrentDecision.Action.Data;
-            if (decisionType == ActionDecisionType.POSITIVE || decisionType == ActionDecisionType.ALL)
+            if (decisionType == ActionDecisionType.ACCEPT || decisionType == ActionDecisionType.ALL)
             {
                 // The command runs only for POSITIVE or ALL, and before moving on, so it belongs
                 // to the decision being left.
