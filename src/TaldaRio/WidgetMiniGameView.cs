@@ -153,12 +153,12 @@ namespace TaldaRio
 
 		private void OnCampaignStarted(CampaignManager.CampaignStarted e)
 		{
-			base.Scene.HideMiniGame();
+			Scene.HideMiniGame();
 		}
 
 		private void OnCampaignFinished(CampaignManager.CampaignFinished e)
 		{
-			base.Scene.ShowMiniGame();
+			Scene.ShowMiniGame();
 		}
 
 		private void OnOpenMutex()
