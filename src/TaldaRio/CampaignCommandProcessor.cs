@@ -385,6 +385,11 @@ namespace TaldaRio
 			}
 		}
 
+		private static void ProcessMinigame(Hashtable content, Hashtable data)
+		{
+			Utils.OpenMiniGameView(PopupMiniGameWebview.MinigameType.MiniGamePopup, content.GetString("uid", "minislots"));
+		}
+
 		private static void ProcessMinigameMetroMenu(Hashtable content, Hashtable data)
 		{
 			string text = content.GetString("uid", "minislots");

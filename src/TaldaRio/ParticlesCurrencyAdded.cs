@@ -1,7 +1,11 @@
 namespace TaldaRio
 {
-	public partial class ParticlesCurrencyAdded : Node
+	public abstract partial class ParticlesCurrencyAdded : Node
     {
+        protected abstract System.Enum GetShouterKey();
+
+        protected abstract string GetSoundPath();
+
         /// <summary>
         /// A shouter, when present, takes over the cue; the direct faded-in sound plays only when
         /// there is none.

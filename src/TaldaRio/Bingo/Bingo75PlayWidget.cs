@@ -223,7 +223,7 @@ namespace TaldaRio.Bingo
 				var card = playerStatus.Cards[i];
 				if(card.Active) {
 					for(int j = 0; j < card.Slots.Count; j++) {
-						if(card.Slots[j].Type != Bingo75Slot75Type.FREE && card.Slots[j].Marked) {
+						if(card.Slots[j].Type != Bingo75CardSlot75.SlotType.Empty && card.Slots[j].Marked) {
 							if(powerUpUIDFired == null || powerUpUIDFired == card.Slots[j].PowerUpUID){
 								// Card index and number together keep each slot recorded once,
 								// even though this runs on every status update.
