@@ -15,7 +15,6 @@ namespace TaldaRio.UI.Friends
 		public Color UnselectedColor = new Color32(235, 235, 235, 255);
 
 		private FriendExtract friend;
-		public FriendExtract friendInfo { get { return friend; } }
 
 		public void Init(FriendExtract friendExtract)
 		{
