@@ -2149,7 +2149,7 @@ namespace TaldaRio
         }
 
         public virtual void RequestPlayNow(string preferedMode=null, int? players = null, bool? pairs=null) {
-            Traveler.Instance.PerformIntro(new Traveler.TravelStyle(1,Color.black,true),delegate () {
+            Traveler.Instance.PerformIntro(new Traveler.TravelStyle(1, Color.black, true),delegate () {
                 var parms = GetNewRoomParams(players, null, null, null, pairs, null, null, preferedMode);
                 SendExtensionRequest(CreateExtensionRequest("room.play", parms));
             });
