@@ -819,7 +819,7 @@ public class BingoRoomCoverHolder : Node
 				waitingForRoomJoin = true;
 				bingoGameClient.RoomNameToJoin = bingoRoom.RoomName;
 				bingoGameClient.SetBingoMode(bingoRoom.GetRoomType());
-				PersistentSingleton<Traveler, ShowInHierarchy>.Instance.PerformIntro(new Traveler.TravelStyle(1, Color.black, true), delegate
+				PersistentSingleton<Traveler, ShowInHierarchy>.Instance.PerformIntro(new Traveler.TravelStyle(0, Color.black, false), delegate
 				{
 					bingoGameClient.RequestRoomJoin(bingoRoom, null, false, false, string.Empty);
 				});

@@ -196,11 +196,11 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
 
     public static T CreateOrEmpty(object obj) => obj != null ? (T)Activator.CreateInstance(typeof(T), new object[] { obj }) : (T)Activator.CreateInstance(typeof(T), new object[] { new SFSObject() });
 
-    public static List<TItem> CreateFromArray<TItem>(ICollection array) where TItem : class => SFSObjectWrapper<TItem>.CreateFromArray(array);
+    public static U CreateOrNull<U>(object obj) where U : class => SFSObjectWrapper<U>.CreateOrNull(obj);
 
-    public static TItem CreateOrNull<TItem>(object obj) where TItem : class => SFSObjectWrapper<TItem>.CreateOrNull(obj);
+    public static U CreateOrEmpty<U>(object obj) where U : class => SFSObjectWrapper<U>.CreateOrEmpty(obj);
 
-    public static TItem CreateOrEmpty<TItem>(object obj) where TItem : class => SFSObjectWrapper<TItem>.CreateOrEmpty(obj);
+    public static List<U> CreateFromArray<U>(ICollection array) where U : class => SFSObjectWrapper<U>.CreateFromArray(array);
 
     #region PROXYS AND SHORTCUTS
 

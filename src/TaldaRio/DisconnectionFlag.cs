@@ -30,14 +30,9 @@ namespace TaldaRio {
 		SfsOnly = (1 << 2),
 
 		/// <summary>
-		/// Disconnect asked without notice to the user
+		/// Asked for where the disconnect must go unnoticed by the player
 		/// </summary>
-		Silent = (1 << 3),
-
-		/// <summary>
-		/// Disconnect asked by the user
-		/// </summary>
-		USER = (1 << 4)
+		Silent = (1 << 3)
 	}
 
 }
