@@ -421,7 +421,8 @@ namespace TaldaRio.UI
             Null = -1,
             Visible,
             Near,
-            Invisible
+            Invisible,
+            Null = -1
         }
     }
 }
