@@ -128,7 +128,7 @@ namespace TaldaRio.Extensions {
 			return SmartFoxUtils.GetDouble(obj, key, defaultValue);
 		}
 
-		public static string GetString(this Sfs2X.Entities.Data.ISFSObject obj, string key, string defaultValue) {
+		public static string GetString(this Sfs2X.Entities.Data.ISFSObject obj, string key, string defaultValue = null) {
 			return SmartFoxUtils.GetString(obj, key, defaultValue);
 		}
 
@@ -180,11 +180,11 @@ namespace TaldaRio.Extensions {
 			return SmartFoxUtils.GetBoolArray(obj, key, defaultValue);
 		}
 
-		public static Sfs2X.Entities.Data.ISFSObject GetObject(this Sfs2X.Entities.Data.ISFSObject obj, string key, Sfs2X.Entities.Data.ISFSObject defaultValue) {
+		public static Sfs2X.Entities.Data.ISFSObject GetObject(this Sfs2X.Entities.Data.ISFSObject obj, string key, Sfs2X.Entities.Data.ISFSObject defaultValue = null) {
 			return SmartFoxUtils.GetObject(obj, key, defaultValue);
 		}
 
-		public static Sfs2X.Entities.Data.ISFSArray GetArray(this Sfs2X.Entities.Data.ISFSObject obj, string key, Sfs2X.Entities.Data.ISFSArray defaultValue) {
+		public static Sfs2X.Entities.Data.ISFSArray GetArray(this Sfs2X.Entities.Data.ISFSObject obj, string key, Sfs2X.Entities.Data.ISFSArray defaultValue = null) {
 			return SmartFoxUtils.GetArray(obj, key, defaultValue);
 		}
 
@@ -248,7 +248,7 @@ namespace TaldaRio.Extensions {
 			return SmartFoxUtils.GetDouble(arr, index, defaultValue);
 		}
 
-		public static string GetString(this Sfs2X.Entities.Data.ISFSArray arr, int index, string defaultValue) {
+		public static string GetString(this Sfs2X.Entities.Data.ISFSArray arr, int index, string defaultValue = null) {
 			return SmartFoxUtils.GetString(arr, index, defaultValue);
 		}
 
@@ -276,11 +276,11 @@ namespace TaldaRio.Extensions {
 			return SmartFoxUtils.GetStringArray(arr, index, defaultValue);
 		}
 
-		public static Sfs2X.Entities.Data.ISFSObject GetObject(this Sfs2X.Entities.Data.ISFSArray arr, int index, Sfs2X.Entities.Data.ISFSObject defaultValue) {
+		public static Sfs2X.Entities.Data.ISFSObject GetObject(this Sfs2X.Entities.Data.ISFSArray arr, int index, Sfs2X.Entities.Data.ISFSObject defaultValue = null) {
 			return SmartFoxUtils.GetObject(arr, index, defaultValue);
 		}
 
-		public static Sfs2X.Entities.Data.ISFSArray GetArray(this Sfs2X.Entities.Data.ISFSArray arr, int index, Sfs2X.Entities.Data.ISFSArray defaultValue) {
+		public static Sfs2X.Entities.Data.ISFSArray GetArray(this Sfs2X.Entities.Data.ISFSArray arr, int index, Sfs2X.Entities.Data.ISFSArray defaultValue = null) {
 			return SmartFoxUtils.GetArray(arr, index, defaultValue);
 		}
 	}
