@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using TaldaRio.Extensions;
 using Sfs2X.Entities;
@@ -112,15 +111,7 @@ namespace TaldaRio
             {
                 UserVariable v = user.GetVariable(name);
                 object value = v == null ? null : v.Value;
-                if (value is ISFSArray && (name == "p" || name == "lives"))
-                {
-                    var array = (ISFSArray)value;
-                    var longs = new long[array.Size()];
-                    for (int i = 0; i < longs.Length; i++)
-                        longs[i] = Convert.ToInt64(array.GetElementAt(i));
-                    data.PutLongArray(name, longs);
-                }
-                else if (value is ISFSArray)
+                if (value is ISFSArray)
                     data.PutSFSArray(name, (ISFSArray)value);
                 else if (value is ISFSObject)
                     data.PutSFSObject(name, (ISFSObject)value);
@@ -150,9 +141,9 @@ namespace TaldaRio
                 Country = uc.GetString(4, Country);
                 Level = uc.GetInt(5, Level);
             }
-            if (data.ContainsKey("p"))
+            long[] p = Longs(data, "p");
+            if (p != null)
             {
-                long[] p = data.GetLongArray("p");
                 Coins = At(p, 0, Coins);
                 Credits = At(p, 1, Credits);
                 NextLevelPct = At(p, 2, NextLevelPct);
@@ -162,17 +153,17 @@ namespace TaldaRio
                 WeekPoints = At(p, 6, WeekPoints);
                 ClearAccumValues();
             }
-            int[] games = data.GetIntArray("g", null);
+            long[] games = Longs(data, "g");
             if (games != null && games.Length > 1)
             {
-                GamesPlayed = games[0];
-                GamesWon = games[1];
+                GamesPlayed = (int)games[0];
+                GamesWon = (int)games[1];
             }
-            int[] achievements = data.GetIntArray("ach", null);
+            long[] achievements = Longs(data, "ach");
             if (achievements != null && achievements.Length > 1)
             {
-                AchievementsWon = achievements[0];
-                AchievementsTotal = achievements[1];
+                AchievementsWon = (int)achievements[0];
+                AchievementsTotal = (int)achievements[1];
             }
             RealName = data.GetString("realName", RealName);
             Trophies = data.GetInt("trophies", Trophies);
@@ -180,12 +171,31 @@ namespace TaldaRio
             StatusRangeIndex = data.GetInt("sr", StatusRangeIndex);
             EconomicLogType = data.GetString("elt", EconomicLogType);
             IsNewbiePlayer = data.GetBool("newbie", IsNewbiePlayer);
-            long[] lives = data.GetLongArray("lives", null);
+            long[] lives = Longs(data, "lives");
             if (lives != null && lives.Length > 2)
                 LivesContainer = new LivesContainer((int)lives[0], (int)lives[1], lives[2] > 0 ? lives[2] : (long?)null, LivesContainer);
             if (data.ContainsKey("ben"))
                 UpdateBenefits(data.GetSFSArray("ben"));
             OnValuesChanged(this, true);
+        }
+
+        // A number list sent as a typed array or as an SFSArray (user variables hold no arrays of
+        // longs); null when absent.
+        private static long[] Longs(ISFSObject data, string key)
+        {
+            long[] values = data.GetLongArray(key, null);
+            if (values != null)
+                return values;
+            int[] ints = data.GetIntArray(key, null);
+            if (ints != null)
+                return Array.ConvertAll(ints, i => (long)i);
+            ISFSArray array = data.GetArray(key, null);
+            if (array == null)
+                return null;
+            values = new long[array.Size()];
+            for (int i = 0; i < values.Length; i++)
+                values[i] = Convert.ToInt64(array.GetElementAt(i));
+            return values;
         }
 
         private static long At(long[] values, int index, long defaultValue)
@@ -195,7 +205,7 @@ namespace TaldaRio
 
         public void UpdateBenefits(ISFSArray benefits)
         {
-            Benefits = benefits == null ? new List<Benefit>() : SFSObjectWrapper<Benefit>.CreateFromArray((ICollection)benefits);
+            Benefits = benefits == null ? new List<Benefit>() : SFSObjectWrapper<Benefit>.CreateFromArray(benefits);
             OnBenefitsChanged(this);
         }
 
