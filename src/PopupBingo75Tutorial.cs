@@ -1,6 +1,5 @@
 using TaldaRio.Bingo;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using System;
 using TaldaRio;
 using TaldaRio.UI.Events;
@@ -170,7 +169,7 @@ public class PopupBingo75Tutorial : Popup
             {
                 if (highlightedObject[i] != null)
                 {
-                    Rect b = highlightedObject[i].GetMaxBounds();
+                    Bounds b = highlightedObject[i].GetMaxBounds();
                     if (b.Contains2D(point))
                     {
                         return true;

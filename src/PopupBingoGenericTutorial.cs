@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using Bingo;
 using TaldaRio.Events;
 using TaldaRio.Extensions;
@@ -53,7 +52,7 @@ public class PopupBingoGenericTutorial:Popup
       this.Invoke("FadeInDelayed", 1f);
       this.SetOpacity(0f);
     }
-    else if (this.item.FadeIn == FadeIn.normal)
+    else if (this.item.FadeIn == FadeIn.active)
     {
       this.applyDim = false;
     }
@@ -175,7 +174,7 @@ public class PopupBingoGenericTutorial:Popup
     if (this.applyDim)
     {
       NodeActionFadeIn a = NodeActionFadeIn.Create(0.5f, Interpolator.FadeInst);
-      base.RunAction(a, null);
+      base.RunAction(a);
     }
     if (this.item.AutoClose)
     {
@@ -210,10 +209,10 @@ public class PopupBingoGenericTutorial:Popup
       a2,
       a3
     });
-    bool flag = base.RunAction(a4, null);
+    bool flag = base.RunAction(a4);
     // If the fade cannot run or the step has no fade-out, the pre-destroy callbacks run and the
     // object goes at once. Otherwise the sequence does both after a 0.25 second fade.
-    if (!flag || this.item.FadeOut == FadeOut.none)
+    if (!flag || this.item.FadeOut == FadeOut.inactive)
     {
       if (this.OnPreDestroy != null)
       {
@@ -348,7 +347,7 @@ public class PopupBingoGenericTutorial:Popup
   
   private void DoFadeIn()
   {
-    base.RunAction(NodeActionFadeIn.Create(0.4f, null), null);
+    base.RunAction(NodeActionFadeIn.Create(0.4f, null));
   }
   
   public override void Close()

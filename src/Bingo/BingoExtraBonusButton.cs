@@ -1,7 +1,6 @@
 using TaldaRio;
 using Sfs2X.Entities.Data;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using TaldaRio.Extensions;
 using TaldaRio.REST.Minigames;
 
@@ -38,7 +37,7 @@ namespace Bingo
 
 				OnTouched = (_) => 
 				{
-					if (this.buttonConfig.GameUIComponentActionType == GameUIComponentActionType.CAMPAIGN_DECISION_POINT)
+					if (this.buttonConfig.GameUIComponentActionType == ButtonComponent.ActionType.DECISION_POINT)
 					{
 						//The button is action is deciding a decision point for a campaign
 						CampaignManager.KnockDecisionPoint(buttonConfig.CampaignDecisionPoint.DecisionPoint,  null,  null);

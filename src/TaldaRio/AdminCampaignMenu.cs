@@ -1,5 +1,4 @@
 using System.Linq;
-using Debug = TaldaRio.Debug;
 using TaldaRio.Extensions;
 using UnityEngine.UI;
 
@@ -11,7 +10,7 @@ namespace TaldaRio {
 		public const string MENU_PREFAB = "AdminMenu/Menus/AdminCampaignMenu";
 
 		public Dropdown decisionPointDropdown;
-		public Button decisionPointButton;
+		public UnityEngine.UI.Button decisionPointButton;
 
 		public static AdminMenu.Category CreateCategory()
 		{

@@ -418,9 +418,11 @@ namespace TaldaRio.UI
 
         public enum VisibilityRangeType
         {
+            Null = -1,
             Visible,
             Near,
-            Invisible
+            Invisible,
+            Null = -1
         }
     }
 }
