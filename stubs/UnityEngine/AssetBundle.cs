@@ -84,7 +84,6 @@ namespace UnityEngine
 		public static bool IsVersionCached(string url, Hash128 hash) { lock (s_Cached) return s_Cached.Contains(url + "|" + hash); }
 		public static bool IsVersionCached(CachedAssetBundle b) => IsVersionCached(b.name, b.hash);
 		public static bool ClearCache() { lock (s_Cached) s_Cached.Clear(); return true; }
-		public static bool ready => true;
 	}
 
 	[Serializable]
@@ -92,7 +91,6 @@ namespace UnityEngine
 	{
 		[SerializeField] uint u32_0, u32_1, u32_2, u32_3;
 		public Hash128(uint u32_0, uint u32_1, uint u32_2, uint u32_3) { this.u32_0 = u32_0; this.u32_1 = u32_1; this.u32_2 = u32_2; this.u32_3 = u32_3; }
-		public bool isValid => u32_0 != 0 || u32_1 != 0 || u32_2 != 0 || u32_3 != 0;
 		public static Hash128 Parse(string hashString)
 		{
 			string h = (hashString ?? "").PadRight(32, '0').Substring(0, 32);

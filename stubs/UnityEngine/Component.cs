@@ -9,27 +9,18 @@ namespace UnityEngine
 		internal GameObject m_GameObject;
 		public GameObject gameObject => m_GameObject;
 		public Transform transform => m_GameObject?.transform;
-		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 		internal override string GetName() => m_GameObject != null ? m_GameObject.name : m_Name;
 		internal override void SetName(string n) { if (m_GameObject != null) m_GameObject.name = n; else m_Name = n; }
 		internal override bool Alive => !m_Destroyed && (m_GameObject is null || !m_GameObject.m_Destroyed);
 
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-		public Component GetComponent(string type) => m_GameObject.GetComponent(type);
 		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-		public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
-		public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
 		public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
 		public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentInChildren(type, includeInactive);
 		public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
-		public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
 		public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-		public Component GetComponentInParent(Type type) => m_GameObject.GetComponentInParent(type);
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
 	}
 

@@ -272,7 +272,7 @@ namespace UnityEngine
 		}
 		static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
 		{
-			GameObject go = new GameObject(src.name) { tag = src.tag, layer = src.layer };
+			GameObject go = new GameObject(src.name) { tag = src.tag };
 			go.m_ActiveSelf = src.m_ActiveSelf; go.m_Placeholder = src.m_Placeholder;
 			if (src.transform.GetType() != typeof(Transform)) go.AddComponent(src.transform.GetType());
 			map[src] = go; map[src.transform] = go.transform;

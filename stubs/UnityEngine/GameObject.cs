@@ -25,8 +25,6 @@ namespace UnityEngine
 		public Transform transform => m_Transform;
 		public GameObject gameObject => this;
 		public string tag { get; set; } = "Untagged";
-		public int layer { get; set; }
-		public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
 		public bool activeSelf => m_ActiveSelf;
 		public bool activeInHierarchy => m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy);
 
@@ -62,10 +60,7 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { foreach (Component c in m_Components) if (c is T t && c) return t; return default(T); }
 		public Component GetComponent(Type type) { foreach (Component c in m_Components) if (type.IsInstanceOfType(c) && c) return c; return null; }
-		public Component GetComponent(string type) => m_Components.FirstOrDefault(c => c && c.GetType().Name == type);
 		public T[] GetComponents<T>() => m_Components.Where(c => c).OfType<T>().ToArray();
-		public Component[] GetComponents(Type type) => m_Components.Where(c => c && type.IsInstanceOfType(c)).ToArray();
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 
 		internal IEnumerable<GameObject> Tree(bool includeInactive)
 		{
@@ -78,15 +73,9 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 		public T GetComponentInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.GetComponents<T>()).FirstOrDefault();
-		public Component GetComponentInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
 		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 		public T[] GetComponentsInChildren<T>(bool includeInactive) => Tree(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-		public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Tree(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
 		public T GetComponentInParent<T>() => Ancestors().Select(g => g.GetComponent<T>()).FirstOrDefault(c => c != null);
-		public T GetComponentInParent<T>(bool includeInactive) => GetComponentInParent<T>();
-		public Component GetComponentInParent(Type type) => Ancestors().Select(g => g.GetComponent(type)).FirstOrDefault(c => c != null);
 		public T[] GetComponentsInParent<T>(bool includeInactive = false) => Ancestors().SelectMany(g => g.GetComponents<T>()).ToArray();
 
 

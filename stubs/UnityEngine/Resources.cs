@@ -2,7 +2,7 @@
 // Format of `<path>.json` (path relative to the resources folder, '/' separated):
 //   settings asset: {"type":"ProjectSettings","fields":{...}} -> ScriptableObject.CreateInstance(type by full or simple name),
 //     fields filled by Unity's rules (public and [SerializeField] fields, nested [Serializable] classes, lists, enums by name or number).
-//   prefab: {"name":"X","active":true,"tag":"T","layer":0,"position":[x,y,z],"rotation":[ex,ey,ez],"scale":[x,y,z],
+//   prefab: {"name":"X","active":true,"tag":"T","position":[x,y,z],"rotation":[ex,ey,ez],"scale":[x,y,z],
 //     "components":[{"type":"GameController","enabled":true,"fields":{...}}],"children":[{...}]}  (all keys optional)
 //     -> a template GameObject, not live until Instantiate copies it.
 //   In fields, a value for an Object-typed field is either "other/resource/path" (loaded with Resources.Load) or
@@ -117,7 +117,6 @@ namespace UnityEngine
 			GameObject go = new GameObject((string)jo["name"] ?? "GameObject");
 			go.m_ActiveSelf = (bool?)jo["active"] ?? true;
 			if (jo["tag"] != null) go.tag = (string)jo["tag"];
-			if (jo["layer"] != null) go.layer = (int)jo["layer"];
 			if (parent != null) go.transform.SetParent(parent, false);
 			if (jo["position"] is JArray p) go.transform.localPosition = new Vector3((float)p[0], (float)p[1], p.Count > 2 ? (float)p[2] : 0);
 			if (jo["rotation"] is JArray r) go.transform.localEulerAngles = new Vector3((float)r[0], (float)r[1], (float)r[2]);

@@ -7,7 +7,6 @@ namespace UnityEngine
 		public static int height { get; set; } = 720;
 		public static float dpi { get; set; } = 160f;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static bool fullScreen { get; set; } = true;
 	}
 
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }

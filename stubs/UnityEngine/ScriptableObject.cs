@@ -16,7 +16,6 @@ namespace UnityEngine
 			Engine.Invoke(so, "OnEnable", null);
 			return so;
 		}
-		public static ScriptableObject CreateInstance(string className) => CreateInstance(Engine.FindType(className));
 		public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
 	}
 }

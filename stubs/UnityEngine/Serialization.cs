@@ -13,8 +13,6 @@ namespace UnityEngine
 	public class UnityException : Exception
 	{
 		public UnityException() { }
-		public UnityException(string message) : base(message) { }
-		public UnityException(string message, Exception inner) : base(message, inner) { }
 	}
 
 	public static class StackTraceUtility

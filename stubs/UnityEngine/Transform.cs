@@ -83,31 +83,20 @@ namespace UnityEngine
 		public Vector3 lossyScale => m_Parent != null ? Vector3.Scale(m_Parent.lossyScale, m_LocalScale) : m_LocalScale;
 		public Vector3 right { get { return rotation * Vector3.right; } set { rotation = Quaternion.identity; } }
 		public Vector3 up { get { return rotation * Vector3.up; } set { rotation = Quaternion.identity; } }
-		public Vector3 forward => rotation * Vector3.forward;
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 r = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + m_LocalPosition;
 			return m_Parent != null ? m_Parent.TransformPoint(r) : r;
 		}
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			if (m_Parent != null) p = m_Parent.InverseTransformPoint(p);
 			Vector3 r = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
 			return new Vector3(D(r.x, m_LocalScale.x), D(r.y, m_LocalScale.y), D(r.z, m_LocalScale.z));
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
 		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-
-		public void Rotate(Vector3 euler, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.Euler(euler);
-			if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
-			else rotation = q * rotation;
-		}
-		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
 		public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
 		{
 			Quaternion q = Quaternion.AngleAxis(angle, relativeTo == Space.Self ? TransformDirection(axis) : axis);
@@ -120,7 +109,6 @@ namespace UnityEngine
 			float yaw = Mathf.Atan2(f.x, f.z) * Mathf.Rad2Deg, pitch = -(float)System.Math.Asin(f.y) * Mathf.Rad2Deg;
 			rotation = Quaternion.Euler(pitch, yaw, 0);
 		}
-		public void LookAt(Transform target) => LookAt(target.position);
 	}
 
 	public enum Space { World, Self }
