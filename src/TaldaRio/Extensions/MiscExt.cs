@@ -56,6 +56,14 @@ namespace TaldaRio.Extensions
         }
 
         /// <summary>
+        /// A copy of the text (null stays null), for settings copies that share nothing.
+        /// </summary>
+        public static string Copy(this string s)
+        {
+            return s == null ? null : new string(s.ToCharArray());
+        }
+
+        /// <summary>
         /// "lobby_room" and "LOBBY ROOM" give "Lobby_room" and "Lobby Room".
         /// </summary>
         public static string ToTitleCase(this string s)
