@@ -421,8 +421,7 @@ namespace TaldaRio.UI
             Null = -1,
             Visible,
             Near,
-            Invisible,
-            Null = -1
+            Invisible
         }
     }
 }
