@@ -305,20 +305,20 @@ public class BingoRoomCoverHolder : Node
 		{
 			Node movableNode = t.GetOrAddComponent<Node>();
 			movableNode.StopAllActions();
-			movableNode.RunAction(NodeActionMoveTo.Create(1f, new Vector2(0f - CurrentScene.MainCamera.ScreenExtents.width, 0f), EaseFree: true, Interpolator.Exp5Out));
+			movableNode.RunAction(NodeActionMoveTo.Create(1f, new Vector2(0f - CurrentScene.MainCamera.ScreenExtents.width, 0f), absolut: true, Interpolator.Exp5Out));
 		});
 		TopBar.Map(delegate(Transform t)
 		{
 			Node orAddComponent = t.GetOrAddComponent<Node>();
 			orAddComponent.StopAllActions();
-			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, 180f), EaseFree: false, Interpolator.Exp5Out));
+			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, 180f), absolut: false, Interpolator.Exp5Out));
 		});
 		RoomCoversLayout.Map(delegate(Transform t)
 		{
 			Node orAddComponent = t.GetOrAddComponent<Node>();
 			orAddComponent.StopAllActions();
 			RoomContainer.SnapTo(0);
-			orAddComponent.RunAction(NodeActionMoveTo.Create(1f, new Vector2(0f, t.position.y), EaseFree: true, Interpolator.Exp5Out).OnFinish(delegate
+			orAddComponent.RunAction(NodeActionMoveTo.Create(1f, new Vector2(0f, t.position.y), absolut: true, Interpolator.Exp5Out).OnFinish(delegate
 			{
 				buttonBackToLobby.Enable();
 				UpdateLobbyBackground();
@@ -328,7 +328,7 @@ public class BingoRoomCoverHolder : Node
 		{
 			Node orAddComponent = t.GetOrAddComponent<Node>();
 			orAddComponent.StopAllActions();
-			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, t.localPosition.y), EaseFree: false, Interpolator.Exp5Out));
+			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, t.localPosition.y), absolut: false, Interpolator.Exp5Out));
 		});
 		RoomCoversLayoutActive = true;
 	}
@@ -356,7 +356,7 @@ public class BingoRoomCoverHolder : Node
 		{
 			Node topBarNode = t.GetOrAddComponent<Node>();
 			topBarNode.StopAllActions();
-			topBarNode.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, 0f), EaseFree: false, Interpolator.Exp5Out));
+			topBarNode.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(0f, 0f), absolut: false, Interpolator.Exp5Out));
 		});
 		RoomCoversLayout.Map(delegate(Transform t)
 		{
@@ -364,7 +364,7 @@ public class BingoRoomCoverHolder : Node
 			orAddComponent.StopAllActions();
 			// Slides out offset by the current scroll, so the covers leave from where they are
 			// shown. The reset to the start position happens after the slide finishes.
-			orAddComponent.RunAction(NodeActionMoveTo.Create(1f, new Vector2(CurrentScene.MainCamera.ScreenExtents.width + RoomContainer.ScrollPanel.ContentBounds.size.x * RoomContainer.ScrollPanel.ScrollPosition.x, t.position.y), EaseFree: true, Interpolator.Exp5Out).OnFinish(delegate
+			orAddComponent.RunAction(NodeActionMoveTo.Create(1f, new Vector2(CurrentScene.MainCamera.ScreenExtents.width + RoomContainer.ScrollPanel.ContentBounds.size.x * RoomContainer.ScrollPanel.ScrollPosition.x, t.position.y), absolut: true, Interpolator.Exp5Out).OnFinish(delegate
 			{
 				RoomContainer.SnapTo(0);
 				t.position = new Vector2(CurrentScene.MainCamera.ScreenExtents.width, t.position.y);
@@ -379,7 +379,7 @@ public class BingoRoomCoverHolder : Node
 		{
 			Node orAddComponent = t.GetOrAddComponent<Node>();
 			orAddComponent.StopAllActions();
-			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(-180f, t.localPosition.y), EaseFree: false, Interpolator.Exp5Out));
+			orAddComponent.RunAction(NodeActionMoveTo.Create(0.5f, new Vector2(-180f, t.localPosition.y), absolut: false, Interpolator.Exp5Out));
 		});
 		RoomCoversLayoutActive = false;
 	}
@@ -564,15 +564,15 @@ public class BingoRoomCoverHolder : Node
 		downloadController.DownloadImage(GetBackgroundPath(PageTypes.Lounge, BingoGameClient.BingoGameMode.TOMBOLA), DownloadController.CacheType.Version, null, delegate
 		{
 			preLoadGate.Knock();
-		}, cacheMemory: false, DownloadController.FileType.texture);
+		}, tryLocalizedUrl: false, DownloadController.FileType.texture);
 		downloadController.DownloadImage(GetBackgroundPath(PageTypes.Lounge, BingoGameClient.BingoGameMode.BINGO), DownloadController.CacheType.Version, null, delegate
 		{
 			preLoadGate.Knock();
-		}, cacheMemory: false, DownloadController.FileType.texture);
+		}, tryLocalizedUrl: false, DownloadController.FileType.texture);
 		downloadController.DownloadImage(GetBackgroundPath(PageTypes.Lobby, BingoGameClient.BingoGameMode.NONE), DownloadController.CacheType.Version, null, delegate
 		{
 			preLoadGate.Knock();
-		}, cacheMemory: false, DownloadController.FileType.texture);
+		}, tryLocalizedUrl: false, DownloadController.FileType.texture);
 		int loadedCount = 0;
 		foreach (GameMode mode in list)
 		{
@@ -580,7 +580,7 @@ public class BingoRoomCoverHolder : Node
 			{
 				preLoadGate.Knock();
 				loadedCount++;
-			}, cacheMemory: false, DownloadController.FileType.PriorityHigh);
+			}, tryLocalizedUrl: false, DownloadController.FileType.PriorityHigh);
 		}
 	}
 
@@ -818,7 +818,7 @@ public class BingoRoomCoverHolder : Node
 				waitingForRoomJoin = true;
 				bingoGameClient.RoomNameToJoin = bingoRoom.RoomName;
 				bingoGameClient.SetBingoMode(bingoRoom.GetRoomType());
-				PersistentSingleton<Traveler, ShowInHierarchy>.Instance.PerformIntro(new Traveler.TravelStyle(Traveler.TravelStyle.StyleType.SlideToLeft, Color.black, _dontDimMe: true), delegate
+				PersistentSingleton<Traveler, ShowInHierarchy>.Instance.PerformIntro(new Traveler.TravelStyle(0, Color.black, false), delegate
 				{
 					bingoGameClient.RequestRoomJoin(bingoRoom, null, false, false, string.Empty);
 				});
@@ -860,7 +860,7 @@ public class BingoRoomCoverHolder : Node
 					{
 						if (!result.Cancelled && StringUtils.IsNotValid(result.Error))
 						{
-							ShowMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoInviteFriends.Message"), null, null, null, _closeOtherPopup: true, null, _dontCloseOtherPopupWhenUsingRefDoActionFunc: false, _blockClicks: true);
+							ShowMessage(Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoInviteFriends.Message"), null, null, null, hasButton: true, null, autoClose: false, hasCloseButton: true);
 							// The friend count passed is the number of recipients the request
 							// returned.
 							Singleton<UnlockRoomManager, SingletonNoFeatures>.Instance.PostUnlockBingoRoom(bingoRoom.RoomName, BingoRoom.UnlockTypeDefEnum.INVITE_FRIENDS, result.To.ToList().Count, delegate
@@ -873,7 +873,7 @@ public class BingoRoomCoverHolder : Node
 						}
 						PSLog.L(CommonLogCategories.Facebook).Invoke(PSLog.Format("Facebook request response: {0}", result.RawResult));
 					});
-				}, "facebook.loginreminder", "PopupSystem.FacebookLoginReminder", _externalPopupRequiresFilter: false);
+				}, "facebook.loginreminder", "PopupSystem.FacebookLoginReminder", silent: false);
 				break;
 			case BingoRoom.UnlockTypeDefEnum.ITEM:
 				// The VIP purchase popup opens when the "vip" item list arrives, in

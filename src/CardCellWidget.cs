@@ -150,7 +150,7 @@ public class CardCellWidget : MonoBehaviour {
   /// <summary>
   /// PopCard plays only on an unmarked-to-marked transition. Marking again gives no pop.
   /// </summary>
-  public BingoSFX.CellAudioSFX Mark(bool marked) {
+  public BingoSFX.CellAudioSFX Mark(bool marked = true) {
     BingoSFX.CellAudioSFX sound = BingoSFX.CellAudioSFX.None;
     if (!IsMarked &&
       marked == true) {
@@ -163,7 +163,7 @@ public class CardCellWidget : MonoBehaviour {
 
     // When the line has no remaining cells, NearLine wins over PopCard, because GetFeedbackSound
     // prefers its first argument whenever it is not None.
-    BingoSFX.CellAudioSFX soundToPlay = Line.RemainingCells != 0 ? BingoSFX.CellAudioSFX.None : BingoSFX.CellAudioSFX.NearLine;
+    BingoSFX.CellAudioSFX soundToPlay = Line.RemainingCells != 0 ? BingoSFX.CellAudioSFX.None : BingoSFX.CellAudioSFX.Line;
     return GetFeedbackSound(sound, soundToPlay);
   }
 

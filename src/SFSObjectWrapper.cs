@@ -196,6 +196,12 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
 
     public static T CreateOrEmpty(object obj) => obj != null ? (T)Activator.CreateInstance(typeof(T), new object[] { obj }) : (T)Activator.CreateInstance(typeof(T), new object[] { new SFSObject() });
 
+    public static U CreateOrNull<U>(object obj) where U : class => SFSObjectWrapper<U>.CreateOrNull(obj);
+
+    public static U CreateOrEmpty<U>(object obj) where U : class => SFSObjectWrapper<U>.CreateOrEmpty(obj);
+
+    public static List<U> CreateFromArray<U>(ICollection array) where U : class => SFSObjectWrapper<U>.CreateFromArray(array);
+
     #region PROXYS AND SHORTCUTS
 
     public bool ContainsKey(string key)
@@ -211,7 +217,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public string GetString(string key, string defaultValue)
+    public string GetString(string key, string defaultValue = null)
     {
         switch (WrapperType)
         {
@@ -224,7 +230,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public bool GetBool(string key, bool defaultValue)
+    public bool GetBool(string key, bool defaultValue = false)
     {
         switch (WrapperType)
         {
@@ -237,7 +243,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public long GetLong(string key, long defaultValue)
+    public long GetLong(string key, long defaultValue = 0)
     {
         switch (WrapperType)
         {
@@ -263,7 +269,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public int GetInt(string key, int defaultValue)
+    public int GetInt(string key, int defaultValue = 0)
     {
         switch (WrapperType)
         {
@@ -302,7 +308,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public byte GetByte(string key, byte defaultValue)
+    public byte GetByte(string key, byte defaultValue = 0)
     {
         switch (WrapperType)
         {
@@ -315,7 +321,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public double GetDouble(string key, double defaultValue)
+    public double GetDouble(string key, double defaultValue = 0)
     {
         switch (WrapperType)
         {
@@ -341,7 +347,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public object GetObject(string key, object defaultValue)
+    public object GetObject(string key, object defaultValue = null)
     {
         switch (WrapperType)
         {
@@ -400,7 +406,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         return hashObj.GetHash(key, defaultValue);
     }
 
-    public ICollection GetCollection(string key, ICollection defaultValue)
+    public ICollection GetCollection(string key, ICollection defaultValue = null)
     {
         switch (WrapperType)
         {

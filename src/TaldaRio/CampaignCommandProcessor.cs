@@ -385,6 +385,11 @@ namespace TaldaRio
 			}
 		}
 
+		private static void ProcessMinigame(Hashtable content, Hashtable data)
+		{
+			Utils.OpenMiniGameView(PopupMiniGameWebview.MinigameType.MiniGamePopup, content.GetString("uid", "minislots"));
+		}
+
 		private static void ProcessMinigameMetroMenu(Hashtable content, Hashtable data)
 		{
 			string text = content.GetString("uid", "minislots");
@@ -404,7 +409,7 @@ namespace TaldaRio
 			string text = ((num < 0 || num > list.Count - 1) ? list[0] : list[num]);
 			if (flag)
 			{
-				Utils.OpenInWebView(text, isOtherPage: false, isWithCloseButton: true, isModal: true);
+				Utils.OpenInWebView(text, transparent: false, showCloseButton: true, showDim: true);
 			}
 			else
 			{

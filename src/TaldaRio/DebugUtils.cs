@@ -1,4 +1,5 @@
 using System;
+using UnityEngine;
 
 namespace TaldaRio
 {
@@ -23,6 +24,12 @@ namespace TaldaRio
 
         public static void LogException(Exception e)
         {
+            Debug.LogException(e);
+        }
+
+        public static void LogException(string message, Exception e)
+        {
+            Debug.LogError(message);
             Debug.LogException(e);
         }
     }

@@ -6,13 +6,9 @@ using TaldaRio.Jobs;
 using static TaldaRio.UI.UITypes;
 using TaldaRio.Settings;
 using TaldaRio.Tournaments;
-using TaldaRio.Furniture;
-using TaldaRio.Simulation;
 using TaldaRio.Guest;
 
 using PriroVio;
-using TaldaRio.Log;
-using global::Log;
 
 using UnityEngine;
 
@@ -26,6 +22,7 @@ using System.Timers;
 
 using Sfs2X;
 using Sfs2X.Core;
+using BaseEvent = Sfs2X.Core.BaseEvent;
 using Sfs2X.Entities;
 using Sfs2X.Entities.Data;
 using Sfs2X.Entities.Variables;
@@ -2152,7 +2149,7 @@ namespace TaldaRio
         }
 
         public virtual void RequestPlayNow(string preferedMode=null, int? players = null, bool? pairs=null) {
-            Traveler.Instance.PerformIntro(new Traveler.TravelStyle(Traveler.TravelStyle.TravelStyleType.Loader,Color.black,true),delegate () {
+            Traveler.Instance.PerformIntro(new Traveler.TravelStyle(1, Color.black, true),delegate () {
                 var parms = GetNewRoomParams(players, null, null, null, pairs, null, null, preferedMode);
                 SendExtensionRequest(CreateExtensionRequest("room.play", parms));
             });
@@ -3199,7 +3196,7 @@ namespace TaldaRio
                 // SFSObject.
                 parms.PutSFSObject("extraParams", SFSObject.NewFromJsonData(turnGameData.GetHash("extraParams", new Hashtable()).ToJSONString()));
             }
-            Traveler.Instance.PerformIntro(new Traveler.TravelStyle(Traveler.TravelStyle.TravelStyleType.Loader, Color.black, true), delegate () {
+            Traveler.Instance.PerformIntro(new Traveler.TravelStyle(1, Color.black, true), delegate () {
                 SendExtensionRequest(CreateExtensionRequest("room.play", parms));
             });
         }

@@ -31,6 +31,8 @@ namespace TaldaRio
         public bool Closable = true;
         public bool applyDim = true;
         public bool UnloadAssetsOnClose = true;
+        [Tooltip("A popup that is not stackable closes the closable popups open under it")]
+        public bool isStackable = true;
         public TweenSettings outroAnimation = new TweenSettings();
 
         [HideInInspector]
@@ -79,6 +81,17 @@ namespace TaldaRio
         {
             IsClosing = false;
             released = false;
+            if (!isStackable)
+            {
+                foreach (UnityEngine.Object other in FindPopups<Popup>())
+                {
+                    Popup popup = (Popup)other;
+                    if (popup != this && popup.Closable)
+                    {
+                        popup.Close();
+                    }
+                }
+            }
             depth += DEPTH_STEP;
             popupZ = depth;
             defaultZ = popupZ;
@@ -90,7 +103,7 @@ namespace TaldaRio
             OnScreenSizeChanged();
             EnableInput(true);
 
-            if (ShouldAddToPopupCount())
+            if (ShouldAddToPopupCount() && !counted)
             {
                 counted = true;
                 popusVisibleCount++;
@@ -253,8 +266,8 @@ namespace TaldaRio
 
         protected virtual void OnScreenSizeChanged()
         {
-            tk2dCamera cam = ScreenUtils.GetGameCamera().GetComponent<tk2dCamera>();
-            ScreenSize = new Vector2(cam.ScreenExtents.width, cam.ScreenExtents.height);
+            Rect screen = ScreenUtils.GetScreenRect();
+            ScreenSize = new Vector2(screen.width, screen.height);
             if (Dim != null)
             {
                 // A 16 unit margin keeps the screen edges covered.
@@ -270,8 +283,8 @@ namespace TaldaRio
             {
                 return;
             }
-            tk2dCamera cam = ScreenUtils.GetGameCamera().GetComponent<tk2dCamera>();
-            if (Mathf.Abs(cam.ScreenExtents.width - ScreenSize.x) > 0.001f || Mathf.Abs(cam.ScreenExtents.height - ScreenSize.y) > 0.001f)
+            Rect screen = ScreenUtils.GetScreenRect();
+            if (Mathf.Abs(screen.width - ScreenSize.x) > 0.001f || Mathf.Abs(screen.height - ScreenSize.y) > 0.001f)
             {
                 OnScreenSizeChanged();
             }

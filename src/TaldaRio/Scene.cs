@@ -8,7 +8,6 @@ using TaldaRio.Jobs;
 using TaldaRio.Model;
 using TaldaRio.Model.Friend;
 using TaldaRio.Model.Store;
-using TaldaRio.Model.Campaign;
 using TaldaRio.Profiling;
 using Sfs2X;
 using Sfs2X.Core;
@@ -338,8 +337,8 @@ namespace TaldaRio
                 }
                 CurrentShouter.EnableMusic();
                 CurrentShouter.ShoutMusic(IsGame
-                    ? CommonShouterKeys.MusicGame
-                    : (IsEntry ? CommonShouterKeys.MusicEntry : CommonShouterKeys.MusicLobby));
+                    ? CommonShouterKeys.BackgroundMusicGame
+                    : (IsEntry ? CommonShouterKeys.BackgroundMusicEntry : CommonShouterKeys.BackgroundMusic));
             }
             else
             {
@@ -480,8 +479,7 @@ namespace TaldaRio
                 PSLog.E(CommonLogCategories.AssetBundles).Invoke(
                     PSLog.Format("Failed to download required bundles for scene: {0}",
                         () => new object[] { UnityEngine.SceneManagement.SceneManager.GetActiveScene().name }));
-                ShowErrorDialog(ReloadScene, "PopupError.GenericTitle", "PopupGeneric.FailedToLoadRequiredContent",
-                    permanent: true);
+                ShowErrorDialog(ReloadScene, "PopupError.GenericTitle", "PopupGeneric.FailedToLoadRequiredContent");
             }
         }
 
@@ -861,7 +859,7 @@ namespace TaldaRio
             UserPayments parsedResult = SFSObjectWrapper<UserPayments>.CreateOrEmpty(obj);
             if (parsedResult.Payments != null && parsedResult.Payments.Count > 0)
             {
-                PaymentData payment = parsedResult.Payments[0];
+                Payment payment = parsedResult.Payments[0];
                 if (payment.Pack != null)
                 {
                     OnPurchaseFeedback(payment.Pack);
@@ -1523,7 +1521,7 @@ namespace TaldaRio
             // ids show nothing, and all paths close the loading UI.
             if (msgID == 2 || msgID == 27 || msgID == 15)
             {
-                OpenPopup<PopupSystem>(p => p.Init(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupSystem.ErrorMessage.{0}".Fmt(msgID)), msgID: msgID, advice: PopupSystem.AdviceType.Warning));
+                OpenPopup<PopupSystem>(p => p.Init(Singleton<Locales, SingletonNoFeatures>.GetInstance().Get("PopupSystem.ErrorMessage.{0}".Fmt(msgID)), type: msgID, adviceType: PopupSystem.AdviceType.Warning));
             }
             else if (msgID>=0 && msgID != 999)
             {

@@ -53,10 +53,10 @@ namespace TaldaRio.Extensions
             return comp != null && comp.gameObject.activeInHierarchy;
         }
 
-        public static void SetActive(this Component comp, bool active)
+        public static void SetActive(this Component comp, bool isActive = true)
         {
             if (comp != null)
-                comp.gameObject.SetActive(active);
+                comp.gameObject.SetActive(isActive);
         }
 
         /// <summary>
@@ -115,6 +115,19 @@ namespace TaldaRio.Extensions
         {
             var renderer = go.GetComponent<Renderer>();
             return renderer != null ? renderer.bounds : new Bounds(go.transform.position, Vector3.zero);
+        }
+
+        /// <summary>
+        /// Size of the object's max bounds.
+        /// </summary>
+        public static Vector3 GetSize(this GameObject go)
+        {
+            return go.GetMaxBounds().size;
+        }
+
+        public static Bounds GetBounds(this Component comp)
+        {
+            return comp.gameObject.GetBounds();
         }
 
         /// <summary>

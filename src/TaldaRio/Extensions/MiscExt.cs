@@ -29,6 +29,14 @@ namespace TaldaRio.Extensions
             return string.Format(format, args());
         }
 
+        /// <summary>
+        /// string.Format called on the format itself: "{0}-{1}".Format(a, b).
+        /// </summary>
+        public static string Format(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
         public static bool EqualsIgnoreCase(this string s, string other)
         {
             return string.Equals(s, other, StringComparison.OrdinalIgnoreCase);
@@ -37,6 +45,14 @@ namespace TaldaRio.Extensions
         public static bool ContainsIgnoreCase(this string s, string value)
         {
             return s != null && value != null && s.IndexOf(value, StringComparison.OrdinalIgnoreCase) >= 0;
+        }
+
+        /// <summary>
+        /// The text count times over: " ".Repeat(3) is three spaces.
+        /// </summary>
+        public static string Repeat(this string s, int count)
+        {
+            return count <= 0 ? string.Empty : new StringBuilder(s.Length * count).Insert(0, s, count).ToString();
         }
 
         /// <summary>
@@ -157,6 +173,23 @@ namespace TaldaRio.Extensions
             return (value - from1) / (to1 - from1) * (to2 - from2) + from2;
         }
 
+        /// <summary>
+        /// Remainder that is never negative: -1.Mod(4) is 3.
+        /// </summary>
+        public static int Mod(this int value, int modulus)
+        {
+            int r = value % modulus;
+            return r < 0 ? r + modulus : r;
+        }
+
+        /// <summary>
+        /// The asset bundle cache hash of a bundle version number.
+        /// </summary>
+        public static UnityEngine.Hash128 Hash(this int version)
+        {
+            return new UnityEngine.Hash128(0, 0, 0, (uint)version);
+        }
+
         public static TimeSpan Minutes(this int minutes)
         {
             return TimeSpan.FromMinutes(minutes);
@@ -171,15 +204,27 @@ namespace TaldaRio.Extensions
 
         #region Enums and types
 
-        public static string[] EnumNames(this Type enumType, bool lowerCase = false, bool sorted = false)
+        /// <summary>
+        /// The names of the enum's values (see Name).
+        /// </summary>
+        public static string[] EnumNames(this Type enumType, bool asCode = true, bool overwriteEmpty = true)
         {
-            var names = Enum.GetNames(enumType).Select(n => lowerCase ? n.ToLowerInvariant() : n);
-            return (sorted ? names.OrderBy(n => n) : names).ToArray();
+            return Enum.GetValues(enumType).Cast<Enum>().Select(v => v.Name(asCode, overwriteEmpty)).ToArray();
         }
 
-        public static string Name(this Enum value)
+        /// <summary>
+        /// The value's name as written in code ("CoreTrackMutex"), or readable ("Core Track
+        /// Mutex") when asCode is false. A value the enum does not name gets its number with
+        /// overwriteEmpty, else an empty name.
+        /// </summary>
+        public static string Name(this Enum value, bool asCode = true, bool overwriteEmpty = true)
         {
-            return value.ToString();
+            string name = Enum.GetName(value.GetType(), value);
+            if (name == null)
+                return overwriteEmpty ? value.ToString() : string.Empty;
+            if (asCode)
+                return name;
+            return System.Text.RegularExpressions.Regex.Replace(name.Replace('_', ' '), "(?<=[a-z0-9])(?=[A-Z])", " ");
         }
 
         public static Array EnumValues(this Type enumType)

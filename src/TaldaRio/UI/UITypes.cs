@@ -5,7 +5,7 @@ namespace TaldaRio.UI
     using System.Collections.Generic;
     using UnityEngine;
 
-    public static class UITypes
+    public static partial class UITypes
     {
         /// <summary>
         /// Input handlers are sorted with the highest order first, so the large constants place the
@@ -88,7 +88,7 @@ namespace TaldaRio.UI
             /// Dirtiness moves up the parent chain. A parent that is already dirty stays dirty, so
             /// clearing a child never clears its parent.
             /// </summary>
-            public virtual void SetDirty(bool dirty)
+            public virtual void SetDirty(bool dirty = true)
             {
                 this.isDirty = dirty;
                 if (this.Parent != null)
@@ -169,7 +169,7 @@ namespace TaldaRio.UI
                 return this.data as List<UITypes.IDataProvider>;
             }
 
-            public virtual List<T> GetListData(Pair<int, int> range)
+            public virtual List<T> GetListData(Pair<int, int> range = null)
             {
                 return this.data;
             }
@@ -418,9 +418,11 @@ namespace TaldaRio.UI
 
         public enum VisibilityRangeType
         {
+            Null = -1,
             Visible,
             Near,
-            Invisible
+            Invisible,
+            Null = -1
         }
     }
 }
