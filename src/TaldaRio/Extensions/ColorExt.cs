@@ -43,6 +43,14 @@ namespace TaldaRio.Extensions
             return hex.HexToColor(defaultColor);
         }
 
+        /// <summary>
+        /// The colour at half its brightness (opacity kept), as a pressed or disabled look.
+        /// </summary>
+        public static Color MakeDarker(this Color color)
+        {
+            return new Color(color.r * 0.5f, color.g * 0.5f, color.b * 0.5f, color.a);
+        }
+
         public static string ColorToHex(this Color32 color)
         {
             return color.r.ToString("X2") + color.g.ToString("X2") + color.b.ToString("X2") + color.a.ToString("X2");
