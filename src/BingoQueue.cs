@@ -1,6 +1,5 @@
 using Bingo.Settings;
 using Facebook.Unity;
-using Facebook.Unity.Settings;
 using TaldaRio;
 using TaldaRio.Extensions;
 using Sfs2X.Entities.Data;

@@ -3,7 +3,6 @@ using TaldaRio;
 using TaldaRio.Extensions;
 using UnityEngine;
 
-using Extensions = TaldaRio.Extensions.SharedExtensions;
 
 // ReSharper disable once CheckNamespace
 

@@ -2,7 +2,6 @@ using System.Linq;
 using TaldaRio;
 using TaldaRio.Extensions;
 using Sfs2X.Entities.Data;
-using SWRVEHelpers;
 using UnityEngine;
 using Settings = TaldaRio.Settings;
 

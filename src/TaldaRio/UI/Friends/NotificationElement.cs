@@ -2,7 +2,6 @@ using TaldaRio.UI.Events;
 using static TaldaRio.UI.UITypes;
 using UnityEngine;
 
-using Extensions = TaldaRio.Extensions.SharedExtensions;
 
 namespace TaldaRio.UI.Friends
 {
