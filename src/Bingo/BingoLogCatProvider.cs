@@ -18,7 +18,7 @@ namespace Bingo
 		public override bool IsDefaultEnabled(System.Enum category) {
 			var enumCategory = (BingoLogCategories)category;
 			switch (enumCategory) {
-			case BingoLogCategories.BINGO:
+			case BingoLogCategories.Game:
 				return true;
 			}
 			return base.IsDefaultEnabled (category);

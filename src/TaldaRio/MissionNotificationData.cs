@@ -22,19 +22,19 @@ namespace TaldaRio
 
                 // NO_PROGRESS is shown as a full bar (MaxEvents); the before status must hold the
                 // same number of quest results or indexing throws.
-                NumEventsBefore = statusBefore.Status != QuestStatus.NO_PROGRESS 
+                NumEventsBefore = statusBefore.Status != QuestStatus.Accepted 
                     ? statusBefore.QuestResults[0].StateResult.NumEvents 
                     : MaxEvents;
 
-                NumEventsAfter = statusAfter.Status != QuestStatus.NO_PROGRESS 
+                NumEventsAfter = statusAfter.Status != QuestStatus.Accepted 
                     ? statusAfter.QuestResults[0].StateResult.NumEvents 
                     : MaxEvents;
             }
             else
             {
                 MaxEvents = 1;
-                NumEventsBefore = statusBefore.Status != QuestStatus.NO_PROGRESS ? 0 : 1;
-                NumEventsAfter = statusAfter.Status != QuestStatus.NO_PROGRESS ? 0 : 1;
+                NumEventsBefore = statusBefore.Status != QuestStatus.Accepted ? 0 : 1;
+                NumEventsAfter = statusAfter.Status != QuestStatus.Accepted ? 0 : 1;
             }
         }
 

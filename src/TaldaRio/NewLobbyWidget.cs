@@ -181,7 +181,7 @@ namespace TaldaRio {
             var lblQuizzTimeLeft = GetChildLabel("LabelQuizzTime");
             var quiz = QuizManager.Instance.NextQuizInfo;
             var cost = quiz.Quiz.Config.Cost;
-            var currency = quiz.Quiz.Config.CostCurrency == "lobby.coins" ? CurrencyType.Coins : CurrencyType.Stars;
+            var currency = quiz.Quiz.Config.CostCurrency == "lobby.coins" ? CurrencyType.Coins : CurrencyType.Credits;
 
             // The charge applies only while the quiz timer label is active; when it is hidden the
             // quiz opens for free.

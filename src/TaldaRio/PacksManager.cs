@@ -129,7 +129,7 @@ namespace TaldaRio
             var isCoins = pack.CurrencyType == CurrencyType.Coins;
             // Coin packs are reported under the gameplay payment zone and every other currency
             // under the store zone.
-            var zone = isCoins ? PaymentZone.Gameplay : PaymentZone.Store;
+            var zone = isCoins ? PaymentZone.COINS_STORE : PaymentZone.CREDITS_STORE;
 
             // Packs without a payment UID do nothing, and the callback is never invoked for them.
             if (!string.IsNullOrEmpty(pack.PaymentUID))

@@ -67,7 +67,7 @@ namespace TaldaRio.Bingo
                 global::Bingo.SFX.Bingo75SFX.PlayBuyCards(4, true);
             }, () =>
             {
-                CampaignManager.KnockDecisionPoint(currencyType == CurrencyType.Exp ? CampaignManager.DecisionPoint.POWER_UP_BUY_CARDS_STORE_NO_COINS_XP : CampaignManager.DecisionPoint.POWER_UP_BUY_CARDS_STORE_NO_COINS);
+                CampaignManager.KnockDecisionPoint(currencyType == CurrencyType.Exp ? CampaignManager.DecisionPoint.NO_COINS : CampaignManager.DecisionPoint.NO_COINS);
             });
 
         }
