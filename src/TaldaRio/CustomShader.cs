@@ -73,7 +73,8 @@ namespace TaldaRio
                         material.SetFloat(Name, FloatVal);
                         break;
                     case ParamType.Int:
-                        material.SetInt(Name, IntVal);
+                        // Materials keep int properties as floats.
+                        material.SetFloat(Name, IntVal);
                         break;
                     case ParamType.Color:
                         material.SetColor(Name, ColorVal);
@@ -88,7 +89,8 @@ namespace TaldaRio
         public bool Dirty;
 
         Shader shader;
-        Shader defaultShader;
+        Shader appliedShader;
+        Material defaultMaterial;
 
         public Shader Shader
         {
@@ -103,9 +105,9 @@ namespace TaldaRio
         void Awake()
         {
             Renderer renderer = GetComponent<Renderer>();
-            if (renderer != null && renderer.sharedMaterial != null)
+            if (renderer != null)
             {
-                defaultShader = renderer.sharedMaterial.shader;
+                defaultMaterial = renderer.sharedMaterial;
             }
         }
 
@@ -131,7 +133,7 @@ namespace TaldaRio
 
         public void SetPreset(ShaderPreset preset)
         {
-            Shader = preset.UseDefaultShader ? defaultShader : preset.PresetShader;
+            Shader = preset.UseDefaultShader ? null : preset.PresetShader;
             foreach (CustomParam param in preset.Params)
             {
                 SetParam(param.Copy());
@@ -147,11 +149,13 @@ namespace TaldaRio
             {
                 return;
             }
-            Material material = renderer.material;
-            if (shader != null)
+            // A new shader gets a material of its own; no shader brings back the renderer's own.
+            if (shader != appliedShader)
             {
-                material.shader = shader;
+                renderer.material = shader != null ? new Material(shader) : defaultMaterial;
+                appliedShader = shader;
             }
+            Material material = renderer.material;
             foreach (CustomParam param in Params)
             {
                 param.Apply(material);

@@ -183,9 +183,10 @@ namespace TaldaRio.UI
                 return;
             }
             IsDragging = true;
-            Vector3 delta = transform.InverseTransformVector(ClearAxis(input.TouchPos - lastTouch));
+            Transform space = Content.parent;
+            Vector3 delta = space.InverseTransformPoint(input.TouchPos) - space.InverseTransformPoint(lastTouch);
             lastTouch = input.TouchPos;
-            Content.localPosition += delta;
+            Content.localPosition += ClearAxis(delta);
             if (Limit != ScrollLimitType.Unrestricted)
             {
                 Vector2 position = ScrollPosition;
