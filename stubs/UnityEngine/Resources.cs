@@ -2,15 +2,9 @@
 // Format of `<path>.json` (path relative to the resources folder, '/' separated):
 //   settings asset: {"type":"ProjectSettings","fields":{...}} -> ScriptableObject.CreateInstance(type by full or simple name),
 //     fields filled by Unity's rules (public and [SerializeField] fields, nested [Serializable] classes, lists, enums by name or number).
-<<<<<<< HEAD
-//   prefab: {"name":"X","active":true,"tag":"T","layer":0,"position":[x,y,z],"rotation":[ex,ey,ez],"scale":[x,y,z],
+//   prefab: {"name":"X","active":true,"tag":"T","position":[x,y,z],"rotation":[ex,ey,ez],"scale":[x,y,z],
 //     "components":[{"type":"GameController","enabled":true,"fields":{...}}],"children":[{...}],"blank":false}  (all keys optional)
 //     -> a template GameObject, not live until Instantiate copies it; a "blank" object is filled as a missing prefab is (see Placeholder).
-=======
-//   prefab: {"name":"X","active":true,"tag":"T","position":[x,y,z],"rotation":[ex,ey,ez],"scale":[x,y,z],
-//     "components":[{"type":"GameController","enabled":true,"fields":{...}}],"children":[{...}]}  (all keys optional)
-//     -> a template GameObject, not live until Instantiate copies it.
->>>>>>> unity
 //   In fields, a value for an Object-typed field is either "other/resource/path" (loaded with Resources.Load) or
 //   {"ref":"child/path"} naming an object of the same prefab ("" is its root).
 // Any other file `<path>.<ext>` (.txt, .xml, .bytes, or a .json of another shape) loads as a TextAsset.
