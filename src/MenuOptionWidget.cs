@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 using TaldaRio;
 using System.Collections.Generic;
 using TaldaRio.Scripts.Popups;
@@ -139,13 +138,13 @@ public class MenuOptionWidget : Button
 			if (elementName.EqualsIgnoreCase ("tournament")) {
 				this.gameObject.GetOrAddComponent<WidgetTournamentButton> ();
 				
-				if (!externalImage.Equals(String.Empty) && this.gameServer.CurrentScene.HasTournamentNext) {
+				if (!externalImage.Equals(String.Empty) && GameController.Instance.CurrentScene.HasTournamentNext) {
 					this.labelTitle.SetActive (false);
 					this.spriteIcon.SetActive (false);
 					// The suffix must be appended before the remote load below, because that load
 					// reads externalImage. The same applies to the "-disabled" suffix.
 					externalImage += "-color";
-				} else if (this.gameServer.CurrentScene != null && this.gameServer.CurrentScene.HasTournamentNext) {
+				} else if (GameController.Instance.CurrentScene != null && GameController.Instance.CurrentScene.HasTournamentNext) {
 					this.spriteIcon.SetSprite ("Metro" + title + "Icon-color");
 				}
 
@@ -356,7 +355,7 @@ public class MenuOptionWidget : Button
 			}
 			else
 			{
-				gameServer.Connection.ForceDisconnect (DisconnectionFlag.GoToLogin | DisconnectionFlag.ClearToken, null);
+				GameController.Instance.Connection.ForceDisconnect (DisconnectionFlag.GoToLogin | DisconnectionFlag.ClearToken, null);
 			}
 			break;
 		case "changeroom": 
@@ -364,7 +363,7 @@ public class MenuOptionWidget : Button
 			if (hostItem != null) {
 				// The menu closes only when the migration callback runs, whatever its result. If
 				// no host is available, nothing happens.
-				gameServer.Connection.MigrateHost (hostItem, delegate(bool ok) {
+				GameController.Instance.Connection.MigrateHost (hostItem, delegate(bool ok) {
 					metroMenu.Close();
 				});
 			}
@@ -477,7 +476,7 @@ public class MenuOptionWidget : Button
 			break;
 		case "store_webview":
 			PopupWebview.OpenWebview<PopupStoreWebview>(p => {
-				p.Init(reloadData: false);
+				p.Init(openInventory: false);
 			});
 			break;
 		}
