@@ -993,7 +993,7 @@ namespace TaldaRio
 
         public bool IsPlayerInRoom(int playerId) {
             Room room = this.smartfox.LastJoinedRoom;
-            User user = room.GetUserById(playerId);
+            var user = room.GetUserById(playerId);
             return user != null;
         }
 

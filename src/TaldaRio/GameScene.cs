@@ -424,7 +424,7 @@ namespace TaldaRio
         private void OnReceivedUserExitRoom(ServerCommand command)
         {
             Room room = command.SmartFoxEvent.Params["room"] as Room;
-            User user = command.SmartFoxEvent.Params["user"] as User;
+            Sfs2X.Entities.User user = command.SmartFoxEvent.Params["user"] as Sfs2X.Entities.User;
 
             // The local player's own exit is not handled here.
             if (user.IsItMe) return;
@@ -457,7 +457,7 @@ namespace TaldaRio
 
                     for (int j = 0; j < room.UserList.Count; j++)
                     {
-                        User roomUser = room.UserList[j];
+                        var roomUser = room.UserList[j];
 
                         if (roomUser.Id == PlayerId)
                         {

@@ -1199,7 +1199,7 @@ namespace TaldaRio
             {
                 gameClient.Player.UpdateFriend(friend);
                 bool online = IsOnlineFriend(friend);
-                User user = friend.Relationship.Friend;
+                var user = friend.Relationship.Friend;
                 long id = user.Id;
                 string name = user.Nickname != null ? user.Nickname : user.RealName;
                 bool connected = false;
