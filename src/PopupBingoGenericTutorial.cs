@@ -175,7 +175,7 @@ public class PopupBingoGenericTutorial:Popup
     if (this.applyDim)
     {
       NodeActionFadeIn a = NodeActionFadeIn.Create(0.5f, Interpolator.FadeInst);
-      base.RunAction(a, null);
+      base.RunAction(a);
     }
     if (this.item.AutoClose)
     {
@@ -210,7 +210,7 @@ public class PopupBingoGenericTutorial:Popup
       a2,
       a3
     });
-    bool flag = base.RunAction(a4, null);
+    bool flag = base.RunAction(a4);
     // If the fade cannot run or the step has no fade-out, the pre-destroy callbacks run and the
     // object goes at once. Otherwise the sequence does both after a 0.25 second fade.
     if (!flag || this.item.FadeOut == FadeOut.inactive)
@@ -348,7 +348,7 @@ public class PopupBingoGenericTutorial:Popup
   
   private void DoFadeIn()
   {
-    base.RunAction(NodeActionFadeIn.Create(0.4f, null), null);
+    base.RunAction(NodeActionFadeIn.Create(0.4f, null));
   }
   
   public override void Close()

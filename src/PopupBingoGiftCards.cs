@@ -144,7 +144,7 @@ public class PopupBingoGiftCards : Popup
       node.StopAllActions();
       NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(this.buttonAll.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
       a.Interpolator = new Interpolator.ElasticOut(0.7f);
-      node.RunAction(a, null);
+      node.RunAction(a);
       tk2dBaseSprite component = this.buttonAll.GetComponent<tk2dBaseSprite>();
       tk2dTextMesh childLabel = this.GetChildLabel(this.buttonAll.name + "/Label");
       tk2dBaseSprite component2 = this.buttonFriends.GetComponent<tk2dBaseSprite>();
@@ -162,7 +162,7 @@ public class PopupBingoGiftCards : Popup
       node.StopAllActions();
       NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(this.buttonFriends.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
       a.Interpolator = new Interpolator.ElasticOut(0.7f);
-      node.RunAction(a, null);
+      node.RunAction(a);
       tk2dBaseSprite component = this.buttonFriends.GetComponent<tk2dBaseSprite>();
       tk2dTextMesh childLabel = this.GetChildLabel(this.buttonFriends.name + "/Label");
       tk2dBaseSprite component2 = this.buttonAll.GetComponent<tk2dBaseSprite>();
@@ -219,7 +219,7 @@ public class PopupBingoGiftCards : Popup
     // Starts 1000 units below the screen and springs up to the origin.
     base.transform.position = new Vector3(0f, -1000f, 0f);
     NodeActionMoveTo a = NodeActionMoveTo.Create(1f, Vector2.zero, false, Interpolator.Elastic06OutInst);
-    base.RunAction(a, null);
+    base.RunAction(a);
   }
   
   public override void OutroTween()
@@ -234,7 +234,7 @@ public class PopupBingoGiftCards : Popup
       a,
       a2
     });
-    base.RunAction(a3, null);
+    base.RunAction(a3);
   }
   
   private void InitLists()
@@ -395,7 +395,7 @@ public class PopupBingoGiftCards : Popup
     node.StopAllActions();
     NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(newTab.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
     a.Interpolator = new Interpolator.ElasticOut(0.7f);
-    node.RunAction(a, null);
+    node.RunAction(a);
     for (int i = 0; i < tabs.Count; i++)
     {
       if (tabs[i].name.Equals(newTab.name))

@@ -23,10 +23,10 @@ public class PopupConfiguration : Popup
 		// panel width, measured from the centre.
 		base.transform.position = new Vector3(tk2dCamera.ScreenExtents.width / 2f + base.GetComponent<Renderer>().bounds.size.x / 2f, 0f, base.GetComponent<Renderer>().bounds.size.z);
 		// Slides in until the panel's right edge meets the screen's right edge, over 0.33 seconds.
-		this.RunAction(NodeActionMoveTo.Create(0.33f, new Vector3(tk2dCamera.ScreenExtents.width / 2f - base.GetComponent<Renderer>().bounds.size.x / 2f, 0f), false, null), null);
+		this.RunAction(NodeActionMoveTo.Create(0.33f, new Vector3(tk2dCamera.ScreenExtents.width / 2f - base.GetComponent<Renderer>().bounds.size.x / 2f, 0f), false, null));
 		// The fold button is set to 90 degrees in InitButtons and turns to -90 while opening, then
 		// back to 90 on the outro.
-		this.foldButton.RunAction(NodeActionRotateTo.Create(0.33f, -90f, false, null), null);
+		this.foldButton.RunAction(NodeActionRotateTo.Create(0.33f, -90f, false, null));
 	}
 
 	public override void OutroTween()
@@ -59,7 +59,7 @@ public class PopupConfiguration : Popup
 		}
 		// A null sequence (no game camera) or a RunAction refusal both fall back to immediate
 		// teardown, so OnPreDestroy still fires exactly once before Destroy on every path.
-		if (nodeActionSequence == null || !this.RunAction(nodeActionSequence, null))
+		if (nodeActionSequence == null || !this.RunAction(nodeActionSequence))
 		{
 			Debug.LogWarning(string.Format("Popup {0} failed to play outro so we will just destroy it.", base.name));
 			if (this.OnPreDestroy != null)
@@ -69,7 +69,7 @@ public class PopupConfiguration : Popup
 			UnityEngine.Object.Destroy(base.gameObject);
 			return;
 		}
-		this.foldButton.RunAction(NodeActionRotateTo.Create(0.33f, 90f, false, null), null);
+		this.foldButton.RunAction(NodeActionRotateTo.Create(0.33f, 90f, false, null));
 	}
 
 	public void Init()

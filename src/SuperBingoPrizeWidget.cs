@@ -191,7 +191,7 @@ public class SuperBingoPrizeWidget : Widget
             this.boxHelp.SetActive(false);
             this.closeHelpAction = null;
         }).SetReverse(true);
-        this.RunAction(this.closeHelpAction, null);
+        this.RunAction(this.closeHelpAction);
     }
 
     private bool IsHelpBoxHideActionRunning()
@@ -218,7 +218,7 @@ public class SuperBingoPrizeWidget : Widget
         {
             this.openHelpAction = null;
         });
-        this.RunAction(this.openHelpAction, null);
+        this.RunAction(this.openHelpAction);
     }
 
     /// <summary>

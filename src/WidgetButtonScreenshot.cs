@@ -102,7 +102,7 @@ public class WidgetButtonScreenshot : Button
 													{
 														if(onFinished != null)
 															onFinished();
-													}), null);
+													}));
 		}
 		else if(onFinished != null)
 			onFinished();

@@ -157,7 +157,7 @@ namespace Bingo
 			// A pack with no formatted price keeps the button hidden and reports no Show.
 			if (StringUtils.IsValid(pack[0].FormatPrice))
 			{
-				RunAction(NodeActionSequence.Create(new NodeAction[] { scaleAction }), null);
+				RunAction(NodeActionSequence.Create(new NodeAction[] { scaleAction }));
 				SendAnalyticsEvent(EventType.Show);
 			}
 		}

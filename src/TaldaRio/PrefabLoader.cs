@@ -98,7 +98,7 @@ namespace TaldaRio
 
                 if (FadeIn)
                 {
-                    RunAction(NodeActionFadeIn.Create(1f - 0.2f, Interpolator.LinearInst), null);
+                    RunAction(NodeActionFadeIn.Create(1f - 0.2f, Interpolator.LinearInst));
                 }
             }
             else

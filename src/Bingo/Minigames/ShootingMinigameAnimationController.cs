@@ -98,7 +98,7 @@ namespace Bingo.Minigames
                     {
                         // Opacity is forced to exactly 0 when the fade ends.
                         node.SetOpacity(0);
-                    }), null);
+                    }));
             }
         }
 
@@ -153,7 +153,7 @@ namespace Bingo.Minigames
         public void InitializeTargetsWithRewards(BenefitWrapper[] rewards, bool shuffle = true)
         {
             // Get list of random rewards
-            targetRewards = shuffle ? rewards.Shuffle().ToArray() : rewards.ToArray();
+            targetRewards = shuffle ? EnumerableExt.Shuffle(rewards).ToArray() : rewards.ToArray();
 
             // Assign rewards to target contents
             int length = targetContents.Count;

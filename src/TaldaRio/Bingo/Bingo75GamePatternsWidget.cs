@@ -101,7 +101,7 @@ namespace TaldaRio.Bingo {
             NodeActionDelay actionDelay = NodeActionDelay.Create(TIME_BETWEEN_PATTERNS - 0.4f);
             NodeActionFadeOut actionHide = NodeActionFadeOut.Create(0.2f);
             box.StopAllActions();
-            box.RunAction(NodeActionSequence.Create(actionShow, actionDelay, actionHide), null);
+            box.RunAction(NodeActionSequence.Create(actionShow, actionDelay, actionHide));
         }
 
         /**
