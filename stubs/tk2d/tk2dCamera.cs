@@ -7,6 +7,7 @@ public class tk2dCamera : MonoBehaviour
 
 	// The visible area around the camera's position, in world units.
 	public Rect ScreenExtents => new Rect(-Screen.width * 0.5f, -Screen.height * 0.5f, Screen.width, Screen.height);
+	public Rect NativeScreenExtents => ScreenExtents;
 }
 
 public class tk2dCameraAnchor : MonoBehaviour
