@@ -29,10 +29,14 @@ namespace TaldaRio
         public static IEnumerable<string> Permissions { get { return AccessToken != null ? AccessToken.Permissions : null; } }
 
         public static void Init(string appId, string clientToken, bool cookie, bool logging, bool status, bool xfbml, bool frictionlessRequests,
-            string authResponse, string javascriptSDKLocale, HideUnityDelegate onHideUnity, InitDelegate onInitComplete)
+            string authResponse, string javascriptSDKLocale, HideUnityDelegate onHideUnity, InitDelegate onInitComplete, Action onDeepLink)
         {
+            DeepLinkHandler = onDeepLink;
             FB.Init(appId, clientToken, cookie, logging, status, xfbml, frictionlessRequests, authResponse, javascriptSDKLocale, onHideUnity, onInitComplete);
         }
+
+        // Called when the app is brought back by a link while it runs (the device's part).
+        public static Action DeepLinkHandler { get; private set; }
 
         public static void ActivateApp()
         {

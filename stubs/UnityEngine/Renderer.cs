@@ -41,10 +41,14 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh { get; set; }
+		public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
 	}
 
 	public sealed class Mesh : Object
 	{
 		public Bounds bounds { get; set; }
+		public Vector3[] vertices { get; set; }
+		public Vector2[] uv { get; set; }
+		public int[] triangles { get; set; }
 	}
 }
