@@ -10,10 +10,14 @@ namespace TaldaRio
     public static class ScreenUtils
     {
         /// <summary>
-        /// The object holding the game's camera (Camera and tk2dCamera).
+        /// The object holding the game's camera: the tk2d camera of the scene, else the main
+        /// camera.
         /// </summary>
         public static GameObject GetGameCamera()
         {
+            var tk2d = Object.FindObjectOfType<tk2dCamera>();
+            if (tk2d != null)
+                return tk2d.gameObject;
             var camera = Camera.main;
             return camera != null ? camera.gameObject : null;
         }
