@@ -28,10 +28,15 @@ namespace TaldaRio
 
         public static IEnumerable<string> Permissions { get { return AccessToken != null ? AccessToken.Permissions : null; } }
 
+        /// <summary>
+        /// FB.Init; onDeepLinkActivated is called whenever the app is opened again through a
+        /// link.
+        /// </summary>
         public static void Init(string appId, string clientToken, bool cookie, bool logging, bool status, bool xfbml, bool frictionlessRequests,
-            string authResponse, string javascriptSDKLocale, HideUnityDelegate onHideUnity, InitDelegate onInitComplete)
+            string authResponse, string javascriptSDKLocale, HideUnityDelegate onHideUnity, InitDelegate onInitComplete, Action onDeepLinkActivated)
         {
             FB.Init(appId, clientToken, cookie, logging, status, xfbml, frictionlessRequests, authResponse, javascriptSDKLocale, onHideUnity, onInitComplete);
+            UnityEngine.Application.deepLinkActivated += url => onDeepLinkActivated();
         }
 
         public static void ActivateApp()

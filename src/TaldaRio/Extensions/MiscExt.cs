@@ -410,6 +410,21 @@ namespace TaldaRio.Extensions
             return hash.Get(key, defaultValue);
         }
 
+        /// <summary>
+        /// Typed copy of a JSON list value (numbers converted to T); the default when the key is
+        /// missing or holds no list.
+        /// </summary>
+        public static List<T> GetList<T>(this Hashtable hash, object key, List<T> defaultValue)
+        {
+            var list = hash.GetList(key);
+            if (list == null)
+                return defaultValue;
+            var result = new List<T>(list.Count);
+            foreach (var item in list)
+                result.Add(item is T || item == null ? (T)item : (T)System.Convert.ChangeType(item, typeof(T), CultureInfo.InvariantCulture));
+            return result;
+        }
+
         #endregion
     }
 }
