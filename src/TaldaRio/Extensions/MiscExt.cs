@@ -48,6 +48,14 @@ namespace TaldaRio.Extensions
         }
 
         /// <summary>
+        /// True when the text ends with any of the suffixes.
+        /// </summary>
+        public static bool EndsWith(this string s, string[] suffixes, StringComparison comparison)
+        {
+            return suffixes.Any(suffix => s.EndsWith(suffix, comparison));
+        }
+
+        /// <summary>
         /// The text count times over: " ".Repeat(3) is three spaces.
         /// </summary>
         public static string Repeat(this string s, int count)
