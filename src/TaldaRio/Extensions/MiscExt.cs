@@ -48,6 +48,14 @@ namespace TaldaRio.Extensions
         }
 
         /// <summary>
+        /// True when the text ends with any of the suffixes.
+        /// </summary>
+        public static bool EndsWith(this string s, string[] suffixes, StringComparison comparison)
+        {
+            return suffixes.Any(suffix => s.EndsWith(suffix, comparison));
+        }
+
+        /// <summary>
         /// The text count times over: " ".Repeat(3) is three spaces.
         /// </summary>
         public static string Repeat(this string s, int count)
@@ -408,6 +416,21 @@ namespace TaldaRio.Extensions
         public static ArrayList GetList(this Hashtable hash, object key, ArrayList defaultValue = null)
         {
             return hash.Get(key, defaultValue);
+        }
+
+        /// <summary>
+        /// Typed copy of a JSON list value (numbers converted to T); the default when the key is
+        /// missing or holds no list.
+        /// </summary>
+        public static List<T> GetList<T>(this Hashtable hash, object key, List<T> defaultValue)
+        {
+            var list = hash.GetList(key);
+            if (list == null)
+                return defaultValue;
+            var result = new List<T>(list.Count);
+            foreach (var item in list)
+                result.Add(item is T || item == null ? (T)item : (T)System.Convert.ChangeType(item, typeof(T), CultureInfo.InvariantCulture));
+            return result;
         }
 
         #endregion
