@@ -504,7 +504,7 @@ namespace TaldaRio
             return audioSource;
         }
 
-        public AudioSource PlaySoundFadeIn(string key, bool common, float volume = -1f, bool destroy = true, bool fadeOut = false)
+        public AudioSource PlaySoundFadeIn(string key, bool common = false, float volume = -1f, bool destroy = true, bool fadeOut = false)
         {
             if (!IsSfxEnabled() || string.IsNullOrEmpty(key))
             {

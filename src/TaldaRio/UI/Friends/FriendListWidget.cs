@@ -76,7 +76,7 @@ namespace TaldaRio.UI.Friends
 		protected override void CacheUiElements()
 		{
 			base.CacheUiElements();
-			button = GetOrAddComponent<Button>();
+			button = this.GetOrAddComponent<Button>();
 			button.ScaleOnTouch = false;
 			button.OnTouched = (_) => {
 				if(OnSelected != null)
@@ -126,7 +126,7 @@ namespace TaldaRio.UI.Friends
 		{
 			widgetFriendList = friendList;
 			OnDrag += OnScrolled;
-			tabContent = GetOrAddComponent<TabContent>();
+			tabContent = this.GetOrAddComponent<TabContent>();
 			tabContent.OnTabChanged += OnTabChanged;
 
 			SetData(widgetFriendList.FriendListManager.FriendList);
