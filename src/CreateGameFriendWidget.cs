@@ -1,5 +1,6 @@
 using UnityEngine;
 using TaldaRio;
+using TaldaRio.Extensions;
 
 /// <summary>
 /// Row in the create-game friend list; shows one friend's online state and offers join, room change

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using TaldaRio;
+using TaldaRio.Extensions;
 
 public class DailyBonusDayWidget : Node
 {

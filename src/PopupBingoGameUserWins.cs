@@ -3,6 +3,7 @@ using TaldaRio;
 using TaldaRio.Analytics;
 using Bingo.SFX;
 using UnityEngine;
+using TaldaRio.Extensions;
 
 /// <summary>
 /// Popup for the local player's own win. Notifications stay disabled from Awake until the close

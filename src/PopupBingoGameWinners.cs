@@ -1,6 +1,7 @@
 using TaldaRio;
 using Bingo.SFX;
 using UnityEngine;
+using TaldaRio.Extensions;
 
 /// <summary>
 /// Banner announcing a round's prize. The background, the price image and the winners strip each

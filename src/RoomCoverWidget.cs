@@ -1,6 +1,7 @@
 using TaldaRio;
 using Sfs2X.Entities.Data;
 using UnityEngine;
+using TaldaRio.Extensions;
 
 /// <summary>
 /// Room cover button that switches between the 90-ball layout, also used for tombola, and the

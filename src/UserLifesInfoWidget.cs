@@ -1,5 +1,6 @@
 using UnityEngine;
 using TaldaRio;
+using TaldaRio.Extensions;
 
 /// <summary>
 /// Draws one heart per possible life, with the refilling one partly filled.

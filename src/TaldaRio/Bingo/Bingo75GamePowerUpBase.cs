@@ -1,4 +1,5 @@
 using UnityEngine;
+using TaldaRio.Extensions;
 
 namespace TaldaRio.Bingo
 {

@@ -2,6 +2,7 @@ using Spine;
 using Spine.Unity;
 using System.Collections.Generic;
 using UnityEngine;
+using TaldaRio.Extensions;
 
 namespace TaldaRio.Bingo
 {

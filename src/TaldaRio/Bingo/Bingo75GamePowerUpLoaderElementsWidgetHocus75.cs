@@ -1,5 +1,6 @@
 using Spine.Unity;
 using UnityEngine;
+using TaldaRio.Extensions;
 
 namespace TaldaRio.Bingo
 {

@@ -2,6 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Spine;
 using Spine.Unity;
+using TaldaRio.Extensions;
 
 namespace TaldaRio.Bingo
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Linq;
 using System.Collections;
+using TaldaRio.Extensions;
 
 namespace TaldaRio.Widgets.Toasts
 {
