@@ -23,7 +23,7 @@ namespace PlayerHost
 			{ "EntryScene", "TaldaRio.EntryScene" },
 			{ "LoginScene", "TaldaRio.LoginScene" },
 			{ "LobbyScene", "Bingo.BingoLobbyScene" },
-			{ "LoungeScene", "BingoLoungeScene" },
+			{ "SpecialScene", "BingoLoungeScene" },
 			{ "GameScene", "BingoGameScene" },
 			{ "Bingo75GameScene", "TaldaRio.Bingo.Bingo75GameScene" },
 		};
