@@ -35,5 +35,10 @@ namespace TaldaRio
             else
                 onLeft(left);
         }
+
+        public T Match<T>(Func<TLeft, T> onLeft, Func<TRight, T> onRight)
+        {
+            return isRight ? onRight(right) : onLeft(left);
+        }
     }
 }
