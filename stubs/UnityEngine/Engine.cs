@@ -89,23 +89,17 @@ namespace UnityEngine
 					.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args && !x.IsGenericMethodDefinition);
 			return s_Methods[(type, name, args)] = m;
 		}
+		// a message with an argument goes to a method taking one (or none); without, only to a method taking none, as in Unity
 		internal static object Invoke(object target, string name, object arg)
 		{
-			MethodInfo m = arg != null ? FindMethod(target.GetType(), name, 1) ?? FindMethod(target.GetType(), name, 0) : FindMethod(target.GetType(), name, 0) ?? FindMethod(target.GetType(), name, 1);
+			MethodInfo m = arg != null ? FindMethod(target.GetType(), name, 1) ?? FindMethod(target.GetType(), name, 0) : FindMethod(target.GetType(), name, 0);
 			return m == null ? null : Call(target, m, arg);
-		}
-		internal static bool CallMessage(object target, string name, object arg)
-		{
-			MethodInfo m = FindMethod(target.GetType(), name, 1) ?? FindMethod(target.GetType(), name, 0);
-			if (m != null) Call(target, m, arg);
-			return m != null;
 		}
 		static object Call(object target, MethodInfo m, object arg)
 		{
 			try
 			{
-				ParameterInfo[] ps = m.GetParameters();
-				return m.Invoke(target, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+				return m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
 			}
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
 		}

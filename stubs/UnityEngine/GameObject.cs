@@ -41,6 +41,10 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			if (type == typeof(Transform)) return m_Transform;
+			// as in Unity, what a script requires comes with it (a copy being made brings its own)
+			if (Engine.s_Suspend == 0)
+				foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+					if (!r.m_Type.IsAbstract && GetComponent(r.m_Type) == null) AddComponent(r.m_Type);
 			Component c = (Component)Activator.CreateInstance(type, true);
 			if (c is Transform rt)
 			{

@@ -48,7 +48,7 @@ namespace UnityEngine
 		public static AsyncOperation UnloadUnusedAssets() { AsyncOperation op = new AsyncOperation(); op.Finish(); return op; }
 		public static void UnloadAsset(Object assetToUnload) { }
 
-		static Object LoadFile(string path, Type type, bool blanks = true)
+		static Object LoadFile(string path, Type type)
 		{
 			string full = Path.Combine(Engine.ResourcesPath, path);
 			string json = full + ".json";
@@ -62,7 +62,6 @@ namespace UnityEngine
 			}
 			if (other != null && (type == typeof(TextAsset) || type == typeof(Object)))
 				return new TextAsset(File.ReadAllBytes(other)) { m_Name = Path.GetFileName(path) };
-			if (!blanks) return null;
 			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 				return AsType(Placeholder(path), type);
 			if (type.Assembly == typeof(Object).Assembly && type != typeof(TextAsset) && !typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
@@ -130,7 +129,7 @@ namespace UnityEngine
 			{
 				Type t = Engine.FindType((string)c["type"]);
 				if (t == null || !typeof(Component).IsAssignableFrom(t)) { Debug.LogWarning("Resources: unknown component " + c["type"]); continue; }
-				Component comp = go.AddComponent(t);
+				Component comp = go.GetComponent(t) ?? go.AddComponent(t);
 				if (comp is Behaviour b && c["enabled"] != null) b.m_Enabled = (bool)c["enabled"];
 				fields.Add(new KeyValuePair<Component, JObject>(comp, c["fields"] as JObject ?? new JObject()));
 			}
