@@ -224,7 +224,8 @@ namespace UnityEngine
 		{
 			string name = s_PendingScene; AsyncOperation op = s_PendingOp;
 			s_PendingScene = null; s_PendingOp = null;
-			foreach (GameObject r in RootObjects) if (!r.m_DontDestroy) DestroyNow(r);
+			// kept: objects marked DontDestroyOnLoad, and those flagged DontSave (Unity keeps them out of scenes)
+			foreach (GameObject r in RootObjects) if (!r.m_DontDestroy && (r.hideFlags & HideFlags.DontSaveInBuild) == 0) DestroyNow(r);
 			SceneManagement.SceneManager.SetActive(name);
 			if (LoadSceneHook == null || !LoadSceneHook(name))
 				Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
