@@ -1,5 +1,5 @@
-// Stands in for Unity's physics (Rigidbody, Rigidbody2D, colliders, Collision2D, Physics2D): a 2D body turns by its angular velocity
-// with angular drag; 2D point tests use the colliders' bounds; nothing collides.
+// Stands in for Unity's physics (Rigidbody, Rigidbody2D, colliders, Collision2D, Physics2D): bodies only turn, nothing collides.
+// A 2D body turns by its angular velocity with angular drag; 2D point tests use the colliders' bounds.
 using System.Linq;
 
 namespace UnityEngine

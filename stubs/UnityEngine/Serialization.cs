@@ -1,5 +1,4 @@
-// Stands in for Unity's serialization helpers: ISerializationCallbackReceiver,
-// UnityException, StackTraceUtility, FormerlySerializedAs; and the namespace UnityEngine.SocialPlatforms that a using names.
+// Stands in for Unity's small helpers: ISerializationCallbackReceiver, UnityException, StackTraceUtility, FormerlySerializedAs, SocialPlatforms.
 using System;
 
 namespace UnityEngine

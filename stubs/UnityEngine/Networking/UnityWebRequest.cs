@@ -1,5 +1,5 @@
-// Stands in for Unity's UnityEngine.Networking.UnityWebRequest: real HTTP through HttpClient (file:// URLs read from disk);
-// results reach the game at the start of the next frame, where its coroutines poll isDone.
+// Stands in for Unity's UnityEngine.Networking (UnityWebRequest and its handlers): real HTTP through HttpClient, file:// read from disk.
+// Results reach the game at the start of the next frame, where its coroutines poll isDone.
 using System;
 using System.Collections.Generic;
 using System.IO;
