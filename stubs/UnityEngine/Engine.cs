@@ -69,7 +69,7 @@ namespace UnityEngine
 			foreach (GameObject g in RootObjects) DestroyNow(g);
 			s_Objects.Clear(); s_Assets.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_DestroyQueue.Clear();
 			s_PendingScene = null; s_PendingOp = null; s_TemplateDepth = s_Suspend = 0;
-			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset();
+			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset(); SystemInfo.s_Id = null;
 		}
 
 		static bool Ready(MonoBehaviour b) => b && b.m_Awoken && b.m_Enabled && b.gameObject.activeInHierarchy;

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
 	public static class SystemInfo
 	{
-		static string s_Id;
+		internal static string s_Id;
 		// a stable id for this player's data folder, kept next to its prefs
 		public static string deviceUniqueIdentifier
 		{
