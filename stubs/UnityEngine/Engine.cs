@@ -69,7 +69,7 @@ namespace UnityEngine
 			foreach (GameObject g in RootObjects) DestroyNow(g);
 			s_Objects.Clear(); s_Assets.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_DestroyQueue.Clear();
 			s_PendingScene = null; s_PendingOp = null; s_TemplateDepth = s_Suspend = 0;
-			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset();
+			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset(); SystemInfo.s_Id = null;
 		}
 
 		static bool Ready(MonoBehaviour b) => b && b.m_Awoken && b.m_Enabled && b.gameObject.activeInHierarchy;
@@ -89,23 +89,17 @@ namespace UnityEngine
 					.FirstOrDefault(x => x.Name == name && x.GetParameters().Length == args && !x.IsGenericMethodDefinition);
 			return s_Methods[(type, name, args)] = m;
 		}
+		// a message with an argument goes to a method taking one (or none); without, only to a method taking none, as in Unity
 		internal static object Invoke(object target, string name, object arg)
 		{
-			MethodInfo m = arg != null ? FindMethod(target.GetType(), name, 1) ?? FindMethod(target.GetType(), name, 0) : FindMethod(target.GetType(), name, 0) ?? FindMethod(target.GetType(), name, 1);
+			MethodInfo m = arg != null ? FindMethod(target.GetType(), name, 1) ?? FindMethod(target.GetType(), name, 0) : FindMethod(target.GetType(), name, 0);
 			return m == null ? null : Call(target, m, arg);
-		}
-		internal static bool CallMessage(object target, string name, object arg)
-		{
-			MethodInfo m = FindMethod(target.GetType(), name, 1) ?? FindMethod(target.GetType(), name, 0);
-			if (m != null) Call(target, m, arg);
-			return m != null;
 		}
 		static object Call(object target, MethodInfo m, object arg)
 		{
 			try
 			{
-				ParameterInfo[] ps = m.GetParameters();
-				return m.Invoke(target, ps.Length == 0 ? null : new[] { arg ?? (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) });
+				return m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { arg });
 			}
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); return null; }
 		}
@@ -230,7 +224,8 @@ namespace UnityEngine
 		{
 			string name = s_PendingScene; AsyncOperation op = s_PendingOp;
 			s_PendingScene = null; s_PendingOp = null;
-			foreach (GameObject r in RootObjects) if (!r.m_DontDestroy) DestroyNow(r);
+			// kept: objects marked DontDestroyOnLoad, and those flagged DontSave (Unity keeps them out of scenes)
+			foreach (GameObject r in RootObjects) if (!r.m_DontDestroy && (r.hideFlags & HideFlags.DontSaveInBuild) == 0) DestroyNow(r);
 			SceneManagement.SceneManager.SetActive(name);
 			if (LoadSceneHook == null || !LoadSceneHook(name))
 				Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings.");
