@@ -116,7 +116,7 @@ namespace TaldaRio
 		{
 			// With multi-locale chat on, messages of type Mensaje pass whatever their locale; the
 			// base check applies only otherwise.
-			if (msg.Type == ChatLog.MessageType.Mensaje && HasMultiLocaleChat)
+			if (msg.Type == WidgetChat.ChatMessageType.UserMessage && HasMultiLocaleChat)
 			{
 				return true;
 			}
