@@ -35,5 +35,10 @@ namespace TaldaRio
             else
                 onLeft(left);
         }
+
+        public TResult Match<TResult>(Func<TLeft, TResult> onLeft, Func<TRight, TResult> onRight)
+        {
+            return isRight ? onRight(right) : onLeft(left);
+        }
     }
 }
