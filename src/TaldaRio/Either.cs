@@ -36,7 +36,7 @@ namespace TaldaRio
                 onLeft(left);
         }
 
-        public T Match<T>(Func<TLeft, T> onLeft, Func<TRight, T> onRight)
+        public TResult Match<TResult>(Func<TLeft, TResult> onLeft, Func<TRight, TResult> onRight)
         {
             return isRight ? onRight(right) : onLeft(left);
         }
