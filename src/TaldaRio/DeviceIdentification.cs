@@ -16,18 +16,15 @@ namespace TaldaRio
     {
         private const string DEVICE_ID_PREF = "talsavik.device_id";
 
-        protected override void Initialize()
-        {
-            base.Initialize();
-            Application.RequestAdvertisingIdentifierAsync((id, trackingEnabled, error) => AdvertisingId = id);
-        }
-
         public static string DeviceId
         {
             get { return SystemInfo.deviceUniqueIdentifier; }
         }
 
-        public static string AdvertisingId { get; private set; }
+        public static string AdvertisingId
+        {
+            get { return PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.FindAdvertisingId(); }
+        }
 
         /// <summary>
         /// The TalsaVik device id, or null while the server has not given one.
