@@ -148,26 +148,6 @@ namespace TaldaRio.Extensions
 
         #region Numbers
 
-        public static string ToStringLocale(this long value, int decimals = 0)
-        {
-            return value.ToString("N" + decimals, CultureInfo.CurrentCulture);
-        }
-
-        public static string ToStringLocale(this int value, int decimals = 0)
-        {
-            return value.ToString("N" + decimals, CultureInfo.CurrentCulture);
-        }
-
-        public static string ToStringLocale(this double value, int decimals = 0)
-        {
-            return value.ToString("N" + decimals, CultureInfo.CurrentCulture);
-        }
-
-        public static string ToStringLocale(this float value, int decimals = 0)
-        {
-            return value.ToString("N" + decimals, CultureInfo.CurrentCulture);
-        }
-
         /// <summary>
         /// 0.25 gives "25%".
         /// </summary>
