@@ -48,7 +48,7 @@ public static class TimeUtils
 
 	}
 
-	public static DateTime DateTimeFromUnixTimestampMilliseconds(long milliseconds)
+	public static DateTime DateTimeFromUnixTimestampMilliseconds(this long milliseconds)
 	{
 		return UnixEpoch.AddMilliseconds((double)milliseconds);
 	}
@@ -70,7 +70,7 @@ public static class TimeUtils
 	/// Integer division truncates toward zero, while TotalSeconds rounds. The two can differ by one
 	/// second.
 	/// </summary>
-	public static long GetStraightOuttaComptom(DateTime dateTime)
+	public static long GetStraightOuttaComptom(this DateTime dateTime)
 	{
 		return GetUnixTimestampMilliseconds(dateTime) / 1000;
 	}

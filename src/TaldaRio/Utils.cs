@@ -153,7 +153,7 @@ namespace TaldaRio {
             return (T)Enum.Parse(typeof(T), enumStr, true);
         }
 
-        public static T EnumFromStringSafe<T>(string enumStr) {
+        public static T EnumFromStringSafe<T>(this string enumStr) {
             try {
                 return (T)Enum.Parse(typeof(T), enumStr, true);
             }
@@ -434,7 +434,7 @@ namespace TaldaRio {
             return (long)(ts.TotalSeconds);
         }
 
-        public static System.DateTime DateTimeFromUnixTimestampSeconds(long seconds) {
+        public static System.DateTime DateTimeFromUnixTimestampSeconds(this long seconds) {
             return UnixEpoch.AddSeconds(seconds);
         }
 

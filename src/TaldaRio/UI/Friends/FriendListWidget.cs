@@ -45,7 +45,7 @@ namespace TaldaRio.UI.Friends
 			labelNickname.text = player.Friend.Nickname;
 			// Uses the game type's name when present and otherwise the name from the video game
 			// id.
-			labelGameName.text = !string.IsNullOrEmpty(Data.VideoGameType.GameName) ? Data.VideoGameType.GameName.LocalizedGameName() : ((int)Data.VideoGame.Id).LocalizedGameName();
+			labelGameName.text = !string.IsNullOrEmpty(Data.VideoGameType.GameName) ? Locales.LocalizedGameName(Data.VideoGameType.GameName) : Locales.LocalizedGameName((int)Data.VideoGame.Id);
 
 			labelNickname.SetActive(!player.ShouldShowRealName());
 
@@ -54,7 +54,7 @@ namespace TaldaRio.UI.Friends
 
 			if(isOnline)
 			{
-				spriteGame.Load(!string.IsNullOrEmpty(Data.VideoGameType.GameName) ? Data.VideoGameType.GameName : Data.VideoGame.Id.LocalizedGameNameKey());
+				spriteGame.Load(!string.IsNullOrEmpty(Data.VideoGameType.GameName) ? Data.VideoGameType.GameName : Locales.LocalizedGameNameKey(Data.VideoGame.Id));
 				labelNickname.SetActive(true);
 				GetChildLabel("LabelOffline").SetActive(false);
 			}
