@@ -20,7 +20,7 @@ namespace TaldaRio.UI
             return collectionCurrencies;
         }
 
-        public static void SetSpriteCurrency(tk2dBaseSprite sprite, string spriteName)
+        public static void SetSpriteCurrency(this tk2dBaseSprite sprite, string spriteName)
         {
             // Falls back to the sprite's own collection when custom currencies are off or the
             // prefab could not be loaded.
