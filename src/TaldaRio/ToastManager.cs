@@ -318,7 +318,7 @@ namespace TaldaRio
 
         public List<IInputHandler> GetInputWidgetList()
         {
-            var widgetList = gameObject.GetAllChildrenInputProcessors();
+            var widgetList = Node.GetAllChildrenInputProcessors(gameObject);
             widgetList.Sort(Widget.widgetInputSorter);
 
             return widgetList;

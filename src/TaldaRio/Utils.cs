@@ -789,7 +789,7 @@ namespace TaldaRio {
         }
 
 
-        public static List<Type> GenerateTypeList<TBase>(Type leafType, bool inclusive = false) {
+        public static List<Type> GenerateTypeList<TBase>(this Type leafType, bool inclusive = false) {
             List<Type> cs = new List<Type>();
             Type cur = leafType;
             Type ct = typeof(TBase);
