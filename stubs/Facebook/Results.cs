@@ -18,7 +18,7 @@ namespace Facebook.Unity
     public interface IAccessTokenRefreshResult : IResult { AccessToken AccessToken { get; } }
     public interface IGraphResult : IResult { }
     public interface IShareResult : IResult { }
-    public interface IAppRequestResult : IResult { }
+    public interface IAppRequestResult : IResult { IEnumerable<string> To { get; } }
     public interface IAppLinkResult : IResult { string Url { get; } }
 
     class StandInResult : ILoginResult, IAccessTokenRefreshResult, IGraphResult, IShareResult, IAppRequestResult, IAppLinkResult
@@ -43,6 +43,7 @@ namespace Facebook.Unity
         }
 
         public string Error { get; private set; }
+        public IEnumerable<string> To => ResultDictionary.TryGetValue("to", out object to) && to is IEnumerable<object> list ? list.Select(o => o.ToString()) : Enumerable.Empty<string>();
         public IDictionary<string, object> ResultDictionary { get; private set; }
         public string RawResult { get; private set; }
         public bool Cancelled { get; private set; }

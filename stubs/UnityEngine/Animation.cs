@@ -1,4 +1,5 @@
-// Stands in for Unity's legacy animation (Animation, AnimationClip, PlayMode): a clip "plays" for its length and moves nothing.
+// Stands in for Unity's legacy animation (Animation, AnimationState, AnimationClip, PlayMode): a clip "plays" for its length and moves nothing.
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,8 +10,18 @@ namespace UnityEngine
 		public float length { get; set; }
 	}
 
-	public sealed class Animation : Behaviour
+	public sealed class AnimationState
 	{
+		public string name;
+		public float speed = 1f;
+		public float normalizedTime;
+	}
+
+	public sealed class Animation : Behaviour, IEnumerable
+	{
+		readonly Dictionary<string, AnimationState> m_States = new Dictionary<string, AnimationState>();
+		// One state per clip, as Unity enumerates them.
+		public IEnumerator GetEnumerator() => m_Clips.Keys.Select(n => m_States.TryGetValue(n, out AnimationState s) ? s : m_States[n] = new AnimationState { name = n }).ToList().GetEnumerator();
 		readonly Dictionary<string, AnimationClip> m_Clips = new Dictionary<string, AnimationClip>();
 		string m_Playing;
 		float m_Start;
