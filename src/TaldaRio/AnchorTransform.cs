@@ -8,10 +8,10 @@ namespace TaldaRio
     /// </summary>
     public class AnchorTransform : MonoBehaviour
     {
-        public Vector3 LocalPosition
+        public Vector2 LocalPosition
         {
             get { return transform.localPosition; }
-            set { transform.localPosition = value; }
+            set { transform.localPosition = new Vector3(value.x, value.y, transform.localPosition.z); }
         }
 
         public int ChildCount

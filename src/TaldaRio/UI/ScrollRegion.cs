@@ -138,6 +138,11 @@ namespace TaldaRio.UI
         /// <summary>
         /// Moves the content to a scroll position over MoveTime.
         /// </summary>
+        public void MoveTo(float value, Axis2D axis)
+        {
+            MoveTo(axis == Axis2D.X ? new Vector2(value, ScrollPosition.y) : new Vector2(ScrollPosition.x, value));
+        }
+
         public void MoveTo(Vector2 scrollPosition)
         {
             StopAllActions();
