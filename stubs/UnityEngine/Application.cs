@@ -9,6 +9,8 @@ namespace UnityEngine
 		public delegate void LowMemoryCallback();
 		public static event LogCallback logMessageReceivedThreaded;
 		public static event LowMemoryCallback lowMemory;
+		// no deep links reach this player
+		public static event Action<string> deepLinkActivated;
 		static LogCallback s_Registered;
 		public static void RegisterLogCallback(LogCallback handler) { s_Registered = handler; }
 		[ThreadStatic] static bool s_InLog;

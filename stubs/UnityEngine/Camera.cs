@@ -23,6 +23,7 @@ namespace UnityEngine
 		public Color backgroundColor { get; set; } = Color.black;
 		public float aspect => (float)Screen.width / Screen.height;
 		public Vector3 ScreenToWorldPoint(Vector3 position) => position;
+		public Vector3 WorldToScreenPoint(Vector3 position) => position;
 		public Vector3 ViewportToWorldPoint(Vector3 p) => new Vector3(p.x * Screen.width, p.y * Screen.height, p.z);
 	}
 

@@ -41,10 +41,27 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh sharedMesh { get; set; }
+		public Mesh mesh { get { return sharedMesh ?? (sharedMesh = new Mesh()); } set { sharedMesh = value; } }
 	}
 
 	public sealed class Mesh : Object
 	{
+		Vector3[] m_Vertices = new Vector3[0];
 		public Bounds bounds { get; set; }
+		// as in Unity, setting the vertices fits the bounds to them
+		public Vector3[] vertices
+		{
+			get { return m_Vertices; }
+			set
+			{
+				m_Vertices = value;
+				if (value.Length == 0) { bounds = new Bounds(); return; }
+				Bounds b = new Bounds(value[0], Vector3.zero);
+				foreach (Vector3 v in value) b.Encapsulate(v);
+				bounds = b;
+			}
+		}
+		public Vector2[] uv { get; set; } = new Vector2[0];
+		public int[] triangles { get; set; } = new int[0];
 	}
 }
