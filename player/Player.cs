@@ -43,17 +43,17 @@ namespace PlayerHost
 			SceneManager.LoadScene("StartupScene");
 		}
 
-		// Builds a scene: its camera and a GameObject carrying the scene's class (Awake runs as it is added), or its content prefab.
+		// Builds a scene: its camera (every scene has one, the empty transition scene too) and a GameObject carrying the scene's class (Awake runs as it is added), or its content prefab.
 		public static bool BuildScene(string name)
 		{
 			if (!Scenes.TryGetValue(name, out var typeName)) return false;
-			if (typeName == null) return true;
-			var sceneClass = game.GetType(typeName);
-			if (sceneClass == null) return false;
+			var sceneClass = typeName == null ? null : game.GetType(typeName);
+			if (typeName != null && sceneClass == null) return false;
 			var camera = new GameObject("GameCamera");
 			camera.tag = "MainCamera";
 			foreach (var component in new[] { "UnityEngine.Camera", "tk2dCamera" })
 				if (Type.GetType(component + ", Stubs") is Type type) camera.AddComponent(type);
+			if (sceneClass == null) return true;
 			// The scene's content, where the game needs it (Resources/Scenes/<name>.json, a prefab holding the scene's class); else the class alone.
 			var content = File.Exists(Path.Combine(Engine.ResourcesPath, "Scenes", name + ".json")) ? Resources.Load<GameObject>("Scenes/" + name) : null;
 			if (content != null) UnityEngine.Object.Instantiate(content).name = name;
