@@ -13,10 +13,10 @@ namespace Game.Tests
 		[Fact]
 		public void StartupSceneReachesEntrySceneWithSubsystemsLoaded()
 		{
-			Player.Paced = false;
-			Player.Start(Path.Combine(Path.GetTempPath(), "bingo-start-test-" + Path.GetRandomFileName()));
+			PlayerHost.Player.Paced = false;
+			PlayerHost.Player.Start(Path.Combine(Path.GetTempPath(), "bingo-start-test-" + Path.GetRandomFileName()));
 
-			Assert.True(Player.WaitFor(() => GameController.GetCurrentScene() is EntryScene, 30f), "EntryScene was not reached");
+			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is EntryScene, 30f), "EntryScene was not reached");
 			Assert.Equal("EntryScene", SceneManager.GetActiveScene().name);
 			Assert.IsType<Bingo.BingoSubsystemLoader>(SubsystemRegistry.Loader);
 			Assert.NotNull(SubsystemRegistry.ServerSettingsManager);
