@@ -10,6 +10,8 @@ namespace UnityEngine
 		public static event System.Action<string> deepLinkActivated;
 		public static event LogCallback logMessageReceivedThreaded;
 		public static event LowMemoryCallback lowMemory;
+		// no deep links reach this player
+		public static event Action<string> deepLinkActivated;
 		static LogCallback s_Registered;
 		public static void RegisterLogCallback(LogCallback handler) { s_Registered = handler; }
 		[ThreadStatic] static bool s_InLog;
