@@ -46,7 +46,7 @@ public class PopupBingoGiftCardsReceived : Popup {
 
         // When "b" or "item" is absent, an empty object is used, so the lookup ends with whatever
         // GetStringArray gives for a missing key.
-        string[] equipments = gift.GetObject("b", new SFSObject()).NullChain((a) => a.GetObject("item", new SFSObject()).GetStringArray("equipmentTypes"));
+        string[] equipments = (gift.GetObject("b", new SFSObject()) as ISFSObject).NullChain((a) => a.GetObject("item", new SFSObject()).GetStringArray("equipmentTypes"));
 
         // Only the first equipment type names the room; with none, the key falls back to
         // "Bingo.Room.".

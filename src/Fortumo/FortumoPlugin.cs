@@ -1,6 +1,7 @@
 using UnityEngine;
 using TaldaRio;
 using TaldaRio.Settings;
+using TaldaRio.Extensions;
 
 namespace Fortumo
 {

@@ -164,7 +164,7 @@ namespace TaldaRio.Extensions {
 			return SmartFoxUtils.GetDoubleArray(obj, key, defaultValue);
 		}
 
-		public static string[] GetStringArray(this Sfs2X.Entities.Data.ISFSObject obj, string key, string[] defaultValue) {
+		public static string[] GetStringArray(this Sfs2X.Entities.Data.ISFSObject obj, string key, string[] defaultValue = null) {
 			return SmartFoxUtils.GetStringArray(obj, key, defaultValue);
 		}
 
