@@ -7,7 +7,6 @@ namespace UnityEngine
 	{
 		public delegate void LogCallback(string condition, string stackTrace, LogType type);
 		public delegate void LowMemoryCallback();
-		public static event System.Action<string> deepLinkActivated;
 		public static event LogCallback logMessageReceivedThreaded;
 		public static event LowMemoryCallback lowMemory;
 		// no deep links reach this player
