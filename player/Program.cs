@@ -1,4 +1,4 @@
-// The start: `dotnet run --project player [-- --fast] [--data DIR]`; reads tap PATH, look, wait SECONDS, quit from standard input.
+// The start: `dotnet run --project player [-- --fast] [--data DIR]`; reads tap PATH, type TEXT, look, wait SECONDS, quit from standard input.
 using System;
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -29,10 +29,11 @@ namespace PlayerHost
 				switch (parts[0])
 				{
 					case "tap": Console.WriteLine(Player.Tap(arg) ? "tapped " + arg : "no object " + arg); break;
+					case "type": Console.WriteLine(UnityEngine.Engine.Type(arg) ? "typed " + arg : "no keyboard open"); break;
 					case "look": Console.Write(Player.Look()); break;
 					case "wait": Player.Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
 					case "quit": return 0;
-					default: Console.WriteLine("commands: tap PATH, look, wait SECONDS, quit"); break;
+					default: Console.WriteLine("commands: tap PATH, type TEXT, look, wait SECONDS, quit"); break;
 				}
 				Console.Out.Flush();
 			}

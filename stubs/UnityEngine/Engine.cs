@@ -32,6 +32,8 @@ namespace UnityEngine
 		internal class Invocation { public MonoBehaviour owner; public string method; public float at, repeat; }
 
 		public static void SetPointer(Vector2 screenPosition, bool pressed) => Input.Feed(screenPosition, pressed);
+		// a line typed into the open on-screen keyboard; false when none is open
+		public static bool Type(string line) => TouchScreenKeyboard.Type(line);
 
 		public static void Step(float deltaTime)
 		{

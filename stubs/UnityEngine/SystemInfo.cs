@@ -39,13 +39,22 @@ namespace UnityEngine
 		public static string systemCopyBuffer { get; set; } = "";
 	}
 
-	// the on-screen keyboard: nothing shows and nobody types, so it stays open
+	// the on-screen keyboard: it stays open until the player types a line into it (Engine.Type), which closes it as Done
 	public class TouchScreenKeyboard
 	{
 		public enum Status { Visible, Done, Canceled, LostFocus }
-		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false) => new TouchScreenKeyboard { text = text };
+		internal static TouchScreenKeyboard s_Open;
+		public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType = TouchScreenKeyboardType.Default, bool autocorrection = true, bool multiline = false, bool secure = false, bool alert = false) => s_Open = new TouchScreenKeyboard { text = text };
 		public string text { get; set; }
-		public Status status => Status.Visible;
+		public Status status { get; private set; } = Status.Visible;
+		internal static bool Type(string line)
+		{
+			if (s_Open == null) return false;
+			s_Open.text = line;
+			s_Open.status = Status.Done;
+			s_Open = null;
+			return true;
+		}
 		public bool done => status == Status.Done;
 		public bool wasCanceled => status == Status.Canceled;
 	}
