@@ -1,6 +1,6 @@
 // Stand-in for the SmartFox game server: listens for the Sfs2X client stand-in on 127.0.0.1:SfsPort and answers login
-// (data/sfs/login.json), extension requests (data/sfs/<cmd>.json) and room group subscriptions; a data file gives the
-// answer and may list messages pushed after it ("push": [{"delay": seconds, ...}]).
+// (data/sfs/login.json), extension requests (data/sfs/rooms/<room>/<cmd>.json for a room's own answer, else data/sfs/<cmd>.json)
+// and room group subscriptions; a data file gives the answer and may list messages pushed after it ("push": [{"delay": seconds, ...}]).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -49,11 +49,12 @@ namespace Server
 		}
 
 		// ${name} in a data file is filled from the request's parameters (and the login's userName).
-		JObject Load(string name, ISFSObject parameters, string userName = null)
+		JObject Load(string name, ISFSObject parameters, string userName = null, string room = null)
 		{
-			string path = Path.Combine(owner.DataFolder, "sfs", name + ".json");
+			string path = Path.Combine(owner.DataFolder, "sfs", "rooms", room ?? "-", name + ".json");
+			if (room == null || !File.Exists(path)) path = Path.Combine(owner.DataFolder, "sfs", name + ".json");
 			if (!File.Exists(path)) { GameServer.Log("smartfox: no data for " + name); return null; }
-			GameServer.Log("smartfox: " + name + " -> sfs/" + name + ".json");
+			GameServer.Log("smartfox: " + name + " -> " + Path.GetRelativePath(owner.DataFolder, path));
 			return JObject.Parse(owner.Read(path, key => key == "userName" && userName != null ? Escape(userName)
 				: parameters != null && parameters.ContainsKey(key) ? Escape(parameters.GetData(key).Data) : null));
 		}
@@ -86,7 +87,7 @@ namespace Server
 
 		void Extension(SmartFox client, ExtensionRequest req)
 		{
-			var data = Load(req.ExtCmd, req.Params);
+			var data = Load(req.ExtCmd, req.Params, null, req.Room?.Name ?? (req.Params.ContainsKey("roomName") ? req.Params.GetUtfString("roomName") : null));
 			if (data == null) return;
 			if (data["params"] != null || data["cmd"] != null)
 			{
@@ -112,7 +113,8 @@ namespace Server
 			{
 				case SFSEvent.EXTENSION_RESPONSE:
 					var args = new Hashtable { ["cmd"] = (string)m["cmd"] ?? cmd, ["params"] = ToSFSObject(m["params"]) };
-					if (room != null) args["sourceRoom"] = room.Id;
+					if ((string)m["room"] is string rn) room = client.GetRoomByName(rn);
+					if (room != null) { args["sourceRoom"] = room.Id; args["room"] = room; }
 					client.Dispatch(evt, args);
 					break;
 				case SFSEvent.ROOM_JOIN:

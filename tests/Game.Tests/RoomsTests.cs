@@ -1,0 +1,45 @@
+using System;
+using System.IO;
+using System.Linq;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 10, 14-17 and 19: rooms and bingo play, run from the program's start against the server stand-in's data.
+	public class RoomsTests
+	{
+		static string DataWith(params (string file, string json)[] files)
+		{
+			string src = Path.Combine(AppContext.BaseDirectory, "ServerData"), dir = Path.Combine(Path.GetTempPath(), "bingo-rooms-" + Path.GetRandomFileName());
+			foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(dir, Path.GetRelativePath(src, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			foreach (var (file, json) in files) { Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file))); File.WriteAllText(Path.Combine(dir, file), json); }
+			return dir;
+		}
+
+		static void Start(string data)
+		{
+			PlayerHost.Player.Paced = false;
+			Server.GameServer.Start(data);
+			PlayerHost.Player.Start(Path.Combine(Path.GetTempPath(), "bingo-rooms-test-" + Path.GetRandomFileName()));
+			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+		}
+
+		[Fact]
+		public void Scratch()
+		{
+			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
+			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
+			PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene, 30);
+			PlayerHost.Player.Wait(10);
+			Console.WriteLine(PlayerHost.Player.Look());
+			Assert.IsType<BingoGameScene>(GameController.GetCurrentScene());
+		}
+	}
+}
