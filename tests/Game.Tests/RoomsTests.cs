@@ -31,15 +31,18 @@ namespace Game.Tests
 			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
 		}
 
+		// Job 10: after a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
+		// the game scene opens on that room and its first status shows the store time with the buy buttons.
 		[Fact]
-		public void Scratch()
+		public void RejoinAfterADropOpensTheRoomAtStoreTime()
 		{
 			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
-			PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene, 30);
-			PlayerHost.Player.Wait(10);
-			Console.WriteLine(PlayerHost.Player.Look());
-			Assert.IsType<BingoGameScene>(GameController.GetCurrentScene());
+			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene, 60), "the game scene was not reached");
+			var scene = (BingoGameScene)GameController.GetCurrentScene();
+			Assert.True(PlayerHost.Player.WaitFor(() => scene.GetComponentInChildren<BingoBuyWidget>() != null, 10), "no buy widget at store time");
+			Assert.Equal("bingo1", scene.RoomName);
+			Assert.Equal("+2", PlayerHost.Player.Find("GameScene/BuyWidget/ButtonCards2/LabelNumCards").GetComponent<tk2dTextMesh>().text);
 		}
 	}
 }
