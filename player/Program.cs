@@ -29,7 +29,7 @@ namespace PlayerHost
 				switch (parts[0])
 				{
 					case "tap": Console.WriteLine(Player.Tap(arg) ? "tapped " + arg : "no object " + arg); break;
-					case "type": Console.WriteLine(UnityEngine.Engine.Type(arg) ? "typed " + arg : "no keyboard open"); break;
+					case "type": Console.WriteLine(UnityEngine.Engine.TypeLine(arg) ? "typed " + arg : "no keyboard open"); break;
 					case "look": Console.Write(Player.Look()); break;
 					case "wait": Player.Wait(float.Parse(arg, CultureInfo.InvariantCulture)); break;
 					case "quit": return 0;

@@ -33,7 +33,7 @@ namespace UnityEngine
 
 		public static void SetPointer(Vector2 screenPosition, bool pressed) => Input.Feed(screenPosition, pressed);
 		// a line typed into the open on-screen keyboard; false when none is open
-		public static bool Type(string line) => TouchScreenKeyboard.Type(line);
+		public static bool TypeLine(string line) => TouchScreenKeyboard.Type(line);
 
 		public static void Step(float deltaTime)
 		{

@@ -39,7 +39,7 @@ namespace UnityEngine
 		public static string systemCopyBuffer { get; set; } = "";
 	}
 
-	// the on-screen keyboard: it stays open until the player types a line into it (Engine.Type), which closes it as Done
+	// the on-screen keyboard: it stays open until the player types a line into it (Engine.TypeLine), which closes it as Done
 	public class TouchScreenKeyboard
 	{
 		public enum Status { Visible, Done, Canceled, LostFocus }
