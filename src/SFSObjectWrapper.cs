@@ -217,7 +217,7 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
         }
     }
 
-    public string GetString(string key, string defaultValue = null)
+    public string GetString(string key, string defaultValue = "")
     {
         switch (WrapperType)
         {

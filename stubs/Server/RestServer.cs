@@ -1,5 +1,5 @@
 // Stand-in for the game's REST back end: HTTP on 127.0.0.1 answering METHOD /path from data/rest/METHOD/path(.json);
-// a directory or file named {} stands for any one path segment.
+// a directory or file named {} stands for any one path segment, a directory named {...} for any number of them; a .png file is sent as it is.
 using System;
 using System.IO;
 using System.Linq;
@@ -54,22 +54,22 @@ namespace Server
 			else
 			{
 				GameServer.Log(req.HttpMethod + " " + req.Url.PathAndQuery + " -> " + Path.GetRelativePath(owner.DataFolder, file));
-				body = Encoding.UTF8.GetBytes(owner.Read(file, name => req.QueryString[name]));
-				res.ContentType = file.EndsWith(".json") ? "application/json" : file.EndsWith(".xml") ? "text/xml" : "text/plain";
+				body = file.EndsWith(".png") ? File.ReadAllBytes(file) : Encoding.UTF8.GetBytes(owner.Read(file, name => req.QueryString[name]));
+				res.ContentType = file.EndsWith(".json") ? "application/json" : file.EndsWith(".xml") ? "text/xml" : file.EndsWith(".png") ? "image/png" : "text/plain";
 			}
 			res.ContentLength64 = body.Length;
 			if (req.HttpMethod != "HEAD") res.OutputStream.Write(body, 0, body.Length);
 			res.Close();
 		}
 
-		// The file for the segments from i on: an exact name before {}; the last segment as a file (name, name.json, {}, {}.json).
+		// The file for the segments from i on: an exact name before {}, then {...}; the last segment as a file (name, name.json, {}, {}.json).
 		static string Find(string dir, string[] segs, int i)
 		{
 			if (!Directory.Exists(dir) || segs.Length == 0) return null;
 			string seg = segs[i];
 			if (i == segs.Length - 1)
 				return new[] { seg + ".json", seg, "{}.json", "{}" }.Select(n => Path.Combine(dir, n)).FirstOrDefault(File.Exists);
-			return Find(Path.Combine(dir, seg), segs, i + 1) ?? Find(Path.Combine(dir, "{}"), segs, i + 1);
+			return Find(Path.Combine(dir, seg), segs, i + 1) ?? Find(Path.Combine(dir, "{}"), segs, i + 1) ?? Find(Path.Combine(dir, "{...}"), segs, segs.Length - 1);
 		}
 	}
 }
