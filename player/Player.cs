@@ -15,7 +15,7 @@ namespace PlayerHost
 	{
 		public const float FrameTime = 1f / 30f;
 
-		// Scene name (as the code loads it through SceneSettings / Traveler) -> the class that scene holds; null: an empty scene.
+		// Scene name (as the code loads it through SceneSettings / Traveler) -> the class that scene holds; null: a scene with its camera only.
 		public static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
 		{
 			{ "StartupScene", "TaldaRio.StartupScene" },
@@ -47,13 +47,13 @@ namespace PlayerHost
 		public static bool BuildScene(string name)
 		{
 			if (!Scenes.TryGetValue(name, out var typeName)) return false;
-			if (typeName == null) return true;
-			var sceneClass = game.GetType(typeName);
-			if (sceneClass == null) return false;
+			var sceneClass = typeName == null ? null : game.GetType(typeName);
+			if (typeName != null && sceneClass == null) return false;
 			var camera = new GameObject("GameCamera");
 			camera.tag = "MainCamera";
 			foreach (var component in new[] { "UnityEngine.Camera", "tk2dCamera" })
 				if (Type.GetType(component + ", Stubs") is Type type) camera.AddComponent(type);
+			if (sceneClass == null) return true;
 			// The scene's content, where the game needs it (Resources/Scenes/<name>.json, a prefab holding the scene's class); else the class alone.
 			var content = File.Exists(Path.Combine(Engine.ResourcesPath, "Scenes", name + ".json")) ? Resources.Load<GameObject>("Scenes/" + name) : null;
 			if (content != null) UnityEngine.Object.Instantiate(content).name = name;
