@@ -43,7 +43,7 @@ namespace PlayerHost
 			SceneManager.LoadScene("StartupScene");
 		}
 
-		// Builds a scene: its camera and a GameObject carrying the scene's class (Awake runs as it is added), or its content prefab.
+		// Builds a scene: its camera (every scene has one, the empty transition scene too) and a GameObject carrying the scene's class (Awake runs as it is added), or its content prefab.
 		public static bool BuildScene(string name)
 		{
 			if (!Scenes.TryGetValue(name, out var typeName)) return false;

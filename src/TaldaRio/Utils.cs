@@ -153,7 +153,7 @@ namespace TaldaRio {
             return (T)Enum.Parse(typeof(T), enumStr, true);
         }
 
-        public static T EnumFromStringSafe<T>(string enumStr) {
+        public static T EnumFromStringSafe<T>(this string enumStr) {
             try {
                 return (T)Enum.Parse(typeof(T), enumStr, true);
             }
@@ -434,7 +434,7 @@ namespace TaldaRio {
             return (long)(ts.TotalSeconds);
         }
 
-        public static System.DateTime DateTimeFromUnixTimestampSeconds(long seconds) {
+        public static System.DateTime DateTimeFromUnixTimestampSeconds(this long seconds) {
             return UnixEpoch.AddSeconds(seconds);
         }
 
@@ -789,7 +789,7 @@ namespace TaldaRio {
         }
 
 
-        public static List<Type> GenerateTypeList<TBase>(Type leafType, bool inclusive = false) {
+        public static List<Type> GenerateTypeList<TBase>(this Type leafType, bool inclusive = false) {
             List<Type> cs = new List<Type>();
             Type cur = leafType;
             Type ct = typeof(TBase);
