@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Linq;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 21-24, 26 and 27: the room extras (chat, lucky ball, ...), run from the program's start in the 90-ball room.
+	public class ExtrasTests : IClassFixture<ExtrasTests.Room>
+	{
+		// The game is started once for these tests (a second start in one process does not reach the login scene).
+		public class Room { public Room() => StartInRoom(); }
+
+		const string Chat = "GameScene/ChatWidget/ChatWidget(Clone)/";
+
+		// The shipped server data with the room joined at client ready (as after a drop), guests allowed to chat, and the given files.
+		static void StartInRoom()
+		{
+			string src = Path.Combine(AppContext.BaseDirectory, "ServerData"), dir = Path.Combine(Path.GetTempPath(), "bingo-extras-" + Path.GetRandomFileName());
+			foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(dir, Path.GetRelativePath(src, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			File.WriteAllText(Path.Combine(dir, "sfs/lobby.clientready.json"), File.ReadAllText(Path.Combine(dir, "sfs/rooms/bingo1/room.join.json"))
+				.Replace("\"roomName\": \"bingo1\",", "\"roomName\": \"bingo1\", \"benefitLuckyBall\": {\"de\": \"lobby.coins\", \"t\": 2, \"int\": 500},"));
+			string buy = Path.Combine(dir, "sfs/rooms/bingo1/store.buy.json");
+			File.WriteAllText(buy, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(buy).Replace("{\"params\": {}", "{\"delay\": 0.6, \"params\": {\"purchased\": true}")
+				.Replace("\"u\": true, \"p\": true", "\"u\": false, \"p\": false"), "\"delay\": ([0-9.]+), \"cmd\": \"b\"",
+				m => "\"delay\": " + (double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) + 8).ToString(System.Globalization.CultureInfo.InvariantCulture) + ", \"cmd\": \"b\""));
+			string props = Path.Combine(dir, "rest/GET/api/globalProperties.json");
+			File.WriteAllText(props, File.ReadAllText(props).Replace("\"bingo_game\":", "\"guest_login\": { \"chat_available\": true }, \"bingo_game\":"));
+			PlayerHost.Player.Paced = false;
+			Server.GameServer.Start(dir);
+			PlayerHost.Player.Start(Path.Combine(Path.GetTempPath(), "bingo-extras-test-" + Path.GetRandomFileName()));
+			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
+			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 60), "the room was not reached");
+			WaitReal(() => false, 3);
+		}
+
+		static void UnrollChat()
+		{
+			PlayerHost.Player.Tap(Chat + "ChatRollButton");
+			Assert.True(PlayerHost.Player.WaitFor(() => Node.CurrentScene.ChatWidget.IsChatUnrolled, 3), "the chat did not unroll");
+			PlayerHost.Player.Wait(0.5f);
+		}
+
+		static void RollChatUp()
+		{
+			PlayerHost.Player.Tap(Chat + "ChatRollButton");
+			Assert.True(PlayerHost.Player.WaitFor(() => !Node.CurrentScene.ChatWidget.IsChatUnrolled, 3), "the chat did not roll up");
+			PlayerHost.Player.Wait(1);
+		}
+
+		static bool WaitReal(Func<bool> condition, float seconds)
+		{
+			PlayerHost.Player.Paced = true;
+			try { return PlayerHost.Player.WaitFor(condition, seconds); } finally { PlayerHost.Player.Paced = false; }
+		}
+
+		static string Text(string path) => PlayerHost.Player.Find(path)?.GetComponent<tk2dTextMesh>()?.text;
+
+		static void Type(string field, string line)
+		{
+			Assert.True(PlayerHost.Player.Tap(field), "no " + field);
+			Assert.True(UnityEngine.Engine.TypeLine(line), "no keyboard opened");
+			PlayerHost.Player.Wait(0.5f);
+		}
+
+		// Job 26: the chat unrolls, sends nothing for an empty line and a typed line (lobby.message), shows it with another player's line and a tweet, and the report
+		// form sends the logged chat with the player's note (lobby.report).
+		[Fact]
+		public void ChatSendsReceivesTweetsAndReports()
+		{
+			UnrollChat();
+			string holder = Chat + "ChatScrollZone/ChatFullHolder/";
+			Type(Chat + "ChatInputField", "");
+			WaitReal(() => false, 2);
+			Assert.Equal(0, PlayerHost.Player.Find(holder).transform.childCount);
+			Type(Chat + "ChatInputField", "Hello room");
+			Assert.True(WaitReal(() => PlayerHost.Player.Find(holder + "ChatMsg003") != null, 10), "the messages did not arrive");
+			Assert.Equal("Hello room", Text(holder + "ChatMsg001/ChatMessageLabel"));
+			Assert.Equal("Marta", Text(holder + "ChatMsg002/ChatUsernameLabel"));
+			Assert.Equal("@BingoHall", Text(holder + "ChatMsg003/ChatUsernameLabel"));
+			RollChatUp();
+
+			PlayerHost.Player.Tap(Chat + "ReportButton");
+			PlayerHost.Player.Wait(1);
+			PlayerHost.Player.Tap("PopupRules(Clone)/ButtonReport");
+			PlayerHost.Player.Wait(1);
+			Assert.Contains("Marta:Good luck everyone!", Text("PopupReportChat(Clone)/LabelMessages"));
+			Type("PopupReportChat(Clone)/UserMessageField", "Marta was rude");
+			PlayerHost.Player.Tap("PopupReportChat(Clone)/ButtonYes");
+			PlayerHost.Player.Wait(1);
+			Assert.Equal("PopupReportChat.success", Text("PopupError(Clone)/LabelText"));
+			PlayerHost.Player.Tap("PopupError(Clone)/ButtonAccept");
+			PlayerHost.Player.Wait(1);
+		}
+
+		// Job 21: with no card the lucky ball button warns; buying one there offers the lucky ball (utils.existLuckyBall), and the
+		// chosen ball is played (utils.playLuckyBall) and shown in the room.
+		[Fact]
+		public void LuckyBallNeedsACardThenPlaysTheChosenBall()
+		{
+			Assert.True(PlayerHost.Player.Tap("GameScene/BuyWidget/ButtonLuckyBall"));
+			Assert.True(PlayerHost.Player.WaitFor(() => PlayerHost.Player.Find("PopupBingoWarningLuckyBall(Clone)") != null, 3), "no warning without a card");
+			PlayerHost.Player.Tap("PopupBingoWarningLuckyBall(Clone)/ButtonBuy");
+			Assert.True(WaitReal(() => PlayerHost.Player.Find("PopupBingoLuckyBall(Clone)/Content/BALL_23") != null, 5), "the lucky ball was not offered");
+			PlayerHost.Player.Tap("PopupBingoLuckyBall(Clone)/Content/BALL_23");
+			PlayerHost.Player.Wait(0.5f);
+			PlayerHost.Player.Tap("PopupBingoLuckyBall(Clone)/ButtonChoose");
+			Assert.True(WaitReal(() => Text("GameScene/LabelLuckyBallNumber") == "23", 3), "the lucky ball was not played");
+			Assert.Equal(23, ((BingoGameScene)GameController.GetCurrentScene()).LuckyBall);
+		}
+	}
+}
