@@ -16,9 +16,12 @@ namespace Game.Tests
 		const string Chat = "GameScene/ChatWidget/ChatWidget(Clone)/";
 
 		// The shipped server data with the room joined at client ready (as after a drop), guests allowed to chat, and the given files.
+		static string dir;
+
 		static void StartInRoom()
 		{
-			string src = Path.Combine(AppContext.BaseDirectory, "ServerData"), dir = Path.Combine(Path.GetTempPath(), "bingo-extras-" + Path.GetRandomFileName());
+			string src = Path.Combine(AppContext.BaseDirectory, "ServerData");
+			dir = Path.Combine(Path.GetTempPath(), "bingo-extras-" + Path.GetRandomFileName());
 			foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
 			{
 				string to = Path.Combine(dir, Path.GetRelativePath(src, f));
@@ -36,9 +39,9 @@ namespace Game.Tests
 			PlayerHost.Player.Paced = false;
 			Server.GameServer.Start(dir);
 			PlayerHost.Player.Start(Path.Combine(Path.GetTempPath(), "bingo-extras-test-" + Path.GetRandomFileName()));
-			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+			Assert.True(WaitReal(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
-			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 60), "the room was not reached");
+			Assert.True(WaitReal(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 60), "the room was not reached");
 			WaitReal(() => false, 3);
 		}
 
@@ -115,6 +118,40 @@ namespace Game.Tests
 			PlayerHost.Player.Tap("PopupBingoLuckyBall(Clone)/ButtonChoose");
 			Assert.True(WaitReal(() => Text("GameScene/LabelLuckyBallNumber") == "23", 3), "the lucky ball was not played");
 			Assert.Equal(23, ((BingoGameScene)GameController.GetCurrentScene()).LuckyBall);
+		}
+	
+		// Job 22: the extra ball popup (no code of the game opens it; a prefab would, with the room's extra ball info and the player's
+		// card) plays a ball (utils.playExtraBall) and a winning ball opens the win popup with the coins.
+		[Fact]
+		public void ExtraBallPlayWins()
+		{
+			Assert.Equal("Win 2500", PlayExtraBall("{ \"params\": { \"isWinner\": true, \"thrownBall\": 42, \"attempts\": 1 } }"));
+		}
+
+		// Job 22: a miss on the server's third attempt ends the extra ball with the lose popup.
+		[Fact]
+		public void ExtraBallThirdMissLoses()
+		{
+			Assert.Equal("Loose ", PlayExtraBall("{ \"params\": { \"isWinner\": false, \"thrownBall\": 7, \"attempts\": 3 } }"));
+		}
+
+		// The popup's end ("Win" with its reward, or "Loose"), once the server answers the play with the given data.
+		static string PlayExtraBall(string answer)
+		{
+			File.WriteAllText(Path.Combine(dir, "sfs/rooms/bingo1/utils.playExtraBall.json"), answer);
+			var scene = (BingoGameScene)GameController.GetCurrentScene();
+			// the scene asks at game start; asked here too, so the test need not wait for a game
+			((BingoGameClient)GameClient.Instance).RequestExtraBallInfo();
+			Assert.True(WaitReal(() => scene.ExtraBallInfo.IsExtraBallAvailable, 5), "no extra ball info from utils.existExtraBall");
+			scene.OpenPopup<PopupBingoExtraBall>("Bingo/Prefabs/Popups", p => p.Init(scene.ExtraBallInfo, new GameObject("ExtraBallCard")));
+			Assert.True(PlayerHost.Player.WaitFor(() => PlayerHost.Player.Find("PopupBingoExtraBall(Clone)/ButtonPlay") != null, 3), "the extra ball popup did not open");
+			PlayerHost.Player.Tap("PopupBingoExtraBall(Clone)/ButtonPlay");
+			string end = null;
+			WaitReal(() => (end = PlayerHost.Player.Find("PopupBingoExtraBallWin(Clone)") != null ? "Win " + Text("PopupBingoExtraBallWin(Clone)/RewardLabel")
+				: PlayerHost.Player.Find("PopupBingoExtraBallLoose(Clone)") != null ? "Loose " : null) != null, 6);
+			PlayerHost.Player.WaitFor(() => PlayerHost.Player.Find("PopupBingoExtraBallWin(Clone)") == null && PlayerHost.Player.Find("PopupBingoExtraBallLoose(Clone)") == null, 6);
+			PlayerHost.Player.Wait(1);
+			return end;
 		}
 	}
 }
