@@ -141,7 +141,7 @@ namespace UnityEngine
 		{
 			GameObject old = s_Root;
 			s_Root = root;
-			try { if (fields != null) JsonSerializer.Create(Settings).Populate(fields.CreateReader(), target); }
+			try { if (fields != null && fields.HasValues) JsonSerializer.Create(Settings).Populate(fields.CreateReader(), target); }
 			finally { s_Root = old; }
 			Defaults(target, 0);
 		}

@@ -153,5 +153,21 @@ namespace Game.Tests
 			PlayerHost.Player.Wait(1);
 			return end;
 		}
+	
+		// Job 27: the screenshot button saves the screen to the data folder and opens the share popup, whose share button hands the
+		// file to the device's share sheet (a stand-in that does nothing) and which closes.
+		[Fact]
+		public void ScreenshotIsSavedAndOffered()
+		{
+			string file = Path.Combine(Application.persistentDataPath, "screenshot.png");
+			File.Delete(file);
+			Assert.True(PlayerHost.Player.Tap("GameScene/ButtonScreenshot"));
+			Assert.True(PlayerHost.Player.WaitFor(() => PlayerHost.Player.Find("PopupShareScreenshot(Clone)/ButtonShare") != null && File.Exists(file), 3), "no share popup with the saved screenshot");
+			PlayerHost.Player.Tap("PopupShareScreenshot(Clone)/ButtonShare");
+			PlayerHost.Player.Wait(1);
+			PlayerHost.Player.Tap("PopupShareScreenshot(Clone)/ButtonClose");
+			Assert.True(PlayerHost.Player.WaitFor(() => PlayerHost.Player.Find("PopupShareScreenshot(Clone)") == null, 3), "the share popup did not close");
+			PlayerHost.Player.Wait(1);
+		}
 	}
 }
