@@ -31,7 +31,7 @@ namespace Game.Tests
 			File.WriteAllText(Path.Combine(dir, "sfs/lobby.clientready.json"), File.ReadAllText(Path.Combine(dir, "sfs/rooms/bingo1/room.join.json"))
 				.Replace("\"roomName\": \"bingo1\",", "\"roomName\": \"bingo1\", \"benefitLuckyBall\": {\"de\": \"lobby.coins\", \"t\": 2, \"int\": 500},"));
 			string buy = Path.Combine(dir, "sfs/rooms/bingo1/store.buy.json");
-			File.WriteAllText(buy, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(buy).Replace("{\"params\": {}", "{\"delay\": 0.6, \"params\": {\"purchased\": true}")
+			File.WriteAllText(buy, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(buy).Replace("{\"params\": {}", "{\"delay\": 3, \"params\": {\"purchased\": true}")
 				.Replace("\"u\": true, \"p\": true", "\"u\": false, \"p\": false"), "\"delay\": ([0-9.]+), \"cmd\": \"b\"",
 				m => "\"delay\": " + (double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) + 8).ToString(System.Globalization.CultureInfo.InvariantCulture) + ", \"cmd\": \"b\""));
 			string props = Path.Combine(dir, "rest/GET/api/globalProperties.json");
@@ -112,7 +112,7 @@ namespace Game.Tests
 			Assert.True(PlayerHost.Player.Tap("GameScene/BuyWidget/ButtonLuckyBall"));
 			Assert.True(PlayerHost.Player.WaitFor(() => PlayerHost.Player.Find("PopupBingoWarningLuckyBall(Clone)") != null, 3), "no warning without a card");
 			PlayerHost.Player.Tap("PopupBingoWarningLuckyBall(Clone)/ButtonBuy");
-			Assert.True(WaitReal(() => PlayerHost.Player.Find("PopupBingoLuckyBall(Clone)/Content/BALL_23") != null, 5), "the lucky ball was not offered");
+			Assert.True(WaitReal(() => PlayerHost.Player.Find("PopupBingoLuckyBall(Clone)/Content/BALL_23") != null, 8), "the lucky ball was not offered");
 			PlayerHost.Player.Tap("PopupBingoLuckyBall(Clone)/Content/BALL_23");
 			PlayerHost.Player.Wait(0.5f);
 			PlayerHost.Player.Tap("PopupBingoLuckyBall(Clone)/ButtonChoose");
