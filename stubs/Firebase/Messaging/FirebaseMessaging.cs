@@ -28,7 +28,8 @@ namespace Firebase.Messaging
     public sealed class FirebaseMessaging
     {
         static EventHandler<TokenReceivedEventArgs> tokenReceived;
-        static bool tokenScheduled;
+        // Lives as long as the app run (a restarted engine destroys it, and the next run registers anew).
+        static GameObject registration;
 
         // The topics this device is in.
         public static readonly HashSet<string> Topics = new HashSet<string>();
@@ -38,12 +39,12 @@ namespace Firebase.Messaging
         {
             add
             {
+                if (!registration) tokenReceived = null;
                 tokenReceived += value;
-                if (tokenScheduled) return;
-                tokenScheduled = true;
-                var runner = new GameObject("FirebaseMessagingStandIn");
-                UnityEngine.Object.DontDestroyOnLoad(runner);
-                runner.AddComponent<TokenDispatch>();
+                if (registration) return;
+                registration = new GameObject("FirebaseMessagingStandIn");
+                UnityEngine.Object.DontDestroyOnLoad(registration);
+                registration.AddComponent<TokenDispatch>();
             }
             remove { tokenReceived -= value; }
         }
@@ -68,7 +69,7 @@ namespace Firebase.Messaging
         {
             void Update()
             {
-                Destroy(gameObject);
+                Destroy(this);
                 if (tokenReceived != null) tokenReceived(null, new TokenReceivedEventArgs("standin-" + Guid.NewGuid().ToString("N")));
             }
         }

@@ -1,0 +1,161 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Bingo;
+using Bingo.Settings;
+using TaldaRio;
+using TaldaRio.Popups;
+using TaldaRio.Popups.Guest;
+using TaldaRio.Settings;
+using UnityEngine;
+using Xunit;
+using Host = PlayerHost.Player;
+
+// The game runs once per process (its singletons don't come back once destroyed): its tests run one at a time, on that one run.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Game.Tests
+{
+	// Jobs 1, 2, 6, 8 and 9: boot, guest sign-in, the SmartFox session, the lobby and its room lists, from the program's start.
+	public class LoginLobbyTests
+	{
+		static readonly string ServerData = Path.Combine(AppContext.BaseDirectory, "ServerData");
+
+		static bool Reach<T>(float seconds = 60) => Host.WaitFor(() => GameController.GetCurrentScene() is T, seconds);
+
+		static BingoGameClient Client => (BingoGameClient)GameClient.Instance;
+
+		// Taps the named button of the open popup or widget T, as a touch on its place on the screen.
+		static void Tap<T>(string button) where T : Component
+		{
+			Transform b = null;
+			Assert.True(Host.WaitFor(() => (b = UnityEngine.Object.FindObjectsOfType<T>().Select(t => t.transform.Find(button)).FirstOrDefault(x => x != null)) != null, 30), typeof(T).Name + "/" + button + " not shown");
+			Host.WaitFor(() => !Traveler.IsTraveling, 30);
+			Host.Wait(1);
+			string path = b.name;
+			for (Transform t = b.parent; t != null; t = t.parent) path = t.name + "/" + path;
+			Assert.True(Host.Tap(path), "no object " + path);
+		}
+
+		// The game started as the player starts it (once), past the Entry scene.
+		static void Started()
+		{
+			Host.Paced = true;
+			Server.GameServer.Start(ServerData);
+			if (!UnityEngine.Object.FindObjectOfType<GameController>()) Host.Start(Path.Combine(Path.GetTempPath(), "bingo-login-test-" + Path.GetRandomFileName()));
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene || GameController.GetCurrentScene() is BaseLobbyScene, 60), "the Entry scene did not move on");
+		}
+
+		// A guest in the lobby: from the login scene the way a player taps it.
+		static void GuestInLobby()
+		{
+			Started();
+			if (GameController.GetCurrentScene() is LoginScene)
+			{
+				Tap<PopupLoginSelector>("ButtonGuestLogin");
+				Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
+			}
+			else if (!GameController.Instance.Connection.IsConnectionReady()) GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest);
+			if (GameController.GetCurrentScene() is BingoLoungeScene lounge) lounge.OnBackButtonPressed();
+			Assert.True(Reach<BingoLobbyScene>() && Host.WaitFor(() => GameController.Instance.Connection.IsConnectionReady(), 30), "the lobby was not reached");
+			Assert.True(Host.WaitFor(() => Client.Rookies?.Count == 3 && !Traveler.IsTraveling, 20), "the lobby did not get its room modes");
+		}
+
+		// Job 1: the Entry scene's gate opens on the server settings (game modes, rooms, log-in configuration).
+		[Fact]
+		public void BootAppliesTheServerSettings()
+		{
+			Started();
+			Assert.Equal(new[] { "bingo", "tombola", "bingo75" }, GameClient.Instance.GameModes.Select(m => m.Name));
+			Assert.NotNull(RoomSettings.GetRoomByName("tombola2"));
+			Assert.Equal(AutoLoginConfiguration.FacebookOrGuest, DefaultGameServerSettings.Configuration.AutoLoginConfig);
+		}
+
+		// Job 1: a server that asks for a newer game version stops the log-in; the next log-in with the usual server goes through.
+		[Fact]
+		public void OldGameVersionIsStoppedAtLogIn()
+		{
+			GuestInLobby();
+			string data = Path.Combine(Path.GetTempPath(), "bingo-server-" + Path.GetRandomFileName());
+			foreach (string f in Directory.GetFiles(ServerData, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(data, Path.GetRelativePath(ServerData, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			File.WriteAllText(Path.Combine(data, "sfs/login.json"), "{ \"data\": { \"minDeviceGameVersion\": 2000000000 } }");
+			Server.GameServer.Start(data);
+			var connection = GameController.Instance.Connection;
+			connection.ForceDisconnect();
+			Assert.True(Host.WaitFor(() => !GameClient.Instance.IsConnected && !connection.HasRunningJob(), 20), "no disconnect");
+			connection.Retry();
+			Assert.False(Host.WaitFor(() => connection.IsConnectionReady(), 10), "an old version was let in");
+			Assert.False(GameClient.Instance.IsLoggedIn);
+			Server.GameServer.Start(ServerData);
+			GuestInLobby();
+		}
+
+		// Job 2: the guest gets its credentials, logs in to SmartFox with its user variables and is put in the lobby.
+		[Fact]
+		public void GuestLogsInAndReachesTheLobby()
+		{
+			GuestInLobby();
+			Assert.True(GameClient.Instance.IsLoggedIn && GameClient.Instance.IsInRoom);
+			Assert.Equal(TalsavikConnection.LoginType.Guest, TalsavikConnection.CurrentToken.LoginType);
+			Assert.Equal("Guest1001", GameClient.Instance.Player.UserVariables.NickName);
+			Assert.Equal(5000, GameClient.Instance.Player.UserVariables.Coins);
+		}
+
+		// Job 6: the keep-alive ping is answered with the lobby counts, and a dropped connection resumes in the lobby.
+		[Fact]
+		public void SessionKeepsAliveAndResumesAfterADrop()
+		{
+			GuestInLobby();
+			GameClient.Instance.SendLobbyPing();
+			Assert.True(Host.WaitFor(() => GameClient.Instance.LastPLayers == 1234 && GameClient.Instance.LastGames == 56, 10), "no lobby.pong");
+			var sfs = (Sfs2X.SmartFox)typeof(GameClient).GetField("smartfox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameClient.Instance);
+			sfs.KillConnection();
+			Assert.True(Host.WaitFor(() => !GameClient.Instance.IsConnected, 5), "the connection did not drop");
+			Assert.True(Host.WaitFor(() => GameController.Instance.Connection.IsConnectionReady(), 30), "the session did not resume");
+			Assert.IsType<BingoLobbyScene>(GameController.GetCurrentScene());
+		}
+
+		// Job 8: the lobby (entered with its room modes, see GuestInLobby) enables the modes the server has and shows the player in its header.
+		[Fact]
+		public void LobbyShowsModesAndThePlayer()
+		{
+			GuestInLobby();
+			Assert.All(GameClient.Instance.GameModes, m => Assert.True(m.Enabled, m.Name));
+			Assert.Contains("LabelPlayerName \"Guest1001\"", Host.Look());
+		}
+
+		// Job 9: choosing a mode lists that mode's rooms; a locked room is listed but not joinable.
+		[Fact]
+		public void ChoosingAModeListsItsRooms()
+		{
+			GuestInLobby();
+			Tap<BingoModeSelectorGroupWidget>("ButtonTombola");
+			var holder = UnityEngine.Object.FindObjectOfType<BingoRoomCoverHolder>();
+			Assert.True(Host.WaitFor(() => holder.RoomList.Count == 2 && holder.RoomList[0].GetRoomType() == BingoGameClient.BingoGameMode.TOMBOLA, 10), "no room list");
+			Assert.Equal(new[] { "tombola1", "tombola2" }, holder.RoomList.Select(r => r.RoomName));
+			Assert.Equal(new[] { true, false }, holder.RoomList.Select(r => r.IsJoinable));
+			Assert.Contains("LabelRoomName \"tombola 1\"", Host.Look());
+		}
+
+		// Job 9: the lounge (opened as the lobby's create-game button does) lists the selected mode's rooms; Back returns to the lobby.
+		[Fact]
+		public void LoungeListsTheModesRoomsAndGoesBack()
+		{
+			GuestInLobby();
+			Client.SetBingoMode(BingoGameClient.BingoGameMode.BINGO75);
+			Client.RequestCreateGame();
+			Assert.True(Reach<BingoLoungeScene>(), "the lounge was not reached");
+			var lounge = (BingoLoungeScene)GameController.GetCurrentScene();
+			Assert.True(Host.WaitFor(() => lounge.RoomList.Count == 2, 10), "no room list");
+			Assert.Equal(new[] { "bingo751", "bingo752" }, lounge.RoomList.Select(r => r.RoomName));
+			Tap<BingoLoungeScene>("ButtonBackToLobby");
+			Assert.True(Reach<BingoLobbyScene>(), "Back did not return to the lobby");
+		}
+	}
+}
