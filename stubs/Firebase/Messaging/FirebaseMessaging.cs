@@ -28,29 +28,30 @@ namespace Firebase.Messaging
     public sealed class FirebaseMessaging
     {
         static EventHandler<TokenReceivedEventArgs> tokenReceived;
-        static bool tokenScheduled;
+        static TaskCompletionSource<bool> permission;
+        static bool tokenWanted;
+        static readonly string token = "standin-" + Guid.NewGuid().ToString("N");
+        static GameObject runner;
 
         // The topics this device is in.
         public static readonly HashSet<string> Topics = new HashSet<string>();
 
-        // As the SDK does, the first listener starts registration; its token then comes once, in a later frame.
+        // As the SDK does, adding a listener starts registration; the device's token then comes once, on the main loop.
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived
         {
-            add
-            {
-                tokenReceived += value;
-                if (tokenScheduled) return;
-                tokenScheduled = true;
-                var runner = new GameObject("FirebaseMessagingStandIn");
-                UnityEngine.Object.DontDestroyOnLoad(runner);
-                runner.AddComponent<TokenDispatch>();
-            }
+            add { tokenReceived += value; tokenWanted = true; Run(); }
             remove { tokenReceived -= value; }
         }
 
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
 
-        public static Task RequestPermissionAsync() { return Task.CompletedTask; }
+        // Granted on the next frame, as a device answers after the caller has gone on.
+        public static Task RequestPermissionAsync()
+        {
+            if (permission == null || permission.Task.IsCompleted) permission = new TaskCompletionSource<bool>();
+            Run();
+            return permission.Task;
+        }
 
         public static Task SubscribeAsync(string topic)
         {
@@ -64,12 +65,25 @@ namespace Firebase.Messaging
             return Task.CompletedTask;
         }
 
-        class TokenDispatch : MonoBehaviour
+        static void Run()
         {
+            if (runner != null) return;
+            runner = new GameObject("FirebaseMessagingStandIn");
+            UnityEngine.Object.DontDestroyOnLoad(runner);
+            runner.AddComponent<Dispatch>();
+        }
+
+        // Answers the permission, then, a tenth of a second later (the answer's continuations have run by then), hands out the token.
+        class Dispatch : MonoBehaviour
+        {
+            DateTime tokenAt;
+
             void Update()
             {
-                Destroy(gameObject);
-                if (tokenReceived != null) tokenReceived(null, new TokenReceivedEventArgs("standin-" + Guid.NewGuid().ToString("N")));
+                if (permission != null && permission.TrySetResult(true)) tokenAt = DateTime.UtcNow.AddSeconds(0.1);
+                if (!tokenWanted || DateTime.UtcNow < tokenAt) return;
+                tokenWanted = false;
+                if (tokenReceived != null) tokenReceived(null, new TokenReceivedEventArgs(token));
             }
         }
     }
