@@ -8,10 +8,13 @@ namespace TaldaRio
     /// </summary>
     public class AnchorTransform : MonoBehaviour
     {
-        public Vector3 LocalPosition
+        /// <summary>
+        /// Position in the parent's plane; z is kept.
+        /// </summary>
+        public Vector2 LocalPosition
         {
             get { return transform.localPosition; }
-            set { transform.localPosition = value; }
+            set { transform.localPosition = new Vector3(value.x, value.y, transform.localPosition.z); }
         }
 
         public int ChildCount

@@ -148,6 +148,12 @@ namespace TaldaRio.UI
             }
         }
 
+        public void MoveTo(float value, Axis2D axis)
+        {
+            Vector2 position = ScrollPosition;
+            MoveTo(axis == Axis2D.X ? new Vector2(value, position.y) : new Vector2(position.x, value));
+        }
+
         Vector3 PositionFor(Vector2 scrollPosition)
         {
             Vector2 span = Span;
