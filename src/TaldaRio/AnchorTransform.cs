@@ -8,9 +8,6 @@ namespace TaldaRio
     /// </summary>
     public class AnchorTransform : MonoBehaviour
     {
-        /// <summary>
-        /// Position in the parent's plane; z is kept.
-        /// </summary>
         public Vector2 LocalPosition
         {
             get { return transform.localPosition; }

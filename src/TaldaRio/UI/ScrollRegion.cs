@@ -138,6 +138,11 @@ namespace TaldaRio.UI
         /// <summary>
         /// Moves the content to a scroll position over MoveTime.
         /// </summary>
+        public void MoveTo(float value, Axis2D axis)
+        {
+            MoveTo(axis == Axis2D.X ? new Vector2(value, ScrollPosition.y) : new Vector2(ScrollPosition.x, value));
+        }
+
         public void MoveTo(Vector2 scrollPosition)
         {
             StopAllActions();
@@ -146,12 +151,6 @@ namespace TaldaRio.UI
             {
                 ScrollPosition = scrollPosition;
             }
-        }
-
-        public void MoveTo(float value, Axis2D axis)
-        {
-            Vector2 position = ScrollPosition;
-            MoveTo(axis == Axis2D.X ? new Vector2(value, position.y) : new Vector2(position.x, value));
         }
 
         Vector3 PositionFor(Vector2 scrollPosition)
