@@ -14,6 +14,9 @@ public class CampaignGenericWidget : Widget
     public bool IsReady { get { return pendingDownloads == 0; } }
     public bool CanShow { get; private set; }
 
+    [SerializeField] tk2dTextMesh labelTitle;
+    [SerializeField] Button buttonBanner;
+
     readonly Dictionary<string, Texture2D> pictures = new Dictionary<string, Texture2D>();
     string imageUrl;
     string bannerUrl;
@@ -21,7 +24,7 @@ public class CampaignGenericWidget : Widget
 
     public void Init(ISFSObject campaign, string title, string imageUrl, string bannerUrl)
     {
-        GetChildLabel("LabelTitle").text = title;
+        labelTitle.text = title;
         this.imageUrl = imageUrl;
         this.bannerUrl = bannerUrl;
     }
@@ -60,6 +63,6 @@ public class CampaignGenericWidget : Widget
             RenderUtils.ConvertToQuadMesh(holder);
             RenderUtils.CreateSpriteFromTexture(picture.Value, holder.GetComponent<Renderer>());
         }
-        GetChildButton("ButtonBanner").OnTouched = _ => GetComponentInParent<PopupCampaign>().Close(true);
+        buttonBanner.OnTouched = _ => GetComponentInParent<PopupCampaign>().Close(true);
     }
 }

@@ -1,5 +1,6 @@
 using Sfs2X.Entities.Data;
 using TaldaRio;
+using UnityEngine;
 
 /// <summary>
 /// One pack of a starter-pack campaign: title, price and a buy button that starts the purchase of
@@ -7,13 +8,17 @@ using TaldaRio;
 /// </summary>
 public class CampaignPackWidget : Widget
 {
+    [SerializeField] tk2dTextMesh labelTitle;
+    [SerializeField] tk2dTextMesh labelPrice;
+    [SerializeField] Button buttonBuy;
+
     public void Init(ISFSObject pack)
     {
-        GetChildLabel("LabelTitle").text = pack.GetUtfString("title");
-        GetChildLabel("LabelPrice").text = pack.GetUtfString("formatPrice");
+        labelTitle.text = pack.GetUtfString("title");
+        labelPrice.text = pack.GetUtfString("formatPrice");
 
         string paymentUid = pack.GetUtfString("paymentUid");
-        GetChildButton("ButtonBuy").OnTouched = _ =>
+        buttonBuy.OnTouched = _ =>
         {
             PlatformPayments.Instance.BeginPurchase(new PlatformPayments.GenericProduct(paymentUid), PaymentZone.CAMPAIGN, null, "PopupError.StarterPackBuy");
         };

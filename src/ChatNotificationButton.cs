@@ -1,19 +1,19 @@
 using TaldaRio;
 using TaldaRio.Extensions;
+using UnityEngine;
 
 /// <summary>
-/// Chat button with a badge: the "NotificationIcon" child shows how many chat messages arrived
+/// Chat button with a badge: the notification icon shows how many chat messages arrived
 /// while the scene's chat was rolled up.
 /// </summary>
 public class ChatNotificationButton : Button
 {
-    NotificationIcon notificationIcon;
+    [SerializeField] NotificationIcon notificationIcon;
 
     protected override void OnStart()
     {
         base.OnStart();
 
-        notificationIcon = GetChildWidget<NotificationIcon>("NotificationIcon");
         UpdateCount(0);
         CurrentScene.ChatWidget.Map(chat =>
         {

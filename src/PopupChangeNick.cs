@@ -1,4 +1,5 @@
 using TaldaRio;
+using UnityEngine;
 
 /// <summary>
 /// Lets the player pick a new nickname; uses is how many changes the item allows (-1 when the
@@ -6,16 +7,19 @@ using TaldaRio;
 /// </summary>
 public class PopupChangeNick : Popup
 {
+    [SerializeField] TextField nickField;
+    [SerializeField] tk2dTextMesh labelUses;
+    [SerializeField] Button buttonAccept;
+    [SerializeField] Button buttonClose;
+
     public void Init(int uses)
     {
-        TextField nickField = GetChildWidget<TextField>("TextFieldNick");
         nickField.SetText(gameClient.Player.UserVariables.NickName);
 
-        tk2dTextMesh labelUses = GetChildLabel("LabelUses");
         labelUses.gameObject.SetActive(uses >= 0);
         labelUses.text = uses.ToString();
 
-        GetChildButton("ButtonAccept").OnTouched = _ =>
+        buttonAccept.OnTouched = _ =>
         {
             string nick = nickField.GetText().Trim();
             if (nick.Length > 0)
@@ -24,6 +28,6 @@ public class PopupChangeNick : Popup
                 Close();
             }
         };
-        GetChildButton("ButtonClose").OnTouched = _ => Close();
+        buttonClose.OnTouched = _ => Close();
     }
 }

@@ -11,10 +11,12 @@ using UnityEngine;
 /// </summary>
 public class PopupGameRanking : Popup
 {
+    [SerializeField] Button buttonClose;
+
     public void Init(List<GameObject> playerBoxes, bool invertedSort, bool closable, bool pairs)
     {
         Closable = closable;
-        GetChildButton("ButtonClose").OnTouched = _ => Close();
+        buttonClose.OnTouched = _ => Close();
 
         var rows = new List<KeyValuePair<string, int>>();
         foreach (GameObject box in playerBoxes)

@@ -17,14 +17,15 @@ namespace TaldaRio
             ERROR = Error
         }
 
-        tk2dTextMesh labelText;
+        [SerializeField] tk2dTextMesh labelText;
+        [SerializeField] Button buttonAccept;
+        [SerializeField] ProgressBar progressBar;
 
         protected override void OnAwake()
         {
             base.OnAwake();
 
-            labelText = GetChildLabel("LabelText");
-            GetChildButton("ButtonAccept").OnTouched = _ => Close();
+            buttonAccept.OnTouched = _ => Close();
             SetFeedback(FeedbackType.Error);
         }
 
@@ -34,15 +35,14 @@ namespace TaldaRio
         public void SetModal(bool modal)
         {
             Closable = !modal;
-            GetChildButton("ButtonAccept").gameObject.SetActive(!modal);
+            buttonAccept.gameObject.SetActive(!modal);
         }
 
         /// <summary>
-        /// Shows the "ProgressBar" child filled to progress (0..1).
+        /// Shows the progress bar filled to progress (0..1).
         /// </summary>
         public void SetProgress(float progress)
         {
-            ProgressBar progressBar = GetChildWidget<ProgressBar>("ProgressBar");
             progressBar.gameObject.SetActive(true);
             progressBar.SetProgress(Mathf.Clamp01(progress));
         }

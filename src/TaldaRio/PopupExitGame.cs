@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace TaldaRio
 {
     /// <summary>
@@ -5,16 +7,20 @@ namespace TaldaRio
     /// </summary>
     public class PopupExitGame : Popup
     {
+        [SerializeField] tk2dTextMesh labelText;
+        [SerializeField] Button buttonAccept;
+        [SerializeField] Button buttonCancel;
+
         public void Init(bool gameStopped)
         {
-            GetChildLabel("LabelText").text = Locales.Instance.Get(gameStopped ? "PopupExitGame.Text" : "PopupExitGame.TextPlaying");
+            labelText.text = Locales.Instance.Get(gameStopped ? "PopupExitGame.Text" : "PopupExitGame.TextPlaying");
 
-            GetChildButton("ButtonAccept").OnTouched = _ =>
+            buttonAccept.OnTouched = _ =>
             {
                 gameClient.RequestExitRoom(gameStopped);
                 Close();
             };
-            GetChildButton("ButtonCancel").OnTouched = _ => Close();
+            buttonCancel.OnTouched = _ => Close();
         }
     }
 }

@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace TaldaRio
 {
     /// <summary>
@@ -5,17 +7,21 @@ namespace TaldaRio
     /// </summary>
     public class PopupFreeCoins : Popup
     {
+        [SerializeField] Button buttonClose;
+        [SerializeField] Button buttonInvite;
+        [SerializeField] Button buttonStore;
+
         protected override void OnAwake()
         {
             base.OnAwake();
 
-            GetChildButton("ButtonClose").OnTouched = _ => Close();
-            GetChildButton("ButtonInvite").OnTouched = _ =>
+            buttonClose.OnTouched = _ => Close();
+            buttonInvite.OnTouched = _ =>
             {
                 Close();
                 FacebookSDK.FacebookController.EnsureLoggedIn(() => CurrentScene.OpenPopup<PopupInviteFriends>(p => p.Init()), "facebook.loginreminder", "PopupSystem.FacebookLoginReminder", false);
             };
-            GetChildButton("ButtonStore").OnTouched = _ =>
+            buttonStore.OnTouched = _ =>
             {
                 Close();
                 gameClient.RequestCurrencyPacks(CurrencyType.Coins);

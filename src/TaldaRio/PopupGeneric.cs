@@ -33,18 +33,12 @@ namespace TaldaRio
         public Button buttonCancel;
         public Button buttonClose;
 
-        tk2dTextMesh labelTitle;
-        tk2dTextMesh labelText;
+        [SerializeField] tk2dTextMesh labelTitle;
+        [SerializeField] tk2dTextMesh labelText;
 
         protected override void OnAwake()
         {
             base.OnAwake();
-
-            labelTitle = GetChildLabel("LabelTitle");
-            labelText = GetChildLabel("LabelText");
-            buttonAccept = GetChildButton("ButtonAccept");
-            buttonCancel = GetChildButton("ButtonCancel");
-            buttonClose = GetChildButton("ButtonClose");
 
             buttonAccept.OnTouched = _ => Close();
             buttonCancel.OnTouched = _ => Close();

@@ -12,15 +12,16 @@ namespace TaldaRio
     {
         public GameObject InboxRowPrefab;
 
-        GridLayout rows;
+        [SerializeField] GridLayout rows;
+        [SerializeField] Button buttonClose;
+        [SerializeField] Button buttonCollectAll;
 
         protected override void OnAwake()
         {
             base.OnAwake();
 
-            rows = GetChildWidget<GridLayout>("Messages");
-            GetChildButton("ButtonClose").OnTouched = _ => Close();
-            GetChildButton("ButtonCollectAll").OnTouched = _ => UserInboxSettings.BulkCallToAction(null, Close);
+            buttonClose.OnTouched = _ => Close();
+            buttonCollectAll.OnTouched = _ => UserInboxSettings.BulkCallToAction(null, Close);
             ShowMessages();
         }
 

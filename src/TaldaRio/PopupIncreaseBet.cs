@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace TaldaRio
 {
     /// <summary>
@@ -6,17 +8,22 @@ namespace TaldaRio
     /// </summary>
     public class PopupIncreaseBet : Popup
     {
+        [SerializeField] tk2dTextMesh labelCurrentBet;
+        [SerializeField] tk2dTextMesh labelNewBet;
+        [SerializeField] Button buttonAccept;
+        [SerializeField] Button buttonClose;
+
         public void Init(long userBet)
         {
-            GetChildLabel("LabelCurrentBet").text = userBet.ToString();
-            GetChildLabel("LabelNewBet").text = (userBet * 2).ToString();
+            labelCurrentBet.text = userBet.ToString();
+            labelNewBet.text = (userBet * 2).ToString();
 
-            GetChildButton("ButtonAccept").OnTouched = _ =>
+            buttonAccept.OnTouched = _ =>
             {
                 gameClient.RequestIncreaseBet(userBet);
                 Close();
             };
-            GetChildButton("ButtonClose").OnTouched = _ => Close();
+            buttonClose.OnTouched = _ => Close();
         }
     }
 }

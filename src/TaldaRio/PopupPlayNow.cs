@@ -8,17 +8,19 @@ namespace TaldaRio
     /// </summary>
     public class PopupPlayNow : Popup
     {
-        public GameObject ButtonModePrefab;
+        public Button ButtonModePrefab;
+
+        [SerializeField] CheckBox remember;
+        [SerializeField] GridLayout modes;
+        [SerializeField] Button buttonClose;
 
         public void Init()
         {
-            CheckBox remember = GetChildCheckBox("CheckBoxRemember");
-            GridLayout modes = GetChildWidget<GridLayout>("Modes");
 
             foreach (GameMode mode in gameClient.GameModes)
             {
                 GameMode gameMode = mode;
-                Button button = InstantiateObject(ButtonModePrefab, modes.transform).GetComponent<Button>();
+                Button button = InstantiateObject(ButtonModePrefab.gameObject, modes.transform).GetComponent<Button>();
                 button.SetLabel(Locales.Instance.Get(gameMode.LocaleKey));
                 button.OnTouched = _ =>
                 {
@@ -32,7 +34,7 @@ namespace TaldaRio
             }
             modes.Layout();
 
-            GetChildButton("ButtonClose").OnTouched = _ => Close();
+            buttonClose.OnTouched = _ => Close();
         }
     }
 }

@@ -11,7 +11,7 @@ namespace TaldaRio
     /// </summary>
     public class PopupPromo : Popup
     {
-        public GameObject WidgetPromoPrefab;
+        public WidgetPromo WidgetPromoPrefab;
 
         public Action OnBenefitCollected;
 
@@ -44,7 +44,7 @@ namespace TaldaRio
 
         WidgetPromo AddPromo()
         {
-            WidgetPromo promo = InstantiateObject(WidgetPromoPrefab, transform, Vector3.zero).GetComponent<WidgetPromo>();
+            WidgetPromo promo = InstantiateObject(WidgetPromoPrefab.gameObject, transform, Vector3.zero).GetComponent<WidgetPromo>();
             promo.transform.localScale = Vector3.one;
             promosToShow.Enqueue(promo);
             return promo;

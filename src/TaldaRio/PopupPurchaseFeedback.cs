@@ -9,7 +9,7 @@ namespace TaldaRio
     /// </summary>
     public class PopupPurchaseFeedback : Popup
     {
-        public GameObject WidgetPurchaseFeedbackPrefab;
+        public WidgetPurchaseFeedback WidgetPurchaseFeedbackPrefab;
 
         readonly Queue<WidgetPurchaseFeedback> benefitsToShow = new Queue<WidgetPurchaseFeedback>();
 
@@ -25,7 +25,7 @@ namespace TaldaRio
         {
             foreach (Benefit benefit in pack.Benefits)
             {
-                WidgetPurchaseFeedback widget = InstantiateObject(WidgetPurchaseFeedbackPrefab, transform, Vector3.zero).GetComponent<WidgetPurchaseFeedback>();
+                WidgetPurchaseFeedback widget = InstantiateObject(WidgetPurchaseFeedbackPrefab.gameObject, transform, Vector3.zero).GetComponent<WidgetPurchaseFeedback>();
                 widget.transform.localScale = Vector3.one;
                 widget.Init(benefit, pack.Multiplier, this);
                 benefitsToShow.Enqueue(widget);

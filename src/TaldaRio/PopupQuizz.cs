@@ -9,28 +9,31 @@ namespace TaldaRio
     /// </summary>
     public class PopupQuizz : Popup
     {
-        public GameObject WidgetQuizzAnswerPrefab;
+        public WidgetQuizzAnswer WidgetQuizzAnswerPrefab;
 
-        GridLayout answers;
+        [SerializeField] GridLayout answers;
+        [SerializeField] tk2dTextMesh labelCategory;
+        [SerializeField] tk2dTextMesh labelQuestion;
+        [SerializeField] tk2dTextMesh labelResult;
+        [SerializeField] Button buttonClose;
 
         protected override void OnAwake()
         {
             base.OnAwake();
 
-            answers = GetChildWidget<GridLayout>("Answers");
-            GetChildButton("ButtonClose").OnTouched = _ => Close();
+            buttonClose.OnTouched = _ => Close();
         }
 
         public void Init()
         {
             QuizQuestion question = QuizManager.Instance.NextQuizInfo.Question;
-            GetChildLabel("LabelCategory").text = question.Category;
-            GetChildLabel("LabelQuestion").text = question.Text;
-            GetChildLabel("LabelResult").gameObject.SetActive(false);
+            labelCategory.text = question.Category;
+            labelQuestion.text = question.Text;
+            labelResult.gameObject.SetActive(false);
 
             for (int i = 0; i < question.Responses.Count; i++)
             {
-                InstantiateObject(WidgetQuizzAnswerPrefab, answers.transform).GetComponent<WidgetQuizzAnswer>().Init(question.Responses[i], i);
+                InstantiateObject(WidgetQuizzAnswerPrefab.gameObject, answers.transform).GetComponent<WidgetQuizzAnswer>().Init(question.Responses[i], i);
             }
             answers.Layout();
         }
@@ -38,7 +41,6 @@ namespace TaldaRio
         public void RefreshQuizzAnswer(QuizAnswer answer)
         {
             answers.gameObject.SetActive(false);
-            tk2dTextMesh labelResult = GetChildLabel("LabelResult");
             labelResult.gameObject.SetActive(true);
             labelResult.text = Locales.Instance.Get(answer.Valid ? "PopupQuizz.Right" : "PopupQuizz.Wrong");
         }

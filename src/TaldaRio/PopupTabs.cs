@@ -10,13 +10,17 @@ namespace TaldaRio
     /// </summary>
     public class PopupTabs : Popup
     {
+        [SerializeField]
         protected ScrollSnap Body;
 
         protected override void OnAwake()
         {
             base.OnAwake();
 
-            Body = GetChildWidget<ScrollSnap>("Body");
+            if (Body == null)
+            {
+                Body = GetChildWidget<ScrollSnap>("Body");
+            }
             Body.OnTabChanged -= OnTabsChanged;
             Body.OnTabChanged += OnTabsChanged;
 

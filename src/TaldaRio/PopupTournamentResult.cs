@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace TaldaRio
 {
     /// <summary>
@@ -13,17 +15,21 @@ namespace TaldaRio
             LoseRound
         }
 
+        [SerializeField] tk2dTextMesh labelTitle;
+        [SerializeField] tk2dTextMesh labelText;
+        [SerializeField] Button buttonAccept;
+
         /// <summary>
         /// nextRound is -1 when there is no next round to show.
         /// </summary>
         public void Init(Result result, long nextRound)
         {
-            GetChildLabel("LabelTitle").text = Locales.Instance.Get("PopupTournamentResult." + result + ".Title");
-            GetChildLabel("LabelText").text = nextRound < 0
+            labelTitle.text = Locales.Instance.Get("PopupTournamentResult." + result + ".Title");
+            labelText.text = nextRound < 0
                 ? Locales.Instance.Get("PopupTournamentResult." + result)
                 : Locales.Instance.Get("PopupTournamentResult." + result, nextRound);
 
-            GetChildButton("ButtonAccept").OnTouched = _ => Close();
+            buttonAccept.OnTouched = _ => Close();
         }
     }
 }

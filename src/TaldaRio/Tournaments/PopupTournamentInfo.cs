@@ -1,3 +1,5 @@
+using UnityEngine;
+
 namespace TaldaRio.Tournaments
 {
     /// <summary>
@@ -6,11 +8,19 @@ namespace TaldaRio.Tournaments
     /// </summary>
     public class PopupTournamentInfo : Popup
     {
+        [SerializeField] tk2dTextMesh labelTitle;
+        [SerializeField] tk2dTextMesh labelDescription;
+        [SerializeField] tk2dTextMesh labelCoins;
+        [SerializeField] tk2dTextMesh labelPlayers;
+        [SerializeField] tk2dTextMesh labelState;
+        [SerializeField] Button buttonJoin;
+        [SerializeField] Button buttonClose;
+
         protected override void OnAwake()
         {
             base.OnAwake();
 
-            GetChildButton("ButtonClose").OnTouched = _ => Close();
+            buttonClose.OnTouched = _ => Close();
         }
 
         /// <summary>
@@ -18,20 +28,19 @@ namespace TaldaRio.Tournaments
         /// </summary>
         public void Init(Tournament tournament, bool joined, bool playing, bool winner, bool free, int nextRound)
         {
-            GetChildLabel("LabelTitle").text = tournament.Title;
-            GetChildLabel("LabelDescription").text = tournament.Description;
-            GetChildLabel("LabelCoins").text = free ? Locales.Instance.Get("PopupTournamentInfo.Free") : tournament.Coins.ToString();
-            GetChildLabel("LabelPlayers").text = string.Format("{0}/{1}", tournament.CountPlayers, tournament.MaxPlayer);
+            labelTitle.text = tournament.Title;
+            labelDescription.text = tournament.Description;
+            labelCoins.text = free ? Locales.Instance.Get("PopupTournamentInfo.Free") : tournament.Coins.ToString();
+            labelPlayers.text = string.Format("{0}/{1}", tournament.CountPlayers, tournament.MaxPlayer);
 
             string state = winner ? "Winner" : playing ? "Playing" : joined ? "Joined" : "NotJoined";
-            GetChildLabel("LabelState").text = Locales.Instance.Get("PopupTournamentInfo." + state, nextRound);
+            labelState.text = Locales.Instance.Get("PopupTournamentInfo." + state, nextRound);
 
-            Button join = GetChildButton("ButtonJoin");
-            join.gameObject.SetActive(!joined && tournament.Active);
-            join.OnTouched = _ =>
+            buttonJoin.gameObject.SetActive(!joined && tournament.Active);
+            buttonJoin.OnTouched = _ =>
             {
                 gameClient.RequestTournamentJoin();
-                join.gameObject.SetActive(false);
+                buttonJoin.gameObject.SetActive(false);
             };
         }
     }
