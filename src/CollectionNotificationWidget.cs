@@ -11,13 +11,15 @@ using UnityEngine;
 [UIWidget("Templates", "Collections", false, false)]
 public class CollectionNotificationWidget : Button
 {
+    [SerializeField] tk2dTextMesh labelCollectionTitle;
+    [SerializeField] ProgressBarMask progressBar;
+
     Vector2 posTop;
     Vector2 posBottom;
 
     public void Init(CollectionNotificationData data)
     {
-        GetChildLabel("LabelCollectionTitle").text = data.Collection.Translated.ShortDescription;
-        ProgressBarMask progressBar = GetChildWidget<ProgressBarMask>("ProgressBar");
+        labelCollectionTitle.text = data.Collection.Translated.ShortDescription;
         progressBar.Init(data.Collection.CollectiblesAmount, data.NumItemsBefore);
 
         posBottom = new Vector2(0, CurrentScene.MainCamera.ScreenExtents.yMax);

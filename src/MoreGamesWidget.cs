@@ -8,10 +8,13 @@ using UnityEngine;
 /// </summary>
 public class MoreGamesWidget : Button
 {
+    [SerializeField] tk2dTextMesh labelName;
+    [SerializeField] tk2dTextMesh labelDescription;
+
     public void Init(string gameName, string gameApk, tk2dBaseSprite parentSprite)
     {
-        GetChildLabel("LabelName").text = Locales.Instance.Get("PopupMoreGames." + gameName + ".Name");
-        GetChildLabel("LabelDescription").text = Locales.Instance.Get("PopupMoreGames." + gameName);
+        labelName.text = Locales.Instance.Get("PopupMoreGames." + gameName + ".Name");
+        labelDescription.text = Locales.Instance.Get("PopupMoreGames." + gameName);
         gameObject.SetSortingLayerRecursively(parentSprite.GetSortingLayer());
         gameObject.IncSortingOrderRecursively(parentSprite.SortingOrder + 1);
 

@@ -2,6 +2,7 @@ using Sfs2X.Entities.Data;
 using TaldaRio;
 using TaldaRio.Extensions;
 using TaldaRio.Model.Store;
+using UnityEngine;
 
 /// <summary>
 /// One pack of the store: amount, title, price in the player's store and a buy button. position
@@ -9,15 +10,21 @@ using TaldaRio.Model.Store;
 /// </summary>
 public class StoreBandWidget : Widget
 {
+    [SerializeField] tk2dTextMesh labelAmount;
+    [SerializeField] tk2dTextMesh labelTitle;
+    [SerializeField] tk2dTextMesh labelPrice;
+    [SerializeField] tk2dTextMesh labelPosition;
+    [SerializeField] Button buttonBuy;
+
     public void Init(string paymentMethod, ISFSArray paymentMethods, ISFSObject packParams, int position)
     {
         CurrencyPack pack = new CurrencyPack(packParams);
 
-        GetChildLabel("LabelAmount").text = pack.Amount.ToStringLocale();
-        GetChildLabel("LabelTitle").text = pack.Title;
-        GetChildLabel("LabelPrice").text = PacksManager.Instance.GetExternalPrice(pack);
-        GetChildLabel("LabelPosition").text = position.ToString();
+        labelAmount.text = pack.Amount.ToStringLocale();
+        labelTitle.text = pack.Title;
+        labelPrice.text = PacksManager.Instance.GetExternalPrice(pack);
+        labelPosition.text = position.ToString();
 
-        GetChildButton("ButtonBuy").OnTouched = _ => PacksManager.Instance.BeginPurchase(pack, result => { });
+        buttonBuy.OnTouched = _ => PacksManager.Instance.BeginPurchase(pack, result => { });
     }
 }

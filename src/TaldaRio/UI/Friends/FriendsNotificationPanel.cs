@@ -1,4 +1,5 @@
 using TaldaRio.Extensions;
+using UnityEngine;
 
 namespace TaldaRio.UI.Friends
 {
@@ -7,6 +8,8 @@ namespace TaldaRio.UI.Friends
 	/// </summary>
 	public class FriendsNotificationPanel : TabContent
 	{
+		[SerializeField] tk2dTextMesh labelNotificationCount;
+
 		private WidgetFriendList widgetFriendList;
 
 		public void Init(WidgetFriendList friendList)
@@ -18,7 +21,7 @@ namespace TaldaRio.UI.Friends
 		public void UpdateNotificationCount()
 		{
 			int count = widgetFriendList.FriendListManager.ReceivedNotificationsCount;
-			GetChildLabel("LabelNotificationCount").text = count.ToString();
+			labelNotificationCount.text = count.ToString();
 			GetChildGameObject("NoNotifications").SetActive(count == 0);
 		}
 	}

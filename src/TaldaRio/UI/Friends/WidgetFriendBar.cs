@@ -14,6 +14,12 @@ namespace TaldaRio.UI.Friends
 		public Color SelectedColor = new Color32(174, 229, 254, 255);
 		public Color UnselectedColor = new Color32(235, 235, 235, 255);
 
+		[SerializeField] tk2dTextMesh labelRealName;
+		[SerializeField] tk2dTextMesh labelNickname;
+		[SerializeField] tk2dSprite spriteFavourite;
+		[SerializeField] tk2dSlicedSprite offlineMask;
+		[SerializeField] AvatarRemoteSprite avatar;
+
 		public FriendExtract friendInfo { get; private set; }
 
 		public void Init(FriendExtract friendExtract)
@@ -21,23 +27,23 @@ namespace TaldaRio.UI.Friends
 			friendInfo = friendExtract;
 			var player = friendInfo.Relationship;
 
-			GetChildLabel("LabelRealName").text = player.GetDisplayName();
-			GetChildLabel("LabelNickname").text = player.Friend.Nickname;
-			GetChildSprite("SpriteFavourite").SetActive(player.Favourite);
-			GetChildSlicedSprite("OfflineMask").SetActive(friendInfo.Server == null);
-			GetChildWidget<AvatarRemoteSprite>("Avatar").SetAvatarSprite(player.Friend.Id, AvatarRemoteSprite.AvatarType.MediumAvatar);
+			labelRealName.text = player.GetDisplayName();
+			labelNickname.text = player.Friend.Nickname;
+			spriteFavourite.SetActive(player.Favourite);
+			offlineMask.SetActive(friendInfo.Server == null);
+			avatar.SetAvatarSprite(player.Friend.Id, AvatarRemoteSprite.AvatarType.MediumAvatar);
 		}
 
 		public void Select()
 		{
 			GetComponent<tk2dSlicedSprite>().color = SelectedColor;
-			GetChildSlicedSprite("OfflineMask").SetActive(false);
+			offlineMask.SetActive(false);
 		}
 
 		public void Unselect()
 		{
 			GetComponent<tk2dSlicedSprite>().color = UnselectedColor;
-			GetChildSlicedSprite("OfflineMask").SetActive(friendInfo.Server == null);
+			offlineMask.SetActive(friendInfo.Server == null);
 		}
 	}
 }
