@@ -1,5 +1,4 @@
 using System.IO;
-using PlayerHost;
 using TaldaRio;
 using TaldaRio.IOC;
 using UnityEngine.SceneManagement;
