@@ -62,8 +62,8 @@ namespace UnityEngine
 			return c;
 		}
 
-		public T GetComponent<T>() { foreach (Component c in m_Components) if (c is T t && c) return t; return default(T); }
-		public Component GetComponent(Type type) { foreach (Component c in m_Components) if (type.IsInstanceOfType(c) && c) return c; return null; }
+		public T GetComponent<T>() { foreach (Component c in m_Components) if (c is T t && c) return t; return m_Placeholder ? (T)(object)Resources.BlankComponent(this, typeof(T)) : default(T); }
+		public Component GetComponent(Type type) { foreach (Component c in m_Components) if (type.IsInstanceOfType(c) && c) return c; return m_Placeholder ? Resources.BlankComponent(this, type) : null; }
 		public T[] GetComponents<T>() => m_Components.Where(c => c).OfType<T>().ToArray();
 
 		internal IEnumerable<GameObject> Tree(bool includeInactive)

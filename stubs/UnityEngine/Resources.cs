@@ -8,7 +8,8 @@
 //   In fields, a value for an Object-typed field is either "other/resource/path" (loaded with Resources.Load) or
 //   {"ref":"child/path"} naming an object of the same prefab ("" is its root).
 // Any other file `<path>.<ext>` (.txt, .xml, .bytes, or a .json of another shape) loads as a TextAsset.
-// A missing prefab is a blank placeholder (see Placeholder); a missing sprite, texture, clip or material is a blank one.
+// A missing prefab is a blank placeholder (see Placeholder): its looked-up children and the components asked of it are made on demand;
+// a missing sprite, texture, clip or material is a blank one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -196,6 +197,17 @@ namespace UnityEngine
 				else if (t == typeof(Transform)) f.SetValue(c, child);
 				else { Component added = child.gameObject.AddComponent(t); f.SetValue(c, added); if (added is MonoBehaviour) FillBlanks(added, depth - 1); }
 			}
+		}
+		// a blank object asked for a component gets it (a script filled the same way); not a camera, a transform or physics,
+		// whose presence the code reads as a fact
+		static readonly Type[] s_NotBlank = { typeof(Transform), typeof(Camera), typeof(Rigidbody), typeof(Rigidbody2D), typeof(Collider), typeof(Collider2D) };
+		internal static Component BlankComponent(GameObject go, Type type)
+		{
+			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters || s_NotBlank.Any(t => t.IsAssignableFrom(type))) return null;
+			bool template = !go.m_Live;
+			if (template) Engine.s_TemplateDepth++;
+			try { Component c = go.AddComponent(type); if (c is MonoBehaviour) FillBlanks(c, 2); return c; }
+			finally { if (template) Engine.s_TemplateDepth--; }
 		}
 		internal static Transform Blank(string name, Transform parent)
 		{
