@@ -30,13 +30,17 @@ namespace UnityEngine
 
 		public static Object Load(string path) => Load(path, typeof(Object));
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
+		// one asset per path, as in Unity: a prefab is the same template whether asked as an object, a GameObject or a component
 		public static Object Load(string path, Type type)
 		{
-			string key = path + "|" + type.FullName;
-			if (s_Cache.TryGetValue(key, out Object cached) && cached) return cached;
-			Object o = LoadFile(path, type);
-			if (o != null) s_Cache[key] = o;
-			return o;
+			bool prefab = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
+			string key = path + "|" + (prefab ? "" : type.FullName);
+			if (!s_Cache.TryGetValue(key, out Object o) || !o)
+			{
+				o = LoadFile(path, prefab ? typeof(Object) : type);
+				if (o != null) s_Cache[key] = o;
+			}
+			return o is GameObject go ? AsType(go, type) : type.IsInstanceOfType(o) ? o : null;
 		}
 		public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
 		public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
