@@ -49,6 +49,8 @@ namespace UnityEngine.Purchasing
     public class StandInStore : IStoreController, IExtensionProvider, IAppleExtensions, IMicrosoftExtensions
     {
         static bool payNext;
+        static readonly HashSet<string> paid = new HashSet<string>();
+        internal static bool IsPaid(string transactionId) { return transactionId != null && paid.Contains(transactionId); }
         readonly IStoreListener listener;
 
         internal StandInStore(IStoreListener listener, Product[] products)
@@ -71,6 +73,7 @@ namespace UnityEngine.Purchasing
             }
             payNext = false;
             product.transactionID = Guid.NewGuid().ToString("N");
+            paid.Add(product.transactionID);
             product.receipt = Newtonsoft.Json.JsonConvert.SerializeObject(new Dictionary<string, string> {
                 { "Store", "StandInStore" }, { "TransactionID", product.transactionID }, { "Payload", product.definition.id } });
             listener.ProcessPurchase(new PurchaseEventArgs(product));
