@@ -15,7 +15,7 @@ namespace PlayerHost
 	{
 		public const float FrameTime = 1f / 30f;
 
-		// Scene name (as the code loads it through SceneSettings / Traveler) -> the class that scene holds; null: an empty scene.
+		// Scene name (as the code loads it through SceneSettings / Traveler) -> the class that scene holds; null: a scene with its camera only.
 		public static readonly Dictionary<string, string> Scenes = new Dictionary<string, string>
 		{
 			{ "StartupScene", "TaldaRio.StartupScene" },
