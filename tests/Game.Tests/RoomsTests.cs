@@ -33,7 +33,7 @@ namespace Game.Tests
 
 		internal static void Start(string data)
 		{
-			PlayerHost.Player.Paced = false;
+			PlayerHost.Player.Paced = true;
 			Server.GameServer.Start(data);
 			PlayerHost.Player.Start(Path.Combine(Path.GetTempPath(), "bingo-rooms-test-" + Path.GetRandomFileName()));
 			Assert.True(Until(() => GameController.GetCurrentScene() is LoginScene), "LoginScene was not reached");
