@@ -19,7 +19,10 @@ namespace Game.Tests
 		public class Lobby
 		{
 			public readonly BingoLobbyScene Scene = ToLobby(
-				("rest/GET/api/user/config/{}/{}.json", "{ \"metadata\": { \"nounce\": 7 }, \"audio\": { \"music\": false, \"fx\": true } }"));
+				("rest/GET/api/user/config/{}/{}.json", "{ \"metadata\": { \"nounce\": 7 }, \"audio\": { \"music\": false, \"fx\": true } }"),
+				// Lucas (2003) asks to be a friend, then comes online.
+				("sfs/lobby.timeserver.json", "{ \"params\": { \"t\": ${now} }, \"push\": [ { \"delay\": 1, \"cmd\": \"friend.request\", \"params\": { \"idUser\": 2003 } }, "
+					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"));
 		}
 
 		readonly BingoLobbyScene lobby;
@@ -72,18 +75,20 @@ namespace Game.Tests
 			Assert.True(AudioUserSettings.IsMusicEnabled);
 		}
 
-		// Job 48: the friend list, the received request and presence come from the back end; accepting the request asks for the
-		// new friend and adds him to the list.
+		// Job 48: the friend list, a friend request pushed by the server and presence: the request is accepted, and when the new
+		// friend comes online his entry is fetched and joins the list.
 		[Fact]
-		public void FriendsLoadAndAnAcceptedRequestJoinsTheList()
+		public void FriendRequestAcceptedAndTheFriendComesOnline()
 		{
 			var friends = FriendListManager.Instance;
-			Assert.True(Host.WaitFor(() => friends.FriendList.Count() == 2 && friends.ReceivedRequestList.Count() == 1, 10), "friends not loaded " + friends.FriendList.Count() + " " + friends.ReceivedRequestList.Count() + " " + friends.SentRequestList.Count());
-			Assert.Equal("Marta", friends.FriendList[0].Relationship.GetDisplayName());
+			Assert.True(Host.WaitFor(() => friends.FriendList.Count() == 2 && friends.ReceivedRequestList.Count() == 1, 10),
+				"friends not loaded " + friends.FriendList.Count() + " " + friends.ReceivedRequestList.Count());
+			Assert.Equal("Marta", friends.FriendList.GetListData()[0].Relationship.GetDisplayName());
+			Assert.Equal(2003, friends.ReceivedRequestList.GetListData()[0].User.Id);
 			FriendListManager.AcceptFriendRequest(2003);
 			Assert.Equal(0, friends.ReceivedRequestList.Count());
-			friends.RequestFriendInfo(2003, true);
-			Assert.True(Host.WaitFor(() => friends.FriendList.Count() == 3, 10), "the accepted friend was not added");
+			Assert.True(Host.WaitFor(() => friends.FriendList.Count() == 3, 25), "the new friend did not join the list");
+			Assert.Contains(friends.FriendList.GetListData(), f => f.Relationship.Friend.Id == 2003 && f.VideoGame.Id == 1);
 		}
 
 		static string PathOf(Transform t) { string p = t.name; for (t = t.parent; t != null; t = t.parent) p = t.name + "/" + p; return p; }
