@@ -91,6 +91,22 @@ namespace Game.Tests
 			Assert.Contains(friends.FriendList.GetListData(), f => f.Relationship.Friend.Id == 2003 && f.VideoGame.Id == 1);
 		}
 
+		// Job 50: a tap on another player's avatar asks the server for his profile (lobby.profile); the profile popup shows his name,
+		// level and weekly games, and asks for his user variables (lobby.userVariables) for the level bar and trophies.
+		[Fact]
+		public void AnotherPlayersProfileShowsTheServerStats()
+		{
+			GameClient.Instance.RequestUserProfile(2002);
+			PopupUserProfile popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupUserProfile>()) != null, 10), "no profile popup");
+			Host.Wait(1);
+			Assert.Equal("Player2002", popup.GetChildLabel("LabelUserName").text);
+			Assert.Equal("14", popup.GetChildLabel("levelStarLabel").text);
+			Assert.Equal("2", popup.GetChildLabel("LabelTrophies").text);
+			Assert.Equal("40%", popup.GetChildLabel("levelUpPercentage").text);
+			popup.Close();
+		}
+
 		static string PathOf(Transform t) { string p = t.name; for (t = t.parent; t != null; t = t.parent) p = t.name + "/" + p; return p; }
 	}
 }
