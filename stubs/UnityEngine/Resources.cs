@@ -136,7 +136,7 @@ namespace UnityEngine
 				if (t == null || !typeof(Component).IsAssignableFrom(t)) { Debug.LogWarning("Resources: unknown component " + c["type"]); continue; }
 				Component comp = go.GetComponent(t) ?? go.AddComponent(t);
 				if (comp is Behaviour b && c["enabled"] != null) b.m_Enabled = (bool)c["enabled"];
-				fields.Add(new KeyValuePair<Component, JObject>(comp, c["fields"] as JObject ?? new JObject()));
+				if (!(comp is Transform)) fields.Add(new KeyValuePair<Component, JObject>(comp, c["fields"] as JObject ?? new JObject()));
 			}
 			foreach (JObject ch in (jo["children"] as JArray ?? new JArray()).OfType<JObject>()) Node(ch, go.transform, fields);
 			return go;

@@ -53,6 +53,7 @@ namespace UnityEngine.UI
 
 	public class ScrollRect : UIBehaviour
 	{
-		public RectTransform content { get; set; }
+		[SerializeField] RectTransform m_Content;
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 	}
 }
