@@ -36,11 +36,23 @@ namespace PlayerHost
 		public static void Start(string dataPath = null)
 		{
 			Engine.Reset();
+			ForgetSingletons();
 			Engine.ResourcesPath = Path.Combine(AppContext.BaseDirectory, "Resources");
 			Engine.DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "bingo-player");
 			Engine.LoadSceneHook = BuildScene;
 			Server.GameServer.Start();
 			SceneManager.LoadScene("StartupScene");
+		}
+
+		// A start in a process that already ran the game (tests) begins a new app run: the game's singletons, which never come back
+		// once destroyed within a run, are forgotten.
+		static void ForgetSingletons()
+		{
+			foreach (var type in game.GetTypes())
+				for (var t = type.BaseType; t != null && t.Assembly == game; t = t.BaseType)
+					if (t.IsGenericType && !t.ContainsGenericParameters && (t.Name.StartsWith("PersistentSingleton`") || t.Name.StartsWith("Singleton`")))
+						foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+							if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
 		}
 
 		// Builds a scene: its camera (every scene has one, the empty transition scene too) and a GameObject carrying the scene's class (Awake runs as it is added), or its content prefab.

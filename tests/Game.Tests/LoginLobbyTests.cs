@@ -12,7 +12,7 @@ using UnityEngine;
 using Xunit;
 using Host = PlayerHost.Player;
 
-// The game runs once per process (its singletons don't come back once destroyed): its tests run one at a time, on that one run.
+// The game is one engine and one server stand-in per process: its tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Game.Tests
@@ -20,6 +20,7 @@ namespace Game.Tests
 	// Jobs 1, 2, 6, 8 and 9: boot, guest sign-in, the SmartFox session, the lobby and its room lists, from the program's start.
 	public class LoginLobbyTests
 	{
+
 		static readonly string ServerData = Path.Combine(AppContext.BaseDirectory, "ServerData");
 
 		static bool Reach<T>(float seconds = 60) => Host.WaitFor(() => GameController.GetCurrentScene() is T, seconds);
@@ -38,7 +39,7 @@ namespace Game.Tests
 			Assert.True(Host.Tap(path), "no object " + path);
 		}
 
-		// The game started as the player starts it (once), past the Entry scene.
+		// The game started as the player starts it, once (a restarted run keeps some of the game's static state), past the Entry scene.
 		static void Started()
 		{
 			Host.Paced = true;
