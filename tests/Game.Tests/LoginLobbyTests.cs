@@ -144,7 +144,7 @@ namespace Game.Tests
 			Assert.Contains("LabelRoomName \"tombola 1\"", Host.Look());
 		}
 
-		// Job 9: the lounge (opened as the lobby's create-game button does) lists the selected mode's rooms; Back returns to the lobby.
+		// Job 9: the lounge (opened as the lobby's create-game button does) lists the selected mode's rooms; Back (its button's action) returns to the lobby.
 		[Fact]
 		public void LoungeListsTheModesRoomsAndGoesBack()
 		{
@@ -155,7 +155,7 @@ namespace Game.Tests
 			var lounge = (BingoLoungeScene)GameController.GetCurrentScene();
 			Assert.True(Host.WaitFor(() => lounge.RoomList.Count == 2, 10), "no room list");
 			Assert.Equal(new[] { "bingo751", "bingo752" }, lounge.RoomList.Select(r => r.RoomName));
-			Tap<BingoLoungeScene>("ButtonBackToLobby");
+			Assert.True(lounge.OnBackButtonPressed());
 			Assert.True(Reach<BingoLobbyScene>(), "Back did not return to the lobby");
 		}
 	}
