@@ -76,12 +76,14 @@ namespace Firebase.Messaging
         // Answers the permission, then, a tenth of a second later (the answer's continuations have run by then), hands out the token.
         class Dispatch : MonoBehaviour
         {
-            DateTime tokenAt;
+            float tokenAt;
 
             void Update()
             {
-                if (permission != null && permission.TrySetResult(true)) tokenAt = DateTime.UtcNow.AddSeconds(0.1);
-                if (!tokenWanted || DateTime.UtcNow < tokenAt) return;
+                // The answer's continuations run on the thread pool: the main loop gives them a moment before going on, so the game's
+                // init gate is knocked from one thread at a time; the token follows a tenth of a second of game time later.
+                if (permission != null && permission.TrySetResult(true)) { System.Threading.Thread.Sleep(50); tokenAt = Time.time + 0.1f; }
+                if (!tokenWanted || Time.time < tokenAt) return;
                 tokenWanted = false;
                 if (tokenReceived != null) tokenReceived(null, new TokenReceivedEventArgs(token));
             }
