@@ -107,6 +107,24 @@ namespace Game.Tests
 			popup.Close();
 		}
 
+		// Job 51: a push for this player arrives while the app runs (not opened from the tray): the game reports it processed to
+		// /fcm/{game}/{platform}/stat and keeps it in the inbox, which the inbox popup lists.
+		[Fact]
+		public void APushLandsInTheInbox()
+		{
+			var message = new Firebase.Messaging.FirebaseMessage { MessageId = "push-77", Data = { ["idUser"] = "1001", ["showOnOpen"] = "true", ["title"] = "Bonus", ["body"] = "Come back" } };
+			// The push service's part: the SDK raises MessageReceived for the listeners the game attached.
+			var received = (EventHandler<Firebase.Messaging.MessageReceivedEventArgs>)typeof(Firebase.Messaging.FirebaseMessaging)
+				.GetField("MessageReceived", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			received(null, new Firebase.Messaging.MessageReceivedEventArgs(message));
+			Assert.True(Host.WaitFor(() => UserInboxSettings.Messages.Values.Any(m => m.Id == "push-77"), 5), "the push did not reach the inbox");
+			lobby.OpenInbox();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupInbox>() != null, 5), "no inbox");
+			Host.Wait(1);
+			Assert.Contains("LabelTitle \"Bonus\"", Host.Look());
+			UnityEngine.Object.FindObjectOfType<PopupInbox>().Close();
+		}
+
 		static string PathOf(Transform t) { string p = t.name; for (t = t.parent; t != null; t = t.parent) p = t.name + "/" + p; return p; }
 	}
 }
