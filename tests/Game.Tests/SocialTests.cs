@@ -125,6 +125,21 @@ namespace Game.Tests
 			UnityEngine.Object.FindObjectOfType<PopupInbox>().Close();
 		}
 
+		// Job 49: "invite friends" opens the invite popup; the Facebook app request dialog comes back cancelled (nobody picks friends
+		// here), so no confirmation shows, and the popup closes.
+		[Fact]
+		public void InviteFriendsByFacebookCancelledShowsNoConfirmation()
+		{
+			GameClient.Instance.ShareGame();
+			PopupBingoInviteFriends popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>()) != null, 5), "no invite popup");
+			Tap(PathOf(popup.FacebookButton.transform));
+			Host.Wait(1);
+			Assert.DoesNotContain("PopupBingoInviteFriends.Message", Host.Look());
+			Tap(PathOf(popup.CloseButton.transform));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>() == null, 5), "the invite popup did not close");
+		}
+
 		static string PathOf(Transform t) { string p = t.name; for (t = t.parent; t != null; t = t.parent) p = t.name + "/" + p; return p; }
 	}
 }
