@@ -20,9 +20,19 @@ namespace Game.Tests
 		{
 			public readonly BingoLobbyScene Scene = ToLobby(
 				("rest/GET/api/user/config/{}/{}.json", "{ \"metadata\": { \"nounce\": 7 }, \"audio\": { \"music\": false, \"fx\": true } }"),
+				("rest/GET/api/globalProperties.json", MenuRows()),
 				// Lucas (2003) asks to be a friend, then comes online.
 				("sfs/lobby.timeserver.json", "{ \"params\": { \"t\": ${now} }, \"push\": [ { \"delay\": 1, \"cmd\": \"friend.request\", \"params\": { \"idUser\": 2003 } }, "
 					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"));
+		}
+
+		// The shipped server settings with the options menu's tiles (menu_metro): the options panel and the other games.
+		static string MenuRows()
+		{
+			var settings = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")));
+			settings["menu_metro"] = Newtonsoft.Json.Linq.JObject.Parse("{ \"version\": 2, \"rows\": [ { \"elements\": [ { \"name\": \"options\", \"type\": \"popup\", \"title\": \"Options\" }, "
+				+ "{ \"name\": \"more_games\", \"type\": \"popup\", \"title\": \"MoreGames\" } ] } ] }");
+			return settings.ToString();
 		}
 
 		readonly BingoLobbyScene lobby;
@@ -46,10 +56,9 @@ namespace Game.Tests
 		static BingoLobbyScene ToLobby(params (string file, string json)[] files)
 		{
 			Host.Paced = true;
-			var err = new StreamWriter("/tmp/social-err.txt") { AutoFlush = true }; Console.SetError(err);
 			Server.GameServer.Start(DataWith(files));
 			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-social-test-" + Path.GetRandomFileName()));
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene() + "\n" + Host.Look());
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene());
 			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginGuestAdvice>() != null, 10), "no guest advice");
 			Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
@@ -70,8 +79,7 @@ namespace Game.Tests
 			var music = popup.GetChildWidget<CheckBox>("ButtonMusic");
 			Assert.False(music.IsChecked());
 			Tap(PathOf(music.transform));
-			File.WriteAllText("/tmp/social-look.txt", Host.Look() + "\ncheck " + popup.CheckInputs() + " music " + music.CheckInputs() + " trav " + Traveler.IsTraveling + " blocked " + lobby.IsInputBlocked + lobby.IsSceneReady + SceneMutexes.BlockInputMutexStatic.IsOpen + " " + string.Join(",", ((System.Collections.IEnumerable)typeof(Node).GetField("openWidgetContainers", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(null)).Cast<WidgetContainer>().Select(c => c.name + ":" + c.EatInput + ":" + c.GetContainerSortingOrder())));
-			Assert.True(music.IsChecked(), music.transform.position + " " + music.GetComponent<tk2dSlicedSprite>().GetBounds() + " " + popup.transform.position + "\n" + Host.Look());
+			Assert.True(music.IsChecked());
 			Assert.True(AudioUserSettings.IsMusicEnabled);
 		}
 
@@ -138,6 +146,26 @@ namespace Game.Tests
 			Assert.DoesNotContain("PopupBingoInviteFriends.Message", Host.Look());
 			Tap(PathOf(popup.CloseButton.transform));
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>() == null, 5), "the invite popup did not close");
+		}
+
+		// Jobs 52 and 53: the menu button opens the options menu, whose tiles come from the server settings; the "more games" tile
+		// asks the game host for the other games and lists them but this one.
+		[Fact]
+		public void TheOptionsMenuListsTheOtherGames()
+		{
+			lobby.OpenPopupUnique<PopupMenuOptions>();
+			PopupMenuOptions menu = null;
+			Assert.True(Host.WaitFor(() => (menu = UnityEngine.Object.FindObjectOfType<PopupMenuOptions>()) != null, 5), "no options menu");
+			Host.Wait(1);
+			Assert.NotNull(menu.transform.Find("ItemsVirtualPosition/Content/options"));
+			// The tile's touch, as the menu's scroll panel hands it on.
+			var tile = menu.transform.Find("ItemsVirtualPosition/Content/more_games").GetComponent<MenuOptionWidget>();
+			tile.OnTouched(tile);
+			PopupMoreGames more = null;
+			Assert.True(Host.WaitFor(() => (more = UnityEngine.Object.FindObjectOfType<PopupMoreGames>()) != null, 10), "no other games");
+			Assert.Equal(2, more.GetComponentsInChildren<MoreGamesWidget>().Length);
+			more.Close();
+			menu.Close();
 		}
 
 		static string PathOf(Transform t) { string p = t.name; for (t = t.parent; t != null; t = t.parent) p = t.name + "/" + p; return p; }
