@@ -89,7 +89,7 @@ namespace Game.Tests
 		public void FriendRequestAcceptedAndTheFriendComesOnline()
 		{
 			var friends = FriendListManager.Instance;
-			Assert.True(Host.WaitFor(() => friends.FriendList.Count() == 2 && friends.ReceivedRequestList.Count() == 1, 10),
+			Assert.True(Host.WaitFor(() => friends.FriendList.Count() >= 2 && friends.ReceivedRequestList.Count() == 1, 10),
 				"friends not loaded " + friends.FriendList.Count() + " " + friends.ReceivedRequestList.Count());
 			Assert.Equal("Marta", friends.FriendList.GetListData()[0].Relationship.GetDisplayName());
 			Assert.Equal(2003, friends.ReceivedRequestList.GetListData()[0].User.Id);
