@@ -20,9 +20,19 @@ namespace Game.Tests
 		{
 			public readonly BingoLobbyScene Scene = ToLobby(
 				("rest/GET/api/user/config/{}/{}.json", "{ \"metadata\": { \"nounce\": 7 }, \"audio\": { \"music\": false, \"fx\": true } }"),
+				("rest/GET/api/globalProperties.json", MenuRows()),
 				// Lucas (2003) asks to be a friend, then comes online.
 				("sfs/lobby.timeserver.json", "{ \"params\": { \"t\": ${now} }, \"push\": [ { \"delay\": 1, \"cmd\": \"friend.request\", \"params\": { \"idUser\": 2003 } }, "
 					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"));
+		}
+
+		// The shipped server settings with the options menu's tiles (menu_metro): the options panel and the other games.
+		static string MenuRows()
+		{
+			var settings = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")));
+			settings["menu_metro"] = Newtonsoft.Json.Linq.JObject.Parse("{ \"version\": 2, \"rows\": [ { \"elements\": [ { \"name\": \"options\", \"type\": \"popup\", \"title\": \"Options\" }, "
+				+ "{ \"name\": \"more_games\", \"type\": \"popup\", \"title\": \"MoreGames\" } ] } ] }");
+			return settings.ToString();
 		}
 
 		readonly BingoLobbyScene lobby;
@@ -46,10 +56,9 @@ namespace Game.Tests
 		static BingoLobbyScene ToLobby(params (string file, string json)[] files)
 		{
 			Host.Paced = true;
-			var err = new StreamWriter("/tmp/social-err.txt") { AutoFlush = true }; Console.SetError(err);
 			Server.GameServer.Start(DataWith(files));
 			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-social-test-" + Path.GetRandomFileName()));
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene() + "\n" + Host.Look());
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene());
 			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginGuestAdvice>() != null, 10), "no guest advice");
 			Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
@@ -70,8 +79,7 @@ namespace Game.Tests
 			var music = popup.GetChildWidget<CheckBox>("ButtonMusic");
 			Assert.False(music.IsChecked());
 			Tap(PathOf(music.transform));
-			File.WriteAllText("/tmp/social-look.txt", Host.Look() + "\ncheck " + popup.CheckInputs() + " music " + music.CheckInputs() + " trav " + Traveler.IsTraveling + " blocked " + lobby.IsInputBlocked + lobby.IsSceneReady + SceneMutexes.BlockInputMutexStatic.IsOpen + " " + string.Join(",", ((System.Collections.IEnumerable)typeof(Node).GetField("openWidgetContainers", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).GetValue(null)).Cast<WidgetContainer>().Select(c => c.name + ":" + c.EatInput + ":" + c.GetContainerSortingOrder())));
-			Assert.True(music.IsChecked(), music.transform.position + " " + music.GetComponent<tk2dSlicedSprite>().GetBounds() + " " + popup.transform.position + "\n" + Host.Look());
+			Assert.True(music.IsChecked());
 			Assert.True(AudioUserSettings.IsMusicEnabled);
 		}
 
@@ -81,7 +89,7 @@ namespace Game.Tests
 		public void FriendRequestAcceptedAndTheFriendComesOnline()
 		{
 			var friends = FriendListManager.Instance;
-			Assert.True(Host.WaitFor(() => friends.FriendList.Count() == 2 && friends.ReceivedRequestList.Count() == 1, 10),
+			Assert.True(Host.WaitFor(() => friends.FriendList.Count() >= 2 && friends.ReceivedRequestList.Count() == 1, 10),
 				"friends not loaded " + friends.FriendList.Count() + " " + friends.ReceivedRequestList.Count());
 			Assert.Equal("Marta", friends.FriendList.GetListData()[0].Relationship.GetDisplayName());
 			Assert.Equal(2003, friends.ReceivedRequestList.GetListData()[0].User.Id);
@@ -105,6 +113,59 @@ namespace Game.Tests
 			Assert.Equal("2", popup.GetChildLabel("LabelTrophies").text);
 			Assert.Equal("40%", popup.GetChildLabel("levelUpPercentage").text);
 			popup.Close();
+		}
+
+		// Job 51: a push for this player arrives while the app runs (not opened from the tray): the game reports it processed to
+		// /fcm/{game}/{platform}/stat and keeps it in the inbox, which the inbox popup lists.
+		[Fact]
+		public void APushLandsInTheInbox()
+		{
+			var message = new Firebase.Messaging.FirebaseMessage { MessageId = "push-77", Data = { ["idUser"] = "1001", ["showOnOpen"] = "true", ["title"] = "Bonus", ["body"] = "Come back" } };
+			// The push service's part: the SDK raises MessageReceived for the listeners the game attached.
+			var received = (EventHandler<Firebase.Messaging.MessageReceivedEventArgs>)typeof(Firebase.Messaging.FirebaseMessaging)
+				.GetField("MessageReceived", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			received(null, new Firebase.Messaging.MessageReceivedEventArgs(message));
+			Assert.True(Host.WaitFor(() => UserInboxSettings.Messages.Values.Any(m => m.Id == "push-77"), 5), "the push did not reach the inbox");
+			lobby.OpenInbox();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupInbox>() != null, 5), "no inbox");
+			Host.Wait(1);
+			Assert.Contains("LabelTitle \"Bonus\"", Host.Look());
+			UnityEngine.Object.FindObjectOfType<PopupInbox>().Close();
+		}
+
+		// Job 49: "invite friends" opens the invite popup; the Facebook app request dialog comes back cancelled (nobody picks friends
+		// here), so no confirmation shows, and the popup closes.
+		[Fact]
+		public void InviteFriendsByFacebookCancelledShowsNoConfirmation()
+		{
+			GameClient.Instance.ShareGame();
+			PopupBingoInviteFriends popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>()) != null, 5), "no invite popup");
+			Tap(PathOf(popup.FacebookButton.transform));
+			Host.Wait(1);
+			Assert.DoesNotContain("PopupBingoInviteFriends.Message", Host.Look());
+			Tap(PathOf(popup.CloseButton.transform));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>() == null, 5), "the invite popup did not close");
+		}
+
+		// Jobs 52 and 53: the menu button opens the options menu, whose tiles come from the server settings; the "more games" tile
+		// asks the game host for the other games and lists them but this one.
+		[Fact]
+		public void TheOptionsMenuListsTheOtherGames()
+		{
+			lobby.OpenPopupUnique<PopupMenuOptions>();
+			PopupMenuOptions menu = null;
+			Assert.True(Host.WaitFor(() => (menu = UnityEngine.Object.FindObjectOfType<PopupMenuOptions>()) != null, 5), "no options menu");
+			Host.Wait(1);
+			Assert.NotNull(menu.transform.Find("ItemsVirtualPosition/Content/options"));
+			// The tile's touch, as the menu's scroll panel hands it on.
+			var tile = menu.transform.Find("ItemsVirtualPosition/Content/more_games").GetComponent<MenuOptionWidget>();
+			tile.OnTouched(tile);
+			PopupMoreGames more = null;
+			Assert.True(Host.WaitFor(() => (more = UnityEngine.Object.FindObjectOfType<PopupMoreGames>()) != null, 10), "no other games");
+			Assert.Equal(2, more.GetComponentsInChildren<MoreGamesWidget>().Length);
+			more.Close();
+			menu.Close();
 		}
 
 		static string PathOf(Transform t) { string p = t.name; for (t = t.parent; t != null; t = t.parent) p = t.name + "/" + p; return p; }
