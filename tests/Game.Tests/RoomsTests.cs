@@ -39,18 +39,24 @@ namespace Game.Tests
 			Assert.True(Until(() => GameController.GetCurrentScene() is LoginScene), "LoginScene was not reached");
 		}
 
-		// Job 10: after a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
-		// the game scene opens on that room and its first status shows the store time with the buy buttons.
+		// Job 10, then 14: after a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
+		// the game scene opens on that room at store time. The buy button's purchase (2 cards) goes out as store.buy and its status
+		// deals the server's two cards, whose numbers the board lays out by line.
 		[Fact]
-		public void RejoinAfterADropOpensTheRoomAtStoreTime()
+		public void RejoinAfterADropThenBuyingCardsDealsTheServersCards()
 		{
 			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 			Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene), "the game scene was not reached");
-			var scene = (BingoGameScene)GameController.GetCurrentScene();
-			Assert.True(Until(() => PlayerHost.Player.Find("GameScene/LabelGameId").GetComponent<tk2dTextMesh>().text == "id: 1001"), "no buy widget at store time");
-			Assert.Equal("bingo1", scene.RoomName);
+			Assert.True(Until(() => PlayerHost.Player.Find("GameScene/LabelGameId").GetComponent<tk2dTextMesh>().text == "id: 1001"), "the room's status did not arrive");
+			Assert.Equal("bingo1", ((BingoGameScene)GameController.GetCurrentScene()).RoomName);
 			Assert.Equal("+2", PlayerHost.Player.Find("GameScene/BuyWidget/ButtonCards2/LabelNumCards").GetComponent<tk2dTextMesh>().text);
+
+			UnityEngine.Object.FindObjectOfType<BingoBuyWidget>().BuyCards(2, false);
+			CardBoardWidget[] cards = null;
+			Assert.True(Until(() => (cards = UnityEngine.Object.FindObjectsOfType<CardBoardWidget>().Where(c => c.IsBought).OrderBy(c => c.CardId).ToArray()).Length == 2), "the bought cards were not dealt");
+			Assert.Equal(new byte[] { 1, 2 }, cards.Select(c => c.CardId).ToArray());
+			Assert.Equal(new byte[] { 1, 12, 23, 34, 45 }, cards[0].CardLines[0].Cells.Where(c => c.Value != 0).Select(c => c.Value).ToArray());
 		}
 	}
 }
