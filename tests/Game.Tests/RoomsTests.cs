@@ -39,11 +39,12 @@ namespace Game.Tests
 			Assert.True(Until(() => GameController.GetCurrentScene() is LoginScene), "LoginScene was not reached");
 		}
 
-		// Job 10, then 14: after a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
+		// Jobs 10, 14, 15 and 19: after a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
 		// the game scene opens on that room at store time. The buy button's purchase (2 cards) goes out as store.buy and its status
-		// deals the server's two cards, whose numbers the board lays out by line.
+		// deals the server's two cards, whose numbers the board lays out by line. The server's balls then auto-mark card 1 line by
+		// line; its line, two lines and bingo are won in turn and announced to the player.
 		[Fact]
-		public void RejoinAfterADropThenBuyingCardsDealsTheServersCards()
+		public void RejoinAfterADropThenBuyCardsAndPlayARoundToBingo()
 		{
 			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
@@ -57,6 +58,14 @@ namespace Game.Tests
 			Assert.True(Until(() => (cards = UnityEngine.Object.FindObjectsOfType<CardBoardWidget>().Where(c => c.IsBought).OrderBy(c => c.CardId).ToArray()).Length == 2), "the bought cards were not dealt");
 			Assert.Equal(new byte[] { 1, 2 }, cards.Select(c => c.CardId).ToArray());
 			Assert.Equal(new byte[] { 1, 12, 23, 34, 45 }, cards[0].CardLines[0].Cells.Where(c => c.Value != 0).Select(c => c.Value).ToArray());
+
+			var play = UnityEngine.Object.FindObjectOfType<BingoPlayWidget>();
+			Assert.True(Until(() => play.GetPricesAlreadyWon().Count == 3), "the round was not played to a bingo");
+			Assert.Equal(new[] { BingoWinners.Type.Line, BingoWinners.Type.DoubleLine, BingoWinners.Type.Bingo }, play.GetPricesAlreadyWon());
+			// The board is built again when the round starts: the cards are looked up anew.
+			cards = UnityEngine.Object.FindObjectsOfType<CardBoardWidget>().Where(c => c.IsBought).OrderBy(c => c.CardId).ToArray();
+			Assert.Equal(new[] { 15, 0 }, cards.Select(c => c.CellPool.Count(x => x.IsMarked)).ToArray());
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupBingoGameUserWins>());
 		}
 	}
 }
