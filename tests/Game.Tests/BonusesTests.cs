@@ -1,0 +1,144 @@
+using System;
+using System.IO;
+using System.Linq;
+using Bingo;
+using Host = PlayerHost.Player;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Jobs 33-36 and 39-42: daily bonus, extra-bonus wheel, daily gift, gift inbox, missions, collections, achievements, chests and tickets.
+	public class BonusesTests
+	{
+		static readonly string Data = Path.Combine(AppContext.BaseDirectory, "ServerData");
+
+		// The shipped server data with the given files replaced (path relative to the data folder, JSON text).
+		static string DataWith(params string[] fileAndJson)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "bingo-bonuses-" + Path.GetRandomFileName());
+			foreach (string f in Directory.GetFiles(Data, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(dir, Path.GetRelativePath(Data, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			for (int i = 0; i < fileAndJson.Length; i += 2)
+			{
+				string to = Path.Combine(dir, fileAndJson[i]);
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.WriteAllText(to, fileAndJson[i + 1]);
+			}
+			return dir;
+		}
+
+		// The lobby with the daily bonus and extra bonus buttons of the server's layout.
+		const string LobbyButtons = "{ \"preferences\": { \"id\": 1, \"uid\": \"BINGO-LOBBY\", \"components\": 3, \"testEnvironment\": false }, \"components\": ["
+			+ "{ \"id\": 3, \"uid\": \"CORNER\", \"visible\": true, \"content\": \"{}\", \"gameUIComponentType\": { \"uid\": \"UNKNOWN\" } },"
+			+ "{ \"id\": 1, \"uid\": \"DAILY\", \"visible\": true, \"content\": \"{}\", \"gameUIComponentType\": { \"uid\": \"BINGO_BUTTON_DAILY_BONUS\" } },"
+			+ "{ \"id\": 2, \"uid\": \"EXTRA\", \"visible\": true, \"content\": \"{}\", \"gameUIComponentType\": { \"uid\": \"BINGO_BUTTON_EXTRA_BONUS\" } } ] }";
+
+		static string lobbyData;
+
+		// One game, started once and signed in as a guest, serves these tests from the lobby; each test's own server data is switched in.
+		static void Lobby(params string[] fileAndJson)
+		{
+			if (lobbyData == null || !(GameController.GetCurrentScene() is BingoLobbyScene) || !GameClient.Instance.IsLoggedIn)
+			{
+				lobbyData = DataWith("rest/GET/api/gameui/{}/{}/preferences.json", LobbyButtons);
+				Host.Paced = false;
+				Server.GameServer.Start(lobbyData);
+				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-bonuses-player-" + Path.GetRandomFileName()));
+				Assert.True(Until(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+				GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
+				Assert.True(Until(() => GameController.GetCurrentScene() is BingoLobbyScene, 60), "the lobby was not reached");
+				Host.Wait(10);
+			}
+			Server.GameServer.Start(fileAndJson.Length > 0 ? DataWith(fileAndJson) : lobbyData);
+		}
+
+		// Taps the named child of a shown T, as a touch on its place on the screen.
+		static void Tap<T>(string child) where T : Component
+		{
+			Transform b = null;
+			Assert.True(Until(() => (b = UnityEngine.Object.FindObjectsOfType<T>().Select(t => t.transform.Find(child)).FirstOrDefault(x => x != null && x.gameObject.activeInHierarchy)) != null, 30), typeof(T).Name + "/" + child + " not shown");
+			Host.Wait(1);
+			string path = b.name;
+			for (Transform t = b.parent; t != null; t = t.parent) path = t.name + "/" + path;
+			Assert.True(Host.Tap(path), "no object " + path);
+		}
+
+		// Frames until the condition holds, for up to that many seconds of real time (the server stand-in answers in real time).
+		static bool Until(Func<bool> condition, double seconds)
+		{
+			for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; System.Threading.Thread.Sleep(2))
+			{
+				if (condition()) return true;
+				Host.Frame();
+			}
+			return condition();
+		}
+
+		static T Shown<T>(float seconds = 10) where T : Component
+		{
+			T found = null;
+			Until(() => (found = UnityEngine.Object.FindObjectOfType<T>()) != null, seconds);
+			return found;
+		}
+
+		static long Coins => GameClient.Instance.Player.UserVariables.Coins;
+
+		// Job 33, SmartFox form: the bonus state arrives (as the game asks for it on the 5th ball), the lobby's bonus button opens
+		// the five days with today's friend bonus, and Accept collects: the coins rise and the button counts down to the next one.
+		[Fact]
+		public void DailyBonusOverSmartFoxShowsTheDaysAndCollects()
+		{
+			Lobby();
+			GameClient.Instance.RequestDailyBonus();
+			var collected = UnityEngine.Object.FindObjectOfType<BingoLobbyWidget>().transform.Find("DailyBonusCollectedLabel").gameObject;
+			Assert.True(Until(() => !collected.activeSelf, 10), "the bonus is not offered");
+			Tap<BingoLobbyWidget>("ButtonDailyBonus");
+			var popup = Shown<PopupDailyBonus>();
+			Assert.NotNull(popup);
+			var today = popup.transform.Find("LabelTodaysPrice").GetComponent<tk2dTextMesh>();
+			Assert.True(Until(() => today.text == "1,000", 5), "today's bonus is not shown: " + today.text);
+			Assert.Equal("300", popup.transform.Find("LabelFriendsTotal").GetComponent<tk2dTextMesh>().text);
+			Tap<PopupDailyBonus>("ButtonAccept");
+			Assert.True(Until(() => Coins == 6300, 10), "the bonus was not paid");
+			var button = UnityEngine.Object.FindObjectOfType<BingoLobbyWidget>().transform.Find("ButtonDailyBonus").GetComponent<TaldaRio.Button>();
+			Assert.True(Until(() => button.Disabled, 10), "the button did not turn to the countdown");
+			Assert.True(GameClient.Instance.dailyBonusShowed);
+		}
+
+		// Job 33: collecting a bonus already collected gets the server's error, which the scene shows as an error message.
+		[Fact]
+		public void CollectingACollectedBonusShowsTheServersError()
+		{
+			Lobby("sfs/lobby.collectbonus.json", "{ \"params\": { \"error\": true, \"idMessage\": 1 } }");
+			long coins = Coins;
+			GameClient.Instance.CollectDailyBonus();
+			var error = Shown<PopupError>();
+			Assert.NotNull(error);
+			Assert.Equal(coins, Coins);
+			error.Close();
+		}
+
+		// Job 33, REST form: the lobby's daily bonus button asks for the status, opens the day's box and collects it.
+		[Fact]
+		public void DailyBonusOverRestCollectsAndCountsDown()
+		{
+			Lobby();
+			var button = Shown<BingoDailyBonusButton>();
+			Assert.NotNull(button);
+			Assert.True(Until(() => !button.Timer.enabled, 10), "the bonus is not offered");
+			Tap<BingoLobbyButtonsConfiguration>("Slot1/BingoDailyBonusButton(Clone)");
+			var popup = Shown<PopupBingoDailyBonus>();
+			Assert.True(popup != null, Host.Look());
+			Assert.Equal("2", popup.LabelDay.text);
+			Assert.Equal("1,000", popup.DayWidgets[1].LabelToday.text);
+			Tap<PopupBingoDailyBonus>("ButtonCollect");
+			Assert.True(Until(() => button.Disabled && button.Timer.enabled, 10), "the button did not turn to the countdown");
+		}
+	}
+}
