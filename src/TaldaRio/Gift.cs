@@ -340,6 +340,7 @@ namespace TaldaRio
         {
 			gameClient = GameClient.Get();
             GameController.RegisterUpdateCallback(this);
+            GameController.RegisterUpdateCallback(this, true);
         }
 
         private void OnDestroy()

@@ -140,5 +140,35 @@ namespace Game.Tests
 			Tap<PopupBingoDailyBonus>("ButtonCollect");
 			Assert.True(Until(() => button.Disabled && button.Timer.enabled, 10), "the button did not turn to the countdown");
 		}
+
+		const string TwoGifts = "{ \"cmd\": \"lobby.pong\", \"params\": { \"u\": 1234, \"r\": 56, \"cg\": 2 } }";
+
+		// Job 36: the keep-alive tells of two gifts; the inbox is fetched, the level-up gift is taken at once and the friend's
+		// request is offered in a dialog, whose Accept takes it.
+		[Fact]
+		public void GiftInboxTakesAutomaticGiftsAndAsksForTheRest()
+		{
+			Lobby("sfs/lobby.ping.json", TwoGifts);
+			var gifts = GameController.Instance.GiftController;
+			var dialog = Shown<PopupSystem>(30);
+			Assert.NotNull(dialog);
+			Assert.Equal(new long[] { 12 }, gifts.PendingGifts.Select(g => g.GetId()));
+			Tap<PopupSystem>("ButtonBuy");
+			Assert.True(Until(() => gifts.PendingGifts.Count == 0, 5), "the gift was not accepted");
+			Lobby();
+		}
+
+		// Job 36: closing the gift dialog leaves the gift pending, unused.
+		[Fact]
+		public void ClosingTheGiftDialogKeepsTheGift()
+		{
+			Lobby("sfs/lobby.ping.json", TwoGifts);
+			var gifts = GameController.Instance.GiftController;
+			Assert.NotNull(Shown<PopupSystem>(30));
+			Tap<PopupSystem>("ButtonClose");
+			Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<PopupSystem>() == null, 5), "the dialog stayed open");
+			Lobby();
+			Assert.False(gifts.PendingGifts.Single().IsUsed);
+		}
 	}
 }
