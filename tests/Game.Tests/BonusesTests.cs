@@ -170,5 +170,32 @@ namespace Game.Tests
 			Lobby();
 			Assert.False(gifts.PendingGifts.Single().IsUsed);
 		}
+
+		// Job 35: a reward action (as a daily gift widget reports a done action) is paid by the server, whose reward-action
+		// notice makes the lobby widget confirm it.
+		[Fact]
+		public void DailyGiftActionIsRewarded()
+		{
+			Lobby();
+			long coins = Coins;
+			GameClient.Instance.RequestLobbyAction("social.dailyGift", 10, 1);
+			Assert.True(Until(() => Coins == coins + 500, 10), "the reward action was not paid");
+		}
+
+		// Job 35: the daily gift popup shows its benefits; choosing the Facebook login gift with the login cancelled gives nothing.
+		[Fact]
+		public void DailyGiftNeedsTheFacebookLogin()
+		{
+			Lobby();
+			var benefits = Sfs2X.Entities.Data.SFSObject.NewFromJsonData("{ \"b\": [{ \"id\": 3, \"t\": 2, \"de\": \"lobby.coins\", \"int\": 700 }, { \"id\": 4, \"t\": 2, \"de\": \"lobby.credits\", \"int\": 3 }] }").GetSFSArray("b");
+			GameController.GetCurrentScene().OpenPopup<PopupDailyGift>(p => p.Init(benefits, DailyGiftWidget.RewardType.FBLogin));
+			var popup = Shown<PopupDailyGift>();
+			Assert.NotNull(popup);
+			Assert.EndsWith("\n700", popup.transform.Find("Gift1/LabelDescription").GetComponent<tk2dTextMesh>().text);
+			Tap<PopupDailyGift>("Gift1/ButtonChoose");
+			Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<PopupDailyGift>() == null, 10), "the popup stayed open");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupDailyGiftReceived>());
+			Assert.Equal(3, PlayerPrefs.GetInt("dailyGift.facebook"));
+		}
 	}
 }
