@@ -197,5 +197,20 @@ namespace Game.Tests
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupDailyGiftReceived>());
 			Assert.Equal(3, PlayerPrefs.GetInt("dailyGift.facebook"));
 		}
+
+		// Job 41: the player's achievements come from the server: only valid "A" achievements count, grouped by their
+		// category's localized name, and the achieved ones are counted.
+		[Fact]
+		public void AchievementListCountsAndGroupsTheAchievements()
+		{
+			Lobby();
+			AchievementList list = null;
+			GameClient.Instance.SubscribeToServerExtension(this, "lobby.achievedAchievements", p => list = new AchievementList(p));
+			GameClient.Instance.RequestAchievementList(GameClient.Instance.GetPlayerTalsavikId());
+			Assert.True(Until(() => list != null, 10), "no achievement list");
+			Assert.Equal(3, list.Total);
+			Assert.Equal(1, list.Achieved);
+			Assert.Equal(new[] { "Bingo", "Friends" }, list.Categories.Keys.Select(c => c.LocalizedName));
+		}
 	}
 }
