@@ -212,5 +212,39 @@ namespace Game.Tests
 			Assert.Equal(1, list.Achieved);
 			Assert.Equal(new[] { "Bingo", "Friends" }, list.Categories.Keys.Select(c => c.LocalizedName));
 		}
+
+		static TaldaRio.Quests.UserMission Mission(int id) => TaldaRio.Settings.UserMissionsSettings.UserMissions.FirstOrDefault(m => m.Id == id);
+
+		// Job 39: the decision point's mission is tracked from the atoms any server reply carries; at three games played
+		// it is reported complete, and once its reward is collected it leaves the list.
+		[Fact]
+		public void MissionProgressesFromAtomsAndIsCollected()
+		{
+			Lobby("sfs/lobby.ping.json", "{ \"cmd\": \"lobby.pong\", \"params\": { \"u\": 1, \"r\": 1, \"cg\": 0, \"$atoms$\": ["
+				+ "{ \"uuid\": \"a1\", \"uid\": \"bingo.game.played\" }, { \"uuid\": \"a2\", \"uid\": \"bingo.game.played\" }, { \"uuid\": \"a3\", \"uid\": \"bingo.game.played\" } ] } }");
+			bool loaded = false;
+			MissionsManager.RequestMissions("DEFAULT", new System.Collections.Hashtable(), ok => loaded = ok);
+			Assert.True(Until(() => loaded, 10), "no missions");
+			Assert.Equal(TaldaRio.Quests.UserMission.MissionStatus.Active, Mission(1).Status);
+			Assert.True(Until(() => Mission(1).Status == TaldaRio.Quests.UserMission.MissionStatus.Completed, 30), "the mission did not complete");
+			bool collected = false;
+			MissionsManager.CollectMissionRewards(Mission(1), _ => collected = true);
+			Assert.True(Until(() => collected, 10), "not collected");
+			Assert.Null(Mission(1));
+		}
+
+		// Job 39: a cancelled mission leaves the list the server sends back.
+		[Fact]
+		public void CancelledMissionLeavesTheList()
+		{
+			Lobby();
+			bool loaded = false;
+			MissionsManager.RequestMissions("DEFAULT", new System.Collections.Hashtable(), ok => loaded = ok);
+			Assert.True(Until(() => loaded, 10), "no missions");
+			bool cancelled = false;
+			MissionsManager.CancelMission(Mission(1), new System.Collections.Hashtable(), ok => cancelled = ok);
+			Assert.True(Until(() => cancelled, 10), "not cancelled");
+			Assert.Null(Mission(1));
+		}
 	}
 }
