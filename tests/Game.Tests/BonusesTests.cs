@@ -246,5 +246,23 @@ namespace Game.Tests
 			Assert.True(Until(() => cancelled, 10), "not cancelled");
 			Assert.Null(Mission(1));
 		}
+
+		// Job 40: the collections come in their groups with each collection's summary; a full collection's prize is pending
+		// until it is collected.
+		[Fact]
+		public void CollectionPrizeIsPendingUntilCollected()
+		{
+			Lobby();
+			TaldaRio.Model.Collection.CollectionGroupsStatus all = null;
+			CollectionsManager.RequestAllCollections(r => all = r);
+			Assert.True(Until(() => all != null, 10), "no collections");
+			var collection = all.Groups.Single().Collections.Single();
+			Assert.Equal("LUCKY_BALLS", collection.Uid);
+			Assert.True(collection.HasPrizeAvailable());
+			TaldaRio.Model.Collection.CollectionStatus after = null;
+			CollectionsManager.CollectCollectionReward(collection.Uid, "FULL", r => after = r);
+			Assert.True(Until(() => after != null, 10), "not collected");
+			Assert.False(after.Collection.HasPrizeAvailable());
+		}
 	}
 }
