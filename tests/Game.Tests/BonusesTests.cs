@@ -264,5 +264,36 @@ namespace Game.Tests
 			Assert.True(Until(() => after != null, 10), "not collected");
 			Assert.False(after.Collection.HasPrizeAvailable());
 		}
+
+		// Job 42: the player's chests are split by kind, a chest of several uses counts once per use, level chests open from
+		// the lowest level, and an opened chest gives its benefits.
+		[Fact]
+		public void ChestsOpenLowestLevelFirst()
+		{
+			Lobby();
+			var chests = ChestsManager.Instance;
+			System.Collections.Generic.List<TaldaRio.Model.Store.EquipmentInventoryItem> all = null;
+			chests.GetChests(r => all = r, null);
+			Assert.True(Until(() => all != null, 10), "no chests");
+			Assert.Equal(4, all.Count);
+			Assert.Equal(2, chests.AllChestsToOpen.Count);
+			Assert.Equal(new long[] { 32, 31 }, chests.LevelUpChestsToOpen.Select(c => c.Id));
+			System.Collections.Generic.List<TaldaRio.REST.Minigames.BenefitWrapper> benefits = null;
+			chests.OpenChests(ChestsManager.EquipmentType.Level, false, r => benefits = r, null);
+			Assert.True(Until(() => benefits != null, 10), "the chest did not open");
+			Assert.Equal(250, benefits.Single().Value);
+			Assert.Equal(31, chests.LevelUpChestsToOpen.Single().Id);
+		}
+
+		// Job 42: the tickets of a kind are the player's inventory items of that equipment type.
+		[Fact]
+		public void TicketsAreTheItemsOfTheirType()
+		{
+			Lobby();
+			System.Collections.Generic.List<TaldaRio.Model.Store.EquipmentInventoryItem> tickets = null;
+			TicketManager.Instance.GetTickets("bingo.ticket.extrabonus", r => tickets = r, null);
+			Assert.True(Until(() => tickets != null, 10), "no tickets");
+			Assert.All(tickets, t => Assert.Contains(t.Item.EquipmentTypesApiRest, e => e.Id == "bingo.ticket.extrabonus"));
+		}
 	}
 }
