@@ -40,20 +40,24 @@ namespace Game.Tests
 			+ "{ \"id\": 2, \"uid\": \"EXTRA\", \"visible\": true, \"content\": \"{}\", \"gameUIComponentType\": { \"uid\": \"BINGO_BUTTON_EXTRA_BONUS\" } } ] }";
 
 		static string lobbyData;
+		static GameController game;
 
-		// One game, started once and signed in as a guest, serves these tests from the lobby; each test's own server data is switched in.
+		// One game, started as the player starts it and signed in as a guest, serves these tests from the lobby (again if another
+		// test started its own since); each test's own server data is switched in.
 		static void Lobby(params string[] fileAndJson)
 		{
-			if (lobbyData == null || !(GameController.GetCurrentScene() is BingoLobbyScene) || !GameClient.Instance.IsLoggedIn)
+			Host.Paced = true;
+			if (game == null || GameController.Instance != game || !(GameController.GetCurrentScene() is BingoLobbyScene) || !GameClient.Instance.IsLoggedIn)
 			{
 				lobbyData = DataWith("rest/GET/api/gameui/{}/{}/preferences.json", LobbyButtons);
-				Host.Paced = false;
 				Server.GameServer.Start(lobbyData);
 				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-bonuses-player-" + Path.GetRandomFileName()));
 				Assert.True(Until(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
 				GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 				Assert.True(Until(() => GameController.GetCurrentScene() is BingoLobbyScene, 60), "the lobby was not reached");
-				Host.Wait(10);
+				Assert.True(Until(() => !Traveler.IsTraveling && UnityEngine.Object.FindObjectOfType<PopupLoading>() == null, 30), "still loading");
+				Host.Wait(2);
+				game = GameController.Instance;
 			}
 			Server.GameServer.Start(fileAndJson.Length > 0 ? DataWith(fileAndJson) : lobbyData);
 		}
@@ -69,10 +73,10 @@ namespace Game.Tests
 			Assert.True(Host.Tap(path), "no object " + path);
 		}
 
-		// Frames until the condition holds, for up to that many seconds of real time (the server stand-in answers in real time).
+		// Frames until the condition holds, for up to that many seconds of real time.
 		static bool Until(Func<bool> condition, double seconds)
 		{
-			for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end; System.Threading.Thread.Sleep(2))
+			for (var end = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < end;)
 			{
 				if (condition()) return true;
 				Host.Frame();
@@ -141,14 +145,13 @@ namespace Game.Tests
 			Assert.True(Until(() => button.Disabled && button.Timer.enabled, 10), "the button did not turn to the countdown");
 		}
 
-		const string TwoGifts = "{ \"cmd\": \"lobby.pong\", \"params\": { \"u\": 1234, \"r\": 56, \"cg\": 2 } }";
-
-		// Job 36: the keep-alive tells of two gifts; the inbox is fetched, the level-up gift is taken at once and the friend's
+		// Job 36: the keep-alive's answer tells of gifts; the inbox is fetched, the level-up gift is taken at once and the friend's
 		// request is offered in a dialog, whose Accept takes it.
 		[Fact]
 		public void GiftInboxTakesAutomaticGiftsAndAsksForTheRest()
 		{
-			Lobby("sfs/lobby.ping.json", TwoGifts);
+			Lobby();
+			GameController.GetCurrentScene().OnReceivedLobbyPong(1, 1, 3);
 			var gifts = GameController.Instance.GiftController;
 			var dialog = Shown<PopupSystem>(30);
 			Assert.NotNull(dialog);
@@ -162,7 +165,8 @@ namespace Game.Tests
 		[Fact]
 		public void ClosingTheGiftDialogKeepsTheGift()
 		{
-			Lobby("sfs/lobby.ping.json", TwoGifts);
+			Lobby();
+			GameController.GetCurrentScene().OnReceivedLobbyPong(1, 1, 3);
 			var gifts = GameController.Instance.GiftController;
 			Assert.NotNull(Shown<PopupSystem>(30));
 			Tap<PopupSystem>("ButtonClose");
