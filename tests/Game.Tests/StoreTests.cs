@@ -50,19 +50,31 @@ namespace Game.Tests
 			Assert.True(Host.Tap(path), "no object " + path);
 		}
 
+		// The game is started once for these tests and stays in the lobby; each test brings its server data and closes what it opened.
 		static void GuestToLobby(string data = null)
 		{
-			Host.Paced = true;
-			// The game is started again in this process: billing is set up again at login, as at a fresh start.
-			typeof(StoreController).GetProperty("IsInitialized").SetValue(null, false);
 			Server.GameServer.Start(data ?? ServerData);
+			if (GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameClient.Instance.IsLoggedIn && StoreController.IsInitialized)
+				return;
+			Host.Paced = true;
+			// A game started before in this process: billing is set up again at login, as at a fresh start.
+			typeof(StoreController).GetProperty("IsInitialized").SetValue(null, false);
 			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-store-test-" + Path.GetRandomFileName()));
-			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached\n" + Host.Look());
 			Host.Wait(2);
 			Tap<PopupLoginSelector>("ButtonGuestLogin");
 			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
 			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && StoreController.IsInitialized, 60), "the lobby was not reached");
 			Host.Wait(10);
+		}
+
+		static void ClosePopups()
+		{
+			var scene = GameController.GetCurrentScene();
+			scene.ClosePopup<PopupError>();
+			scene.ClosePopup<PopupPurchaseFeedback>();
+			scene.ClosePopup<PopupStore>();
+			Host.Wait(2);
 		}
 
 		static void OpenCoinStoreAndBuyTheFirstBand()
@@ -78,11 +90,13 @@ namespace Game.Tests
 		public void CoinStorePurchaseEndsUnpaid()
 		{
 			GuestToLobby();
+			long coins = GameClient.Instance.Player.UserVariables.Coins;
 			OpenCoinStoreAndBuyTheFirstBand();
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "no purchase error shown");
 			Assert.Contains("\"PopupError.PurchaseGenericFailed\"", Host.Look());
-			Assert.Equal(5000, GameClient.Instance.Player.UserVariables.Coins);
+			Assert.Equal(coins, GameClient.Instance.Player.UserVariables.Coins);
 			Assert.Empty(StoreController.Instance.GetPendingReceipts());
+			ClosePopups();
 		}
 
 		// Job 43: a purchase the test pays goes through the receipt check on the server, which credits the pack.
@@ -99,6 +113,7 @@ namespace Game.Tests
 			Assert.Empty(StoreController.Instance.GetPendingReceipts());
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPurchaseFeedback>() != null, 5), "no purchase feedback");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupError>());
+			ClosePopups();
 		}
 	}
 }
