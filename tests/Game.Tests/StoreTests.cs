@@ -50,11 +50,11 @@ namespace Game.Tests
 			Assert.True(Host.Tap(path), "no object " + path);
 		}
 
-		// The game is started once for these tests and stays in the lobby; each test brings its server data and closes what it opened.
+		// The game is started once for the tests that stay in the lobby (each brings its server data and closes what it opened); elsewhere it starts again.
 		static void GuestToLobby(string data = null)
 		{
 			Server.GameServer.Start(data ?? ServerData);
-			if (GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameClient.Instance.IsLoggedIn && StoreController.IsInitialized)
+			if (GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameClient.Instance.IsLoggedIn && StoreController.IsInitialized && UnityEngine.Object.FindObjectOfType<PopupLoading>() == null)
 				return;
 			Host.Paced = true;
 			// A game started before in this process: billing is set up again at login, as at a fresh start.
@@ -80,7 +80,8 @@ namespace Game.Tests
 		static void OpenCoinStoreAndBuyTheFirstBand()
 		{
 			Tap<UserEconomyInfoWidget>("ButtonCoins");
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Length == 3, 10), "the store shows no packs\n" + Host.Look());
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Length == 3, 10), "the store shows no packs");
+			Host.Wait(2);
 			Assert.Contains("\"Chest of coins\"", Host.Look());
 			Tap<PopupStore>("VirtualBandsList/Band1/StoreBandWidget(Clone)/ButtonBuy");
 		}
@@ -114,6 +115,23 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPurchaseFeedback>() != null, 5), "no purchase feedback");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupError>());
 			ClosePopups();
+		}
+
+		// Job 12: a VIP-locked room asks for the VIP item (as its cover does); the lounge offers it and buying it with coins is confirmed.
+		[Fact]
+		public void VipAccessIsOfferedAndBought()
+		{
+			GuestToLobby();
+			var client = (BingoGameClient)GameClient.Instance;
+			client.RequestCreateGame();
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is BingoLoungeScene, 30), "the lounge was not reached");
+			Host.Wait(3);
+			client.RequestItemsByEquipmentType("vip", "vip");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoBuyVIP>() != null, 10), "no VIP offer");
+			Host.Wait(3);
+			Assert.Contains("\"25000\"", Host.Look());
+			Tap<PopupBingoBuyVIP>("ButtonBuyCoins");
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("\"PopupBingoBuyVIP.confirm\""), 10), "the purchase was not confirmed");
 		}
 	}
 }
