@@ -133,5 +133,31 @@ namespace Game.Tests
 			Tap<PopupBingoBuyVIP>("ButtonBuyCoins");
 			Assert.True(Host.WaitFor(() => Host.Look().Contains("\"PopupBingoBuyVIP.confirm\""), 10), "the purchase was not confirmed");
 		}
+
+		class PageMessage : TaldaRio.WebViewSDK.IWebViewMessage
+		{
+			public string Path, Type;
+			public string GetPath() => Path;
+			public System.Collections.Generic.Dictionary<string, string> GetData() => new System.Collections.Generic.Dictionary<string, string> { { "type", Type } };
+			public string GetRawMessage() => "uniwebview://" + Path + "?type=" + Type;
+		}
+
+		// Job 45: the lobby's item store button opens the web item store with the player's session; the page's close message closes it.
+		[Fact]
+		public void ItemStoreOpensWithTheSessionAndClosesOnThePagesMessage()
+		{
+			GuestToLobby();
+			Tap<Bingo.BingoLobbyScene>("ButtonItemStore");
+			TaldaRio.Scripts.Popups.PopupStoreWebview store = null;
+			Assert.True(Host.WaitFor(() => (store = UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupStoreWebview>()) != null, 10), "no item store");
+			Host.Wait(1);
+			string url = store.widgetWebview.CurrentUrl;
+			Assert.StartsWith("http://127.0.0.1:8080/cdn/html5/itemshop/index.html?", url);
+			Assert.Contains("talsavikToken=guest-token-1001", url);
+			Assert.Contains("openInventory=false", url);
+			typeof(WidgetWebview).GetMethod("HandleOwnMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(store.widgetWebview, new object[] { new PageMessage { Path = "store", Type = "close" } });
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupStoreWebview>() == null, 10), "the item store did not close");
+		}
 	}
 }
