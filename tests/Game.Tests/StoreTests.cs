@@ -11,7 +11,15 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 43, 45, 12, 46, 47: the coin store, the item store, VIP, campaigns and promos, run from the lobby.
+	// Runs a class's tests by name: the store tests share one game in the lobby and the one that leaves it (VIP, to the lounge) comes last.
+	public class ByName : Xunit.Sdk.ITestCaseOrderer
+	{
+		public System.Collections.Generic.IEnumerable<T> OrderTestCases<T>(System.Collections.Generic.IEnumerable<T> cases) where T : Xunit.Abstractions.ITestCase
+			=> cases.OrderBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
+	}
+
+	// Jobs 43, 45 and 12: the coin store, the item store and VIP access, run from the lobby.
+	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class StoreTests
 	{
 		static string ServerData => Path.Combine(AppContext.BaseDirectory, "ServerData");
@@ -74,6 +82,7 @@ namespace Game.Tests
 			scene.ClosePopup<PopupError>();
 			scene.ClosePopup<PopupPurchaseFeedback>();
 			scene.ClosePopup<PopupStore>();
+			Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoading>() == null, 10);
 			Host.Wait(2);
 		}
 
@@ -115,6 +124,25 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPurchaseFeedback>() != null, 5), "no purchase feedback");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupError>());
 			ClosePopups();
+		}
+
+		// Job 43: a paid receipt the server refuses stays pending and the player is asked to verify it again; the next check, once the server accepts it, clears it.
+		[Fact]
+		public void RefusedReceiptStaysPendingUntilVerifiedAgain()
+		{
+			GuestToLobby();
+			StandInStore.PayNextPurchase();
+			OpenCoinStoreAndBuyTheFirstBand();
+			Assert.True(Host.WaitFor(() => StoreController.Instance.GetPendingReceipts().Count == 1, 10), "no pending receipt");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupGeneric>() != null, 10), "not asked to verify again");
+			var pending = StoreController.Instance.GetPendingReceipts();
+			Assert.Equal("bingo.coins.150000", Assert.Single(pending).Id);
+			GameController.GetCurrentScene().ClosePopup<PopupGeneric>();
+			ClosePopups();
+			Server.GameServer.Start(DataWith(("rest/POST/api/payment/{}/{}.json", "{ \"consume\": true }")));
+			StoreController.Instance.VerifyPendingReceipts();
+			Assert.True(Host.WaitFor(() => StoreController.Instance.GetPendingReceipts().Count == 0 && StoreController.Instance.ShowStartupVerify, 10), "the receipt was not verified again");
+			Server.GameServer.Start(ServerData);
 		}
 
 		// Job 12: a VIP-locked room asks for the VIP item (as its cover does); the lounge offers it and buying it with coins is confirmed.
