@@ -11,7 +11,15 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 43, 45, 12, 46, 47: the coin store, the item store, VIP, campaigns and promos, run from the lobby.
+	// Runs a class's tests by name: the store tests share one game in the lobby and the one that leaves it (VIP, to the lounge) comes last.
+	public class ByName : Xunit.Sdk.ITestCaseOrderer
+	{
+		public System.Collections.Generic.IEnumerable<T> OrderTestCases<T>(System.Collections.Generic.IEnumerable<T> cases) where T : Xunit.Abstractions.ITestCase
+			=> cases.OrderBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
+	}
+
+	// Jobs 43, 45 and 12: the coin store, the item store and VIP access, run from the lobby.
+	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class StoreTests
 	{
 		static string ServerData => Path.Combine(AppContext.BaseDirectory, "ServerData");
@@ -50,14 +58,17 @@ namespace Game.Tests
 			Assert.True(Host.Tap(path), "no object " + path);
 		}
 
+		// The game is started once for the tests that stay in the lobby (each brings its server data and closes what it opened); elsewhere it starts again.
 		static void GuestToLobby(string data = null)
 		{
-			Host.Paced = true;
-			// The game is started again in this process: billing is set up again at login, as at a fresh start.
-			typeof(StoreController).GetProperty("IsInitialized").SetValue(null, false);
 			Server.GameServer.Start(data ?? ServerData);
+			if (GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameClient.Instance.IsLoggedIn && StoreController.IsInitialized && UnityEngine.Object.FindObjectOfType<PopupLoading>() == null)
+				return;
+			Host.Paced = true;
+			// A game started before in this process: billing is set up again at login, as at a fresh start.
+			typeof(StoreController).GetProperty("IsInitialized").SetValue(null, false);
 			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-store-test-" + Path.GetRandomFileName()));
-			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached\n" + Host.Look());
 			Host.Wait(2);
 			Tap<PopupLoginSelector>("ButtonGuestLogin");
 			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
@@ -65,10 +76,21 @@ namespace Game.Tests
 			Host.Wait(10);
 		}
 
+		static void ClosePopups()
+		{
+			var scene = GameController.GetCurrentScene();
+			scene.ClosePopup<PopupError>();
+			scene.ClosePopup<PopupPurchaseFeedback>();
+			scene.ClosePopup<PopupStore>();
+			Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoading>() == null, 10);
+			Host.Wait(2);
+		}
+
 		static void OpenCoinStoreAndBuyTheFirstBand()
 		{
 			Tap<UserEconomyInfoWidget>("ButtonCoins");
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Length == 3, 10), "the store shows no packs\n" + Host.Look());
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Length == 3, 10), "the store shows no packs");
+			Host.Wait(2);
 			Assert.Contains("\"Chest of coins\"", Host.Look());
 			Tap<PopupStore>("VirtualBandsList/Band1/StoreBandWidget(Clone)/ButtonBuy");
 		}
@@ -78,11 +100,13 @@ namespace Game.Tests
 		public void CoinStorePurchaseEndsUnpaid()
 		{
 			GuestToLobby();
+			long coins = GameClient.Instance.Player.UserVariables.Coins;
 			OpenCoinStoreAndBuyTheFirstBand();
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "no purchase error shown");
 			Assert.Contains("\"PopupError.PurchaseGenericFailed\"", Host.Look());
-			Assert.Equal(5000, GameClient.Instance.Player.UserVariables.Coins);
+			Assert.Equal(coins, GameClient.Instance.Player.UserVariables.Coins);
 			Assert.Empty(StoreController.Instance.GetPendingReceipts());
+			ClosePopups();
 		}
 
 		// Job 43: a purchase the test pays goes through the receipt check on the server, which credits the pack.
@@ -99,6 +123,69 @@ namespace Game.Tests
 			Assert.Empty(StoreController.Instance.GetPendingReceipts());
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPurchaseFeedback>() != null, 5), "no purchase feedback");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupError>());
+			ClosePopups();
+		}
+
+		// Job 43: a paid receipt the server refuses stays pending and the player is asked to verify it again; the next check, once the server accepts it, clears it.
+		[Fact]
+		public void RefusedReceiptStaysPendingUntilVerifiedAgain()
+		{
+			GuestToLobby();
+			StandInStore.PayNextPurchase();
+			OpenCoinStoreAndBuyTheFirstBand();
+			Assert.True(Host.WaitFor(() => StoreController.Instance.GetPendingReceipts().Count == 1, 10), "no pending receipt");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupGeneric>() != null, 10), "not asked to verify again");
+			var pending = StoreController.Instance.GetPendingReceipts();
+			Assert.Equal("bingo.coins.150000", Assert.Single(pending).Id);
+			GameController.GetCurrentScene().ClosePopup<PopupGeneric>();
+			ClosePopups();
+			Server.GameServer.Start(DataWith(("rest/POST/api/payment/{}/{}.json", "{ \"consume\": true }")));
+			StoreController.Instance.VerifyPendingReceipts();
+			Assert.True(Host.WaitFor(() => StoreController.Instance.GetPendingReceipts().Count == 0 && StoreController.Instance.ShowStartupVerify, 10), "the receipt was not verified again");
+			Server.GameServer.Start(ServerData);
+		}
+
+		// Job 12: a VIP-locked room asks for the VIP item (as its cover does); the lounge offers it and buying it with coins is confirmed.
+		[Fact]
+		public void VipAccessIsOfferedAndBought()
+		{
+			GuestToLobby();
+			var client = (BingoGameClient)GameClient.Instance;
+			client.RequestCreateGame();
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is BingoLoungeScene, 30), "the lounge was not reached");
+			Host.Wait(3);
+			client.RequestItemsByEquipmentType("vip", "vip");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoBuyVIP>() != null, 10), "no VIP offer");
+			Host.Wait(3);
+			Assert.Contains("\"25000\"", Host.Look());
+			Tap<PopupBingoBuyVIP>("ButtonBuyCoins");
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("\"PopupBingoBuyVIP.confirm\""), 10), "the purchase was not confirmed");
+		}
+
+		class PageMessage : TaldaRio.WebViewSDK.IWebViewMessage
+		{
+			public string Path, Type;
+			public string GetPath() => Path;
+			public System.Collections.Generic.Dictionary<string, string> GetData() => new System.Collections.Generic.Dictionary<string, string> { { "type", Type } };
+			public string GetRawMessage() => "uniwebview://" + Path + "?type=" + Type;
+		}
+
+		// Job 45: the lobby's item store button opens the web item store with the player's session; the page's close message closes it.
+		[Fact]
+		public void ItemStoreOpensWithTheSessionAndClosesOnThePagesMessage()
+		{
+			GuestToLobby();
+			Tap<Bingo.BingoLobbyScene>("ButtonItemStore");
+			TaldaRio.Scripts.Popups.PopupStoreWebview store = null;
+			Assert.True(Host.WaitFor(() => (store = UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupStoreWebview>()) != null, 10), "no item store");
+			Host.Wait(1);
+			string url = store.widgetWebview.CurrentUrl;
+			Assert.StartsWith("http://127.0.0.1:8080/cdn/html5/itemshop/index.html?", url);
+			Assert.Contains("talsavikToken=guest-token-1001", url);
+			Assert.Contains("openInventory=false", url);
+			typeof(WidgetWebview).GetMethod("HandleOwnMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(store.widgetWebview, new object[] { new PageMessage { Path = "store", Type = "close" } });
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupStoreWebview>() == null, 10), "the item store did not close");
 		}
 	}
 }
