@@ -1,0 +1,74 @@
+using System;
+using System.IO;
+using System.Linq;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+using UIButton = UnityEngine.UI.Button;
+using UIText = UnityEngine.UI.Text;
+
+namespace Game.Tests
+{
+	// Jobs 54-57: admin menu, themes and bundles, analytics, private tables; from the program's start against the server stand-in's data.
+	public class MiscTests
+	{
+		static string AdminLogin => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/login.json")).Replace("\"playerId\": 1 }", "\"playerId\": 1, \"privilegeId\": 3 }");
+
+		// The game runs once per process: started if not yet, logged in again (admin or not) against the given data, then the lobby built anew.
+		static void ToLobby(bool admin)
+		{
+			PlayerHost.Player.Paced = false;
+			Server.GameServer.Start(admin ? RoomsTests.DataWith(("sfs/login.json", AdminLogin)) : RoomsTests.DataWith());
+			var started = UnityEngine.Object.FindObjectOfType<GameController>();
+			if (!started)
+			{
+				PlayerHost.Player.Start(Path.Combine(Path.GetTempPath(), "bingo-misc-test-" + Path.GetRandomFileName()));
+				Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is LoginScene || GameController.GetCurrentScene() is BaseLobbyScene), "the Entry scene did not move on");
+			}
+			var connection = GameController.Instance.Connection;
+			if (GameClient.Instance.IsConnected)
+			{
+				connection.ForceDisconnect();
+				Assert.True(RoomsTests.Until(() => !GameClient.Instance.IsConnected && !connection.HasRunningJob()), "no disconnect");
+			}
+			connection.Retry(TalsavikConnection.LoginType.Guest, null);
+			Assert.True(RoomsTests.Until(() => connection.IsConnectionReady() && GameClient.Instance.IsPlayerAdmin() == admin), "no log-in");
+			RoomsTests.Until(() => !Traveler.IsTraveling && GameController.GetCurrentScene() != null);
+			var before = GameController.GetCurrentScene();
+			UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyScene");
+			Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene l && l != before && !Traveler.IsTraveling && PlayerHost.Player.Find("LobbyScene") != null), "the lobby was not reached from " + before + " " + GameController.GetCurrentScene() + " " + Traveler.IsTraveling);
+		}
+
+		// Job 56: an admin's lobby shows the bingo admin button (it opens the bingo admin menu); the admin menu lists the admin-only
+		// tabs, and Remote Prefs' user reset reaches the server (lobby.admin), which drops the connection.
+		[Fact]
+		public void AdminOpensTheMenusAndResetsTheUserOnTheServer()
+		{
+			ToLobby(true);
+			// The lobby is rebuilt outside the Traveler (so it takes no taps): the button is pressed as a tap would press it.
+			var adminButton = PlayerHost.Player.Find("LobbyScene/BingoAdminButton").GetComponent<TaldaRio.Button>();
+			adminButton.OnTouched(adminButton);
+			Assert.NotNull(PlayerHost.Player.Find("BingoAdminMenu(Clone)"));
+			AdminMenu.Open();
+			PlayerHost.Player.Frame();
+			var tabs = PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryPanel/Content").GetComponentsInChildren<UIButton>();
+			tabs.First(b => b.GetComponentInChildren<UIText>().text == "Remote Prefs (A)").onClick.Invoke();
+			Assert.Equal("Remote Prefs", PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryTitleText").GetComponent<UIText>().text);
+			Assert.True(GameClient.Instance.IsTheoreticallyConnected);
+			PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/ContentPanel/PrefsAdminMenu(Clone)/ResetUserButton").GetComponent<UIButton>().onClick.Invoke();
+			Assert.True(RoomsTests.Until(() => !GameClient.Instance.IsTheoreticallyConnected, 5), "the server did not drop the reset user");
+		}
+
+		// The admin menu does not open for a player who is not an admin: no bingo admin button, no menu button, no admin-only tab.
+		[Fact]
+		public void PlayerWhoIsNotAdminGetsNoAdminMenu()
+		{
+			ToLobby(false);
+			PlayerHost.Player.Frame();
+			Assert.Null(PlayerHost.Player.Find("LobbyScene/BingoAdminButton"));
+			Assert.False(AdminMenu.CanShowMenuButton());
+			GameClient.EnableAdminMenu = true;
+			Assert.Null(PlayerHost.Player.Find("OldAdminMenu(Clone)"));
+		}
+	}
+}
