@@ -69,6 +69,7 @@ namespace Game.Tests
 			Assert.False(AdminMenu.CanShowMenuButton());
 			GameClient.EnableAdminMenu = true;
 			Assert.Null(PlayerHost.Player.Find("OldAdminMenu(Clone)"));
+			Assert.False(GameClient.EnableAdminMenu);
 		}
 	}
 }
