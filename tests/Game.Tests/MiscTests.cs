@@ -71,5 +71,23 @@ namespace Game.Tests
 			Assert.Null(PlayerHost.Player.Find("OldAdminMenu(Clone)"));
 			Assert.False(GameClient.EnableAdminMenu);
 		}
+
+		// Job 54: the campaign's theme command moves the lobby to that theme: its background comes from the theme's folder on the CDN
+		// stand-in and the theme gate opens once the downloads land.
+		[Fact]
+		public void ThemeCommandReskinsTheLobbyFromTheCdn()
+		{
+			ToLobby(false);
+			try
+			{
+				CampaignCommandProcessor.ProcessCommand("theme", new System.Collections.Hashtable { { "theme", "christmas" } }, new System.Collections.Hashtable());
+				var background = PlayerHost.Player.Find("LobbyScene/Background").GetComponent<RemoteSprite>();
+				Assert.Equal("christmas", ThemeManager.Instance.CurrentTheme);
+				Assert.True(RoomsTests.Until(() => ThemeManager.Instance.IsReady, 10), "the theme gate did not open");
+				Assert.Equal("graphicsResources/mobile/bingo/themes/christmas/lobby/bg", background.Resource);
+				Assert.True(RoomsTests.Until(() => background.RemoteTexture != null, 10), "no texture");
+			}
+			finally { ThemeManager.Instance.UpdateTheme(ThemeManager.DEFAULT_THEME); }
+		}
 	}
 }

@@ -67,15 +67,14 @@ namespace TaldaRio.Jobs
             AsyncJobDelegate asyncTaskCallMethod = task.Run;
             // Runs the job asynchronously; TaskCallback fires when it ends, whether it succeeded
             // or failed.
-            asyncTaskCallMethod.BeginInvoke(TaskCallback, asyncTaskCallMethod);
+            System.Threading.Tasks.Task.Run(() => asyncTaskCallMethod()).ContinueWith(TaskCallback);
         }
 
         private void TaskCallback(IAsyncResult ar)
         {
             try
             {
-                AsyncJobDelegate tmpcaller = ar.AsyncState as AsyncJobDelegate;
-                tmpcaller.EndInvoke(ar);
+                ((System.Threading.Tasks.Task)ar).Wait();
             }
             catch(Exception e)
             {
