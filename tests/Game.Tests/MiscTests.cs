@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using TaldaRio;
+using TaldaRio.Analytics;
 using UnityEngine;
 using Xunit;
 using UIButton = UnityEngine.UI.Button;
@@ -88,6 +89,34 @@ namespace Game.Tests
 				Assert.True(RoomsTests.Until(() => background.RemoteTexture != null, 10), "no texture");
 			}
 			finally { ThemeManager.Instance.UpdateTheme(ThemeManager.DEFAULT_THEME); }
+		}
+
+		// Job 55: with the server's analytics settings the logged-in player's device and UI events reach the deltaDNA stand-in with the
+		// player's facts, a special offer press goes out as its own event, and the HTTP profiling group times the game's GET requests.
+		[Fact]
+		public void AnalyticsEventsAndProfilingStatsAreRecorded()
+		{
+			ToLobby(false);
+			var events = DeltaDNA.DDNA.Instance.RecordedEvents;
+			Assert.Contains(events, e => e.Key == "clientDevice" && e.Value["clientVersion"] as string == "1.0.0");
+			Assert.Contains(events, e => e.Key == "uiInteraction" && e.Value["UIType"] as string == "scene" && e.Value["UIName"] as string == "lobby" && e.Value["UIAction"] as string == "show");
+			TalsavikAnalytics.Instance.RegisterSpecialOfferEvent(new SpecialOfferEvent(SpecialOfferInteraction.PRESS));
+			var press = events.Last();
+			Assert.Equal("specialOfferButton", press.Key);
+			Assert.Equal("PRESS", press.Value["specialOfferInteractionType"]);
+			Assert.Equal(1L, Convert.ToInt64(press.Value["userLevel"]));
+
+			TaldaRio.Profiling.ScriptProfiler.Init();
+			Assert.Null(TaldaRio.Profiling.ScriptProfiler.GetStat<HTTPGetStat>());
+			TaldaRio.Profiling.ScriptProfiler.EnableStatGroup(typeof(HTTPStatGroup), true);
+			try
+			{
+				bool done = false;
+				PersistentSingleton<HTTPClient, ReuseGameObject>.Instance.Get(Server.GameServer.Start().HttpUrl + "/api/globalProperties", r => done = !r.HasError);
+				Assert.True(RoomsTests.Until(() => done, 10), "no answer");
+				Assert.True(TaldaRio.Profiling.ScriptProfiler.GetStat<HTTPGetStat>().Count >= 1);
+			}
+			finally { TaldaRio.Profiling.ScriptProfiler.EnableStatGroup(typeof(HTTPStatGroup), false); TaldaRio.Profiling.ScriptProfiler.Flush(); }
 		}
 	}
 }
