@@ -1083,6 +1083,8 @@ namespace TaldaRio
         private void UpdateCache(string fileName, FileType fileType, CacheType cacheType, string cacheValue)
         {
             Hashtable section = (Hashtable)this.cacheDescriptor[GetCacheSection(fileType.ToString())];
+            // A texture with a priority bit (e.g. "PriorityHigh, texture") has no section from Init.
+            if (section == null) AddKey(GetCacheSection(fileType.ToString()), section = new Hashtable());
             if (section.ContainsKey(fileName))
             {
                 section.Remove(fileName);

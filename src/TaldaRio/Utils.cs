@@ -518,6 +518,7 @@ namespace TaldaRio {
         }
 
         public static void WriteToFile(string filename, byte[] bytes) {
+            Directory.CreateDirectory(Path.GetDirectoryName(filename));
             File.WriteAllBytes(filename, bytes);
         }
 

@@ -1,6 +1,6 @@
 // Stand-in for the SmartFox game server: listens for the Sfs2X client stand-in on 127.0.0.1:SfsPort and answers login
 // (data/sfs/login.json), extension requests (data/sfs/rooms/<room>/<cmd>.json for a room's own answer, else data/sfs/<cmd>.json)
-// and room group subscriptions; a data file gives the answer and may list messages pushed after it ("push": [{"delay": seconds, ...}]).
+// and room group subscriptions (the group's rooms from data/sfs/roomGroups/<group>.json: {"rooms": [...]}); a data file gives the answer and may list messages pushed after it ("push": [{"delay": seconds, ...}]).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -40,7 +40,8 @@ namespace Server
 					break;
 				case ExtensionRequest ext: Extension(client, ext); break;
 				case SubscribeRoomGroupRequest sub:
-					client.Post(0, () => client.Dispatch(SFSEvent.ROOM_GROUP_SUBSCRIBE, new Hashtable { ["groupId"] = sub.GroupId, ["newRooms"] = new List<Room>() }));
+					var rooms = ((Load("roomGroups/" + sub.GroupId, null)?["rooms"] as JArray)?.OfType<JObject>() ?? new JObject[0]).Select(r => { r["groupId"] = sub.GroupId; return MakeRoom(r); }).ToList();
+					client.Post(0, () => { rooms.ForEach(client.RoomManager.AddRoom); client.Dispatch(SFSEvent.ROOM_GROUP_SUBSCRIBE, new Hashtable { ["groupId"] = sub.GroupId, ["newRooms"] = rooms }); });
 					break;
 				case UnsubscribeRoomGroupRequest unsub:
 					client.Post(0, () => client.Dispatch(SFSEvent.ROOM_GROUP_UNSUBSCRIBE, new Hashtable { ["groupId"] = unsub.GroupId }));
