@@ -118,5 +118,24 @@ namespace Game.Tests
 			}
 			finally { TaldaRio.Profiling.ScriptProfiler.EnableStatGroup(typeof(HTTPStatGroup), false); TaldaRio.Profiling.ScriptProfiler.Flush(); }
 		}
+
+		// Job 57: the lobby's match listing (opened as its lobby button opens it) subscribes to the game room group and lists the
+		// public rooms above the minimum bet, highest bet first; a row's join button asks the server to join that room, without its '$'.
+		[Fact]
+		public void MatchListingListsPublicRoomsAndJoinsOne()
+		{
+			ToLobby(false);
+			Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.join.json", "{ \"push\": [ { \"event\": \"roomJoin\", \"room\": { \"id\": 502, \"name\": \"${nameRoom}\", \"groupId\": \"game\" } } ] }")));
+			GameController.GetCurrentScene().OpenPopup<TaldaRio.MatchListing.PopupMatchListing>("Prefabs/Popups/MatchListing", p => p.Init());
+			GameObject rows = null;
+			Assert.True(RoomsTests.Until(() => (rows = PlayerHost.Player.Find("PopupMatchListing(Clone)/WidgetMatchListingContent/Content")) != null && rows.transform.childCount == 2, 10), "the rooms were not listed");
+			string Label(int row, string name) => rows.transform.GetChild(row).Find(name).GetComponent<tk2dTextMesh>().text;
+			Assert.Equal(new[] { "90,000", "4", "MiniGameInfo.typePairs" }, new[] { Label(0, "LabelPotAmount"), Label(0, "LabelNumPlayers"), Label(0, "LabelTitlePlayers") });
+			var second = rows.transform.GetChild(1).GetComponent<TaldaRio.MatchListing.WidgetMatchListingRow>().Data;
+			Assert.True(second.Bet == 20000 && second.IsFast && second.NumPlayers == 2);
+			var join = rows.transform.Find("WidgetMatchListingRow0/ButtonJoin").GetComponent<TaldaRio.Button>();
+			join.OnTouched(join); // the lobby was rebuilt outside the Traveler, so it takes no taps (see the admin test)
+			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "pairs502", 5), "the room was not joined");
+		}
 	}
 }

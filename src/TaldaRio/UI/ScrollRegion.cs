@@ -117,6 +117,8 @@ namespace TaldaRio.UI
             contentStart = Content.localPosition;
             // Drags inside the view are what scroll it.
             MoveEventInside = true;
+            // Lists built on the region (ScrollList) refresh in the late update.
+            GameController.RegisterUpdateCallback(this, true);
         }
 
         /// <summary>
