@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Linq;
+using TaldaRio;
+using TaldaRio.Analytics;
+using UnityEngine;
+using Xunit;
+using UIButton = UnityEngine.UI.Button;
+using UIText = UnityEngine.UI.Text;
+
+namespace Game.Tests
+{
+	// Jobs 54-57: admin menu, themes and bundles, analytics, private tables; from the program's start against the server stand-in's data.
+	public class MiscTests
+	{
+		static string AdminLogin => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/login.json")).Replace("\"playerId\": 1 }", "\"playerId\": 1, \"privilegeId\": 3 }");
+
+		// The game runs once per process: started if not yet, logged in again (admin or not) against the given data, then the lobby built anew.
+		static void ToLobby(bool admin)
+		{
+			PlayerHost.Player.Paced = false;
+			Server.GameServer.Start(admin ? RoomsTests.DataWith(("sfs/login.json", AdminLogin)) : RoomsTests.DataWith());
+			var started = UnityEngine.Object.FindObjectOfType<GameController>();
+			if (!started)
+			{
+				PlayerHost.Player.Start(Path.Combine(Path.GetTempPath(), "bingo-misc-test-" + Path.GetRandomFileName()));
+				Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is LoginScene || GameController.GetCurrentScene() is BaseLobbyScene), "the Entry scene did not move on");
+			}
+			var connection = GameController.Instance.Connection;
+			if (GameClient.Instance.IsConnected)
+			{
+				connection.ForceDisconnect();
+				Assert.True(RoomsTests.Until(() => !GameClient.Instance.IsConnected && !connection.HasRunningJob()), "no disconnect");
+			}
+			connection.Retry(TalsavikConnection.LoginType.Guest, null);
+			Assert.True(RoomsTests.Until(() => connection.IsConnectionReady() && GameClient.Instance.IsPlayerAdmin() == admin), "no log-in");
+			RoomsTests.Until(() => !Traveler.IsTraveling && GameController.GetCurrentScene() != null);
+			var before = GameController.GetCurrentScene();
+			UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyScene");
+			Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene l && l != before && !Traveler.IsTraveling && PlayerHost.Player.Find("LobbyScene") != null), "the lobby was not reached from " + before + " " + GameController.GetCurrentScene() + " " + Traveler.IsTraveling);
+		}
+
+		// Job 56: an admin's lobby shows the bingo admin button (it opens the bingo admin menu); the admin menu lists the admin-only
+		// tabs, and Remote Prefs' user reset reaches the server (lobby.admin), which drops the connection.
+		[Fact]
+		public void AdminOpensTheMenusAndResetsTheUserOnTheServer()
+		{
+			ToLobby(true);
+			// The lobby is rebuilt outside the Traveler (so it takes no taps): the button is pressed as a tap would press it.
+			var adminButton = PlayerHost.Player.Find("LobbyScene/BingoAdminButton").GetComponent<TaldaRio.Button>();
+			adminButton.OnTouched(adminButton);
+			Assert.NotNull(PlayerHost.Player.Find("BingoAdminMenu(Clone)"));
+			AdminMenu.Open();
+			PlayerHost.Player.Frame();
+			var tabs = PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryPanel/Content").GetComponentsInChildren<UIButton>();
+			tabs.First(b => b.GetComponentInChildren<UIText>().text == "Remote Prefs (A)").onClick.Invoke();
+			Assert.Equal("Remote Prefs", PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryTitleText").GetComponent<UIText>().text);
+			Assert.True(GameClient.Instance.IsTheoreticallyConnected);
+			PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/ContentPanel/PrefsAdminMenu(Clone)/ResetUserButton").GetComponent<UIButton>().onClick.Invoke();
+			Assert.True(RoomsTests.Until(() => !GameClient.Instance.IsTheoreticallyConnected, 5), "the server did not drop the reset user");
+		}
+
+		// The admin menu does not open for a player who is not an admin: no bingo admin button, no menu button, no admin-only tab.
+		[Fact]
+		public void PlayerWhoIsNotAdminGetsNoAdminMenu()
+		{
+			ToLobby(false);
+			PlayerHost.Player.Frame();
+			Assert.Null(PlayerHost.Player.Find("LobbyScene/BingoAdminButton"));
+			Assert.False(AdminMenu.CanShowMenuButton());
+			GameClient.EnableAdminMenu = true;
+			Assert.Null(PlayerHost.Player.Find("OldAdminMenu(Clone)"));
+			Assert.False(GameClient.EnableAdminMenu);
+		}
+
+		// Job 54: the campaign's theme command moves the lobby to that theme: its background comes from the theme's folder on the CDN
+		// stand-in and the theme gate opens once the downloads land.
+		[Fact]
+		public void ThemeCommandReskinsTheLobbyFromTheCdn()
+		{
+			ToLobby(false);
+			try
+			{
+				CampaignCommandProcessor.ProcessCommand("theme", new System.Collections.Hashtable { { "theme", "christmas" } }, new System.Collections.Hashtable());
+				var background = PlayerHost.Player.Find("LobbyScene/Background").GetComponent<RemoteSprite>();
+				Assert.Equal("christmas", ThemeManager.Instance.CurrentTheme);
+				Assert.True(RoomsTests.Until(() => ThemeManager.Instance.IsReady, 10), "the theme gate did not open");
+				Assert.Equal("graphicsResources/mobile/bingo/themes/christmas/lobby/bg", background.Resource);
+				Assert.True(RoomsTests.Until(() => background.RemoteTexture != null, 10), "no texture");
+			}
+			finally { ThemeManager.Instance.UpdateTheme(ThemeManager.DEFAULT_THEME); }
+		}
+
+		// Job 55: with the server's analytics settings the logged-in player's device and UI events reach the deltaDNA stand-in with the
+		// player's facts, a special offer press goes out as its own event, and the HTTP profiling group times the game's GET requests.
+		[Fact]
+		public void AnalyticsEventsAndProfilingStatsAreRecorded()
+		{
+			ToLobby(false);
+			var events = DeltaDNA.DDNA.Instance.RecordedEvents;
+			Assert.Contains(events, e => e.Key == "clientDevice" && e.Value["clientVersion"] as string == "1.0.0");
+			Assert.Contains(events, e => e.Key == "uiInteraction" && e.Value["UIType"] as string == "scene" && e.Value["UIName"] as string == "lobby" && e.Value["UIAction"] as string == "show");
+			TalsavikAnalytics.Instance.RegisterSpecialOfferEvent(new SpecialOfferEvent(SpecialOfferInteraction.PRESS));
+			var press = events.Last();
+			Assert.Equal("specialOfferButton", press.Key);
+			Assert.Equal("PRESS", press.Value["specialOfferInteractionType"]);
+			Assert.Equal(1L, Convert.ToInt64(press.Value["userLevel"]));
+
+			TaldaRio.Profiling.ScriptProfiler.Init();
+			Assert.Null(TaldaRio.Profiling.ScriptProfiler.GetStat<HTTPGetStat>());
+			TaldaRio.Profiling.ScriptProfiler.EnableStatGroup(typeof(HTTPStatGroup), true);
+			try
+			{
+				bool done = false;
+				PersistentSingleton<HTTPClient, ReuseGameObject>.Instance.Get(Server.GameServer.Start().HttpUrl + "/api/globalProperties", r => done = !r.HasError);
+				Assert.True(RoomsTests.Until(() => done, 10), "no answer");
+				Assert.True(TaldaRio.Profiling.ScriptProfiler.GetStat<HTTPGetStat>().Count >= 1);
+			}
+			finally { TaldaRio.Profiling.ScriptProfiler.EnableStatGroup(typeof(HTTPStatGroup), false); TaldaRio.Profiling.ScriptProfiler.Flush(); }
+		}
+
+		// Job 57: the lobby's match listing (opened as its lobby button opens it) subscribes to the game room group and lists the
+		// public rooms above the minimum bet, highest bet first; a row's join button asks the server to join that room, without its '$'.
+		[Fact]
+		public void MatchListingListsPublicRoomsAndJoinsOne()
+		{
+			ToLobby(false);
+			Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.join.json", "{ \"push\": [ { \"event\": \"roomJoin\", \"room\": { \"id\": 502, \"name\": \"${nameRoom}\", \"groupId\": \"game\" } } ] }")));
+			GameController.GetCurrentScene().OpenPopup<TaldaRio.MatchListing.PopupMatchListing>("Prefabs/Popups/MatchListing", p => p.Init());
+			GameObject rows = null;
+			Assert.True(RoomsTests.Until(() => (rows = PlayerHost.Player.Find("PopupMatchListing(Clone)/WidgetMatchListingContent/Content")) != null && rows.transform.childCount == 2, 10), "the rooms were not listed");
+			string Label(int row, string name) => rows.transform.GetChild(row).Find(name).GetComponent<tk2dTextMesh>().text;
+			Assert.Equal(new[] { "90,000", "4", "MiniGameInfo.typePairs" }, new[] { Label(0, "LabelPotAmount"), Label(0, "LabelNumPlayers"), Label(0, "LabelTitlePlayers") });
+			var second = rows.transform.GetChild(1).GetComponent<TaldaRio.MatchListing.WidgetMatchListingRow>().Data;
+			Assert.True(second.Bet == 20000 && second.IsFast && second.NumPlayers == 2);
+			var join = rows.transform.Find("WidgetMatchListingRow0/ButtonJoin").GetComponent<TaldaRio.Button>();
+			join.OnTouched(join); // the lobby was rebuilt outside the Traveler, so it takes no taps (see the admin test)
+			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "pairs502", 5), "the room was not joined");
+		}
+	}
+}
