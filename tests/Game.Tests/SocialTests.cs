@@ -1,0 +1,173 @@
+using System;
+using System.IO;
+using System.Linq;
+using Bingo;
+using TaldaRio;
+using TaldaRio.Popups;
+using TaldaRio.Popups.Guest;
+using TaldaRio.Settings;
+using UnityEngine;
+using Xunit;
+using Host = PlayerHost.Player;
+
+namespace Game.Tests
+{
+	// Jobs 48-53: friends, invites, the profile, notifications, settings and web pages, run from the program's start to the lobby.
+	public class SocialTests : IClassFixture<SocialTests.Lobby>
+	{
+		// The game started once for these tests (a guest in the lobby), on the shipped server data with the files below.
+		public class Lobby
+		{
+			public readonly BingoLobbyScene Scene = ToLobby(
+				("rest/GET/api/user/config/{}/{}.json", "{ \"metadata\": { \"nounce\": 7 }, \"audio\": { \"music\": false, \"fx\": true } }"),
+				("rest/GET/api/globalProperties.json", MenuRows()),
+				// Lucas (2003) asks to be a friend, then comes online.
+				("sfs/lobby.timeserver.json", "{ \"params\": { \"t\": ${now} }, \"push\": [ { \"delay\": 1, \"cmd\": \"friend.request\", \"params\": { \"idUser\": 2003 } }, "
+					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"));
+		}
+
+		// The shipped server settings with the options menu's tiles (menu_metro): the options panel and the other games.
+		static string MenuRows()
+		{
+			var settings = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")));
+			settings["menu_metro"] = Newtonsoft.Json.Linq.JObject.Parse("{ \"version\": 2, \"rows\": [ { \"elements\": [ { \"name\": \"options\", \"type\": \"popup\", \"title\": \"Options\" }, "
+				+ "{ \"name\": \"more_games\", \"type\": \"popup\", \"title\": \"MoreGames\" } ] } ] }");
+			return settings.ToString();
+		}
+
+		readonly BingoLobbyScene lobby;
+		public SocialTests(Lobby fixture) { lobby = fixture.Scene; }
+
+		static string DataWith(params (string file, string json)[] files)
+		{
+			string src = Path.Combine(AppContext.BaseDirectory, "ServerData"), dir = Path.Combine(Path.GetTempPath(), "bingo-social-" + Path.GetRandomFileName());
+			foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(dir, Path.GetRelativePath(src, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			foreach (var (file, json) in files) { Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file))); File.WriteAllText(Path.Combine(dir, file), json); }
+			return dir;
+		}
+
+		static void Tap(string path) { Host.Wait(0.5f); Assert.True(Host.Tap(path), "no object " + path); Host.Wait(0.5f); }
+
+		static BingoLobbyScene ToLobby(params (string file, string json)[] files)
+		{
+			Host.Paced = true;
+			Server.GameServer.Start(DataWith(files));
+			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-social-test-" + Path.GetRandomFileName()));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene());
+			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginGuestAdvice>() != null, 10), "no guest advice");
+			Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is BingoLobbyScene, 60), "the lobby was not reached");
+			Assert.True(Host.WaitFor(() => !Traveler.IsTraveling && UnityEngine.Object.FindObjectOfType<PopupLoading>() == null, 30), "still loading");
+			return (BingoLobbyScene)GameController.GetCurrentScene();
+		}
+
+		// Job 52: the remote prefs are newer than the device's (higher nounce) and turn the music off; the options panel shows it
+		// off and its music box turns it back on.
+		[Fact]
+		public void RemotePrefsSyncAndTheOptionsPanelTogglesMusic()
+		{
+			Assert.False(AudioUserSettings.IsMusicEnabled);
+			PopupConfiguration popup = null;
+			lobby.OpenPopup<PopupConfiguration>(p => { p.Init(); popup = p; });
+			Assert.True(Host.WaitFor(() => popup != null, 5), "no options panel");
+			var music = popup.GetChildWidget<CheckBox>("ButtonMusic");
+			Assert.False(music.IsChecked());
+			Tap(PathOf(music.transform));
+			Assert.True(music.IsChecked());
+			Assert.True(AudioUserSettings.IsMusicEnabled);
+		}
+
+		// Job 48: the friend list, a friend request pushed by the server and presence: the request is accepted, and when the new
+		// friend comes online his entry is fetched and joins the list.
+		[Fact]
+		public void FriendRequestAcceptedAndTheFriendComesOnline()
+		{
+			var friends = FriendListManager.Instance;
+			Assert.True(Host.WaitFor(() => friends.FriendList.Count() >= 2 && friends.ReceivedRequestList.Count() == 1, 10),
+				"friends not loaded " + friends.FriendList.Count() + " " + friends.ReceivedRequestList.Count());
+			Assert.Equal("Marta", friends.FriendList.GetListData()[0].Relationship.GetDisplayName());
+			Assert.Equal(2003, friends.ReceivedRequestList.GetListData()[0].User.Id);
+			FriendListManager.AcceptFriendRequest(2003);
+			Assert.Equal(0, friends.ReceivedRequestList.Count());
+			Assert.True(Host.WaitFor(() => friends.FriendList.Count() == 3, 25), "the new friend did not join the list");
+			Assert.Contains(friends.FriendList.GetListData(), f => f.Relationship.Friend.Id == 2003 && f.VideoGame.Id == 1);
+		}
+
+		// Job 50: a tap on another player's avatar asks the server for his profile (lobby.profile); the profile popup shows his name,
+		// level and weekly games, and asks for his user variables (lobby.userVariables) for the level bar and trophies.
+		[Fact]
+		public void AnotherPlayersProfileShowsTheServerStats()
+		{
+			GameClient.Instance.RequestUserProfile(2002);
+			PopupUserProfile popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupUserProfile>()) != null, 10), "no profile popup");
+			Host.Wait(1);
+			Assert.Equal("Player2002", popup.GetChildLabel("LabelUserName").text);
+			Assert.Equal("14", popup.GetChildLabel("levelStarLabel").text);
+			Assert.Equal("2", popup.GetChildLabel("LabelTrophies").text);
+			Assert.Equal("40%", popup.GetChildLabel("levelUpPercentage").text);
+			popup.Close();
+		}
+
+		// Job 51: a push for this player arrives while the app runs (not opened from the tray): the game reports it processed to
+		// /fcm/{game}/{platform}/stat and keeps it in the inbox, which the inbox popup lists.
+		[Fact]
+		public void APushLandsInTheInbox()
+		{
+			var message = new Firebase.Messaging.FirebaseMessage { MessageId = "push-77", Data = { ["idUser"] = "1001", ["showOnOpen"] = "true", ["title"] = "Bonus", ["body"] = "Come back" } };
+			// The push service's part: the SDK raises MessageReceived for the listeners the game attached.
+			var received = (EventHandler<Firebase.Messaging.MessageReceivedEventArgs>)typeof(Firebase.Messaging.FirebaseMessaging)
+				.GetField("MessageReceived", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			received(null, new Firebase.Messaging.MessageReceivedEventArgs(message));
+			Assert.True(Host.WaitFor(() => UserInboxSettings.Messages.Values.Any(m => m.Id == "push-77"), 5), "the push did not reach the inbox");
+			lobby.OpenInbox();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupInbox>() != null, 5), "no inbox");
+			Host.Wait(1);
+			Assert.Contains("LabelTitle \"Bonus\"", Host.Look());
+			UnityEngine.Object.FindObjectOfType<PopupInbox>().Close();
+		}
+
+		// Job 49: "invite friends" opens the invite popup; the Facebook app request dialog comes back cancelled (nobody picks friends
+		// here), so no confirmation shows, and the popup closes.
+		[Fact]
+		public void InviteFriendsByFacebookCancelledShowsNoConfirmation()
+		{
+			GameClient.Instance.ShareGame();
+			PopupBingoInviteFriends popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>()) != null, 5), "no invite popup");
+			Tap(PathOf(popup.FacebookButton.transform));
+			Host.Wait(1);
+			Assert.DoesNotContain("PopupBingoInviteFriends.Message", Host.Look());
+			Tap(PathOf(popup.CloseButton.transform));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>() == null, 5), "the invite popup did not close");
+		}
+
+		// Jobs 52 and 53: the menu button opens the options menu, whose tiles come from the server settings; the "more games" tile
+		// asks the game host for the other games and lists them but this one.
+		[Fact]
+		public void TheOptionsMenuListsTheOtherGames()
+		{
+			lobby.OpenPopupUnique<PopupMenuOptions>();
+			PopupMenuOptions menu = null;
+			Assert.True(Host.WaitFor(() => (menu = UnityEngine.Object.FindObjectOfType<PopupMenuOptions>()) != null, 5), "no options menu");
+			Host.Wait(1);
+			Assert.NotNull(menu.transform.Find("ItemsVirtualPosition/Content/options"));
+			// The tile's touch, as the menu's scroll panel hands it on.
+			var tile = menu.transform.Find("ItemsVirtualPosition/Content/more_games").GetComponent<MenuOptionWidget>();
+			tile.OnTouched(tile);
+			PopupMoreGames more = null;
+			Assert.True(Host.WaitFor(() => (more = UnityEngine.Object.FindObjectOfType<PopupMoreGames>()) != null, 10), "no other games");
+			Assert.Equal(2, more.GetComponentsInChildren<MoreGamesWidget>().Length);
+			more.Close();
+			menu.Close();
+		}
+
+		static string PathOf(Transform t) { string p = t.name; for (t = t.parent; t != null; t = t.parent) p = t.name + "/" + p; return p; }
+	}
+}

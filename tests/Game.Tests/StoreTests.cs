@@ -1,0 +1,191 @@
+using System;
+using System.IO;
+using System.Linq;
+using Host = PlayerHost.Player;
+using TaldaRio;
+using TaldaRio.Popups;
+using TaldaRio.Popups.Guest;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using Xunit;
+
+namespace Game.Tests
+{
+	// Runs a class's tests by name: the store tests share one game in the lobby and the one that leaves it (VIP, to the lounge) comes last.
+	public class ByName : Xunit.Sdk.ITestCaseOrderer
+	{
+		public System.Collections.Generic.IEnumerable<T> OrderTestCases<T>(System.Collections.Generic.IEnumerable<T> cases) where T : Xunit.Abstractions.ITestCase
+			=> cases.OrderBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
+	}
+
+	// Jobs 43, 45 and 12: the coin store, the item store and VIP access, run from the lobby.
+	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
+	public class StoreTests
+	{
+		static string ServerData => Path.Combine(AppContext.BaseDirectory, "ServerData");
+
+		// A copy of the shipped server data with some files replaced (path relative to the data folder -> its text).
+		static string DataWith(params (string file, string json)[] files)
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "bingo-store-server-" + Path.GetRandomFileName());
+			foreach (string f in Directory.GetFiles(ServerData, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(dir, Path.GetRelativePath(ServerData, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			foreach (var (file, json) in files)
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file)));
+				File.WriteAllText(Path.Combine(dir, file), json);
+			}
+			return dir;
+		}
+
+		static Transform Shown<T>(string child) where T : Component
+		{
+			Transform b = null;
+			Assert.True(Host.WaitFor(() => (b = UnityEngine.Object.FindObjectsOfType<T>().Select(t => t.transform.Find(child)).FirstOrDefault(x => x != null)) != null, 30), typeof(T).Name + "/" + child + " not shown");
+			return b;
+		}
+
+		// Taps the named child of the open popup or widget T, as a touch on its place on the screen.
+		static void Tap<T>(string child) where T : Component
+		{
+			Transform b = Shown<T>(child);
+			string path = b.name;
+			for (Transform t = b.parent; t != null; t = t.parent) path = t.name + "/" + path;
+			Assert.True(Host.Tap(path), "no object " + path);
+		}
+
+		// The game is started once for the tests that stay in the lobby (each brings its server data and closes what it opened); elsewhere it starts again.
+		static void GuestToLobby(string data = null)
+		{
+			Server.GameServer.Start(data ?? ServerData);
+			if (GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameClient.Instance.IsLoggedIn && StoreController.IsInitialized && UnityEngine.Object.FindObjectOfType<PopupLoading>() == null)
+				return;
+			Host.Paced = true;
+			// A game started before in this process: billing is set up again at login, as at a fresh start.
+			typeof(StoreController).GetProperty("IsInitialized").SetValue(null, false);
+			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-store-test-" + Path.GetRandomFileName()));
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached\n" + Host.Look());
+			Host.Wait(2);
+			Tap<PopupLoginSelector>("ButtonGuestLogin");
+			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && StoreController.IsInitialized, 60), "the lobby was not reached");
+			Host.Wait(10);
+		}
+
+		static void ClosePopups()
+		{
+			var scene = GameController.GetCurrentScene();
+			scene.ClosePopup<PopupError>();
+			scene.ClosePopup<PopupPurchaseFeedback>();
+			scene.ClosePopup<PopupStore>();
+			Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoading>() == null, 10);
+			Host.Wait(2);
+		}
+
+		static void OpenCoinStoreAndBuyTheFirstBand()
+		{
+			Tap<UserEconomyInfoWidget>("ButtonCoins");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectsOfType<StoreBandWidget>().Length == 3, 10), "the store shows no packs");
+			Host.Wait(2);
+			Assert.Contains("\"Chest of coins\"", Host.Look());
+			Tap<PopupStore>("VirtualBandsList/Band1/StoreBandWidget(Clone)/ButtonBuy");
+		}
+
+		// Job 43: the coin store lists the server's packs; a purchase from the player ends unpaid and credits nothing.
+		[Fact]
+		public void CoinStorePurchaseEndsUnpaid()
+		{
+			GuestToLobby();
+			long coins = GameClient.Instance.Player.UserVariables.Coins;
+			OpenCoinStoreAndBuyTheFirstBand();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "no purchase error shown");
+			Assert.Contains("\"PopupError.PurchaseGenericFailed\"", Host.Look());
+			Assert.Equal(coins, GameClient.Instance.Player.UserVariables.Coins);
+			Assert.Empty(StoreController.Instance.GetPendingReceipts());
+			ClosePopups();
+		}
+
+		// Job 43: a purchase the test pays goes through the receipt check on the server, which credits the pack.
+		[Fact]
+		public void PaidPurchaseIsVerifiedAndCredited()
+		{
+			GuestToLobby(DataWith(
+				("rest/POST/api/payment/{}/{}.json", "{ \"consume\": true }"),
+				("sfs/currency.userPayments.json", "{ \"params\": { \"paymentsCount\": 1, \"payments\": [ { \"currencyType\": 0, \"pack\": { \"idCurrencyPack\": 13, \"amount\": 150000, \"currencyType\": 0, \"title\": \"Chest of coins\" } } ] }," +
+					" \"push\": [ { \"event\": \"userVariablesUpdate\", \"variables\": { \"p\": [155000, 20, 0, 0, 100, 0, 0] } } ] }")));
+			StandInStore.PayNextPurchase();
+			OpenCoinStoreAndBuyTheFirstBand();
+			Assert.True(Host.WaitFor(() => GameClient.Instance.Player.UserVariables.Coins == 155000, 10), "the pack was not credited");
+			Assert.Empty(StoreController.Instance.GetPendingReceipts());
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPurchaseFeedback>() != null, 5), "no purchase feedback");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupError>());
+			ClosePopups();
+		}
+
+		// Job 43: a paid receipt the server refuses stays pending and the player is asked to verify it again; the next check, once the server accepts it, clears it.
+		[Fact]
+		public void RefusedReceiptStaysPendingUntilVerifiedAgain()
+		{
+			GuestToLobby();
+			StandInStore.PayNextPurchase();
+			OpenCoinStoreAndBuyTheFirstBand();
+			Assert.True(Host.WaitFor(() => StoreController.Instance.GetPendingReceipts().Count == 1, 10), "no pending receipt");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupGeneric>() != null, 10), "not asked to verify again");
+			var pending = StoreController.Instance.GetPendingReceipts();
+			Assert.Equal("bingo.coins.150000", Assert.Single(pending).Id);
+			GameController.GetCurrentScene().ClosePopup<PopupGeneric>();
+			ClosePopups();
+			Server.GameServer.Start(DataWith(("rest/POST/api/payment/{}/{}.json", "{ \"consume\": true }")));
+			StoreController.Instance.VerifyPendingReceipts();
+			Assert.True(Host.WaitFor(() => StoreController.Instance.GetPendingReceipts().Count == 0 && StoreController.Instance.ShowStartupVerify, 10), "the receipt was not verified again");
+			Server.GameServer.Start(ServerData);
+		}
+
+		// Job 12: a VIP-locked room asks for the VIP item (as its cover does); the lounge offers it and buying it with coins is confirmed.
+		[Fact]
+		public void VipAccessIsOfferedAndBought()
+		{
+			GuestToLobby();
+			var client = (BingoGameClient)GameClient.Instance;
+			client.RequestCreateGame();
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is BingoLoungeScene, 30), "the lounge was not reached");
+			Host.Wait(3);
+			client.RequestItemsByEquipmentType("vip", "vip");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoBuyVIP>() != null, 10), "no VIP offer");
+			Host.Wait(3);
+			Assert.Contains("\"25000\"", Host.Look());
+			Tap<PopupBingoBuyVIP>("ButtonBuyCoins");
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("\"PopupBingoBuyVIP.confirm\""), 10), "the purchase was not confirmed");
+		}
+
+		class PageMessage : TaldaRio.WebViewSDK.IWebViewMessage
+		{
+			public string Path, Type;
+			public string GetPath() => Path;
+			public System.Collections.Generic.Dictionary<string, string> GetData() => new System.Collections.Generic.Dictionary<string, string> { { "type", Type } };
+			public string GetRawMessage() => "uniwebview://" + Path + "?type=" + Type;
+		}
+
+		// Job 45: the lobby's item store button opens the web item store with the player's session; the page's close message closes it.
+		[Fact]
+		public void ItemStoreOpensWithTheSessionAndClosesOnThePagesMessage()
+		{
+			GuestToLobby();
+			Tap<Bingo.BingoLobbyScene>("ButtonItemStore");
+			TaldaRio.Scripts.Popups.PopupStoreWebview store = null;
+			Assert.True(Host.WaitFor(() => (store = UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupStoreWebview>()) != null, 10), "no item store");
+			Host.Wait(1);
+			string url = store.widgetWebview.CurrentUrl;
+			Assert.StartsWith("http://127.0.0.1:8080/cdn/html5/itemshop/index.html?", url);
+			Assert.Contains("talsavikToken=guest-token-1001", url);
+			Assert.Contains("openInventory=false", url);
+			typeof(WidgetWebview).GetMethod("HandleOwnMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(store.widgetWebview, new object[] { new PageMessage { Path = "store", Type = "close" } });
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupStoreWebview>() == null, 10), "the item store did not close");
+		}
+	}
+}
