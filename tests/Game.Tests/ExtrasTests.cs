@@ -33,7 +33,7 @@ namespace Game.Tests
 			string buy = Path.Combine(dir, "sfs/rooms/bingo1/store.buy.json");
 			File.WriteAllText(buy, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(buy).Replace("{\"params\": {}", "{\"delay\": 3, \"params\": {\"purchased\": true}")
 				.Replace("\"u\": true, \"p\": true", "\"u\": false, \"p\": false"), "\"delay\": ([0-9.]+), \"cmd\": \"b\"",
-				m => "\"delay\": " + (double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) + 8).ToString(System.Globalization.CultureInfo.InvariantCulture) + ", \"cmd\": \"b\""));
+				m => "\"delay\": " + (double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) + 60).ToString(System.Globalization.CultureInfo.InvariantCulture) + ", \"cmd\": \"b\""));
 			string props = Path.Combine(dir, "rest/GET/api/globalProperties.json");
 			File.WriteAllText(props, File.ReadAllText(props).Replace("\"bingo_game\":", "\"guest_login\": { \"chat_available\": true }, \"bingo_game\":"));
 			PlayerHost.Player.Paced = false;
