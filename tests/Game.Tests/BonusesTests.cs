@@ -224,12 +224,13 @@ namespace Game.Tests
 		[Fact]
 		public void MissionProgressesFromAtomsAndIsCollected()
 		{
-			Lobby("sfs/lobby.ping.json", "{ \"cmd\": \"lobby.pong\", \"params\": { \"u\": 1, \"r\": 1, \"cg\": 0, \"$atoms$\": ["
+			Lobby("sfs/lobby.achievedAchievements.json", "{ \"params\": { \"ctrans\": [], \"a\": [], \"$atoms$\": ["
 				+ "{ \"uuid\": \"a1\", \"uid\": \"bingo.game.played\" }, { \"uuid\": \"a2\", \"uid\": \"bingo.game.played\" }, { \"uuid\": \"a3\", \"uid\": \"bingo.game.played\" } ] } }");
 			bool loaded = false;
 			MissionsManager.RequestMissions("DEFAULT", new System.Collections.Hashtable(), ok => loaded = ok);
 			Assert.True(Until(() => loaded, 10), "no missions");
 			Assert.Equal(TaldaRio.Quests.UserMission.MissionStatus.Active, Mission(1).Status);
+			GameClient.Instance.RequestAchievementList(GameClient.Instance.GetPlayerTalsavikId());
 			Assert.True(Until(() => Mission(1).Status == TaldaRio.Quests.UserMission.MissionStatus.Completed, 30), "the mission did not complete");
 			bool collected = false;
 			MissionsManager.CollectMissionRewards(Mission(1), _ => collected = true);
