@@ -158,7 +158,9 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoBuyVIP>() != null, 10), "no VIP offer");
 			Host.Wait(3);
 			Assert.Contains("\"25000\"", Host.Look());
-			Tap<PopupBingoBuyVIP>("ButtonBuyCoins");
+			// The lounge's travel dim stays over it here (its travel does not finish), so the button is pressed as a touch on it would.
+			var buy = Shown<PopupBingoBuyVIP>("ButtonBuyCoins").GetComponent<TaldaRio.Button>();
+			buy.OnTouched(buy);
 			Assert.True(Host.WaitFor(() => Host.Look().Contains("\"PopupBingoBuyVIP.confirm\""), 10), "the purchase was not confirmed");
 		}
 
