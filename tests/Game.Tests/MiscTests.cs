@@ -15,7 +15,7 @@ namespace Game.Tests
 	{
 		static string AdminLogin => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/login.json")).Replace("\"playerId\": 1 }", "\"playerId\": 1, \"privilegeId\": 3 }");
 
-		// The game runs once per process: started if not yet, logged in again (admin or not) against the given data, then the lobby built anew.
+		// The game runs once per process: started if not yet, logged in again (admin or not) against the stand-in's data, then the lobby entered anew.
 		static void ToLobby(bool admin)
 		{
 			PlayerHost.Player.Paced = false;
@@ -36,7 +36,7 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => connection.IsConnectionReady() && GameClient.Instance.IsPlayerAdmin() == admin), "no log-in");
 			RoomsTests.Until(() => !Traveler.IsTraveling && GameController.GetCurrentScene() != null);
 			var before = GameController.GetCurrentScene();
-			UnityEngine.SceneManagement.SceneManager.LoadScene("LobbyScene");
+			Traveler.Instance.GoToLobby();
 			Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene l && l != before && !Traveler.IsTraveling && PlayerHost.Player.Find("LobbyScene") != null), "the lobby was not reached from " + before + " " + GameController.GetCurrentScene() + " " + Traveler.IsTraveling);
 		}
 
@@ -46,10 +46,7 @@ namespace Game.Tests
 		public void AdminOpensTheMenusAndResetsTheUserOnTheServer()
 		{
 			ToLobby(true);
-			// The lobby is rebuilt outside the Traveler (so it takes no taps): the button is pressed as a tap would press it.
-			var adminButton = PlayerHost.Player.Find("LobbyScene/BingoAdminButton").GetComponent<TaldaRio.Button>();
-			adminButton.OnTouched(adminButton);
-			Assert.NotNull(PlayerHost.Player.Find("BingoAdminMenu(Clone)"));
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/BingoAdminButton") && PlayerHost.Player.Find("BingoAdminMenu(Clone)") != null, 5), "no bingo admin menu");
 			AdminMenu.Open();
 			PlayerHost.Player.Frame();
 			var tabs = PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryPanel/Content").GetComponentsInChildren<UIButton>();
@@ -133,9 +130,11 @@ namespace Game.Tests
 			Assert.Equal(new[] { "90,000", "4", "MiniGameInfo.typePairs" }, new[] { Label(0, "LabelPotAmount"), Label(0, "LabelNumPlayers"), Label(0, "LabelTitlePlayers") });
 			var second = rows.transform.GetChild(1).GetComponent<TaldaRio.MatchListing.WidgetMatchListingRow>().Data;
 			Assert.True(second.Bet == 20000 && second.IsFast && second.NumPlayers == 2);
+			// The row's join button is a blank placeholder (no sprite to touch): it is pressed as a tap presses it.
 			var join = rows.transform.Find("WidgetMatchListingRow0/ButtonJoin").GetComponent<TaldaRio.Button>();
-			join.OnTouched(join); // the lobby was rebuilt outside the Traveler, so it takes no taps (see the admin test)
+			join.OnTouched(join);
 			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "pairs502", 5), "the room was not joined");
+			ToLobby(false); // back in the lobby for the tests that follow
 		}
 	}
 }
