@@ -58,12 +58,13 @@ namespace Game.Tests
 			Assert.True(Host.Tap(path), "no object " + path);
 		}
 
-		// The game is started once for the tests that stay in the lobby (each brings its server data and closes what it opened); elsewhere it starts again.
+		// The game these tests started stays in the lobby for the next one (each brings its server data and closes what it opened); else it starts again.
 		static void GuestToLobby(string data = null)
 		{
 			Server.GameServer.Start(data ?? ServerData);
-			if (GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameClient.Instance.IsLoggedIn && StoreController.IsInitialized && UnityEngine.Object.FindObjectOfType<PopupLoading>() == null)
+			if (started && GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameClient.Instance.IsLoggedIn && StoreController.IsInitialized && UnityEngine.Object.FindObjectOfType<PopupLoading>() == null)
 				return;
+			started = false;
 			Host.Paced = true;
 			// A game started before in this process: billing is set up again at login, as at a fresh start.
 			typeof(StoreController).GetProperty("IsInitialized").SetValue(null, false);
@@ -74,7 +75,10 @@ namespace Game.Tests
 			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
 			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && StoreController.IsInitialized, 60), "the lobby was not reached");
 			Host.Wait(10);
+			started = true;
 		}
+
+		static bool started;
 
 		static void ClosePopups()
 		{
