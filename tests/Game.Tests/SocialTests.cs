@@ -20,23 +20,14 @@ namespace Game.Tests
 		{
 			public readonly BingoLobbyScene Scene = ToLobby(
 				("rest/GET/api/user/config/{}/{}.json", "{ \"metadata\": { \"nounce\": 7 }, \"audio\": { \"music\": false, \"fx\": true } }"),
-				("rest/GET/api/globalProperties.json", MenuRows()),
 				// Lucas (2003) asks to be a friend, then comes online.
 				("sfs/lobby.timeserver.json", "{ \"params\": { \"t\": ${now} }, \"push\": [ { \"delay\": 1, \"cmd\": \"friend.request\", \"params\": { \"idUser\": 2003 } }, "
 					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"));
 		}
 
-		// The shipped server settings with the options menu's tiles (menu_metro): the options panel and the other games.
-		static string MenuRows()
-		{
-			var settings = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")));
-			settings["menu_metro"] = Newtonsoft.Json.Linq.JObject.Parse("{ \"version\": 2, \"rows\": [ { \"elements\": [ { \"name\": \"options\", \"type\": \"popup\", \"title\": \"Options\" }, "
-				+ "{ \"name\": \"more_games\", \"type\": \"popup\", \"title\": \"MoreGames\" } ] } ] }");
-			return settings.ToString();
-		}
-
-		readonly BingoLobbyScene lobby;
-		public SocialTests(Lobby fixture) { lobby = fixture.Scene; }
+		// The lobby the game shows now (a test may enter it anew).
+		static BingoLobbyScene lobby => (BingoLobbyScene)GameController.GetCurrentScene();
+		public SocialTests(Lobby fixture) { }
 
 		static string DataWith(params (string file, string json)[] files)
 		{
@@ -148,24 +139,54 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>() == null, 5), "the invite popup did not close");
 		}
 
-		// Jobs 52 and 53: the menu button opens the options menu, whose tiles come from the server settings; the "more games" tile
-		// asks the game host for the other games and lists them but this one.
+		// Jobs 52 and 53: the lobby's menu button (from the server's button layout) opens the options menu, whose tiles come from the
+		// server settings; "more games" asks the game host for the other games and lists them but this one, and the help tile opens
+		// its page in a web view once the menu is gone, which shows itself when the page has loaded.
 		[Fact]
-		public void TheOptionsMenuListsTheOtherGames()
+		public void TheOptionsMenuListsTheOtherGamesAndOpensTheHelpPage()
 		{
-			lobby.OpenPopupUnique<PopupMenuOptions>();
+			Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)");
 			PopupMenuOptions menu = null;
 			Assert.True(Host.WaitFor(() => (menu = UnityEngine.Object.FindObjectOfType<PopupMenuOptions>()) != null, 5), "no options menu");
 			Host.Wait(1);
 			Assert.NotNull(menu.transform.Find("ItemsVirtualPosition/Content/options"));
-			// The tile's touch, as the menu's scroll panel hands it on.
-			var tile = menu.transform.Find("ItemsVirtualPosition/Content/more_games").GetComponent<MenuOptionWidget>();
-			tile.OnTouched(tile);
+			// The tiles' touches, as the menu's scroll panel hands them on.
+			MenuOptionWidget Tile(string name) => menu.transform.Find("ItemsVirtualPosition/Content/" + name).GetComponent<MenuOptionWidget>();
+			Tile("more_games").OnTouched(Tile("more_games"));
 			PopupMoreGames more = null;
 			Assert.True(Host.WaitFor(() => (more = UnityEngine.Object.FindObjectOfType<PopupMoreGames>()) != null, 10), "no other games");
 			Assert.Equal(2, more.GetComponentsInChildren<MoreGamesWidget>().Length);
 			more.Close();
-			menu.Close();
+			Tile("help").OnTouched(Tile("help"));
+			PopupWebview page = null;
+			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupWebview>()) != null && page.widgetWebview.Visible, 10), "the help page did not show");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupMenuOptions>());
+			Assert.EndsWith("/home/help", page.CurrentUrl);
+			Tap(PathOf(page.transform.Find("ButtonClose")));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the page did not close");
+		}
+
+		// Job 53: a round won with a prize asks for the rating (PopupBingoGameEnd sets the flag); the next lobby opens the rate popup,
+		// and rating records this version, so the next lobby asks no more.
+		[Fact]
+		public void AWinAsksForARatingInTheNextLobbyOnce()
+		{
+			Prefs.Set("show_rate_popup", true);
+			Assert.True(GoToLobby() && Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupRate>() != null, 5), "no rate popup");
+			Tap("PopupRate(Clone)/ButtonRate");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupRate>() == null, 5), "the rate popup did not close");
+			Assert.Equal(GameClient.Instance.GameVersion, PlayerPrefs.GetInt("popupRateShowed"));
+			Prefs.Set("show_rate_popup", true);
+			Assert.True(GoToLobby());
+			Host.Wait(1);
+			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupRate>());
+		}
+
+		static bool GoToLobby()
+		{
+			var before = GameController.GetCurrentScene();
+			Traveler.Instance.GoToLobby();
+			return Host.WaitFor(() => GameController.GetCurrentScene() is BingoLobbyScene l && l != before && !Traveler.IsTraveling, 30);
 		}
 
 		static string PathOf(Transform t) { string p = t.name; for (t = t.parent; t != null; t = t.parent) p = t.name + "/" + p; return p; }
