@@ -136,5 +136,22 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "pairs502", 5), "the room was not joined");
 			ToLobby(false); // back in the lobby for the tests that follow
 		}
+
+		// Job 57: a challenge from another player's profile opens the create-game popup for him (as the profile's challenge button
+		// does); creating asks the server for a two-player room at the minimum bet (room.new), and the game joins the room it made.
+		[Fact]
+		public void AChallengeCreatesARoomWithTheFriendInvited()
+		{
+			ToLobby(false);
+			Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.new.json", "{ \"push\": [ { \"event\": \"roomJoin\", \"room\": { \"id\": 610, \"name\": \"duel610-${numUsers}-${coinsl}\", \"groupId\": \"game\" } } ] }")));
+			((LobbyScene)GameController.GetCurrentScene()).OpenPopupCreateGame(2002, "Player2002", true);
+			GameObject popup = null;
+			Assert.True(RoomsTests.Until(() => (popup = PlayerHost.Player.Find("PopupCreateGame(Clone)")) != null, 5), "no create-game popup");
+			PlayerHost.Player.Frame();
+			var create = popup.transform.Find("ButtonCreate").GetComponent<TaldaRio.Button>();
+			create.OnTouched(create);
+			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "duel610-2-5000", 10), "the room was not joined");
+			ToLobby(false);
+		}
 	}
 }
