@@ -49,7 +49,7 @@ public class PopupBingoRoomFull : Popup {
         button1.OnTouched = (_) => {
             // A tap with too few credits does nothing and shows no message.
             if (userVars.Credits >= roomCredits) {
-                this.bingoGameClient.RequestRoomJoin(room.RoomName);
+                this.bingoGameClient.RequestRoomJoin(room.RoomName, null, true);
             }
         };
 
