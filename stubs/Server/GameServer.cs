@@ -55,7 +55,7 @@ namespace Server
 
 		internal static void Log(string message) => Console.Error.WriteLine("[server] " + message);
 
-		// A data file's text with ${name} filled in: httpPort, sfsPort, now (Unix ms; now+MS later), else the given values (request parameters).
+		// A data file's text with ${name} filled in: httpPort, sfsPort, now (Unix ms; now+MS later), else the given values (request parameters; name+N adds N to a number).
 		internal string Read(string path, Func<string, string> value)
 		{
 			string text = File.ReadAllText(path);
@@ -65,7 +65,8 @@ namespace Server
 				if (end < 0) break;
 				string name = text.Substring(i + 2, end - i - 2);
 				string v = name == "httpPort" ? HttpPort.ToString() : name == "sfsPort" ? SfsPort.ToString()
-					: name == "now" || name.StartsWith("now+") ? (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (name.Length > 4 ? long.Parse(name.Substring(4)) : 0)).ToString() : value?.Invoke(name);
+					: name == "now" || name.StartsWith("now+") ? (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() + (name.Length > 4 ? long.Parse(name.Substring(4)) : 0)).ToString()
+					: value?.Invoke(name) ?? (name.IndexOf('+') is int p && p > 0 && long.TryParse(value?.Invoke(name.Remove(p)), out long b) ? (b + long.Parse(name.Substring(p + 1))).ToString() : null);
 				if (v != null) text = text.Substring(0, i) + v + text.Substring(end + 1);
 			}
 			return text;
