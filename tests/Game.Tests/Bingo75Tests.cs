@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Linq;
+using TaldaRio;
+using TaldaRio.Bingo;
+using UnityEngine;
+using Xunit;
+using Host = PlayerHost.Player;
+
+namespace Game.Tests
+{
+	// Jobs 17, 18, 28 and 29: the 75-ball room, its power-ups, voices and tutorials, from the program's start.
+	public class Bingo75Tests : IClassFixture<Bingo75Tests.Lobby>
+	{
+		// The game is started once for these tests, a guest in the lobby.
+		public class Lobby
+		{
+			public Lobby()
+			{
+				Host.Paced = true;
+				Server.GameServer.Start(Path.Combine(AppContext.BaseDirectory, "ServerData"));
+				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-75-test-" + Path.GetRandomFileName()));
+				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+				Host.Wait(1);
+				Host.Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
+				Host.Wait(2);
+				Host.Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
+				// The guest's first session drops and resumes in the lobby.
+				Host.WaitFor(() => !GameClient.Instance.IsConnected, 10);
+				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameController.Instance.Connection.IsConnectionReady() && ((BingoGameClient)GameClient.Instance).Rookies?.Count == 3 && !Traveler.IsTraveling, 60), "the lobby was not reached");
+				Host.Wait(3);
+			}
+		}
+
+		// Job 17: a guest picks the 75-ball mode in the lobby and taps the room's cover; the room joins (its status, next game and
+		// last game come as room variables, the player's status as bingo75.playerStatus) and the 75-ball scene opens at store time.
+		[Fact]
+		public void ChooseTheModeAndEnterA75BallRoom()
+		{
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo75"));
+			Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/bingo751") != null, 20), "no 75-ball rooms listed");
+			Host.Wait(2);
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/bingo751"));
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo75GameScene, 30), "the 75-ball room was not reached");
+			var scene = (Bingo75GameScene)GameController.GetCurrentScene();
+			Assert.True(Host.WaitFor(() => scene.GetStep() == 0 && scene.IsStoreTime, 20), "the player's status did not arrive");
+			Assert.Equal("bingo751", scene.RoomName);
+			Assert.Contains("LabelGameId \"id: 2000\"", Host.Look());
+		}
+	}
+}
