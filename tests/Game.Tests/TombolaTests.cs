@@ -1,0 +1,93 @@
+using System;
+using System.IO;
+using System.Linq;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+using Host = PlayerHost.Player;
+
+namespace Game.Tests
+{
+	// Jobs 16 and 20: the tombola room from the lobby's mode selector, a round played to its last prize, then a round whose cells
+	// carry ball prizes (chests). One game for both, in name order (the second round follows the first in the same room).
+	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
+	public class TombolaTests : IClassFixture<TombolaTests.Lobby>
+	{
+		public class Lobby
+		{
+			public Lobby()
+			{
+				Host.Paced = true;
+				Server.GameServer.Start(Path.Combine(AppContext.BaseDirectory, "ServerData"));
+				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-tombola-test-" + Path.GetRandomFileName()));
+				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+				Host.Wait(1);
+				Host.Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
+				Host.Wait(2);
+				Host.Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
+				// The guest's first session drops and resumes in the lobby.
+				Host.WaitFor(() => !GameClient.Instance.IsConnected, 10);
+				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameController.Instance.Connection.IsConnectionReady() && ((BingoGameClient)GameClient.Instance).Rookies?.Count == 3 && !Traveler.IsTraveling, 60), "the lobby was not reached");
+				Host.Wait(3);
+			}
+		}
+
+		static T Open<T>(float seconds = 30) where T : UnityEngine.Object
+		{
+			T p = null;
+			Assert.True(Host.WaitFor(() => (p = UnityEngine.Object.FindObjectOfType<T>()) != null, seconds), typeof(T).Name + " not shown\n" + Host.Look());
+			return p;
+		}
+
+		static string Text(Component c, string child) => c.transform.Find(child)?.GetComponent<tk2dTextMesh>()?.text;
+
+		// Job 16: a guest picks the tombola mode, taps the tombola room's cover and buys two cards with the buy button; the server's
+		// calls mark card 1 and its six prizes (duplo to tombola, then tombolino on card 2) are won in turn; the game's end shows each.
+		[Fact]
+		public void A_ChooseTombolaEnterARoomAndPlayToTheTombolino()
+		{
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonTombola"));
+			Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/tombola1") != null, 20), "no tombola rooms listed");
+			Host.Wait(2);
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/tombola1"));
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady && s.RoomName == "tombola1", 30), "the tombola room was not reached");
+			Assert.Equal(BingoGameClient.BingoGameMode.TOMBOLA, ((BingoGameClient)GameClient.Instance).GetBingoRoomType());
+			Assert.True(Host.WaitFor(() => Host.Find("GameScene/LabelGameId").GetComponent<tk2dTextMesh>().text == "id: 2001", 20), "the room's status did not arrive");
+			Host.Wait(1);
+			Assert.True(Host.Tap("GameScene/BuyWidget/ButtonCards2"));
+
+			var end = Open<PopupBingoGameEnd>();
+			var cards = UnityEngine.Object.FindObjectsOfType<CardBoardWidget>().Where(c => c.IsBought).OrderBy(c => c.CardId).ToArray();
+			Assert.Equal(new[] { 15, 15 }, cards.Select(c => c.CellPool.Count(x => x.IsMarked)).ToArray());
+			Assert.Equal(new[] { "500", "1,000", "2,000", "3,000", "10,000", "1" },
+				new[] { "duplo", "terna", "cuarta", "quinta", "tombola", "tombolino" }.Select(m => Text(end, m + "PrizeMedal/amountLabel")));
+			Assert.Equal("PopupBingoGameEnd.prizes x6", Text(end, "gameplayOrigin/label"));
+			Assert.True(Host.WaitFor(() => Text(end, "labelTotalCoins") == "16,500", 10), "the prizes' coins were not added");
+		}
+
+		// Job 20: the next round's status gives ball 12 a coin chest on both cards (ball 62's credit chest wants 5 cards, so none);
+		// ball 12 called in this competitive round opens the chest popup with its coins, and the game's end counts the chest's
+		// 250 coins when its animation reaches the chests.
+		[Fact]
+		public void B_ABallPrizeOpensItsChest()
+		{
+			Assert.True(Host.WaitFor(() => Host.Find("GameScene/LabelGameId").GetComponent<tk2dTextMesh>().text == "id: 2002", 30), "no store time after the round");
+			GameController.GetCurrentScene().ClosePopup<PopupBingoGameEnd>();
+			Host.Wait(1);
+			Assert.True(Host.Tap("GameScene/BuyWidget/ButtonCards2"));
+			CardCellWidget[] cells = null;
+			Assert.True(Host.WaitFor(() => (cells = UnityEngine.Object.FindObjectsOfType<CardCellWidget>().Where(c => c.Line.CardBoard.IsBought && c.CellGift != Benefit.BenefitDesc.Unkown).ToArray()).Length > 0, 10), "no cell carries a prize");
+			Assert.Equal(new byte[] { 12, 12 }, cells.Select(c => c.Value).ToArray());
+			Assert.All(cells, c => Assert.Equal(Benefit.BenefitDesc.LobbyCoins, c.CellGift));
+
+			var chest = Open<PopupBingoOpenChest>(10);
+			Assert.True(Host.WaitFor(() => chest.coins.gameObject.activeSelf, 5), "the chest did not open");
+			Assert.False(chest.credits.gameObject.activeSelf);
+
+			var end = Open<PopupBingoGameEnd>();
+			end.ShowChestRewards();
+			Assert.Equal("PopupBingoGameEnd.prizes x1", Text(end, "chestOrigin/label"));
+			Assert.True(Host.WaitFor(() => Text(end, "labelTotalCoins") == "16,750", 10), "the chest's coins were not added");
+		}
+	}
+}
