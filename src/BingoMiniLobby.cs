@@ -286,8 +286,8 @@ public class BingoMiniLobby : WidgetContainer
     private void RequestRooms()
     {
         // Both game types are requested each time, so one refresh brings two room.list messages.
-        bingoGameClient.RequestRoomList("bingo");
-        bingoGameClient.RequestRoomList("tombola");
+        bingoGameClient.RequestRoomList("bingo", null);
+        bingoGameClient.RequestRoomList("tombola", null);
         refreshTimer = 0;
     }
 

@@ -8,8 +8,8 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Jobs 16 and 20: the tombola room from the lobby's mode selector, a round played to its last prize, then a round whose cells
-	// carry ball prizes (chests). One game for both, in name order (the second round follows the first in the same room).
+	// Jobs 16, 20 and 13 (mini lobby): the tombola room from the lobby's mode selector, a round played to its last prize, a round whose
+	// cells carry ball prizes (chests), then the other rooms listed in the room. One game for all, in name order (each goes on from the last).
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class TombolaTests : IClassFixture<TombolaTests.Lobby>
 	{
@@ -18,7 +18,8 @@ namespace Game.Tests
 			public Lobby()
 			{
 				Host.Paced = true;
-				Server.GameServer.Start(Path.Combine(AppContext.BaseDirectory, "ServerData"));
+				string list = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/room.list.json"));
+				Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.list.json", list.Replace("\"active\": true,", "\"active\": true, \"miniLobbyVisible\": true,"))));
 				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-tombola-test-" + Path.GetRandomFileName()));
 				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
 				Host.Wait(1);
@@ -88,6 +89,22 @@ namespace Game.Tests
 			end.ShowChestRewards();
 			Assert.Equal("PopupBingoGameEnd.prizes x1", Text(end, "chestOrigin/label"));
 			Assert.True(Host.WaitFor(() => Text(end, "labelTotalCoins") == "16,750", 10), "the chest's coins were not added");
+		}
+
+		// Job 13 (mini lobby): the campaign's bingo.minilobby command marks this room as one that shows the mini lobby; it asks for the
+		// bingo and tombola lists and covers the other rooms shown in mini lobbies (bingo1 and bingo2 listed, tombola1 is this room);
+		// its button slides it open on them.
+		[Fact]
+		public void C_TheMiniLobbyListsTheOtherRooms()
+		{
+			CampaignCommandProcessor.ProcessCommand("bingo.minilobby", new System.Collections.Hashtable { { "rooms", new System.Collections.ArrayList { new System.Collections.Hashtable { { "name", "tombola1" }, { "isMinilobbyVisible", true } } } } }, new System.Collections.Hashtable());
+			Assert.True(Host.WaitFor(() => Host.Find("GameScene/MiniLobby/ShowButton") != null, 10), "the mini lobby is not shown");
+			Host.Wait(1);
+			// The button is touched as the prefab's touch would (the panel takes no input while it is closed).
+			var show = Host.Find("GameScene/MiniLobby/ShowButton").GetComponent<Button>();
+			show.OnTouched(show);
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectsOfType<MiniCoverWidget>().Length == 3, 10), "no mini covers\n" + Host.Look());
+			Assert.Equal(new[] { "bingo 1", "bingo 2", "tombola 2" }, UnityEngine.Object.FindObjectsOfType<MiniCoverWidget>().Select(c => c.Room.PrettyName).OrderBy(n => n));
 		}
 	}
 }
