@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using TaldaRio;
@@ -19,7 +20,11 @@ namespace Game.Tests
 			{
 				Host.Paced = true;
 				string list = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/room.list.json"));
-				Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.list.json", list.Replace("\"active\": true,", "\"active\": true, \"miniLobbyVisible\": true,"))));
+				// The rooms show in mini lobbies; the first of each mode has its game room to buy cards for.
+				Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.list.json", list.Replace("\"active\": true,", "\"active\": true, \"miniLobbyVisible\": true,")
+						.Replace("\"or\": 1,", "\"or\": 1, \"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 12, 30, []],")),
+					("sfs/room.buyCards.json", "{\"params\": {\"roomName\": \"${roomName}\", \"boughtCards\": ${amountOfCards}}, \"push\": [{\"delay\": 1, \"cmd\": \"bingo.winners\", \"params\": " +
+						"{\"p\": 0, \"roomProperties\": {\"roomName\": \"${roomName}\", \"type\": \"bingo\"}, \"wn\": [{\"prize\": 0, \"playersIds\": [1001], \"prizeAmountPerPlayerCard\": 500, \"playersNumCardsAwarded\": [1]}]}}]}")));
 				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-tombola-test-" + Path.GetRandomFileName()));
 				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
 				Host.Wait(1);
@@ -92,19 +97,27 @@ namespace Game.Tests
 		}
 
 		// Job 13 (mini lobby): the campaign's bingo.minilobby command marks this room as one that shows the mini lobby; it asks for the
-		// bingo and tombola lists and covers the other rooms shown in mini lobbies (bingo1 and bingo2 listed, tombola1 is this room);
-		// its button slides it open on them.
+		// bingo and tombola lists and covers the other rooms shown in mini lobbies (tombola1 is this room); its button slides it open.
+		// A card bought there for bingo1 (room.buyCards) shows on its cover, and that room's line won by the player is announced here.
 		[Fact]
 		public void C_TheMiniLobbyListsTheOtherRooms()
 		{
-			CampaignCommandProcessor.ProcessCommand("bingo.minilobby", new System.Collections.Hashtable { { "rooms", new System.Collections.ArrayList { new System.Collections.Hashtable { { "name", "tombola1" }, { "isMinilobbyVisible", true } } } } }, new System.Collections.Hashtable());
+			var room = new Hashtable { { "name", "tombola1" }, { "isMinilobbyVisible", true } };
+			CampaignCommandProcessor.ProcessCommand("bingo.minilobby", new Hashtable { { "rooms", new ArrayList { room } } }, new Hashtable());
 			Assert.True(Host.WaitFor(() => Host.Find("GameScene/MiniLobby/ShowButton") != null, 10), "the mini lobby is not shown");
 			Host.Wait(1);
-			// The button is touched as the prefab's touch would (the panel takes no input while it is closed).
+			// The buttons are touched as the prefab's touch would.
 			var show = Host.Find("GameScene/MiniLobby/ShowButton").GetComponent<Button>();
 			show.OnTouched(show);
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectsOfType<MiniCoverWidget>().Length == 3, 10), "no mini covers\n" + Host.Look());
-			Assert.Equal(new[] { "bingo 1", "bingo 2", "tombola 2" }, UnityEngine.Object.FindObjectsOfType<MiniCoverWidget>().Select(c => c.Room.PrettyName).OrderBy(n => n));
+			var covers = UnityEngine.Object.FindObjectsOfType<MiniCoverWidget>().OrderBy(c => c.Room.PrettyName).ToArray();
+			Assert.Equal(new[] { "bingo 1", "bingo 2", "tombola 2" }, covers.Select(c => c.Room.PrettyName));
+			var buy = covers[0].transform.Find("ButtonBuyCard").GetComponent<Button>();
+			buy.OnTouched(buy);
+			Assert.True(Host.WaitFor(() => Text(covers[0], "LabelCardsBought") == "1 BingoGameScene.Cards", 10), "the card was not bought");
+			var won = Open<PopupBingoWinOtherRoom>(10);
+			Assert.Equal("500", Text(won, "LabelCoins"));
+			Assert.Equal("PopupBingoGameEnd.Line", Text(won, "LabelInfo"));
 		}
 	}
 }
