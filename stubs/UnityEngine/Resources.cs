@@ -124,7 +124,6 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject((string)jo["name"] ?? "GameObject");
 			go.m_ActiveSelf = (bool?)jo["active"] ?? true;
-			go.m_Placeholder = (bool?)jo["blank"] ?? false;
 			if (jo["tag"] != null) go.tag = (string)jo["tag"];
 			if (parent != null) go.transform.SetParent(parent, false);
 			if (jo["position"] is JArray p) go.transform.localPosition = new Vector3((float)p[0], (float)p[1], p.Count > 2 ? (float)p[2] : 0);
@@ -138,6 +137,8 @@ namespace UnityEngine
 				if (comp is Behaviour b && c["enabled"] != null) b.m_Enabled = (bool)c["enabled"];
 				if (!(comp is Transform)) fields.Add(new KeyValuePair<Component, JObject>(comp, c["fields"] as JObject ?? new JObject()));
 			}
+			// blank only after its own components are on it, so their fields are filled after the file's (and its children's) values, not before
+			go.m_Placeholder = (bool?)jo["blank"] ?? false;
 			foreach (JObject ch in (jo["children"] as JArray ?? new JArray()).OfType<JObject>()) Node(ch, go.transform, fields);
 			return go;
 		}
