@@ -1,0 +1,111 @@
+using System;
+using System.IO;
+using System.Linq;
+using Bingo;
+using TaldaRio;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.RoomsTests;
+
+namespace Game.Tests
+{
+	// Jobs 30-32: bingo tournaments, the weekly ranking and the framework's knockout tournaments, run from the program's start in the
+	// 90-ball room, which holds a running tournament.
+	public class TournamentsTests : IClassFixture<TournamentsTests.Room>
+	{
+		// The game is started once for these tests (a second start in one process does not reach the login scene).
+		public class Room { public Room() => StartInRoom(); }
+
+		const string Widget = "GameScene/TournamentsWidget/";
+		const string Tournament = "{\"name\": \"Weekend Cup\", \"room\": \"bingo1\", \"pot\": 25000, \"lastUpdate\": LU, \"startTime\": ${now}, \"duration\": 3600000, "
+			+ "\"pointsConfig\": \"{\\\"BUY_CARD\\\": 5, \\\"PRIZE_BINGO\\\": 100}\", \"pointsRankingConfig\": \"{\\\"2\\\": 30, \\\"10\\\": 5, \\\"1\\\": 50}\"}";
+		static string Player(int id, string nick, int points, int position) => $"{{\"id\": {id}, \"nickName\": \"{nick}\", \"wonPoints\": {points}, \"position\": {position}, \"isRanking\": true, \"pointsRanking\": 30, \"prize\": 5000}}";
+
+		static void StartInRoom()
+		{
+			string join = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json"))
+				.Replace("\"r\":", "\"tournamentData\": {\"tournament\": " + Tournament.Replace("LU", "1") + ", \"ranking\": [" + Player(7, "Marta", 120, 1)
+				+ "], \"prizes\": [{\"prize\": 10000, \"minPosition\": 1, \"maxPosition\": 1}, {\"prize\": 5000, \"minPosition\": 2, \"maxPosition\": 3}]}, \"r\":");
+			string ranking = "[" + Player(7, "Marta", 120, 1) + ", " + Player(1001, "Guest1001", 10, 2) + "]";
+			Start(DataWith(("sfs/lobby.clientready.json", join),
+				("sfs/rooms/bingo1/store.buy.json", "{\"params\": {\"nCards\": 2}}"),
+				("sfs/rooms/bingo1/bingoTournament.playerInfo.json", "{\"params\": {\"tournament\": " + Tournament.Replace("LU", "2") + ", \"ranking\": " + ranking
+					+ "}, \"push\": [{\"delay\": 8, \"cmd\": \"bingoTournament.finish\", \"room\": \"bingo1\", \"params\": {\"tournament\": " + Tournament.Replace("LU", "3")
+					+ ", \"winners\": [" + Player(7, "Marta", 120, 1) + ", " + Player(1001, "Guest1001", 10, 2) + "], \"ranking\": " + ranking + "}}]}"),
+				("rest/GET/api/game/gift/{}/{}/list.json", "[{\"id\": 31, \"value\": 5000, \"description\": \"lobby.coins\", \"reason\": \"give.bingoTournament.winner\", \"date\": ${now}}]"),
+				("rest/POST/api/game/gift/{}/{}/collect.json", "{}"),
+				("sfs/room.tournamentPlayerHistory.json", "{\"params\": {\"playerHistory\": [{\"tournamentName\": \"Friday Cup\", \"tournamentRoom\": \"bingo1\", \"nickNameWinner\": \"Marta\", "
+					+ "\"idWinner\": 7, \"position\": 5, \"prize\": 5000, \"idTournament\": \"T-77\", \"date\": ${now}, \"rankingPoints\": 30, \"tournamentStart\": 1765000000000}]}}"),
+				("sfs/room.list.json", "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
+					+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}")));
+			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
+			Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 60), "the room was not reached");
+			Until(() => false, 2);
+		}
+
+		static string Text(string path) => PlayerHost.Player.Find(path)?.GetComponent<tk2dTextMesh>()?.text;
+
+		// Job 30: the room's tournament shows in its panel; a card purchase asks the player's standing (bingoTournament.playerInfo), which
+		// ranks the player; the paytable lists the points; at the end (bingoTournament.finish) the winner's popup hands out the prize gift
+		// (/game/gift list and collect).
+		[Fact]
+		public void TournamentRanksThePlayerAndEndsWithAPrize()
+		{
+			Assert.Equal("Weekend Cup", Text(Widget + "TournamentNameLabel"));
+			Assert.Equal("25,000", Text(Widget + "PrizePoolLabel"));
+			Assert.True(PlayerHost.Player.Find(Widget + "EnterTournamentLayout").activeInHierarchy);
+			Look();
+			Assert.True(PlayerHost.Player.Tap(Widget + "ShowButton"));
+			Assert.True(Until(() => BingoTournamentWidget.shown, 3), "the panel did not slide in");
+
+			UnityEngine.Object.FindObjectOfType<BingoBuyWidget>().BuyCards(2, false);
+			Assert.True(Until(() => Text(Widget + "RankingLayout/Row1/labelUserName") == "Guest1001", 5), "the player was not ranked");
+			Assert.Equal("#2", Text(Widget + "RankingLayout/Row1/labelPosition"));
+
+			Assert.True(PlayerHost.Player.Tap(Widget + "PaytableButton"));
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournamentPaytable(Clone)") != null, 3), "no paytable");
+			Assert.Equal(new[] { "+100", "+5", "+50", "+30", "+5" }, UnityEngine.Object.FindObjectsOfType<BingoTournamentPaytableWidget>().Select(w => w.transform.Find("labelScore").GetComponent<tk2dTextMesh>().text));
+			PlayerHost.Player.Tap("PopupBingoTournamentPaytable(Clone)/buttonClose");
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournamentPaytable(Clone)") == null, 3), "the paytable did not close");
+
+			const string End = "PopupBingoEndTournament(Clone)/";
+			Assert.True(Until(() => PlayerHost.Player.Find(End + "winTopLayout") != null, 15), "no end of tournament popup");
+			Assert.Equal("#2", Text(End + "winTopLayout/labelRank"));
+			Assert.Equal("30", Text(End + "winTopLayout/labelWeeklyPoints"));
+			PlayerHost.Player.Tap("PopupBingoEndTournament(Clone)");
+			// the box's opening animation shows the first gift; its exit animation (after the collect) tells the popup, which then closes
+			UnityEngine.Object.FindObjectOfType<PopupBingoEndTournament>().ShowGift();
+			Assert.True(Until(() => Text(End + "WidgetBingoEndTournamentPrefab(Clone)/itemDescription") == "5,000 Coins", 3), "the prize was not shown");
+			Assert.True(PlayerHost.Player.Tap(End + "WidgetBingoEndTournamentPrefab(Clone)/buttonCollect"));
+			Until(() => false, 2);
+			UnityEngine.Object.FindObjectOfType<WidgetBingoEndTournament>().GiftCollectedEvent();
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoEndTournament(Clone)") == null, 3), "the popup did not close");
+		}
+
+		// Job 30: the tournaments popup (as a campaign opens it) lists the running tournaments of the 90-ball and tombola rooms (room.list of
+		// the tournaments zone) and the player's past ones (room.tournamentPlayerHistory); a past prize still among the player's gifts of
+		// that value and time is collected from its row, and the row's info box shows that tournament.
+		[Fact]
+		public void TournamentsPopupListsRunningAndPastTournaments()
+		{
+			CampaignCommandProcessor.ProcessCommand("bingo.openPopupTournaments", new System.Collections.Hashtable { { "tab", 0 } }, null);
+			LastTournamentsRow[] rows = null;
+			Assert.True(Until(() => (rows = UnityEngine.Object.FindObjectsOfType<LastTournamentsRow>()).Length == 3, 10), "the tournaments were not listed");
+			Assert.Equal(new[] { "Weekend Cup", "Weekend Cup", "Friday Cup" }, rows.Select(r => r.TournamentNameLabel.text));
+			LastTournamentsRow past = rows[2];
+			Assert.Equal("#5", past.PositionLabel.text);
+			Assert.True(past.CollectGiftGroup.activeSelf && !past.WinnerGroup.activeSelf, "the uncollected prize was not offered");
+			past.CollectPrizeButton.OnTouched(past.CollectPrizeButton);
+			Assert.True(Until(() => past.WinnerGroup.activeSelf && !past.CollectGiftGroup.activeSelf, 5), "the prize was not collected");
+			past.ShowInfoBoxButton.OnTouched(past.ShowInfoBoxButton);
+			Until(() => false, 1);
+			var box = UnityEngine.Object.FindObjectOfType<LastTournamentsInfoBox>();
+			Assert.Equal(new[] { "bingo1", "#5", "5,000", "T-77", "30" }, new[] { box.RoomNameLabel, box.PositionLabel, box.PrizeLabel, box.IDLabel, box.WeeklyPointsLabel }.Select(l => l.text));
+			var close = PlayerHost.Player.Find("PopupBingoTournaments(Clone)/ButtonClose").GetComponent<TaldaRio.Button>();
+			close.OnTouched(close);
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournaments(Clone)") == null, 5), "the popup did not close");
+		}
+
+		static void Look() => File.AppendAllText("/tmp/tt/look.txt", PlayerHost.Player.Look() + "\n=====\n" + string.Join(",", ((BingoGameScene)GameController.GetCurrentScene()).TournamentsWidget.transform.Cast<Transform>().Select(t => t.name)) + ((BingoGameScene)GameController.GetCurrentScene()).TournamentsWidget.ShowButton.transform.childCount);
+	}
+}
