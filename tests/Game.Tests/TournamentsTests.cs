@@ -37,7 +37,11 @@ namespace Game.Tests
 				("sfs/room.tournamentPlayerHistory.json", "{\"params\": {\"playerHistory\": [{\"tournamentName\": \"Friday Cup\", \"tournamentRoom\": \"bingo1\", \"nickNameWinner\": \"Marta\", "
 					+ "\"idWinner\": 7, \"position\": 5, \"prize\": 5000, \"idTournament\": \"T-77\", \"date\": ${now}, \"rankingPoints\": 30, \"tournamentStart\": 1765000000000}]}}"),
 				("sfs/room.list.json", "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
-					+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}")));
+					+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}"),
+				("rest/GET/api/globalProperties.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")).Replace("\"game\": {", "\"game\": { \"new_ranking_active\": true,")),
+				("rest/GET/api/game/{}/leagues.json", "{\"endOfLeagues\": ${now+86400000}, \"values\": [{\"league\": 3, \"benefitsByPos\": {\"2\": {\"description\": \"lobby.coins\", \"value\": 900}, \"1\": {\"description\": \"lobby.coins\", \"value\": 20000}}}]}"),
+				("rest/GET/api/game/{}/ranking.json", "{\"values\": [" + string.Join(", ", new[] { "Marta", "Pablo", "Ana", "Luis" }.Select((n, i) => $"{{\"idUser\": {7 + i}, \"nickname\": \"{n}\", \"weekTrophies\": {40 - i}, \"position\": {i + 1}}}")) + "]}"),
+				("rest/GET/api/game/{}/ranking/position.json", "{\"values\": [{\"idUser\": 1001, \"nickname\": \"Guest1001\", \"weekTrophies\": 12, \"position\": 12}]}")));
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 			Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 60), "the room was not reached");
 			Until(() => false, 2);
@@ -54,7 +58,6 @@ namespace Game.Tests
 			Assert.Equal("Weekend Cup", Text(Widget + "TournamentNameLabel"));
 			Assert.Equal("25,000", Text(Widget + "PrizePoolLabel"));
 			Assert.True(PlayerHost.Player.Find(Widget + "EnterTournamentLayout").activeInHierarchy);
-			Look();
 			Assert.True(PlayerHost.Player.Tap(Widget + "ShowButton"));
 			Assert.True(Until(() => BingoTournamentWidget.shown, 3), "the panel did not slide in");
 
@@ -106,6 +109,36 @@ namespace Game.Tests
 			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournaments(Clone)") == null, 5), "the popup did not close");
 		}
 
-		static void Look() => File.AppendAllText("/tmp/tt/look.txt", PlayerHost.Player.Look() + "\n=====\n" + string.Join(",", ((BingoGameScene)GameController.GetCurrentScene()).TournamentsWidget.transform.Cast<Transform>().Select(t => t.name)) + ((BingoGameScene)GameController.GetCurrentScene()).TournamentsWidget.ShowButton.transform.childCount);
+		// Job 31: the weekly ranking (as the campaign's open.ranking asks it, with the server's new ranking on) reads the leagues
+		// (/game/{id}/leagues) and this and last week's ranking of the player's league (/game/{id}/ranking) into the crowns popup with the
+		// first position's prize; the tournaments popup's weekly tabs read the tournament league's weeks, and a player outside the list
+		// gets a row of their own from /game/{id}/ranking/position.
+		[Fact]
+		public void WeeklyRankingShowsTheLeagueAndTheTournamentWeeks()
+		{
+			CampaignCommandProcessor.ProcessCommand("open.ranking", new System.Collections.Hashtable(), null);
+			const string Crowns = "PopupRankingCrowns(Clone)/";
+			Assert.True(Until(() => PlayerHost.Player.Find(Crowns + "LastWeekContentPosition/WidgetRankingContent(Clone)") != null, 10), "no ranking popup");
+			Assert.Equal("20000", Text(Crowns + "LabelPrize"));
+			Assert.Equal("Ana", Text(Crowns + "ThisWeekContentPosition/WidgetRankingContent(Clone)/VirtualPlayerPos3/WidgetRankingUserTop(Clone)/LabelUserNick"));
+			Assert.Equal("Luis", Text(Crowns + "LastWeekContentPosition/WidgetRankingContent(Clone)/VirtualPlayerPos4/WidgetRankingUser(Clone)/LabelUserNick"));
+			var close = PlayerHost.Player.Find(Crowns + "ButtonClose").GetComponent<TaldaRio.Button>();
+			close.OnTouched(close);
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupRankingCrowns(Clone)") == null, 5), "the ranking popup did not close");
+
+			CampaignCommandProcessor.ProcessCommand("bingo.openPopupTournaments", new System.Collections.Hashtable { { "tab", 1 } }, null);
+			ThisWeekRankingRow[] week = null;
+			Assert.True(Until(() => (week = UnityEngine.Object.FindObjectsOfType<ThisWeekRankingRow>()).Length == 5, 10), "this week's tournament ranking was not listed");
+			Assert.Equal(new[] { "Marta", "Pablo", "Ana", "Luis", "Guest1001" }, week.Select(r => r.NameLabel.text));
+			Assert.Equal("#12", week[4].PositionLabel.text);
+			// the last week tab, as its tab button selects it: the podium and the rows below it
+			var popup = UnityEngine.Object.FindObjectOfType<PopupBingoTournaments>();
+			popup.InitLastWeekTab();
+			Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<LastWeekRankingRow>().Length == 2, 10), "last week's tournament ranking was not listed");
+			Assert.Equal(new[] { "Marta", "Pablo", "Ana" }, UnityEngine.Object.FindObjectOfType<LastWeekPodium>().NameLabels.Select(l => l.text));
+			popup.Close();
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournaments(Clone)") == null, 5), "the popup did not close");
+		}
+
 	}
 }
