@@ -1718,9 +1718,9 @@ namespace TaldaRio
 
                 var tournament = parameters.GetSFSObject("tournament");
 
-                // The tournament popup opens only when one is already open, so a late answer does
-                // not open a new one.
-                if (tournament == null || !IsPopupOpen<TaldaRio.Tournaments.PopupTournamentInfo>())
+                // The tournament popup opens only when none is open yet, so a late answer does not
+                // open a second one.
+                if (tournament == null || IsPopupOpen<TaldaRio.Tournaments.PopupTournamentInfo>())
                 {
                     PSLog.L(CommonLogCategories.CoreTournaments).Invoke(PSLog.Format("RequestTournamentNext arrived but no tournament available or popup already open."));
                     return;

@@ -19,6 +19,8 @@ namespace Game.Tests
 		const string Widget = "GameScene/TournamentsWidget/";
 		const string Tournament = "{\"name\": \"Weekend Cup\", \"room\": \"bingo1\", \"pot\": 25000, \"lastUpdate\": LU, \"startTime\": ${now}, \"duration\": 3600000, "
 			+ "\"pointsConfig\": \"{\\\"BUY_CARD\\\": 5, \\\"PRIZE_BINGO\\\": 100}\", \"pointsRankingConfig\": \"{\\\"2\\\": 30, \\\"10\\\": 5, \\\"1\\\": 50}\"}";
+		const string Knockout = "{\"id\": 4, \"title\": \"Knockout Cup\", \"description\": \"Eight players, three rounds\", \"maxPlayers\": 8, \"countPlayers\": 5, \"coinsl\": 30000, \"active\": true, "
+			+ "\"rounds\": [{\"id\": 1, \"start\": 1765000000000, \"end\": 1765000600000}, {\"id\": 2, \"start\": ${now+600000}, \"end\": ${now+1200000}}]}";
 		static string Player(int id, string nick, int points, int position) => $"{{\"id\": {id}, \"nickName\": \"{nick}\", \"wonPoints\": {points}, \"position\": {position}, \"isRanking\": true, \"pointsRanking\": 30, \"prize\": 5000}}";
 
 		static void StartInRoom()
@@ -38,7 +40,11 @@ namespace Game.Tests
 					+ "\"idWinner\": 7, \"position\": 5, \"prize\": 5000, \"idTournament\": \"T-77\", \"date\": ${now}, \"rankingPoints\": 30, \"tournamentStart\": 1765000000000}]}}"),
 				("sfs/room.list.json", "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
 					+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}"),
-				("rest/GET/api/globalProperties.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")).Replace("\"game\": {", "\"game\": { \"new_ranking_active\": true,")),
+				("rest/GET/api/globalProperties.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")).Replace("\"game\": {", "\"menu_metro\": { \"version\": 2, \"rows\": [ { \"elements\": [ { \"name\": \"tournament\", \"type\": \"widget\", \"title\": \"Tournament\" } ] } ] }, "
+					+ "\"game\": { \"new_ranking_active\": true,")),
+				("sfs/tournament.info.json", "{\"params\": {\"tournament\": " + Knockout + "}}"),
+				("sfs/tournament.next.json", "{\"params\": {\"tournament\": " + Knockout + ", \"joined\": false, \"playing\": false}}"),
+				("sfs/tournament.join.json", "{\"params\": {\"tournament\": " + Knockout.Replace("\"countPlayers\": 5", "\"countPlayers\": 6") + ", \"joined\": true, \"playing\": false}}"),
 				("rest/GET/api/game/{}/leagues.json", "{\"endOfLeagues\": ${now+86400000}, \"values\": [{\"league\": 3, \"benefitsByPos\": {\"2\": {\"description\": \"lobby.coins\", \"value\": 900}, \"1\": {\"description\": \"lobby.coins\", \"value\": 20000}}}]}"),
 				("rest/GET/api/game/{}/ranking.json", "{\"values\": [" + string.Join(", ", new[] { "Marta", "Pablo", "Ana", "Luis" }.Select((n, i) => $"{{\"idUser\": {7 + i}, \"nickname\": \"{n}\", \"weekTrophies\": {40 - i}, \"position\": {i + 1}}}")) + "]}"),
 				("rest/GET/api/game/{}/ranking/position.json", "{\"values\": [{\"idUser\": 1001, \"nickname\": \"Guest1001\", \"weekTrophies\": 12, \"position\": 12}]}")));
@@ -83,6 +89,8 @@ namespace Game.Tests
 			Until(() => false, 2);
 			UnityEngine.Object.FindObjectOfType<WidgetBingoEndTournament>().GiftCollectedEvent();
 			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoEndTournament(Clone)") == null, 3), "the popup did not close");
+			Assert.True(PlayerHost.Player.Tap(Widget + "ShowButton"));
+			Assert.True(Until(() => !BingoTournamentWidget.shown, 3), "the panel did not slide out");
 		}
 
 		// Job 30: the tournaments popup (as a campaign opens it) lists the running tournaments of the 90-ball and tombola rooms (room.list of
@@ -140,5 +148,39 @@ namespace Game.Tests
 			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournaments(Clone)") == null, 5), "the popup did not close");
 		}
 
+		// Job 32: the options menu's tournament tile (a menu_metro widget) asks the framework's knockout tournament (tournament.next and
+		// tournament.info); tapped, it shows the tournament with the round to come, and joining it (tournament.join) updates the popup.
+		[Fact]
+		public void KnockoutTournamentTileShowsAndJoinsTheTournament()
+		{
+			// opened as the menu button does (the room's tournament panel takes the first touch after a popup closes)
+			GameController.GetCurrentScene().OpenPopupUnique<PopupMenuOptions>();
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupMenuOptions(Clone)") != null, 5), "no options menu");
+			Until(() => false, 2);
+			// the tile's touch, as the menu's scroll panel hands it on
+			var tile = PlayerHost.Player.Find("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/tournament").GetComponent<MenuOptionWidget>();
+			tile.OnTouched(tile);
+			const string Info = "PopupTournamentInfo(Clone)/";
+			Assert.True(Until(() => PlayerHost.Player.Find(Info + "labelTitle") != null, 5), "no tournament popup");
+			Assert.Equal(new[] { "Knockout Cup", "30000", "5/8", "PopupTournamentInfo.NotJoined" }, new[] { "labelTitle", "labelCoins", "labelPlayers", "labelState" }.Select(l => Text(Info + l)));
+			var join = PlayerHost.Player.Find(Info + "buttonJoin").GetComponent<TaldaRio.Button>();
+			join.OnTouched(join);
+			Assert.True(Until(() => Text(Info + "labelState") == "PopupTournamentInfo.Joined", 5), "the player did not join");
+			Assert.Equal("6/8", Text(Info + "labelPlayers"));
+			Assert.False(join.gameObject.activeSelf);
+			UnityEngine.Object.FindObjectOfType<TaldaRio.Tournaments.PopupTournamentInfo>().Close();
+			UnityEngine.Object.FindObjectOfType<PopupMenuOptions>().Close();
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupMenuOptions(Clone)") == null && PlayerHost.Player.Find("PopupTournamentInfo(Clone)") == null, 5), "the popups did not close");
+		}
+
+		// Job 32: the campaign's open.tournament asks the next tournament (tournament.next) and shows it when none is open yet.
+		[Fact]
+		public void OpenTournamentCampaignShowsTheTournament()
+		{
+			CampaignCommandProcessor.ProcessCommand("open.tournament", new System.Collections.Hashtable(), null);
+			Assert.True(Until(() => Text("PopupTournamentInfo(Clone)/labelTitle") == "Knockout Cup", 5), "no tournament popup");
+			UnityEngine.Object.FindObjectOfType<TaldaRio.Tournaments.PopupTournamentInfo>().Close();
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupTournamentInfo(Clone)") == null, 5), "the popup did not close");
+		}
 	}
 }
