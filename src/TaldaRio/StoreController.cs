@@ -549,9 +549,7 @@ namespace TaldaRio
             }
             else
             {
-                paySystem.BeginPurchase(product, z, (result, receipt) =>
-                {
-                });
+                paySystem.BeginPurchase(product, z, OnPurchaseFinished);
             }
         }
 

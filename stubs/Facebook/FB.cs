@@ -99,10 +99,11 @@ namespace Facebook.Unity
             Answer(callback, StandInResult.Cancel());
         }
 
-        // No app was opened from a link here.
+        // The link the app was opened from: "appLink" in the data file, else none.
         public static void GetAppLink(FacebookDelegate<IAppLinkResult> callback)
         {
-            Answer(callback, new StandInResult("{}", null));
+            var link = ReadData()?["appLink"];
+            Answer(callback, new StandInResult(link != null ? new JObject { ["url"] = link }.ToString() : "{}", null));
         }
 
         public static class Mobile

@@ -1,4 +1,5 @@
-// Stand-in for the Fortumo in-app SDK (namespace mp: MpUtils, PaymentRequest, PaymentResponse): a billing stand-in, every payment answers failed.
+// Stand-in for the Fortumo in-app SDK (namespace mp: MpUtils, PaymentRequest, PaymentResponse): a billing stand-in, every payment answers failed
+// unless a test called PayNextPayment.
 using System;
 using System.Collections.Generic;
 
@@ -22,13 +23,18 @@ namespace mp
     public static class MpUtils
     {
         static long lastId;
+        static bool payNext;
         static readonly Queue<PaymentResponse> broadcasts = new Queue<PaymentResponse>();
         static readonly Dictionary<long, PaymentResponse> responses = new Dictionary<long, PaymentResponse>();
 
-        // No payment is made here: each request is answered unpaid by a broadcast the game polls.
+        // For tests only: the next payment is answered billed.
+        public static void PayNextPayment() { payNext = true; }
+
+        // No payment is made here: each request is answered unpaid (or billed, once, after PayNextPayment) by a broadcast the game polls.
         public static void MakePayment(PaymentRequest request)
         {
-            lock (broadcasts) broadcasts.Enqueue(new PaymentResponse { messageId = ++lastId, billingStatus = MessageStatus.Failed });
+            lock (broadcasts) broadcasts.Enqueue(new PaymentResponse { messageId = ++lastId, billingStatus = payNext ? MessageStatus.Billed : MessageStatus.Failed });
+            payNext = false;
         }
 
         public static long PullBroadcastMessageId()

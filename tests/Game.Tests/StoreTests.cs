@@ -171,9 +171,94 @@ namespace Game.Tests
 		class PageMessage : TaldaRio.WebViewSDK.IWebViewMessage
 		{
 			public string Path, Type;
+			public System.Collections.Generic.Dictionary<string, string> Data;
 			public string GetPath() => Path;
-			public System.Collections.Generic.Dictionary<string, string> GetData() => new System.Collections.Generic.Dictionary<string, string> { { "type", Type } };
+			public System.Collections.Generic.Dictionary<string, string> GetData() => Data ?? new System.Collections.Generic.Dictionary<string, string> { { "type", Type } };
 			public string GetRawMessage() => "uniwebview://" + Path + "?type=" + Type;
+		}
+
+		// A message from the page in the webview, as the page would send it.
+		static void PageSends(WidgetWebview view, string path, params (string key, string value)[] data)
+			=> typeof(WidgetWebview).GetMethod("HandleOwnMessage", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(view, new object[] { new PageMessage { Path = path, Data = data.ToDictionary(d => d.key, d => d.value) } });
+
+		// The game reads the server's settings again (as at start) from the given server data.
+		static void SyncSettings(string data)
+		{
+			Server.GameServer.Start(data);
+			bool done = false;
+			GameClient.Instance.ServerSettingsManager.InitializeSettingsFromServer(() => done = true);
+			Assert.True(Host.WaitFor(() => done, 10), "the settings were not read again");
+		}
+
+		// Job 44: the coin store's SMS button pays through Fortumo; an unpaid payment leaves the store open, a billed one closes it.
+		[Fact]
+		public void FortumoPaymentClosesTheStoreOnlyWhenBilled()
+		{
+			GuestToLobby();
+			Tap<UserEconomyInfoWidget>("ButtonCoins");
+			Tap<PopupStore>("ButtonBuyFortumo");
+			Host.Wait(2);
+			Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupStore>());
+			mp.MpUtils.PayNextPayment();
+			Tap<PopupStore>("ButtonBuyFortumo");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupStore>() == null, 10), "the store stayed open");
+			ClosePopups();
+		}
+
+		// Job 44: a campaign's BoaCompra pack asks the server for the signed request, posts it in the payment webview, and the page's failed result ends the purchase as failed.
+		[Fact]
+		public void BoaCompraPaymentEndsAsThePageReports()
+		{
+			GuestToLobby();
+			var pack = new System.Collections.Hashtable { { "paymentPlatform", "BOACOMPRA" }, { "currency", "BRL" }, { "formatPrice", "R$ 9,90" }, { "idCurrencyPack", 13 }, { "idCurrencyPackFilter", 1 } };
+			CampaignCommandProcessor.ProcessCommand("payment.pack", new System.Collections.Hashtable(), new System.Collections.Hashtable { { "pack_data", new System.Collections.Hashtable { { "pack", pack } } } });
+			PopupBoacompraWebview page = null;
+			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupBoacompraWebview>()) != null, 10), "no payment page");
+			Assert.Equal("http://127.0.0.1:8080/boacompra/pay", page.widgetWebview.CurrentUrl);
+			PageSends(page.widgetWebview, "payment", ("command", "webview.onLoad"), ("resultPayment", "3"));
+			PageSends(page.widgetWebview, "payment", ("command", "webview.close"));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "no purchase error shown");
+			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupBoacompraWebview>());
+			ClosePopups();
+		}
+
+		// Job 46: with REST campaigns on for every player, opening the coin store knocks its decision point; the server's campaign runs its command (a fast promo, job 47) and the promo opens.
+		[Fact]
+		public void CampaignOnOpeningTheStoreRunsItsCommand()
+		{
+			GuestToLobby();
+			string settings = File.ReadAllText(Path.Combine(ServerData, "rest/GET/api/globalProperties.json")).Insert(1, "\"campaigns\": { \"options\": { \"test_ab_v2\": false } },");
+			SyncSettings(DataWith(("rest/GET/api/globalProperties.json", settings),
+				("rest/GET/api/campaign/{}/{}.json", "{ \"tree\": { \"id\": 10, \"idCampaign\": 5, \"idAction\": 1 }, \"actions\": [ { \"id\": 1, \"type\": \"COMMAND\", \"actionCommand\": { \"name\": \"fastpromo\" }, \"content\": { \"promo\": \"WELCOME\" } } ] }"),
+				("rest/POST/api/campaign/{}/{}/action/{}.json", "{}")));
+			Assert.True(CampaignManager.GameFeaturesV2Campaigns);
+			Tap<UserEconomyInfoWidget>("ButtonCoins");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPromo>() != null, 10), "the campaign's promo did not open");
+			SyncSettings(ServerData);
+			Assert.False(CampaignManager.GameFeaturesV2Campaigns);
+			GameController.GetCurrentScene().ClosePopup<PopupPromo>();
+			ClosePopups();
+		}
+
+		// Job 47: the app resumed from a link with a promo: the game reads the link, reconnects and asks the server to grant the promo, which opens.
+		[Fact]
+		public void DeepLinkPromoIsGrantedAfterResuming()
+		{
+			GuestToLobby(DataWith(("rest/GET/applink", "<html></html>")));
+			string fb = Path.Combine(Path.GetTempPath(), "bingo-store-fb-" + Path.GetRandomFileName());
+			File.WriteAllText(fb, "{ \"appLink\": \"http://127.0.0.1:8080/applink?psPromo=WELCOME\" }");
+			Environment.SetEnvironmentVariable(Facebook.Unity.FB.DataFileVariable, fb);
+			try
+			{
+				var facebook = UnityEngine.Object.FindObjectOfType<TaldaRio.FacebookSDK.FacebookController>();
+				typeof(TaldaRio.FacebookSDK.FacebookController).GetMethod("OnApplicationPause", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(facebook, new object[] { false });
+				Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPromo>() != null, 30), "the promo did not open\n" + Host.Look());
+				Assert.Null(GameController.Instance.Connection.CurrentDeepLink.Promo);
+			}
+			finally { Environment.SetEnvironmentVariable(Facebook.Unity.FB.DataFileVariable, null); }
+			GameController.GetCurrentScene().ClosePopup<PopupPromo>();
+			ClosePopups();
 		}
 
 		// Job 45: the lobby's item store button opens the web item store with the player's session; the page's close message closes it.
