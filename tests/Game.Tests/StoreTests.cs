@@ -230,7 +230,7 @@ namespace Game.Tests
 			GuestToLobby();
 			string settings = File.ReadAllText(Path.Combine(ServerData, "rest/GET/api/globalProperties.json")).Insert(1, "\"campaigns\": { \"options\": { \"test_ab_v2\": false } },");
 			SyncSettings(DataWith(("rest/GET/api/globalProperties.json", settings),
-				("rest/GET/api/campaign/{}/{}.json", "{ \"tree\": { \"id\": 10, \"idCampaign\": 5, \"idAction\": 1 }, \"actions\": [ { \"id\": 1, \"type\": \"COMMAND\", \"actionCommand\": { \"name\": \"fastpromo\" }, \"content\": { \"promo\": \"WELCOME\" } } ] }"),
+				("rest/GET/api/campaign/{}/{}.json", "{ \"tree\": { \"id\": 10, \"idCampaign\": 5, \"idAction\": 1 }, \"actions\": [ { \"id\": 1, \"type\": 2, \"actionCommand\": { \"name\": \"fastpromo\" }, \"content\": { \"promo\": \"WELCOME\" } } ] }"),
 				("rest/POST/api/campaign/{}/{}/action/{}.json", "{}")));
 			Assert.True(CampaignManager.GameFeaturesV2Campaigns);
 			Tap<UserEconomyInfoWidget>("ButtonCoins");
