@@ -241,11 +241,12 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
-		// Job 47: the app resumed from a link with a promo: the game reads the link, reconnects and asks the server to grant the promo, which opens.
+		// Job 47: the app resumed from a link with a promo: the game reads the link and reconnects; when the server sends the player's variables it asks to grant the promo, which opens.
 		[Fact]
 		public void DeepLinkPromoIsGrantedAfterResuming()
 		{
-			GuestToLobby(DataWith(("rest/GET/applink", "<html></html>")));
+			GuestToLobby(DataWith(("rest/GET/applink", "<html></html>"), ("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(ServerData, "sfs/lobby.clientready.json"))
+				.Replace("\"push\": [", "\"push\": [ { \"cmd\": \"lobby.userVariables\", \"delay\": 1, \"params\": { \"id\": 1001, \"p\": [5000, 20, 0, 0, 100, 0, 0] } },"))));
 			string fb = Path.Combine(Path.GetTempPath(), "bingo-store-fb-" + Path.GetRandomFileName());
 			File.WriteAllText(fb, "{ \"appLink\": \"http://127.0.0.1:8080/applink?psPromo=WELCOME\" }");
 			Environment.SetEnvironmentVariable(Facebook.Unity.FB.DataFileVariable, fb);
