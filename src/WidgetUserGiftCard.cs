@@ -20,9 +20,7 @@ public class WidgetUserGiftCard : Node
     {
         base.OnAwake();
 
-        // Needs an object named "PopupBingoGiftCards" when Awake runs. Without one, GetComponent
-        // on null throws.
-        giftCardsScript = GameObject.Find("PopupBingoGiftCards").GetComponent<PopupBingoGiftCards>();
+        giftCardsScript = GameObject.Find("PopupBingoGiftCards(Clone)").GetComponent<PopupBingoGiftCards>();
 
         checkBoxSelect 	= GetComponent<CheckBox>();
         avatar			= GetChildSprite("Avatar").GetComponent<AvatarRemoteSprite>();
