@@ -154,6 +154,44 @@ namespace Game.Tests
 			return end;
 		}
 	
+		// Job 23: the gift button asks how many cards are left to gift (store.amountOfCardsToGift) and opens the room's other players;
+		// selecting all prices a card for each, and Gift sends them (store.giftCards, its answer caught here) and closes the popup.
+		[Fact]
+		public void GiftCardsToThePlayersInTheRoom()
+		{
+			File.WriteAllText(Path.Combine(dir, "sfs/store.giftCards.json"), "{ \"params\": { \"gc\": ${gc} } }");
+			Sfs2X.Entities.Data.ISFSObject sent = null;
+			GameClient.Instance.SubscribeToServerExtension(this, "store.giftCards", p => sent = p);
+			const string Popup = "PopupBingoGiftCards(Clone)/";
+			Assert.True(PlayerHost.Player.Tap("GameScene/ButtonGiftCards"));
+			Assert.True(WaitReal(() => PlayerHost.Player.Find(Popup + "CheckBoxSelectAll") != null, 5), "the gift popup did not open");
+			WaitReal(() => false, 2);
+			Assert.Equal(new[] { "Marta", "Pablo" }, PlayerHost.Player.Find(Popup + "UsersScrollZone").GetComponentsInChildren<WidgetUserGiftCard>().Select(w => w.GetChildLabel("LabelName").text));
+			PlayerHost.Player.Tap(Popup + "CheckBoxSelectAll");
+			PlayerHost.Player.Wait(0.5f);
+			Assert.Equal("200", Text(Popup + "LabelTotalPrice"));
+			PlayerHost.Player.Tap(Popup + "ButtonGift");
+			Assert.True(WaitReal(() => sent != null, 5), "the cards were not sent");
+			Assert.Equal(1, sent.GetInt("gc"));
+			Assert.True(PlayerHost.Player.WaitFor(() => PlayerHost.Player.Find("PopupBingoGiftCards(Clone)") == null, 3), "the gift popup stayed open");
+		}
+
+		// Job 23: a card gift in the player's gifts (fetched when the keep-alive counts one) opens the received popup with its sender,
+		// room and cards; Accept takes it (store.actionGift) and asks again for the gifted cards.
+		[Fact]
+		public void ReceivedGiftCardsAreAccepted()
+		{
+			File.WriteAllText(Path.Combine(dir, "sfs/store.gifts.json"), "{ \"params\": { \"gifts\": [{ \"id\": 8001, \"r\": \"bingo.card.gift\", \"ag\": 2, \"f\": [[\"Marta\", 3, 0, 0, 1, 0, 2002]],"
+				+ " \"b\": { \"item\": { \"equipmentTypes\": [\"giftcardbingo1\"] } } }] } }");
+			var gifts = GameController.Instance.GiftController;
+			GameController.GetCurrentScene().OnReceivedLobbyPong(1, 1, 1);
+			const string Popup = "PopupBingoGiftCardsReceived(Clone)/";
+			Assert.True(WaitReal(() => PlayerHost.Player.Find(Popup + "ButtonAccept") != null, 5), "the received gift popup did not open");
+			Assert.Equal(new[] { "Marta", "Bingo.Room.bingo1", "2" }, new[] { "LabelUserName", "LabelRoomName", "LabelAmount" }.Select(l => Text(Popup + l)));
+			PlayerHost.Player.Tap(Popup + "ButtonAccept");
+			Assert.True(WaitReal(() => gifts.PendingGifts.Count == 0 && PlayerHost.Player.Find("PopupBingoGiftCardsReceived(Clone)") == null, 5), "the gift was not accepted");
+		}
+
 		// Job 27: the screenshot button saves the screen to the data folder and opens the share popup, whose share button hands the
 		// file to the device's share sheet (a stand-in that does nothing) and which closes.
 		[Fact]
