@@ -369,7 +369,7 @@ public class BingoGameScene : BingoBaseGameScene
 		while (IsPopupOpen<PopupBingoGameEnd>())
 			yield return null;
 
-		var popup = GameObject.Find("PopupDoubleOrNothing");
+		var popup = GameObject.Find("PopupDoubleOrNothing(Clone)");
 
 		// don't open the double or nothing popup if it's already open or if in rookie room
 		if (popup == null && !bingoGameClient.IsInRookieRoom())

@@ -275,7 +275,7 @@ namespace TaldaRio
 			var prize = obj.GetLong("winl");
 			var next = obj.GetLong("nextWinl");
 
-			GetWidget<PopupDoubleOrNothing>("PopupDoubleOrNothing").HandleResult(result, prize, next);
+			GetWidget<PopupDoubleOrNothing>("PopupDoubleOrNothing(Clone)").HandleResult(result, prize, next);
 		}
 
 		protected virtual IEnumerator OpenDoubleOrNothingPopup(long nextPrize, float delay)
@@ -283,7 +283,7 @@ namespace TaldaRio
 			yield return new WaitForSeconds(delay);
 			// The check runs after the delay, so a popup that opened in the meantime is not opened
 			// twice.
-			var popup = GameObject.Find("PopupDoubleOrNothing");
+			var popup = GameObject.Find("PopupDoubleOrNothing(Clone)");
 			if (popup == null)
 			{
 				OpenPopupUnique<PopupDoubleOrNothing>(p => p.Init(nextPrize, nextPrize));

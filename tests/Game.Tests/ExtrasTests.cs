@@ -192,6 +192,27 @@ namespace Game.Tests
 			Assert.True(WaitReal(() => gifts.PendingGifts.Count == 0 && PlayerHost.Player.Find("PopupBingoGiftCardsReceived(Clone)") == null, 5), "the gift was not accepted");
 		}
 
+		// Job 24: after a bingo the next store time asks for double or nothing (doubleOrNothing.status, asked here as the scene does);
+		// the wheel opens on the prize, Play spins it (doubleOrNothing.execute) and, the server's win under the flipper as the wheel
+		// stops, it offers the doubled prize.
+		[Fact]
+		public void DoubleOrNothingWinsTheDouble()
+		{
+			GameClient.Instance.RequestDoubleOrNothingStatus();
+			const string Popup = "PopupDoubleOrNothing(Clone)/";
+			Assert.True(WaitReal(() => PlayerHost.Player.Find(Popup + "ButtonPlay") != null, 5), "the double or nothing popup did not open");
+			PlayerHost.Player.Wait(1);
+			Assert.Equal("+2000", Text(Popup + "LabelDouble"));
+			PlayerHost.Player.Tap(Popup + "ButtonPlay");
+			var flipper = UnityEngine.Object.FindObjectOfType<FlipperWidget>();
+			flipper.prize = PlayerHost.Player.Find(Popup + "Ruleta/Win");
+			WaitReal(() => false, 1);
+			Assert.True(PlayerHost.Player.WaitFor(() => Text(Popup + "LabelDouble") == "+4000", 90), "the double was not won");
+			Assert.Equal("2000", Text(Popup + "LabelPrize"));
+			PlayerHost.Player.Tap(Popup + "ButtonClose");
+			Assert.True(WaitReal(() => PlayerHost.Player.Find("PopupDoubleOrNothing(Clone)") == null, 5), "the popup did not close");
+		}
+
 		// Job 27: the screenshot button saves the screen to the data folder and opens the share popup, whose share button hands the
 		// file to the device's share sheet (a stand-in that does nothing) and which closes.
 		[Fact]
