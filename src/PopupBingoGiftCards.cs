@@ -175,8 +175,7 @@ public class PopupBingoGiftCards : Popup
     };
     this.giftButton.OnTouched = delegate(Button _)
     {
-      int num = totalGifts;
-      // Only the card count is compared with the player's coins, not the total cost.
+      int num = cardPrize * this.selectedPlayers.Count * this.totalGifts;
       if (num > this.gameClient.Player.UserVariables.Coins)
       {
         this.OpenPopup<PopupSystem>(delegate(PopupSystem p)
