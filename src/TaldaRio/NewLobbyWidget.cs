@@ -28,6 +28,7 @@ namespace TaldaRio {
             // Must run before the create-game setup below; it also starts the periodic gift check,
             // which reschedules itself every CHECK_DAILY_GIFT_PERIOD seconds.
             InitializeDailyGift();
+            GetChildButton("ButtonMiniGame2").Map((b) => b.OnTouched = (_) => OnButtonMiniGame2Touched());
 
             Button buttonCreateGame = GetChildButton("ButtonCreateGame");
 

@@ -1388,6 +1388,7 @@ namespace TaldaRio
         private void OnUserVariablesInitialized(ServerCommand command)
         {
             gameClient.RequestLobbyListFriends();
+            gameClient.RequestMiniGameQuiz();
             gameClient.RequestRanges();
             gameClient.RequestTimeServer();
             gameClient.RequestCampaignList();
