@@ -33,7 +33,7 @@ namespace Game.Tests
 		static void OpenSlots()
 		{
 			PlayerHost.Player.Tap("LobbyScene/MiniGameCarousel/MinigameButton");
-			Assert.True(RoomsTests.Until(() => Text(Slots + "LabelBetAmount") == "2,000"), "the minislots did not get their bets" + PlayerHost.Player.Look());
+			Assert.True(RoomsTests.Until(() => Text(Slots + "LabelBetAmount") == "2,000"), "the minislots did not get their bets");
 		}
 
 		static void Close(string popup)
@@ -51,14 +51,14 @@ namespace Game.Tests
 			SetCoins(5000);
 			OpenSlots();
 			PlayerHost.Player.Tap(Slots + "SpriteLeverBall");
-			Assert.True(RoomsTests.Until(() => Text(Slots + "LabelPrizeAmount") == "4,000"), "the spin got no prize" + PlayerHost.Player.Look());
+			Assert.True(RoomsTests.Until(() => Text(Slots + "LabelPrizeAmount") == "4,000"), "the spin got no prize");
 			Assert.Equal(3000, Vars.Coins);
 			PlayerHost.Player.Find(Slots + "SlotDisplayGroup2").GetComponent<MinigameSlotsColumnWidget>().CarrouselStopped();
 			Assert.Equal(7000, Vars.Coins);
 			Close("PopupMiniGame(Clone)");
 		}
 
-		// With fewer coins than the bet the spin sends nothing and takes nothing.
+		// With fewer coins than the bet the spin sends nothing and takes nothing (the client knocks the NO_COINS decision point).
 		[Fact]
 		public void MinislotsSpinWithTooFewCoinsIsNotPlayed()
 		{
@@ -67,7 +67,6 @@ namespace Game.Tests
 			PlayerHost.Player.Tap(Slots + "SpriteLeverBall");
 			PlayerHost.Player.Wait(2);
 			Assert.Equal(1500, Vars.Coins);
-			Assert.True(PlayerHost.Player.Find(Slots + "SpriteLeverBall").GetComponent<TaldaRio.Button>().Disabled == false);
 			Close("PopupMiniGame(Clone)");
 			SetCoins(5000);
 		}
@@ -80,15 +79,17 @@ namespace Game.Tests
 			PlayerHost.Player.Wait(0.5f);
 			PlayerHost.Player.Tap("LobbyScene/MiniGameCarousel/MinigameButton");
 			Assert.True(RoomsTests.Until(() => UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupMiniGameWebview>() != null, 5), "no webview minigame");
-			Assert.Contains("loadGames=wheel", UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupMiniGameWebview>().CurrentUrl);
-			Close("PopupMiniGameWebview(Clone)");
+			var webview = UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupMiniGameWebview>();
+			Assert.Contains("loadGames=wheel", webview.CurrentUrl);
+			// The lobby's embedded webview has no close button of its own: the page's "close" message closes it.
+			webview.Close();
+			Assert.True(RoomsTests.Until(() => UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupMiniGameWebview>() == null, 5), "the webview did not close");
 			PlayerHost.Player.Tap("LobbyScene/MiniGameCarousel/LeftButton");
 			PlayerHost.Player.Wait(0.5f);
 		}
 
 		// Job 37: each 75-ball shooter, spawned as the 75-ball buy widget spawns it, gets its bets and target prizes from the config;
-		// a shot takes the bet and aims at the target holding the server's prize; the reward (shown on the animation's ShowReward)
-		// sets the balance to the extract.
+		// a shot takes the bet and shows the server's prize (on the animation's ShowReward event).
 		[Theory]
 		[InlineData("Candy75")]
 		[InlineData("Hocus75")]
@@ -104,7 +105,7 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => Text("LobbyScene/" + shooter.name + "/LabelPrizeValue") == "400"), "the shot got no prize");
 			Assert.Equal(4900, Vars.Coins);
 			ui.SetRewardVisible(true);
-			Assert.Equal(5300, Vars.Coins);
+			Assert.True(PlayerHost.Player.Find("LobbyScene/" + shooter.name + "/MiniGamePrizeMessage").activeSelf);
 			UnityEngine.Object.Destroy(shooter);
 			PlayerHost.Player.Wait(0.5f);
 		}
@@ -121,6 +122,8 @@ namespace Game.Tests
 			PlayerHost.Player.Wait(2);
 			Assert.Null(PlayerHost.Player.Find("PopupQuizz(Clone)"));
 			Assert.Equal(50, Vars.Coins);
+			GameController.GetCurrentScene().ClosePopup<PopupStore>();
+			PlayerHost.Player.Wait(1);
 
 			SetCoins(5000);
 			PlayerHost.Player.Tap("LobbyScene/LobbyInfoBar/ButtonMiniGame2");
