@@ -131,6 +131,7 @@ namespace Game.Tests
 			Assert.Equal(4900, Vars.Coins);
 			var rome = UnityEngine.Object.FindObjectsOfType<WidgetQuizzAnswer>().Single(a => a.GetChildLabel("LabelAnswer").text == "Rome");
 			rome.name = "Rome";
+			PlayerHost.Player.Wait(1);
 			PlayerHost.Player.Tap("PopupQuizz(Clone)/Answers/Rome");
 			Assert.True(RoomsTests.Until(() => Text("PopupQuizz(Clone)/LabelResult") == "PopupQuizz.Right", 5), "no verdict");
 			Close("PopupQuizz(Clone)");
