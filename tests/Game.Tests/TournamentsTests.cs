@@ -40,8 +40,7 @@ namespace Game.Tests
 					+ "\"idWinner\": 7, \"position\": 5, \"prize\": 5000, \"idTournament\": \"T-77\", \"date\": ${now}, \"rankingPoints\": 30, \"tournamentStart\": 1765000000000}]}}"),
 				("sfs/room.list.json", "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
 					+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}"),
-				("rest/GET/api/globalProperties.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")).Replace("\"game\": {", "\"menu_metro\": { \"version\": 2, \"rows\": [ { \"elements\": [ { \"name\": \"tournament\", \"type\": \"widget\", \"title\": \"Tournament\" } ] } ] }, "
-					+ "\"game\": { \"new_ranking_active\": true,")),
+				("rest/GET/api/globalProperties.json", Settings()),
 				("sfs/tournament.info.json", "{\"params\": {\"tournament\": " + Knockout + "}}"),
 				("sfs/tournament.next.json", "{\"params\": {\"tournament\": " + Knockout + ", \"joined\": false, \"playing\": false}}"),
 				("sfs/tournament.join.json", "{\"params\": {\"tournament\": " + Knockout.Replace("\"countPlayers\": 5", "\"countPlayers\": 6") + ", \"joined\": true, \"playing\": false}}"),
@@ -51,6 +50,15 @@ namespace Game.Tests
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 			Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 60), "the room was not reached");
 			Until(() => false, 2);
+		}
+
+		// The shipped server settings with the new ranking on and the options menu's knockout tournament tile.
+		static string Settings()
+		{
+			var settings = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json")));
+			settings["game"]["new_ranking_active"] = true;
+			settings["menu_metro"] = Newtonsoft.Json.Linq.JObject.Parse("{ \"version\": 2, \"rows\": [ { \"elements\": [ { \"name\": \"tournament\", \"type\": \"widget\", \"title\": \"Tournament\" } ] } ] }");
+			return settings.ToString();
 		}
 
 		static string Text(string path) => PlayerHost.Player.Find(path)?.GetComponent<tk2dTextMesh>()?.text;
