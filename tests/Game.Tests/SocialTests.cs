@@ -150,14 +150,13 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => (menu = UnityEngine.Object.FindObjectOfType<PopupMenuOptions>()) != null, 5), "no options menu");
 			Host.Wait(1);
 			Assert.NotNull(menu.transform.Find("ItemsVirtualPosition/Content/options"));
-			// The tiles' touches, as the menu's scroll panel hands them on.
-			MenuOptionWidget Tile(string name) => menu.transform.Find("ItemsVirtualPosition/Content/" + name).GetComponent<MenuOptionWidget>();
-			Tile("more_games").OnTouched(Tile("more_games"));
+			// The tiles are tapped through the menu's scroll panel, which hands the touch on to them.
+			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/more_games");
 			PopupMoreGames more = null;
 			Assert.True(Host.WaitFor(() => (more = UnityEngine.Object.FindObjectOfType<PopupMoreGames>()) != null, 10), "no other games");
 			Assert.Equal(2, more.GetComponentsInChildren<MoreGamesWidget>().Length);
 			more.Close();
-			Tile("help").OnTouched(Tile("help"));
+			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/help");
 			PopupWebview page = null;
 			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupWebview>()) != null && page.widgetWebview.Visible, 10), "the help page did not show");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupMenuOptions>());
