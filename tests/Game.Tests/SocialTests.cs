@@ -22,7 +22,9 @@ namespace Game.Tests
 				("rest/GET/api/user/config/{}/{}.json", "{ \"metadata\": { \"nounce\": 7 }, \"audio\": { \"music\": false, \"fx\": true } }"),
 				// Lucas (2003) asks to be a friend, then comes online.
 				("sfs/lobby.timeserver.json", "{ \"params\": { \"t\": ${now} }, \"push\": [ { \"delay\": 1, \"cmd\": \"friend.request\", \"params\": { \"idUser\": 2003 } }, "
-					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"));
+					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"),
+				// A new nick is taken: the server updates the player's user variables with it.
+				("sfs/lobby.changeNickname.json", "{ \"params\": {}, \"push\": [ { \"event\": \"userVariablesUpdate\", \"variables\": { \"uc\": [1, 0, \"${nickname}\", 1001, \"US\", 1] } } ] }"));
 		}
 
 		// The lobby the game shows now (a test may enter it anew).
@@ -104,6 +106,41 @@ namespace Game.Tests
 			Assert.Equal("2", popup.GetChildLabel("LabelTrophies").text);
 			Assert.Equal("40%", popup.GetChildLabel("levelUpPercentage").text);
 			popup.Close();
+		}
+
+		// Job 48: blocking a player from his profile (not a friend: the friends test keeps its list) bans him on the server
+		// (/user/friend/banned/{id}); the blocked list is fetched again and holds him, and his profile then offers to unblock.
+		[Fact]
+		public void BlockingAPlayerFromHisProfileBansHim()
+		{
+			GameClient.Instance.RequestUserProfile(2005);
+			PopupUserProfile popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupUserProfile>()) != null, 10), "no profile popup");
+			Host.Wait(1);
+			var block = popup.GetChildButton("ButtonBlock");
+			Assert.Equal("BlockFriend", block.GetChildWidget<LocalizedLabel>("LabelBlock").LocaleKey);
+			// The server's list once the ban is made.
+			File.WriteAllText(Path.Combine(Server.GameServer.Start().DataFolder, "rest/GET/api/user/friend/banned.json"),
+				"{ \"values\": [ { \"user\": { \"id\": 1001 }, \"friend\": { \"id\": 2005, \"nickname\": \"Rita\" } } ], \"totalAmount\": 1 }");
+			block.OnTouched(block); // a blank placeholder: pressed as a tap presses it
+			Assert.True(Host.WaitFor(() => FriendListManager.Instance.BlockedList.GetListData().Any(u => u.User.Id == 2005), 5), "the blocked list does not hold him");
+			Assert.Equal("UnblockFriend", block.GetChildWidget<LocalizedLabel>("LabelBlock").LocaleKey);
+			popup.Close();
+		}
+
+		// Job 50: the change-nick popup (as the profile's button opens it) sends the new nick (lobby.changeNickname); the server's
+		// user variables update brings it to the player.
+		[Fact]
+		public void ChangingTheNickReachesThePlayer()
+		{
+			PopupChangeNick popup = null;
+			lobby.OpenPopup<PopupChangeNick>(p => { p.Init(-1); popup = p; });
+			Assert.True(Host.WaitFor(() => popup != null, 5), "no change-nick popup");
+			Assert.Equal("Guest1001", popup.GetChildWidget<TextField>("nickField").GetText());
+			popup.GetChildWidget<TextField>("nickField").SetText(" Lucky ");
+			var accept = popup.GetChildButton("buttonAccept");
+			accept.OnTouched(accept);
+			Assert.True(Host.WaitFor(() => GameClient.Instance.Player.UserVariables.NickName == "Lucky", 5), "the nick did not change: " + GameClient.Instance.Player.UserVariables.NickName);
 		}
 
 		// Job 51: a push for this player arrives while the app runs (not opened from the tray): the game reports it processed to
