@@ -16,7 +16,7 @@ namespace Game.Tests
 		static string AdminLogin => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/login.json")).Replace("\"playerId\": 1 }", "\"playerId\": 1, \"privilegeId\": 3 }");
 
 		// The game runs once per process: started if not yet, logged in again (admin or not) against the stand-in's data, then the lobby entered anew.
-		static void ToLobby(bool admin)
+		internal static void ToLobby(bool admin)
 		{
 			PlayerHost.Player.Paced = false;
 			Server.GameServer.Start(admin ? RoomsTests.DataWith(("sfs/login.json", AdminLogin)) : RoomsTests.DataWith());
