@@ -76,9 +76,7 @@ public class PopupLogin : Popup
 
 	private bool LooksLikePhone()
 	{
-		// Also true for an empty string, so an empty field takes the phone path instead of the
-		// bad-login error.
-		return emailOrPhone.All(c => Char.IsDigit(c));
+		return emailOrPhone.Length > 0 && emailOrPhone.All(c => Char.IsDigit(c));
 	}
 
 	private void BeforeLoginPlayer()

@@ -108,12 +108,11 @@ public class PopupSignUp : Popup
     }
 
     /// <summary>
-    /// Input made only of digits counts as a phone number. LINQ All returns true for an empty
-    /// sequence, so an empty field also counts as a phone and is never shown the mail error.
+    /// Input made only of digits counts as a phone number.
     /// </summary>
     private bool LooksLikePhone()
     {
-        return emailOrPhone.All(c => Char.IsDigit(c));
+        return emailOrPhone.Length > 0 && emailOrPhone.All(c => Char.IsDigit(c));
     }
 
     /// <summary>

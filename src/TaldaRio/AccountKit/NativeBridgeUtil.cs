@@ -5,24 +5,23 @@ namespace TaldaRio.AccountKit
     public static class NativeBridgeUtil
     {
         /// <summary>
-        /// The AccountKit bridge of this platform. There is no native AccountKit SDK here, so the
-        /// bridge reports that it could not initialise and logins fail.
+        /// The AccountKit bridge of this platform: it hands init and login to the Account Kit SDK.
         /// </summary>
         public static NativeBridge Create()
         {
-            return new UnavailableBridge();
+            return new SdkBridge();
         }
 
-        private class UnavailableBridge : NativeBridge
+        private class SdkBridge : NativeBridge
         {
             public void Init(Action<bool> callback)
             {
-                callback(false);
+                FacebookAccountKit.AccountKitSdk.Init(callback);
             }
 
             public void Login(LoginType loginType, string initialValue, LoginCallback callback)
             {
-                callback.onLoginError("AccountKit is not available on this platform");
+                FacebookAccountKit.AccountKitSdk.Login(loginType == LoginType.Phone, initialValue, callback.onLogin, callback.onLoginError, callback.onLoginCancelled);
             }
         }
     }
