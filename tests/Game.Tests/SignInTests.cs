@@ -1,0 +1,189 @@
+using System;
+using System.IO;
+using System.Linq;
+using Bingo;
+using Newtonsoft.Json.Linq;
+using TaldaRio;
+using TaldaRio.Guest;
+using TaldaRio.Popups;
+using TaldaRio.Popups.Guest;
+using UnityEngine;
+using Xunit;
+using Host = PlayerHost.Player;
+
+namespace Game.Tests
+{
+	// Jobs 3, 4, 5 and 7: logging in with Facebook (and linking a guest to it), with e-mail (AccountKit) and by signing up, with a
+	// Talsavik account, and the guest's restrictions, from the login scene the way a player taps it. The server answers from the
+	// shipped data, with the store button restricted to guests in the global properties.
+	public class SignInTests
+	{
+		static readonly string ShippedData = Path.Combine(AppContext.BaseDirectory, "ServerData");
+		static readonly string Data = CopyData(d =>
+		{
+			string file = Path.Combine(d, "rest/GET/api/globalProperties.json");
+			var properties = JObject.Parse(File.ReadAllText(file));
+			properties["guest_login"] = JObject.Parse("{ \"hooks\": [ { \"path\": \"*ButtonItemStore\", \"hookType\": \"ButtonRestricted\" } ] }");
+			File.WriteAllText(file, properties.ToString());
+		});
+
+		static string CopyData(Action<string> change)
+		{
+			string data = Path.Combine(Path.GetTempPath(), "bingo-signin-" + Path.GetRandomFileName());
+			foreach (string f in Directory.GetFiles(ShippedData, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(data, Path.GetRelativePath(ShippedData, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			change(data);
+			return data;
+		}
+
+		static TalsavikConnection Connection => GameController.Instance.Connection;
+
+		static bool Ready(TalsavikConnection.LoginType type) =>
+			Host.WaitFor(() => Connection.IsConnectionReady() && Connection.CurrentLoginType == type && GameController.GetCurrentScene() is BingoLobbyScene, 60);
+
+		static void Tap(string path)
+		{
+			Host.WaitFor(() => !Traveler.IsTraveling, 30);
+			Assert.True(Host.WaitFor(() => GameObject.Find(path) != null, 20), path + " not shown");
+			Host.Wait(1);
+			Assert.True(Host.Tap(path), "no object " + path);
+			Host.Wait(1);
+		}
+
+		static string ErrorShown() => UnityEngine.Object.FindObjectsOfType<PopupError>().Select(p => p.transform.Find("LabelText")?.GetComponent<tk2dTextMesh>()?.text).FirstOrDefault(t => t != null);
+
+		// The login scene with its selector open, after logging out of whatever the last test left.
+		static void AtLogin()
+		{
+			Host.Paced = true;
+			Server.GameServer.Start(Data);
+			if (!UnityEngine.Object.FindObjectOfType<GameController>()) Host.Start(Path.Combine(Path.GetTempPath(), "bingo-signin-test-" + Path.GetRandomFileName()));
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene || GameController.GetCurrentScene() is BaseLobbyScene, 60), "the Entry scene did not move on");
+			Environment.SetEnvironmentVariable(Facebook.Unity.FB.DataFileVariable, null);
+			if (!(GameController.GetCurrentScene() is LoginScene))
+			{
+				Connection.ForceDisconnect(DisconnectionFlag.None, _ => Scene.BackToLogin());
+				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene && !Connection.HasRunningJob(), 30), "not back at the login scene");
+			}
+			foreach (var error in UnityEngine.Object.FindObjectsOfType<PopupError>()) error.Close();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 20), "no login selector");
+		}
+
+		static void GuestInLobby()
+		{
+			AtLogin();
+			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
+			Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
+			Assert.True(Ready(TalsavikConnection.LoginType.Guest), "the guest did not reach the lobby");
+		}
+
+		static void FacebookAnswers()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "bingo-signin-fb-" + Path.GetRandomFileName() + ".json");
+			File.WriteAllText(file, "{ \"userId\": \"10001\", \"token\": \"fb-access-1\" }");
+			Environment.SetEnvironmentVariable(Facebook.Unity.FB.DataFileVariable, file);
+		}
+
+		// Job 3: the selector's Facebook button logs in with the Facebook token, which the server swaps for the player's credentials.
+		[Fact]
+		public void FacebookLogInReachesTheLobby()
+		{
+			AtLogin();
+			FacebookAnswers();
+			Tap("PopupLoginSelector(Clone)/ButtonFbLogin");
+			Assert.True(Ready(TalsavikConnection.LoginType.Facebook), "no Facebook session");
+			Assert.Equal("fb-token-2001", TalsavikConnection.CurrentToken.Token);
+			Assert.Equal("fb-access-1", TalsavikConnection.CurrentFacebookToken.Token);
+		}
+
+		// Job 3: a guest who links Facebook (the settings' Facebook button) accepts the merge advice and comes back logged in with Facebook.
+		[Fact]
+		public void GuestLinksFacebookAndIsMerged()
+		{
+			GuestInLobby();
+			FacebookAnswers();
+			Connection.MatchFacebookAccount(null);
+			Tap("PopupSystem(Clone)/ButtonFacebook");
+			Assert.True(Ready(TalsavikConnection.LoginType.Facebook), "the guest was not switched to Facebook");
+			Assert.Equal(TaldaRio.Connection.Account.UserExistsResponse.NEW_USER, TalsavikConnection.CurrentGuestInfo.LastMergeResult);
+			Assert.True(TalsavikConnection.CurrentGuestInfo.ShouldKnockPostMergeCampaign);
+		}
+
+		// Job 4: the login popup takes an e-mail, AccountKit confirms it and the server gives that account's credentials.
+		[Fact]
+		public void EmailLogInReachesTheLobby()
+		{
+			AtLogin();
+			Tap("PopupLoginSelector(Clone)/ButtonClose");
+			Tap("LoginScene/ButtonLogin");
+			Tap("PopupLogin(Clone)/TextFieldMail");
+			Assert.True(Engine.TypeLine("ana@example.com"));
+			Tap("PopupLogin(Clone)/ButtonLogin");
+			Assert.True(Ready(TalsavikConnection.LoginType.AccountKit), "no AccountKit session");
+			Assert.Equal("ak-token-3001", TalsavikConnection.CurrentToken.Token);
+		}
+
+		// Job 4: signing up names the player after the e-mail and keeps the chosen gender for the account the server creates.
+		[Fact]
+		public void SignUpCreatesTheAccount()
+		{
+			AtLogin();
+			Tap("PopupLoginSelector(Clone)/ButtonClose");
+			Tap("LoginScene/ButtonSignUp");
+			Tap("PopupSignUp(Clone)/TextFieldMail");
+			Assert.True(Engine.TypeLine("rosa@example.com"));
+			Tap("PopupSignUp(Clone)/CheckBoxMale");
+			Tap("PopupSignUp(Clone)/ButtonCreate");
+			Assert.True(Ready(TalsavikConnection.LoginType.AccountKit), "no AccountKit session");
+			Assert.Equal("rosa", PlayerPrefs.GetString("savedUsername"));
+			Assert.Equal(1, PlayerPrefs.GetInt("savedMale"));
+		}
+
+		// Job 5: a saved Talsavik account logs in with its e-mail and password when there is no valid session token.
+		[Fact]
+		public void TalsavikAccountLogsIn()
+		{
+			GuestInLobby();
+			PlayerPrefs.SetString("PlayerEmail", "tv@example.com");
+			PlayerPrefs.SetString("PlayerPassword", "secret");
+			Connection.Retry(TalsavikConnection.LoginType.TalsaVik);
+			Assert.True(Ready(TalsavikConnection.LoginType.TalsaVik), "no Talsavik session");
+			Assert.Equal("tv-token-4001", TalsavikConnection.CurrentToken.Token);
+		}
+
+		// The login form: an empty field is a bad login, not a phone number; a wrong password sends the player back to log in with its error.
+		[Fact]
+		public void LoginErrorsAreShown()
+		{
+			AtLogin();
+			Tap("PopupLoginSelector(Clone)/ButtonClose");
+			Tap("LoginScene/ButtonLogin");
+			Tap("PopupLogin(Clone)/ButtonLogin");
+			Assert.True(Host.WaitFor(() => ErrorShown() == "SignUpErrors.badLogin", 10), "no bad-login error");
+			Assert.False(Connection.HasRunningJob());
+
+			GuestInLobby();
+			Server.GameServer.Start(CopyData(d => File.WriteAllText(Path.Combine(d, "rest/GET/api/platform/login/{}/{}.json"), "{ \"errorCode\": 6, \"error\": \"wrong password\" }")));
+			PlayerPrefs.SetString("PlayerEmail", "tv@example.com");
+			PlayerPrefs.SetString("PlayerPassword", "wrong");
+			Connection.Retry(TalsavikConnection.LoginType.TalsaVik);
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene && ErrorShown() == "PSLoginError.error6", 30), "no wrong-password error");
+			Server.GameServer.Start(Data);
+		}
+
+		// Job 7: a button the server restricts for guests is refused and the guest is shown the reminder to log in instead.
+		[Fact]
+		public void GuestIsRemindedInsteadOfARestrictedButton()
+		{
+			GuestInLobby();
+			Tap("LobbyScene/ButtonItemStore");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupSystem>() != null, 10), "no reminder");
+			Assert.Contains("GuestLogin.", Host.Look());
+			Assert.Null(UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupStoreWebview>());
+		}
+	}
+}
