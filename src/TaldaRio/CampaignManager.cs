@@ -280,6 +280,7 @@ namespace TaldaRio
             {
                 // On request error the knock ends with campaignHandledKnock still false and the
                 // queue moves on.
+                PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.alreadyKnocking = false;
                 PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.EndCampaign();
                 PSLog.E(LOG_CATEGORY).Invoke(PSLog.Format("({0}) Failed to request campaign. Error: {1}", data.DecisionPoint, error));
             });

@@ -6,7 +6,7 @@ namespace TaldaRio
 {
     /// <summary>
     /// The scene the Entry scene travels to when there is no auto-login: once shown it offers the
-    /// login choices (PopupLoginSelector: Facebook, guest, mail or phone), its buttons open them
+    /// login choices (PopupLoginSelector: Facebook, guest, mail or phone) and any error kept for it, its buttons open them
     /// again or the mail login and sign-up popups, and Login connects with the chosen provider.
     /// </summary>
     public class LoginScene : Scene
@@ -29,6 +29,8 @@ namespace TaldaRio
         {
             base.TravelTransitionFinished();
             OpenPopupUnique<PopupLoginSelector>();
+            // An error kept for the way back to login (ConnectionUI) is shown over the choices.
+            CheckForFrontendError();
         }
 
         public void Login(TalsavikConnection.LoginType provider)

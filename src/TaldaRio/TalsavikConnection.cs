@@ -254,12 +254,11 @@ public class TalsavikConnection {
             if (CurrentLoginType != CurrentToken.LoginType) {
                 CurrentToken = new ConnectionToken(CurrentLoginType);
             }
-            currentCredentials = null;
-
             if (GetConnectionState() >= ConnectionState.Connected) {
                 StartJob(JobType.Disconnect, _ => { Retry(Callback); });
             }
             else {
+                currentCredentials = null;
                 StartJob(JobType.Connect, Callback);
             }
         }

@@ -69,6 +69,11 @@ namespace Game.Tests
 				Connection.ForceDisconnect(DisconnectionFlag.None, _ => Scene.BackToLogin());
 				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene && !Connection.HasRunningJob(), 30), "not back at the login scene");
 			}
+			if (!Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 5))
+			{
+				foreach (var popup in UnityEngine.Object.FindObjectsOfType<Popup>()) popup.Close();
+				Tap("LoginScene/ButtonLoginSelector");
+			}
 			foreach (var error in UnityEngine.Object.FindObjectsOfType<PopupError>()) error.Close();
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 20), "no login selector");
 		}
@@ -160,6 +165,7 @@ namespace Game.Tests
 		public void LoginErrorsAreShown()
 		{
 			AtLogin();
+			PlayerPrefs.SetString("savedEmailOrPhone", "");
 			Tap("PopupLoginSelector(Clone)/ButtonClose");
 			Tap("LoginScene/ButtonLogin");
 			Tap("PopupLogin(Clone)/ButtonLogin");
@@ -171,7 +177,7 @@ namespace Game.Tests
 			PlayerPrefs.SetString("PlayerEmail", "tv@example.com");
 			PlayerPrefs.SetString("PlayerPassword", "wrong");
 			Connection.Retry(TalsavikConnection.LoginType.TalsaVik);
-			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene && ErrorShown() == "PSLoginError.error6", 30), "no wrong-password error");
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene && ErrorShown() == "PSLoginError.error6", 30), "no wrong-password error " + GameController.GetCurrentScene() + Host.Look());
 			Server.GameServer.Start(Data);
 		}
 
@@ -182,7 +188,7 @@ namespace Game.Tests
 			GuestInLobby();
 			Tap("LobbyScene/ButtonItemStore");
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupSystem>() != null, 10), "no reminder");
-			Assert.Contains("GuestLogin.", Host.Look());
+			Assert.Contains("\"GuestLogin.LoginReminder\"", Host.Look());
 			Assert.Null(UnityEngine.Object.FindObjectOfType<TaldaRio.Scripts.Popups.PopupStoreWebview>());
 		}
 	}

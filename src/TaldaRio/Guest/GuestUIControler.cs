@@ -91,7 +91,7 @@ namespace TaldaRio.Guest
             e.Validate(value);
             if (!value)
             {
-                ShowLoginReminder(e.Widget.Path, GuestUIMessages.ChatReminder);
+                ShowLoginReminder(e.Widget.Path);
             }
         }
 
