@@ -234,6 +234,7 @@ namespace TaldaRio
             if (!GameFeaturesV2Campaigns)
             {
                 PSLog.W(LOG_CATEGORY).Invoke(PSLog.Format("({0}) Game does not feature campaignsV2. Check {1} property.", data.DecisionPoint, V2Property));
+                data.EndKnock();
                 return;
             }
 

@@ -43,7 +43,7 @@ namespace Game.Tests
 		static TalsavikConnection Connection => GameController.Instance.Connection;
 
 		static bool Ready(TalsavikConnection.LoginType type) =>
-			Host.WaitFor(() => Connection.IsConnectionReady() && Connection.CurrentLoginType == type && GameController.GetCurrentScene() is BingoLobbyScene, 60);
+			Host.WaitFor(() => !Connection.HasRunningJob() && Connection.IsConnectionReady() && Connection.CurrentLoginType == type && GameController.GetCurrentScene() is BingoLobbyScene, 60);
 
 		static void Tap(string path)
 		{
