@@ -152,7 +152,7 @@ namespace Game.Tests
 		[Fact]
 		public void TalsavikAccountLogsIn()
 		{
-			GuestInLobby();
+			AtLogin();
 			PlayerPrefs.SetString("PlayerEmail", "tv@example.com");
 			PlayerPrefs.SetString("PlayerPassword", "secret");
 			Connection.Retry(TalsavikConnection.LoginType.TalsaVik);
@@ -160,7 +160,7 @@ namespace Game.Tests
 			Assert.Equal("tv-token-4001", TalsavikConnection.CurrentToken.Token);
 		}
 
-		// The login form: an empty field is a bad login, not a phone number; a wrong password sends the player back to log in with its error.
+		// The login form: an empty field is a bad login, not a phone number; a wrong password leaves the player at login with its error.
 		[Fact]
 		public void LoginErrorsAreShown()
 		{
@@ -172,12 +172,12 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => ErrorShown() == "SignUpErrors.badLogin", 10), "no bad-login error");
 			Assert.False(Connection.HasRunningJob());
 
-			GuestInLobby();
+			AtLogin();
 			Server.GameServer.Start(CopyData(d => File.WriteAllText(Path.Combine(d, "rest/GET/api/platform/login/{}/{}.json"), "{ \"errorCode\": 6, \"error\": \"wrong password\" }")));
 			PlayerPrefs.SetString("PlayerEmail", "tv@example.com");
 			PlayerPrefs.SetString("PlayerPassword", "wrong");
 			Connection.Retry(TalsavikConnection.LoginType.TalsaVik);
-			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene && ErrorShown() == "PSLoginError.error6", 30), "no wrong-password error " + GameController.GetCurrentScene() + Host.Look());
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene && ErrorShown() == "PSLoginError.error6", 30), "no wrong-password error");
 			Server.GameServer.Start(Data);
 		}
 
