@@ -16,7 +16,7 @@ namespace Game.Tests
 		static string AdminLogin => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/login.json")).Replace("\"playerId\": 1 }", "\"playerId\": 1, \"privilegeId\": 3 }");
 
 		// The game runs once per process: started if not yet, logged in again (admin or not) against the stand-in's data, then the lobby entered anew.
-		static void ToLobby(bool admin)
+		internal static void ToLobby(bool admin)
 		{
 			PlayerHost.Player.Paced = false;
 			Server.GameServer.Start(admin ? RoomsTests.DataWith(("sfs/login.json", AdminLogin)) : RoomsTests.DataWith());
@@ -135,6 +135,23 @@ namespace Game.Tests
 			join.OnTouched(join);
 			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "pairs502", 5), "the room was not joined");
 			ToLobby(false); // back in the lobby for the tests that follow
+		}
+
+		// Job 57: a challenge from another player's profile opens the create-game popup for him (as the profile's challenge button
+		// does); creating asks the server for a two-player room at the minimum bet (room.new), and the game joins the room it made.
+		[Fact]
+		public void AChallengeCreatesARoomWithTheFriendInvited()
+		{
+			ToLobby(false);
+			Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.new.json", "{ \"push\": [ { \"event\": \"roomJoin\", \"room\": { \"id\": 610, \"name\": \"duel610-${numUsers}-${coinsl}\", \"groupId\": \"game\" } } ] }")));
+			((LobbyScene)GameController.GetCurrentScene()).OpenPopupCreateGame(2002, "Player2002", true);
+			GameObject popup = null;
+			Assert.True(RoomsTests.Until(() => (popup = PlayerHost.Player.Find("PopupCreateGame(Clone)")) != null, 5), "no create-game popup");
+			PlayerHost.Player.Frame();
+			var create = popup.transform.Find("ButtonCreate").GetComponent<TaldaRio.Button>();
+			create.OnTouched(create);
+			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "duel610-2-5000", 10), "the room was not joined");
+			ToLobby(false);
 		}
 	}
 }
