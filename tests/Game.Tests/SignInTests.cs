@@ -64,6 +64,7 @@ namespace Game.Tests
 			if (!UnityEngine.Object.FindObjectOfType<GameController>()) Host.Start(Path.Combine(Path.GetTempPath(), "bingo-signin-test-" + Path.GetRandomFileName()));
 			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene || GameController.GetCurrentScene() is BaseLobbyScene, 60), "the Entry scene did not move on");
 			Environment.SetEnvironmentVariable(Facebook.Unity.FB.DataFileVariable, null);
+			Environment.SetEnvironmentVariable(AndroidJavaObject.GooglePlusDataVariable, null);
 			if (!(GameController.GetCurrentScene() is LoginScene))
 			{
 				Connection.ForceDisconnect(DisconnectionFlag.None, _ => Scene.BackToLogin());
@@ -146,6 +147,33 @@ namespace Game.Tests
 			Assert.True(Ready(TalsavikConnection.LoginType.AccountKit), "no AccountKit session");
 			Assert.Equal("rosa", PlayerPrefs.GetString("savedUsername"));
 			Assert.Equal(1, PlayerPrefs.GetInt("savedMale"));
+		}
+
+		// Job 4: a phone number on the login popup is prefixed with the device's country code (from the plugin) and confirmed by AccountKit.
+		[Fact]
+		public void PhoneLogInReachesTheLobby()
+		{
+			AtLogin();
+			Tap("PopupLoginSelector(Clone)/ButtonClose");
+			Tap("LoginScene/ButtonLogin");
+			Tap("PopupLogin(Clone)/TextFieldMail");
+			Assert.True(Engine.TypeLine("600123456"));
+			Tap("PopupLogin(Clone)/ButtonLogin");
+			Assert.True(Ready(TalsavikConnection.LoginType.AccountKit), "no AccountKit session");
+			Assert.Equal("34-600123456", PlayerPrefs.GetString("savedEmailOrPhone"));
+		}
+
+		// Job 5: a Google+ login takes the account the device's plugin signs in and the server swaps its tokens for the player's credentials.
+		[Fact]
+		public void GooglePlusLogInReachesTheLobby()
+		{
+			AtLogin();
+			string file = Path.Combine(Path.GetTempPath(), "bingo-signin-gplus-" + Path.GetRandomFileName() + ".json");
+			File.WriteAllText(file, "{ \"scope\": \"profile\", \"accountId\": \"g-1\", \"accountName\": \"ana@example.com\", \"idToken\": \"g-id-1\", \"token\": \"g-access-1\" }");
+			Environment.SetEnvironmentVariable(AndroidJavaObject.GooglePlusDataVariable, file);
+			Connection.Retry(TalsavikConnection.LoginType.GooglePlus);
+			Assert.True(Ready(TalsavikConnection.LoginType.GooglePlus), "no Google+ session");
+			Assert.Equal("gp-token-5001", TalsavikConnection.CurrentToken.Token);
 		}
 
 		// Job 5: a saved Talsavik account logs in with its e-mail and password when there is no valid session token.
