@@ -145,6 +145,42 @@ namespace Game.Tests
 			Assert.True(Until(() => button.Disabled && button.Timer.enabled, 10), "the button did not turn to the countdown");
 		}
 
+		// An extra-bonus ticket in the inventory, bought with the pack "extrabonus_premium".
+		const string Ticket = "{ \"inventory\": [ { \"id\": 501, \"remainingUses\": 1, \"item\": { \"id\": 9001, \"maxUses\": 1, "
+			+ "\"currencyPack\": { \"id\": 77, \"uid\": \"extrabonus_premium\" }, \"equipmentTypes\": [ { \"id\": \"bingo.ticket.extrabonus\" } ] } } ], \"items\": [] }";
+
+		// Spins the shown roulette and waits for it to stop; gives the slice it stopped on.
+		static DailyBonusRouletteSlice Spin(PopupDailyBonusRoulette popup)
+		{
+			var ui = popup.GetComponentInChildren<ExtraBonusMinigameUi>();
+			Assert.True(Until(() => popup.RoulettePrefab.Minigame.transform.localScale.x == 1, 10), "the wheel is not shown");
+			Tap<ExtraBonusMinigameUi>("Roulette/SpinButton");
+			Assert.True(Until(() => ui.RewardObject.activeSelf, 60), "the wheel did not stop");
+			return (DailyBonusRouletteSlice)ui.Roulette.CurrentSlice;
+		}
+
+		// Job 34: the lobby's extra-bonus button opens the free wheel (the list's EXTRA_BONUS uid, its config's prizes); Spin plays
+		// it and the wheel stops on the server's prize. Collected, with a ticket held, the premium wheel opens with the ticket's
+		// pack (best prize moved to the first slice), and its spin plays the ticket.
+		[Fact]
+		public void ExtraBonusWheelStopsOnTheServersPrizeThenSpinsTheTicket()
+		{
+			Lobby("rest/GET/api/game/{}/{}/equipmentTypeSummary.json", Ticket);
+			Tap<BingoLobbyButtonsConfiguration>("Slot2/BingoExtraBonusButton(Clone)");
+			var free = Shown<PopupDailyBonusRoulette>();
+			Assert.NotNull(free);
+			var slice = Spin(free);
+			Assert.Equal((6, 7, "1,000"), (slice.SliceId, slice.Prize.Id, free.transform.Find("ExtrabonusMinigame/Ui/RewardObject/LabelPrizeValor").GetComponent<tk2dTextMesh>().text));
+			Tap<PopupDailyBonusRoulette>("ExtrabonusMinigame/Ui/RewardObject/ButtonCollect");
+			PopupDailyBonusRoulette premium = null;
+			Assert.True(Until(() => !free && (premium = UnityEngine.Object.FindObjectOfType<PopupDailyBonusRoulette>()) != null, 20), "no premium wheel");
+			Assert.True(premium.RoulettePrefab.Minigame.IsPaymentRoulette && premium.RoulettePrefab.Minigame.HasTicket());
+			slice = Spin(premium);
+			Assert.Equal((0, 32), (slice.SliceId, slice.Prize.Id));
+			Tap<PopupDailyBonusRoulette>("ExtrabonusMinigame/Ui/RewardObject/ButtonCollect");
+			Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<PopupDailyBonusRoulette>() == null, 10), "the wheel did not close");
+		}
+
 		// Job 36: the keep-alive's answer tells of gifts; the inbox is fetched, the level-up gift is taken at once and the friend's
 		// request is offered in a dialog, whose Accept takes it.
 		[Fact]
