@@ -244,7 +244,7 @@ public class WidgetChat : TaldaRio.Widget
     private void CacheElementsForPositioning()
     {
         MenuMetro = Node.CurrentScene.MenuMetroButton != null ? Node.CurrentScene.MenuMetroButton : GetGameObject ("MetroButton").GetOrAddComponent<MenuMetroButton> ();
-        minislotsButton = GetGameObject("IngameMinislotsWidget");
+        minislotsButton = GetChildGameObject("IngameMinislotsWidget");
         avatar = messageTemplate.transform.Find ("ChatMessageAvatar");
         chatButtonPlaceholder = GetGameObject("ChatRollButtonPlaceholder");
     }
