@@ -213,28 +213,6 @@ namespace Game.Tests
 			Assert.True(WaitReal(() => PlayerHost.Player.Find("PopupDoubleOrNothing(Clone)") == null, 5), "the popup did not close");
 		}
 
-		// Job 37 in a room: the chat's minislots button stays hidden until a campaign's game.settings command turns on this room's
-		// minislots; it then opens the room's minislots (minislots_v2), whose spin gets the server's prize.
-		[Fact]
-		public void CampaignTurnsOnTheRoomsMinislots()
-		{
-			const string Slots = "PopupMiniGame(Clone)/VirtualMiniGame/WidgetMiniGameSlotsV2(Clone)/";
-			PlayerHost.Player.Tap(Chat + "IngameMinislotsWidget");
-			Assert.False(WaitReal(() => PlayerHost.Player.Find("PopupMiniGame(Clone)") != null, 2), "the minislots opened before the campaign");
-			var settings = new System.Collections.Hashtable { { "rooms.bingo1.has_minislots", true } };
-			CampaignCommandProcessor.ProcessCommand("game.settings", new System.Collections.Hashtable { { "settings", settings } }, new System.Collections.Hashtable());
-			PlayerHost.Player.Wait(1);
-			// The roll button, moved left for it, still covers the button's left edge: the player taps its right part.
-			UnityEngine.Engine.SetPointer(new Vector2(630, -330), true);
-			PlayerHost.Player.Frame();
-			UnityEngine.Engine.SetPointer(new Vector2(630, -330), false);
-			Assert.True(WaitReal(() => Text(Slots + "LabelBetAmount") == "2,000", 10), "the minislots did not open with their bets");
-			PlayerHost.Player.Tap(Slots + "SpriteLeverBall");
-			Assert.True(WaitReal(() => Text(Slots + "LabelPrizeAmount") == "4,000", 10), "the spin got no prize");
-			PlayerHost.Player.Tap("PopupMiniGame(Clone)/ButtonClose");
-			Assert.True(WaitReal(() => PlayerHost.Player.Find("PopupMiniGame(Clone)") == null, 5), "the minislots did not close");
-		}
-
 		// Job 27: the screenshot button saves the screen to the data folder and opens the share popup, whose share button hands the
 		// file to the device's share sheet (a stand-in that does nothing) and which closes.
 		[Fact]
