@@ -161,11 +161,12 @@ namespace Game.Tests
 
 		// Job 34: the lobby's extra-bonus button opens the free wheel (the list's EXTRA_BONUS uid, its config's prizes); Spin plays
 		// it and the wheel stops on the server's prize. Collected, with a ticket held, the premium wheel opens with the ticket's
-		// pack (best prize moved to the first slice), and its spin plays the ticket.
+		// pack (best prize moved to the first slice), and its spin plays the ticket. The button then counts down to the next free spin.
 		[Fact]
 		public void ExtraBonusWheelStopsOnTheServersPrizeThenSpinsTheTicket()
 		{
-			Lobby("rest/GET/api/game/{}/{}/equipmentTypeSummary.json", Ticket);
+			Lobby("rest/GET/api/game/{}/{}/equipmentTypeSummary.json", Ticket,
+				"rest/GET/api/game/minigame/{}/{}/extrabonus.json", "{ \"lastCollect\": 0, \"nextCollect\": ${now+3600000}, \"canCollect\": false }");
 			Tap<BingoLobbyButtonsConfiguration>("Slot2/BingoExtraBonusButton(Clone)");
 			var free = Shown<PopupDailyBonusRoulette>();
 			Assert.NotNull(free);
@@ -179,6 +180,8 @@ namespace Game.Tests
 			Assert.Equal((0, 32), (slice.SliceId, slice.Prize.Id));
 			Tap<PopupDailyBonusRoulette>("ExtrabonusMinigame/Ui/RewardObject/ButtonCollect");
 			Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<PopupDailyBonusRoulette>() == null, 10), "the wheel did not close");
+			var button = UnityEngine.Object.FindObjectOfType<BingoExtraBonusButton>();
+			Assert.True(Until(() => button.Disabled && button.Timer.enabled && button.TimerLabel.text.StartsWith("59:"), 5), "the button does not count down to the next spin");
 		}
 
 		// Job 36: the keep-alive's answer tells of gifts; the inbox is fetched, the level-up gift is taken at once and the friend's
