@@ -208,10 +208,13 @@ namespace UnityEngine
 		static readonly Type[] s_NotBlank = { typeof(Transform), typeof(Camera), typeof(Rigidbody), typeof(Rigidbody2D), typeof(Collider), typeof(Collider2D) };
 		internal static Component BlankComponent(GameObject go, Type type)
 		{
+			// tk2d's abstract base sprite is blanked as a plain sprite, bare (a RemoteSprite lays its image over the sprite it sits on)
+			bool sprite = type == typeof(tk2dBaseSprite);
+			if (sprite) type = typeof(tk2dSprite);
 			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters || s_NotBlank.Any(t => t.IsAssignableFrom(type))) return null;
 			bool template = !go.m_Live;
 			if (template) Engine.s_TemplateDepth++;
-			try { Component c = go.AddComponent(type); if (c is MonoBehaviour) FillBlanks(c, 2); return c; }
+			try { Component c = go.AddComponent(type); if (c is MonoBehaviour && !sprite) FillBlanks(c, 2); return c; }
 			finally { if (template) Engine.s_TemplateDepth--; }
 		}
 		internal static Transform Blank(string name, Transform parent)

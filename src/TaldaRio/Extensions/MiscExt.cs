@@ -294,7 +294,9 @@ namespace TaldaRio.Extensions
 
         public static Hashtable FromJSONString(this string json)
         {
-            return FromToken(JToken.Parse(json)) as Hashtable;
+            // As MiniJSON: text that does not parse (e.g. an empty default) gives null.
+            try { return FromToken(JToken.Parse(json)) as Hashtable; }
+            catch (JsonReaderException) { return null; }
         }
 
         public static ArrayList ArrayFromJSONString(this string json)
