@@ -37,15 +37,40 @@ namespace Game.Tests
 		[Fact]
 		public void ChooseTheModeAndEnterA75BallRoom()
 		{
+			var scene = EnterRoom();
+			Assert.Equal("bingo751", scene.RoomName);
+		}
+
+		// Job 17: a tap on the one-card buy button sends bingo75.addPlayer; the server's balls auto-mark the card's top line and a
+		// tap on the card's call-bingo button wins the round (bingo75.callBingo answers the winners and the finished game).
+		[Fact]
+		public void BuyACardAndWinTheLine()
+		{
+			var scene = EnterRoom();
+			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonBuy1"));
+			Assert.True(Host.WaitFor(() => scene.playingGameStatus.GameId == 2001 && scene.playingGameStatus.ThrownBalls?.Length == 5, 30), "the balls were not called\n" + Host.Look());
+			Host.Wait(1);
+			Assert.True(Host.Tap(Card + "/ButtonCallBingo"), Host.Look());
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") != null, 10), "the bingo was not won\n" + Host.Look());
+			Assert.NotNull(Host.Find(Card + "/AnimBingoCalled"));
+			Assert.Equal("FINISHED", scene.playingGameStatus.State);
+		}
+
+		const string Card = "Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPositionCenter/Bingo75CardBoardWidget(Clone)";
+
+		// The room, entered once from the lobby's mode selector.
+		static Bingo75GameScene EnterRoom()
+		{
+			if (GameController.GetCurrentScene() is Bingo75GameScene room) return room;
 			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo75"));
 			Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/bingo751") != null, 20), "no 75-ball rooms listed");
 			Host.Wait(2);
 			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/bingo751"));
 			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo75GameScene, 30), "the 75-ball room was not reached");
 			var scene = (Bingo75GameScene)GameController.GetCurrentScene();
-			Assert.True(Host.WaitFor(() => scene.GetStep() == 0 && scene.IsStoreTime, 20), "the player's status did not arrive");
-			Assert.Equal("bingo751", scene.RoomName);
+			Assert.True(Host.WaitFor(() => scene.GetStep() == 0 && scene.IsStoreTime && !Traveler.IsTraveling, 20), "the player's status did not arrive");
 			Assert.Contains("LabelGameId \"id: 2000\"", Host.Look());
+			return scene;
 		}
 	}
 }
