@@ -10,6 +10,7 @@ using Host = PlayerHost.Player;
 namespace Game.Tests
 {
 	// Jobs 17, 18, 28 and 29: the 75-ball room, its power-ups, voices and tutorials, from the program's start.
+	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class Bingo75Tests : IClassFixture<Bingo75Tests.Lobby>
 	{
 		// The game is started once for these tests, a guest in the lobby.
@@ -52,8 +53,24 @@ namespace Game.Tests
 			Host.Wait(1);
 			Assert.True(Host.Tap(Card + "/ButtonCallBingo"), Host.Look());
 			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") != null, 10), "the bingo was not won\n" + Host.Look());
-			Assert.NotNull(Host.Find(Card + "/AnimBingoCalled"));
+			Assert.True(Host.Find(Card + "/AnimBingoCalled").activeInHierarchy);
 			Assert.Equal("FINISHED", scene.playingGameStatus.State);
+		}
+
+		// Job 18: at store time (here after the round, once its end popup has closed) a tap on the store power-up spends its coins and
+		// sends bingo75.powerUp; the answer brings the pack's four cards and the spent power-up leaves the store.
+		[Fact]
+		public void StoreTimeBuysTheFourCardsPowerUp()
+		{
+			EnterRoom();
+			const string powerUp = "Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/PowerUpsBuyManager/VirtualPowerUpStorePosition1/Bingo75BuyStorePowerUpWidget(Clone)";
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") == null && Host.Find(powerUp)?.activeInHierarchy == true, 20), Host.Look());
+			Host.Wait(2);
+			var coins = GameClient.Instance.Player.UserVariables.Coins;
+			Assert.True(Host.Tap(powerUp));
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("LabelNumCardsBoughtValue \"4\""), 10), "no cards came with the power-up\n" + Host.Look());
+			Assert.Equal(coins - 300, GameClient.Instance.Player.UserVariables.Coins);
+			Assert.False(Host.Find(powerUp).activeInHierarchy);
 		}
 
 		const string Card = "Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPositionCenter/Bingo75CardBoardWidget(Clone)";
