@@ -60,7 +60,8 @@ public class UniWebView : MonoBehaviour
     void Request(HttpRequestMessage request)
     {
         var client = new HttpClient(new HttpClientHandler { CookieContainer = cookies }) { Timeout = TimeSpan.FromSeconds(30) };
-        loading = client.SendAsync(request);
+        // An address HttpClient refuses (not absolute) fails the load as a bad page would, reported on the main loop.
+        try { loading = client.SendAsync(request); } catch (InvalidOperationException e) { loading = Task.FromException<HttpResponseMessage>(e); }
     }
 
     public void Stop() { loading = null; }

@@ -73,6 +73,16 @@ namespace Game.Tests
 			Assert.False(Host.Find(powerUp).activeInHierarchy);
 		}
 
+		// Job 29 (help): the buy panel's help button opens the room's help page in a webview popup. Its address is a locale text, and
+		// with no translation files the page fails to load (reported, not thrown).
+		[Fact]
+		public void TheHelpButtonOpensTheRoomsHelpPage()
+		{
+			EnterRoom();
+			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonHelp"));
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75WebviewHelp(Clone)/WidgetWebview") != null, 10), Host.Look());
+		}
+
 		const string Card = "Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPositionCenter/Bingo75CardBoardWidget(Clone)";
 
 		// The room, entered once from the lobby's mode selector.
