@@ -33,16 +33,7 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 17: a guest picks the 75-ball mode in the lobby and taps the room's cover; the room joins (its status, next game and
-		// last game come as room variables, the player's status as bingo75.playerStatus) and the 75-ball scene opens at store time.
-		[Fact]
-		public void ChooseTheModeAndEnterA75BallRoom()
-		{
-			var scene = EnterRoom();
-			Assert.Equal("bingo751", scene.RoomName);
-		}
-
-		// Job 17: a tap on the one-card buy button sends bingo75.addPlayer; the server's balls auto-mark the card's top line and a
+		// Job 17: entered from the lobby (EnterRoom), a tap on the one-card buy button sends bingo75.addPlayer; the server's balls auto-mark the card's top line and a
 		// tap on the card's call-bingo button wins the round (bingo75.callBingo answers the winners and the finished game).
 		[Fact]
 		public void BuyACardAndWinTheLine()
@@ -85,7 +76,8 @@ namespace Game.Tests
 
 		const string Card = "Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPositionCenter/Bingo75CardBoardWidget(Clone)";
 
-		// The room, entered once from the lobby's mode selector.
+		// The room, entered once from the lobby: the 75-ball mode, then the room's cover; the room joins (its status, next game and last
+		// game come as room variables, the player's status as bingo75.playerStatus) and the 75-ball scene opens at store time.
 		static Bingo75GameScene EnterRoom()
 		{
 			if (GameController.GetCurrentScene() is Bingo75GameScene room) return room;
