@@ -234,6 +234,7 @@ namespace TaldaRio
             if (!GameFeaturesV2Campaigns)
             {
                 PSLog.W(LOG_CATEGORY).Invoke(PSLog.Format("({0}) Game does not feature campaignsV2. Check {1} property.", data.DecisionPoint, V2Property));
+                data.EndKnock();
                 return;
             }
 
@@ -280,6 +281,7 @@ namespace TaldaRio
             {
                 // On request error the knock ends with campaignHandledKnock still false and the
                 // queue moves on.
+                PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.alreadyKnocking = false;
                 PersistentSingleton<CampaignManager, ShowInHierarchy>.Instance.EndCampaign();
                 PSLog.E(LOG_CATEGORY).Invoke(PSLog.Format("({0}) Failed to request campaign. Error: {1}", data.DecisionPoint, error));
             });
