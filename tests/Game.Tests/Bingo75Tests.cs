@@ -48,14 +48,14 @@ namespace Game.Tests
 			Assert.Equal("FINISHED", scene.playingGameStatus.State);
 		}
 
-		// Job 18: at store time (here after the round, once its end popup has closed) a tap on the store power-up spends its coins and
+		// Job 18: at store time (here after the round) a tap on the store power-up spends its coins and
 		// sends bingo75.powerUp; the answer brings the pack's four cards and the spent power-up leaves the store.
 		[Fact]
 		public void StoreTimeBuysTheFourCardsPowerUp()
 		{
 			EnterRoom();
 			const string powerUp = "Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/PowerUpsBuyManager/VirtualPowerUpStorePosition1/Bingo75BuyStorePowerUpWidget(Clone)";
-			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") == null && Host.Find(powerUp)?.activeInHierarchy == true, 20), Host.Look());
+			Assert.True(Host.WaitFor(() => Host.Find(powerUp)?.activeInHierarchy == true, 20), Host.Look());
 			Host.Wait(2);
 			var coins = GameClient.Instance.Player.UserVariables.Coins;
 			Assert.True(Host.Tap(powerUp));
@@ -64,14 +64,30 @@ namespace Game.Tests
 			Assert.False(Host.Find(powerUp).activeInHierarchy);
 		}
 
-		// Job 29 (help): the buy panel's help button opens the room's help page in a webview popup. Its address is a locale text, and
-		// with no translation files the page fails to load (reported, not thrown).
+		// Job 18 (use): the pack's game starts; the player's free coins power-up, enabled in play, is tapped and sent as bingo75.powerUp
+		// (its uid); the answer plays the power-up on every card.
 		[Fact]
-		public void TheHelpButtonOpensTheRoomsHelpPage()
+		public void TheFourCardsPlayWithTheCoinsPowerUp()
 		{
 			EnterRoom();
+			const string powerUp = "Bingo75GameScene/PlayWidget/VirtualPowerUpsManager/Bingo75GamePowerUpsManager(Clone)/VirtualPowerUpPosition1/Bingo75GamePowerUpWidget(Clone)";
+			Assert.True(Host.WaitFor(() => Host.Find(powerUp)?.activeInHierarchy == true && !Host.Find(powerUp).GetComponent<Button>().Disabled, 20), Host.Look());
+			Host.Wait(2);
+			Assert.True(Host.Tap(powerUp));
+			Assert.True(Host.WaitFor(() => Host.Find("Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPosition4/Bingo75CardBoardWidget(Clone)/RANDOM_COINS")?.activeInHierarchy == true, 10), Host.Look());
+		}
+
+		// Job 29 (help): the buy panel's help button opens the room's help page in a webview popup. Its address is a locale text, and
+		// with no translation files the page fails to load (reported, not thrown) and the popup hides.
+		[Fact]
+		public void HelpButtonOpensTheRoomsHelpPage()
+		{
+			EnterRoom();
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") == null, 15), "the round's end popup stays open");
 			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonHelp"));
 			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75WebviewHelp(Clone)/WidgetWebview") != null, 10), Host.Look());
+			// The failed page hides the popup, which then lets the room's taps through.
+			Assert.True(Host.WaitFor(() => !Host.Find("PopupBingo75WebviewHelp(Clone)").GetComponent<PopupBingo75WebviewHelp>().EatInput, 10));
 		}
 
 		const string Card = "Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPositionCenter/Bingo75CardBoardWidget(Clone)";
