@@ -1,5 +1,6 @@
 // Stand-in for the SmartFox game server: listens for the Sfs2X client stand-in on 127.0.0.1:SfsPort and answers login
-// (data/sfs/login.json), extension requests (data/sfs/rooms/<room>/<cmd>.json for a room's own answer, else data/sfs/<cmd>.json)
+// (data/sfs/login.json), extension requests (data/sfs/rooms/<room>/<cmd>.json for a room's own answer, else data/sfs/<cmd>/<key>=<value>.json
+// for a request with that parameter value, else data/sfs/<cmd>.json)
 // and room group subscriptions (the group's rooms from data/sfs/roomGroups/<group>.json: {"rooms": [...]}); a data file gives the answer and may list messages pushed after it ("push": [{"delay": seconds, ...}]).
 using System;
 using System.Collections;
@@ -53,7 +54,8 @@ namespace Server
 		JObject Load(string name, ISFSObject parameters, string userName = null, string room = null)
 		{
 			string path = Path.Combine(owner.DataFolder, "sfs", "rooms", room ?? "-", name + ".json");
-			if (room == null || !File.Exists(path)) path = Path.Combine(owner.DataFolder, "sfs", name + ".json");
+			if (room == null || !File.Exists(path)) path = parameters?.GetKeys().Select(k => Path.Combine(owner.DataFolder, "sfs", name, k + "=" + Escape(parameters.GetData(k).Data) + ".json")).FirstOrDefault(File.Exists)
+				?? Path.Combine(owner.DataFolder, "sfs", name + ".json");
 			if (!File.Exists(path)) { GameServer.Log("smartfox: no data for " + name); return null; }
 			GameServer.Log("smartfox: " + name + " -> " + Path.GetRelativePath(owner.DataFolder, path));
 			return JObject.Parse(owner.Read(path, key => key == "userName" && userName != null ? Escape(userName)
