@@ -189,7 +189,7 @@ namespace TaldaRio
 			{
 				try
 				{
-					return (T)System.Activator.CreateInstance (typeof(T), b);
+					return (T)System.Activator.CreateInstance (typeof(T), new object[] { b });
 				}
 				catch(Exception e)
 				{

@@ -1,5 +1,5 @@
 // Stand-in for the game's REST back end: HTTP on 127.0.0.1 answering METHOD /path from data/rest/METHOD/path(.json);
-// a directory or file named {} stands for any one path segment, a directory named {...} for any number of them; a .png file is sent as it is.
+// a directory or file named {} stands for any one path segment, a directory named {...} for any number of them; a .png or .bundle file is sent as it is.
 using System;
 using System.IO;
 using System.Linq;
@@ -54,7 +54,7 @@ namespace Server
 			else
 			{
 				GameServer.Log(req.HttpMethod + " " + req.Url.PathAndQuery + " -> " + Path.GetRelativePath(owner.DataFolder, file));
-				body = file.EndsWith(".png") ? File.ReadAllBytes(file) : Encoding.UTF8.GetBytes(owner.Read(file, name => req.QueryString[name]));
+				body = file.EndsWith(".png") || file.EndsWith(".bundle") ? File.ReadAllBytes(file) : Encoding.UTF8.GetBytes(owner.Read(file, name => req.QueryString[name]));
 				res.ContentType = file.EndsWith(".json") ? "application/json" : file.EndsWith(".xml") ? "text/xml" : file.EndsWith(".png") ? "image/png" : "text/plain";
 			}
 			res.ContentLength64 = body.Length;
