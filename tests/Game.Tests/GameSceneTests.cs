@@ -18,8 +18,8 @@ namespace Game.Tests
 			MiscTests.ToLobby(false);
 		}
 
-		// Job 57: the framework's game scene (TaldaRio.GameScene; no bingo path loads it, so the test loads it as its scene would):
-		// in a joined room its raise button (pressed as a tap presses it) opens the increase-bet popup, accepting proposes double the
+		// Job 57: the framework's game scene (TaldaRio.GameScene; no bingo path travels to it, so the test does): in a joined room
+		// a tap on its raise button opens the increase-bet popup, accepting proposes double the
 		// bet (game.increaseBet), and the room's increaseBet variable from the server holds the button while the others answer.
 		[Fact]
 		public void RaisingTheBetInTheFrameworksGameScene()
@@ -32,11 +32,10 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "pairs702", 10), "the room was not joined");
 			RoomsTests.Until(() => !Traveler.IsTraveling);
 			PlayerHost.Player.Scenes["TaldaRioGameScene"] = "TaldaRio.GameScene";
-			UnityEngine.SceneManagement.SceneManager.LoadScene("TaldaRioGameScene");
-			Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is TaldaRio.GameScene, 10), "the game scene did not load");
-			PlayerHost.Player.Wait(1);
+			Traveler.TravelToScene(Traveler.TravelConfig.Force("TaldaRioGameScene"));
+			Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is TaldaRio.GameScene && GameController.GetCurrentScene().IsSceneReady && !Traveler.IsTraveling, 10), "the game scene did not load");
 			var button = PlayerHost.Player.Find("TaldaRioGameScene/ButtonIncreaseBet").GetComponent<WidgetButtonIncreaseBet>();
-			button.OnTouched(button);
+			Assert.True(PlayerHost.Player.Tap("TaldaRioGameScene/ButtonIncreaseBet"));
 			GameObject popup = null;
 			Assert.True(RoomsTests.Until(() => (popup = PlayerHost.Player.Find("PopupIncreaseBet(Clone)")) != null, 5), "no increase-bet popup");
 			var accept = popup.GetComponent<PopupIncreaseBet>().GetChildButton("buttonAccept");
@@ -59,7 +58,7 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "duel703", 10), "the room was not joined");
 			RoomsTests.Until(() => !Traveler.IsTraveling);
 			PlayerHost.Player.Scenes["TaldaRioGameScene"] = "TaldaRio.GameScene";
-			UnityEngine.SceneManagement.SceneManager.LoadScene("TaldaRioGameScene");
+			Traveler.TravelToScene(Traveler.TravelConfig.Force("TaldaRioGameScene"));
 			GameObject waiting = null;
 			Assert.True(RoomsTests.Until(() => (waiting = PlayerHost.Player.Find("PopupWaitingUsers(Clone)")) != null, 10), "no waiting popup");
 			Assert.Equal("500", waiting.GetComponent<PopupWaitingUsers>().GetChildLabel("LabelBetValue").text);
