@@ -85,6 +85,8 @@ namespace Game.Tests
 			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
 			Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
 			Assert.True(Ready(TalsavikConnection.LoginType.Guest), "the guest did not reach the lobby");
+			// The lobby takes taps only once the travel there has ended.
+			Assert.True(Host.WaitFor(() => !Traveler.IsTraveling, 30), "the travel to the lobby did not end");
 		}
 
 		static void FacebookAnswers()
@@ -176,11 +178,12 @@ namespace Game.Tests
 			Assert.Equal("gp-token-5001", TalsavikConnection.CurrentToken.Token);
 		}
 
-		// Job 5: a saved Talsavik account logs in with its e-mail and password when there is no valid session token.
+		// Job 5: a guest in the lobby who switches to a saved Talsavik account is disconnected and logs in with its e-mail and
+		// password (the guest's token is not that login's), back in the lobby under it.
 		[Fact]
 		public void TalsavikAccountLogsIn()
 		{
-			AtLogin();
+			GuestInLobby();
 			PlayerPrefs.SetString("PlayerEmail", "tv@example.com");
 			PlayerPrefs.SetString("PlayerPassword", "secret");
 			Connection.Retry(TalsavikConnection.LoginType.TalsaVik);
