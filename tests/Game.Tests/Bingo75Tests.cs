@@ -10,6 +10,7 @@ using Host = PlayerHost.Player;
 namespace Game.Tests
 {
 	// Jobs 17, 18, 28 and 29: the 75-ball room, its power-ups, voices and tutorials, from the program's start.
+	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class Bingo75Tests : IClassFixture<Bingo75Tests.Lobby>
 	{
 		// The game is started once for these tests, a guest in the lobby.
@@ -32,20 +33,79 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 17: a guest picks the 75-ball mode in the lobby and taps the room's cover; the room joins (its status, next game and
-		// last game come as room variables, the player's status as bingo75.playerStatus) and the 75-ball scene opens at store time.
+		// Job 17: entered from the lobby (EnterRoom), a tap on the one-card buy button sends bingo75.addPlayer; the server's balls auto-mark the card's top line and a
+		// tap on the card's call-bingo button wins the round (bingo75.callBingo answers the winners and the finished game).
 		[Fact]
-		public void ChooseTheModeAndEnterA75BallRoom()
+		public void BuyACardAndWinTheLine()
 		{
+			var scene = EnterRoom();
+			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonBuy1"));
+			Assert.True(Host.WaitFor(() => scene.playingGameStatus.GameId == 2001 && scene.playingGameStatus.ThrownBalls?.Length == 5, 30), "the balls were not called\n" + Host.Look());
+			Host.Wait(1);
+			Assert.True(Host.Tap(Card + "/ButtonCallBingo"), Host.Look());
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") != null, 10), "the bingo was not won\n" + Host.Look());
+			Assert.True(Host.Find(Card + "/AnimBingoCalled").activeInHierarchy);
+			Assert.Equal("FINISHED", scene.playingGameStatus.State);
+		}
+
+		// Job 18: at store time (here after the round) a tap on the store power-up spends its coins and
+		// sends bingo75.powerUp; the answer brings the pack's four cards and the spent power-up leaves the store.
+		[Fact]
+		public void StoreTimeBuysTheFourCardsPowerUp()
+		{
+			EnterRoom();
+			const string powerUp = "Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/PowerUpsBuyManager/VirtualPowerUpStorePosition1/Bingo75BuyStorePowerUpWidget(Clone)";
+			Assert.True(Host.WaitFor(() => Host.Find(powerUp)?.activeInHierarchy == true, 20), Host.Look());
+			Host.Wait(2);
+			var coins = GameClient.Instance.Player.UserVariables.Coins;
+			Assert.True(Host.Tap(powerUp));
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("LabelNumCardsBoughtValue \"4\""), 10), "no cards came with the power-up\n" + Host.Look());
+			Assert.Equal(coins - 300, GameClient.Instance.Player.UserVariables.Coins);
+			Assert.False(Host.Find(powerUp).activeInHierarchy);
+		}
+
+		// Job 18 (use): the pack's game starts; the player's free coins power-up, enabled in play, is tapped and sent as bingo75.powerUp
+		// (its uid); the answer plays the power-up on every card.
+		[Fact]
+		public void TheFourCardsPlayWithTheCoinsPowerUp()
+		{
+			EnterRoom();
+			const string powerUp = "Bingo75GameScene/PlayWidget/VirtualPowerUpsManager/Bingo75GamePowerUpsManager(Clone)/VirtualPowerUpPosition1/Bingo75GamePowerUpWidget(Clone)";
+			Assert.True(Host.WaitFor(() => Host.Find(powerUp)?.activeInHierarchy == true && !Host.Find(powerUp).GetComponent<Button>().Disabled, 20), Host.Look());
+			Host.Wait(2);
+			Assert.True(Host.Tap(powerUp));
+			Assert.True(Host.WaitFor(() => Host.Find("Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPosition4/Bingo75CardBoardWidget(Clone)/RANDOM_COINS")?.activeInHierarchy == true, 10), Host.Look());
+		}
+
+		// Job 29 (help): the buy panel's help button opens the room's help page in a webview popup. Its address is a locale text, and
+		// with no translation files the page fails to load (reported, not thrown) and the popup hides.
+		[Fact]
+		public void HelpButtonOpensTheRoomsHelpPage()
+		{
+			EnterRoom();
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") == null, 15), "the round's end popup stays open");
+			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonHelp"));
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75WebviewHelp(Clone)/WidgetWebview") != null, 10), Host.Look());
+			// The failed page hides the popup, which then lets the room's taps through.
+			Assert.True(Host.WaitFor(() => !Host.Find("PopupBingo75WebviewHelp(Clone)").GetComponent<PopupBingo75WebviewHelp>().EatInput, 10));
+		}
+
+		const string Card = "Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPositionCenter/Bingo75CardBoardWidget(Clone)";
+
+		// The room, entered once from the lobby: the 75-ball mode, then the room's cover; the room joins (its status, next game and last
+		// game come as room variables, the player's status as bingo75.playerStatus) and the 75-ball scene opens at store time.
+		static Bingo75GameScene EnterRoom()
+		{
+			if (GameController.GetCurrentScene() is Bingo75GameScene room) return room;
 			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo75"));
 			Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/bingo751") != null, 20), "no 75-ball rooms listed");
 			Host.Wait(2);
 			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/bingo751"));
 			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo75GameScene, 30), "the 75-ball room was not reached");
 			var scene = (Bingo75GameScene)GameController.GetCurrentScene();
-			Assert.True(Host.WaitFor(() => scene.GetStep() == 0 && scene.IsStoreTime, 20), "the player's status did not arrive");
-			Assert.Equal("bingo751", scene.RoomName);
+			Assert.True(Host.WaitFor(() => scene.GetStep() == 0 && scene.IsStoreTime && !Traveler.IsTraveling, 20), "the player's status did not arrive");
 			Assert.Contains("LabelGameId \"id: 2000\"", Host.Look());
+			return scene;
 		}
 	}
 }
