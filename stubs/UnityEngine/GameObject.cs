@@ -46,6 +46,8 @@ namespace UnityEngine
 				foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
 					if (!r.m_Type.IsAbstract && GetComponent(r.m_Type) == null) AddComponent(r.m_Type);
 			Component c = (Component)Activator.CreateInstance(type, true);
+			// as in Unity, a new script's serialized strings, arrays, lists and [Serializable] classes are empty, not null, before Awake
+			if (c is MonoBehaviour) Resources.Defaults(c, 0);
 			if (c is Transform rt)
 			{
 				// a RectTransform takes the place of the plain Transform
