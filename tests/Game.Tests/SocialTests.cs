@@ -105,6 +105,8 @@ namespace Game.Tests
 			Assert.Equal("14", popup.GetChildLabel("levelStarLabel").text);
 			Assert.Equal("2", popup.GetChildLabel("LabelTrophies").text);
 			Assert.Equal("40%", popup.GetChildLabel("levelUpPercentage").text);
+			// Job 41: all three achievements show, two in the "wins" subcategory (its grid's column count marks the last in a row).
+			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
 			popup.Close();
 		}
 
