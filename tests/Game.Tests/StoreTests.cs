@@ -241,6 +241,29 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
+		// Job 46: the special-offer sticker of a campaign's "label.specialoffer" command, placed as the framework's lobby places it
+		// (this game's lobby leaves the command empty): over the named button with the pack's price; a tap buys it, unpaid from the player.
+		[Fact]
+		public void SpecialOfferStickerShowsThePriceAndBuysUnpaid()
+		{
+			GuestToLobby(DataWith(("rest/GET/api/payment/{}/{}/pack/uid/{}.json", "{ \"currencyPacks\": [ { \"idCurrencyPack\": 13, \"paymentUid\": \"bingo.coins.150000\", \"formatPrice\": \"4.99 EUR\"," +
+				" \"filterBenefits\": [ { \"benefit\": { \"id\": 1, \"type\": \"COINS\", \"int\": 150000 } } ] } ] }")));
+			var lobby = (LobbyScene)GameController.GetCurrentScene();
+			GameObject sticker = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Widgets/WidgetSpecialOffer"), lobby.transform);
+			sticker.name = "WidgetSpecialOffer";
+			// LobbyScene's own ConfigureSpecialOffer, called past the bingo lobby's empty override.
+			var configure = (Action<System.Collections.Hashtable>)Activator.CreateInstance(typeof(Action<System.Collections.Hashtable>), lobby, typeof(LobbyScene).GetMethod("ConfigureSpecialOffer").MethodHandle.GetFunctionPointer());
+			configure(new System.Collections.Hashtable { { "button", "ButtonItemStore" }, { "offsetX", 10 }, { "offsetY", -5 }, { "scale", 80 }, { "graphicUrl", "offers/{0}/image.png" }, { "pack", "SPECIAL" } });
+			Assert.True(Host.WaitFor(() => sticker.transform.localScale.x == 0.8f, 10), "the sticker was not shown\n" + Host.Look());
+			Assert.Contains("\"4.99 EUR\"", Host.Look());
+			Assert.False(lobby.transform.Find("ButtonItemStore").gameObject.activeSelf);
+			Tap<LobbyScene>("WidgetSpecialOffer/ButtonOffer");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "no purchase error shown");
+			lobby.transform.Find("ButtonItemStore").gameObject.SetActive(true);
+			UnityEngine.Object.Destroy(sticker);
+			ClosePopups();
+		}
+
 		// Job 47: the app resumed from a link with a promo: the game reads the link and reconnects; when the server sends the player's variables it asks to grant the promo, which opens.
 		[Fact]
 		public void DeepLinkPromoIsGrantedAfterResuming()
