@@ -231,13 +231,24 @@ namespace Game.Tests
 			string settings = File.ReadAllText(Path.Combine(ServerData, "rest/GET/api/globalProperties.json")).Insert(1, "\"campaigns\": { \"options\": { \"test_ab_v2\": false } },");
 			SyncSettings(DataWith(("rest/GET/api/globalProperties.json", settings),
 				("rest/GET/api/campaign/{}/{}.json", "{ \"tree\": { \"id\": 10, \"idCampaign\": 5, \"idAction\": 1 }, \"actions\": [ { \"id\": 1, \"type\": 2, \"actionCommand\": { \"name\": \"fastpromo\" }, \"content\": { \"promo\": \"WELCOME\" } } ] }"),
-				("rest/POST/api/campaign/{}/{}/action/{}.json", "{}")));
+				("rest/POST/api/campaign/{}/{}/action/{}.json", "{}"),
+				("sfs/campaign.grantFastPromo.json", "{ \"params\": { \"status\": \"OK\", \"benefits\": [ { \"id\": 1, \"t\": 2, \"int\": 5000, \"de\": \"lobby.coins\", \"tr\": \"5000 coins\" }, { \"id\": 2, \"t\": 2, \"int\": 20, \"de\": \"lobby.credits\", \"tr\": \"20 credits\" } ] } }")));
 			Assert.True(CampaignManager.GameFeaturesV2Campaigns);
 			Tap<UserEconomyInfoWidget>("ButtonCoins");
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPromo>() != null, 10), "the campaign's promo did not open");
+			PopupPromo promo = null;
+			Assert.True(Host.WaitFor(() => (promo = UnityEngine.Object.FindObjectOfType<PopupPromo>()) != null, 10), "the campaign's promo did not open");
+			// One card per benefit, shown one at a time; a collected card (its exit animation's event) shows the next, the last closes the promo.
+			var cards = promo.GetComponentsInChildren<WidgetPromo>(true).Where(w => w.name.EndsWith("(Clone)")).ToArray();
+			Assert.Equal(new[] { "5000 coins", "20 credits" }, cards.Select(c => c.LabelDescription.text));
+			foreach (WidgetPromo card in cards)
+			{
+				Assert.True(Host.WaitFor(() => card.gameObject.activeSelf, 10), "the card was not shown");
+				card.ButtonCollect.OnTouched(card.ButtonCollect);
+				card.GiftCollectedEvent();
+			}
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPromo>() == null, 10), "the promo did not close");
 			SyncSettings(ServerData);
 			Assert.False(CampaignManager.GameFeaturesV2Campaigns);
-			GameController.GetCurrentScene().ClosePopup<PopupPromo>();
 			ClosePopups();
 		}
 
