@@ -6,7 +6,9 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Job 29: loading tips, from the program's start (a guest in the lobby).
+	// Job 29: loading tips, the lobby tutorial and the rookie room, from the program's start (a guest in the lobby). The lobby scene's
+	// tutorial data and the rookie room (bingo751's answers and prefabs under the name rookie75) are this class's own copies.
+	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class TutorialsTests : IClassFixture<TutorialsTests.Lobby>
 	{
 		public class Lobby
@@ -14,17 +16,65 @@ namespace Game.Tests
 			public Lobby()
 			{
 				Host.Paced = true;
-				Server.GameServer.Start(Path.Combine(AppContext.BaseDirectory, "ServerData"));
+				string data = RoomsTests.DataWith(("sfs/room.list/mode=bingo75.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/room.list.json"))
+					.Replace("\"rooms\": [", "\"rooms\": [ { \"roomName\": \"rookie75\", \"type\": \"bingo75\", \"active\": true, \"canJoin\": true, \"or\": 0, \"level\": 1, \"maxCards\": 4 },")));
+				Copy(Path.Combine(data, "sfs/rooms/bingo751"), Path.Combine(data, "sfs/rooms/rookie75"), "bingo751", "rookie75");
+				string props = Path.Combine(data, "rest/GET/api/globalProperties.json");
+				File.WriteAllText(props, File.ReadAllText(props).Replace("{ \"name\": \"bingo751\",", "{ \"name\": \"rookie75\", \"uses_bundles\": false }, { \"name\": \"bingo751\","));
+				string res = Path.Combine(Path.GetTempPath(), "bingo-tutorials-res-" + Path.GetRandomFileName());
+				Copy(UnityEngine.Engine.ResourcesPath, res, null, null);
+				Copy(Path.Combine(res, "bingo/Prefabs/Widgets/Bingo75/bingo751"), Path.Combine(res, "bingo/Prefabs/Widgets/Bingo75/rookie75"), null, null);
+				string settings = Path.Combine(res, "Settings/ProjectSettings.json");
+				File.WriteAllText(settings, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(settings), "\"bingo/Prefabs/Widgets/Bingo75/bingo751/(\\w+)\"", "$0, \"bingo/Prefabs/Widgets/Bingo75/rookie75/$1\""));
+				string scene = Path.Combine(res, "Scenes/LobbyScene.json");
+				File.WriteAllText(scene, File.ReadAllText(scene).Replace("{ \"type\": \"BingoTutorialUtils\" }", "{ \"type\": \"BingoTutorialUtils\", \"fields\": { \"LobbyTutorialData\": \"LobbyTutorialData\" } }"));
+				File.WriteAllText(Path.Combine(res, "LobbyTutorialData.json"), "{\"type\": \"TutorialDataList\", \"fields\": {\"TutorialSteps\": [{\"HasArrow\": true, \"UseHighlightedObjectPosition\": true, \"HasBoxWidget\": true, \"MessageLocale\": \"Tutorial.Lobby.Step0\", \"DisableInputValidate\": true}, {\"HasArrow\": true, \"UseHighlightedObjectPosition\": true}, {\"HasArrow\": true, \"UseHighlightedObjectPosition\": true}]}}");
+				Server.GameServer.Start(data);
 				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-tutorials-test-" + Path.GetRandomFileName()));
+				UnityEngine.Engine.ResourcesPath = res;
 				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
 				GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && BingoUserFiltersManager.Instance.UserFiltersForTips != null, 60), "the lobby was not reached");
 				Host.Wait(3);
 			}
+
+			static void Copy(string from, string to, string name, string rename)
+			{
+				foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+				{
+					string target = Path.Combine(to, Path.GetRelativePath(from, f));
+					Directory.CreateDirectory(Path.GetDirectoryName(target));
+					File.WriteAllText(target, name == null ? File.ReadAllText(f) : File.ReadAllText(f).Replace(name, rename));
+				}
+			}
 		}
 
 		// The lobby's loading popup (the game's PopupLoading prefab, a PopupBingoLoading) shows a game tip: of the server's tips, the
 		// one whose user filter the server passes; the tip whose filter fails and the one above the player's level are left out.
+		// The lobby tutorial (a guest who has played no game) opens pointing at the 90-ball button.
+		[Fact]
+		public void ALobbyTutorialPointsAtTheBingoButton()
+		{
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingoGenericTutorial(Clone)") != null, 10), Host.Look());
+			Host.Wait(1);
+			Assert.Contains("Tutorial.Lobby.Step0", Host.Look());
+			Assert.NotNull(Host.Find("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo90/ArrowSprite"));
+		}
+
+		// The rookie room, entered from the lobby: its store tutorial opens at its first step (the power-up store).
+		[Fact]
+		public void RookieRoomOpensItsStoreTutorial()
+		{
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo75"));
+			Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/rookie75") != null, 20), Host.Look());
+			Host.Wait(2);
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/rookie75"));
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is TaldaRio.Bingo.Bingo75GameScene s && s.RoomName == "rookie75" && Host.Find("PopupBingo75Tutorial(Clone)") != null, 30), Host.Look());
+			Host.Wait(2);
+			Assert.Contains("MessageLabel \"Bingo75GameScene.Tutorial.Step0\"", Host.Look());
+
+		}
+
 		[Fact]
 		public void LoadingPopupInTheLobbyShowsAGameTip()
 		{
