@@ -161,10 +161,10 @@ public class CardCellWidget : MonoBehaviour {
     Line.UpdateRemainingCells();
     UpdateCell();
 
-    // When the line has no remaining cells, NearLine wins over PopCard, because GetFeedbackSound
+    // When the line has no remaining cells, Line wins over PopCard, because GetFeedbackSound
     // prefers its first argument whenever it is not None.
     BingoSFX.CellAudioSFX soundToPlay = Line.RemainingCells != 0 ? BingoSFX.CellAudioSFX.None : BingoSFX.CellAudioSFX.Line;
-    return GetFeedbackSound(sound, soundToPlay);
+    return GetFeedbackSound(soundToPlay, sound);
   }
 
   public static BingoSFX.CellAudioSFX GetFeedbackSound(BingoSFX.CellAudioSFX soundToPlay, BingoSFX.CellAudioSFX sound) {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using TaldaRio;
@@ -8,27 +9,47 @@ using static Game.Tests.RoomsTests;
 
 namespace Game.Tests
 {
-	// Job 28: the ball-call voices, run from the program's start in the 90-ball room.
-	public class VoicesTests
+	// Job 28 and issue 10: the ball-call voices and the bingo SFX, run from the program's start in the 90-ball room, then the 75-ball room.
+	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
+	public class VoicesTests : IClassFixture<VoicesTests.Room>
 	{
+		// The game is started once: after a drop the server puts the guest back in the 90-ball room bingo1.
+		public class Room
+		{
+			public Room()
+			{
+				Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
+				GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
+				Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 40), "the room was not reached");
+			}
+		}
+
+		// The clips the audio stand-in has been given to play since the last call, gathered until the condition holds.
+		static readonly List<string> played = new List<string>();
+		static bool Played(Func<bool> condition, double seconds = 20) => Until(() =>
+		{
+			played.AddRange(AudioManager.Instance.GetComponents<AudioSource>().Select(a => a.clip?.name).Where(n => n != null && !played.Contains(n)));
+			return condition();
+		}, seconds);
+
 		// The room's gv_en (2) picks the voice "Chico" of the voices settings; the travel into the room loads its master bundle from the
 		// server's CDN and registers its sound bank; each ball the server calls then plays that number's clip on the audio stand-in.
 		[Fact]
-		public void TheRoomsVoiceCallsTheBalls()
+		public void A_TheRoomsVoiceCallsTheBalls()
 		{
-			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
-			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
-			Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 40), "the room was not reached");
 			Assert.True(GameClient.Instance.Shouter.HasShout("balls"), "the voice's bank was not registered");
-
 			UnityEngine.Object.FindObjectOfType<BingoBuyWidget>().BuyCards(2, false);
-			var played = new System.Collections.Generic.List<string>();
-			Until(() =>
-			{
-				played.AddRange(AudioManager.Instance.GetComponents<AudioSource>().Select(a => a.clip?.name).Where(n => n != null && n.StartsWith("chico_ball_") && !played.Contains(n)));
-				return played.Count >= 3;
-			});
-			Assert.Equal(new[] { "chico_ball_1", "chico_ball_12", "chico_ball_23" }, played.Take(3));
+			Played(() => played.Count(n => n.StartsWith("chico_ball_")) >= 3);
+			Assert.Equal(new[] { "chico_ball_1", "chico_ball_12", "chico_ball_23" }, played.Where(n => n.StartsWith("chico_ball_")).Take(3));
+		}
+
+		// The scene settings of GameScene name the master bundle BingoSFX, whose bank (a BingoShouterBankBundle) the travel registers;
+		// a called ball marks a card's cell with a pop, and the ball that completes a line plays the line's sound instead.
+		[Fact]
+		public void B_TheSfxBankPlaysTheMarksAndTheLine()
+		{
+			Assert.True(GameClient.Instance.Shouter.HasShout("line"), "the SFX bank was not registered");
+			Assert.True(Played(() => played.Contains("sfx_pop") && played.Contains("sfx_line"), 40), "played: " + string.Join(",", played));
 		}
 	}
 }
