@@ -1,4 +1,5 @@
-// Stands in for Unity's Animator family (Animator, AnimatorStateInfo, StateMachineBehaviour) and AnimationCurve: parameters are kept, nothing moves.
+// Stands in for Unity's Animator family (Animator, AnimatorStateInfo, StateMachineBehaviour) and AnimationCurve: parameters are kept, nothing moves;
+// a prefab file may name the end-of-clip animation event (endEvent).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -25,7 +26,14 @@ namespace UnityEngine
 		public float speed { get; set; } = 1f;
 		public void SetBool(string name, bool value) => m_Params[name] = value;
 		public bool GetBool(string name) => m_Params.TryGetValue(name, out object v) && v is bool b && b;
-		public void SetInteger(string name, int value) => m_Params[name] = value;
+		// the clip's animation event at its end: the prefab file names its function, sent to the object's behaviours once the state's
+		// second (divided by speed) has passed after an integer parameter changes the state
+		[SerializeField] string endEvent;
+		public void SetInteger(string name, int value)
+		{
+			m_Params[name] = value;
+			if (!string.IsNullOrEmpty(endEvent)) foreach (MonoBehaviour b in GetComponents<MonoBehaviour>()) b.Invoke(endEvent, 1f / speed);
+		}
 		public void SetTrigger(string name) => m_Params[name] = true;
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_State;
 	}
