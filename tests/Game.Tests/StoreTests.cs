@@ -231,13 +231,47 @@ namespace Game.Tests
 			string settings = File.ReadAllText(Path.Combine(ServerData, "rest/GET/api/globalProperties.json")).Insert(1, "\"campaigns\": { \"options\": { \"test_ab_v2\": false } },");
 			SyncSettings(DataWith(("rest/GET/api/globalProperties.json", settings),
 				("rest/GET/api/campaign/{}/{}.json", "{ \"tree\": { \"id\": 10, \"idCampaign\": 5, \"idAction\": 1 }, \"actions\": [ { \"id\": 1, \"type\": 2, \"actionCommand\": { \"name\": \"fastpromo\" }, \"content\": { \"promo\": \"WELCOME\" } } ] }"),
-				("rest/POST/api/campaign/{}/{}/action/{}.json", "{}")));
+				("rest/POST/api/campaign/{}/{}/action/{}.json", "{}"),
+				("sfs/campaign.grantFastPromo.json", "{ \"params\": { \"status\": \"OK\", \"benefits\": [ { \"id\": 1, \"t\": 2, \"int\": 5000, \"de\": \"lobby.coins\", \"tr\": \"5000 coins\" }, { \"id\": 2, \"t\": 2, \"int\": 20, \"de\": \"lobby.credits\", \"tr\": \"20 credits\" } ] } }")));
 			Assert.True(CampaignManager.GameFeaturesV2Campaigns);
 			Tap<UserEconomyInfoWidget>("ButtonCoins");
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPromo>() != null, 10), "the campaign's promo did not open");
+			PopupPromo promo = null;
+			Assert.True(Host.WaitFor(() => (promo = UnityEngine.Object.FindObjectOfType<PopupPromo>()) != null, 10), "the campaign's promo did not open");
+			// One card per benefit, shown one at a time; a collected card (its exit animation's event) shows the next, the last closes the promo.
+			var cards = promo.GetComponentsInChildren<WidgetPromo>(true).Where(w => w.name.EndsWith("(Clone)")).ToArray();
+			Assert.Equal(new[] { "5000 coins", "20 credits" }, cards.Select(c => c.LabelDescription.text));
+			foreach (WidgetPromo card in cards)
+			{
+				Assert.True(Host.WaitFor(() => card.gameObject.activeSelf, 10), "the card was not shown");
+				card.ButtonCollect.OnTouched(card.ButtonCollect);
+				card.GiftCollectedEvent();
+			}
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPromo>() == null, 10), "the promo did not close");
 			SyncSettings(ServerData);
 			Assert.False(CampaignManager.GameFeaturesV2Campaigns);
-			GameController.GetCurrentScene().ClosePopup<PopupPromo>();
+			ClosePopups();
+		}
+
+		// Job 46: the special-offer sticker of a campaign's "label.specialoffer" command, placed as the framework's lobby places it
+		// (this game's lobby leaves the command empty): over the named button with the pack's price; a tap buys it, unpaid from the player.
+		[Fact]
+		public void SpecialOfferStickerShowsThePriceAndBuysUnpaid()
+		{
+			GuestToLobby(DataWith(("rest/GET/api/payment/{}/{}/pack/uid/{}.json", "{ \"currencyPacks\": [ { \"idCurrencyPack\": 13, \"paymentUid\": \"bingo.coins.150000\", \"formatPrice\": \"4.99 EUR\"," +
+				" \"filterBenefits\": [ { \"benefit\": { \"id\": 1, \"type\": \"COINS\", \"int\": 150000 } } ] } ] }")));
+			var lobby = (LobbyScene)GameController.GetCurrentScene();
+			GameObject sticker = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Widgets/WidgetSpecialOffer"), lobby.transform);
+			sticker.name = "WidgetSpecialOffer";
+			// LobbyScene's own ConfigureSpecialOffer, called past the bingo lobby's empty override.
+			var configure = (Action<System.Collections.Hashtable>)Activator.CreateInstance(typeof(Action<System.Collections.Hashtable>), lobby, typeof(LobbyScene).GetMethod("ConfigureSpecialOffer").MethodHandle.GetFunctionPointer());
+			configure(new System.Collections.Hashtable { { "button", "ButtonItemStore" }, { "offsetX", 10 }, { "offsetY", -5 }, { "scale", 80 }, { "graphicUrl", "offers/{0}/image.png" }, { "pack", "SPECIAL" } });
+			Assert.True(Host.WaitFor(() => sticker.transform.localScale.x == 0.8f, 10), "the sticker was not shown\n" + Host.Look());
+			Assert.Contains("\"4.99 EUR\"", Host.Look());
+			Assert.False(lobby.transform.Find("ButtonItemStore").gameObject.activeSelf);
+			Tap<LobbyScene>("WidgetSpecialOffer/ButtonOffer");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "no purchase error shown");
+			lobby.transform.Find("ButtonItemStore").gameObject.SetActive(true);
+			UnityEngine.Object.Destroy(sticker);
 			ClosePopups();
 		}
 
