@@ -41,6 +41,8 @@ namespace Game.Tests
 			var scene = EnterRoom();
 			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonBuy1"));
 			Assert.True(Host.WaitFor(() => scene.playingGameStatus.GameId == 2001 && scene.playingGameStatus.ThrownBalls?.Length == 5, 30), "the balls were not called\n" + Host.Look());
+			// Job 28: the room's voice (gv_en) calls each ball in turn; the last one called is 61.
+			Assert.True(Host.WaitFor(() => AudioManager.Instance.GetComponents<AudioSource>().Any(a => a.clip?.name == "chico_ball_61"), 5), "ball 61 was not called out");
 			Host.Wait(1);
 			Assert.True(Host.Tap(Card + "/ButtonCallBingo"), Host.Look());
 			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") != null, 10), "the bingo was not won\n" + Host.Look());
