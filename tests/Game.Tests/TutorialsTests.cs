@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using TaldaRio;
+using UnityEngine;
 using Xunit;
 using Host = PlayerHost.Player;
 
@@ -16,11 +17,12 @@ namespace Game.Tests
 			public Lobby()
 			{
 				Host.Paced = true;
-				string data = RoomsTests.DataWith(("sfs/room.list/mode=bingo75.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/room.list.json"))
-					.Replace("\"rooms\": [", "\"rooms\": [ { \"roomName\": \"rookie75\", \"type\": \"bingo75\", \"active\": true, \"canJoin\": true, \"or\": 0, \"level\": 1, \"maxCards\": 4 },")));
+				string list = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/room.list.json")), room = "\"rooms\": [ { \"roomName\": \"{0}\", \"type\": \"{1}\", \"active\": true, \"canJoin\": true, \"or\": 0, \"level\": 1, \"maxCards\": 4 },";
+				string data = RoomsTests.DataWith(("sfs/room.list/mode=bingo75.json", list.Replace("\"rooms\": [", room.Replace("{0}", "rookie75").Replace("{1}", "bingo75"))),
+					("sfs/room.list/mode=bingo.json", list.Replace("\"rooms\": [", room.Replace("{0}", "madrid").Replace("{1}", "bingo"))));
 				Copy(Path.Combine(data, "sfs/rooms/bingo751"), Path.Combine(data, "sfs/rooms/rookie75"), "bingo751", "rookie75");
 				string props = Path.Combine(data, "rest/GET/api/globalProperties.json");
-				File.WriteAllText(props, File.ReadAllText(props).Replace("{ \"name\": \"bingo751\",", "{ \"name\": \"rookie75\", \"uses_bundles\": false }, { \"name\": \"bingo751\","));
+				File.WriteAllText(props, File.ReadAllText(props).Replace("{ \"name\": \"bingo751\",", "{ \"name\": \"rookie75\", \"uses_bundles\": false }, { \"name\": \"madrid\" }, { \"name\": \"bingo751\","));
 				string res = Path.Combine(Path.GetTempPath(), "bingo-tutorials-res-" + Path.GetRandomFileName());
 				Copy(UnityEngine.Engine.ResourcesPath, res, null, null);
 				Copy(Path.Combine(res, "bingo/Prefabs/Widgets/Bingo75/bingo751"), Path.Combine(res, "bingo/Prefabs/Widgets/Bingo75/rookie75"), null, null);
@@ -28,7 +30,7 @@ namespace Game.Tests
 				File.WriteAllText(settings, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(settings), "\"bingo/Prefabs/Widgets/Bingo75/bingo751/(\\w+)\"", "$0, \"bingo/Prefabs/Widgets/Bingo75/rookie75/$1\""));
 				string scene = Path.Combine(res, "Scenes/LobbyScene.json");
 				File.WriteAllText(scene, File.ReadAllText(scene).Replace("{ \"type\": \"BingoTutorialUtils\" }", "{ \"type\": \"BingoTutorialUtils\", \"fields\": { \"LobbyTutorialData\": \"LobbyTutorialData\" } }"));
-				File.WriteAllText(Path.Combine(res, "LobbyTutorialData.json"), "{\"type\": \"TutorialDataList\", \"fields\": {\"TutorialSteps\": [{\"HasArrow\": true, \"UseHighlightedObjectPosition\": true, \"HasBoxWidget\": true, \"MessageLocale\": \"Tutorial.Lobby.Step0\", \"DisableInputValidate\": true}, {\"HasArrow\": true, \"UseHighlightedObjectPosition\": true}, {\"HasArrow\": true, \"UseHighlightedObjectPosition\": true}]}}");
+				File.WriteAllText(Path.Combine(res, "LobbyTutorialData.json"), "{\"type\": \"TutorialDataList\", \"fields\": {\"TutorialSteps\": [{\"HasArrow\": true, \"UseHighlightedObjectPosition\": true, \"HasBoxWidget\": true, \"MessageLocale\": \"Tutorial.Lobby.Step0\"}, {\"HasArrow\": true, \"UseHighlightedObjectPosition\": true}, {\"HasArrow\": true, \"UseHighlightedObjectPosition\": true}]}}");
 				Server.GameServer.Start(data);
 				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-tutorials-test-" + Path.GetRandomFileName()));
 				UnityEngine.Engine.ResourcesPath = res;
@@ -51,7 +53,7 @@ namespace Game.Tests
 
 		// The lobby's loading popup (the game's PopupLoading prefab, a PopupBingoLoading) shows a game tip: of the server's tips, the
 		// one whose user filter the server passes; the tip whose filter fails and the one above the player's level are left out.
-		// The lobby tutorial (a guest who has played no game) opens pointing at the 90-ball button.
+		// The lobby tutorial (a guest who has played no game) opens pointing at the 90-ball button; a tap on it moves on to the room madrid.
 		[Fact]
 		public void ALobbyTutorialPointsAtTheBingoButton()
 		{
@@ -59,6 +61,12 @@ namespace Game.Tests
 			Host.Wait(1);
 			Assert.Contains("Tutorial.Lobby.Step0", Host.Look());
 			Assert.NotNull(Host.Find("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo90/ArrowSprite"));
+			// Taps pass once the lobby's travel has ended; the tutorial accepts them within the button's sprite and its remote image.
+			Assert.True(Host.WaitFor(() => !Traveler.IsTraveling, 20));
+			Assert.True(TaldaRio.Extensions.BoundsExt.Contains2D(TaldaRio.Extensions.ComponentExt.GetMaxBounds(Host.Find("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo90")), new Vector3(120, 150, 0)));
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo90"));
+			Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/madrid/ArrowSprite") != null, 10), Host.Look());
+			Host.Find("PopupBingoGenericTutorial(Clone)").GetComponent<PopupBingoGenericTutorial>().Close();
 		}
 
 		// The rookie room, entered from the lobby: its store tutorial opens at its first step (the power-up store).

@@ -76,11 +76,12 @@ namespace TaldaRio.Extensions
         }
 
         /// <summary>
-        /// Shows or hides every renderer under the object; the objects stay active.
+        /// Shows or hides every renderer under the object (a sprite: only its own, so a remote image laid
+        /// over it as a child stays shown); the objects stay active.
         /// </summary>
         public static void SetVisible(this Component comp, bool visible = true)
         {
-            foreach (var renderer in comp.GetComponentsInChildren<Renderer>(true))
+            foreach (var renderer in comp is tk2dBaseSprite ? comp.GetComponents<Renderer>() : comp.GetComponentsInChildren<Renderer>(true))
                 renderer.enabled = visible;
         }
 
