@@ -79,6 +79,29 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Host.Find("Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPosition4/Bingo75CardBoardWidget(Clone)/RANDOM_COINS")?.activeInHierarchy == true, 10), Host.Look());
 		}
 
+		// Job 17 (special round, jackpot): game 2002's call bingo is answered with a jackpot card and a SPECIAL_ROUND status; the card opens
+		// PopupBingo75Jackpot with the jackpot prize, the round opens PopupBingo75SpecialRound, and the FINISHED round pays the special prize.
+		[Fact]
+		public void TheSpecialRoundPaysTheJackpotAndTheSpecialPrize()
+		{
+			EnterRoom();
+			string data = Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo751/"), pack = File.ReadAllText(data + "bingo75.powerUp.json");
+			string status(int v, string state, string winners) => "{\"gameId\": 2002, \"version\": " + v + ", \"state\": \"" + state + "\", \"specialRound\": true, \"thrownBalls\": [1, 16, 31, 46, 61], \"autoMark\": true, \"msPerBall\": 1000, \"patternsUIDs\": [\"LINE\"], \"maxBingos\": 3, \"bingoSpecialPrizeCurrencyType\": \"COINS\", \"jackpotBingoPrize\": 5000, \"jackpotBingoPrizeCurrencyType\": \"COINS\", \"winners\": [], \"winnersJackpotBingo\": [[{\"idUser\": 1001, \"nickname\": \"Guest1001\", \"prize\": 5000, \"prizeType\": \"COINS\"}]], \"winnersSpecial\": " + winners + "}";
+			string won = "[[{\"idUser\": 1001, \"nickname\": \"Guest1001\", \"prize\": 700, \"prizeType\": \"COINS\"}]]";
+			var answer = pack.Substring(0, pack.IndexOf(", \"push\"") - 1).Replace("[\"LINE\"]}", "[\"LINE\"], \"jackpotBingo\": true, \"bingos\": 1}") + ", \"gameStatus\": " + status(10, "SPECIAL_ROUND", "[]") + "}, \"push\": [" +
+				"{\"delay\": 3, \"event\": \"roomVariablesUpdate\", \"variables\": {\"playingGameStatus\": " + status(11, "SPECIAL_ROUND", won) + "}}, {\"delay\": 5, \"event\": \"roomVariablesUpdate\", \"variables\": {\"playingGameStatus\": " + status(12, "FINISHED", won) + "}}]}";
+			Server.GameServer.Start(RoomsTests.DataWith(("sfs/rooms/bingo751/bingo75.callBingo.json", answer)));
+			const string card4 = "Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPosition4/Bingo75CardBoardWidget(Clone)";
+			Assert.True(Host.WaitFor(() => Host.Find(card4 + "/ButtonCallBingo")?.activeInHierarchy == true, 10), Host.Look());
+			Host.Wait(3); // the four cards open before they take taps
+			Assert.True(Host.Tap(card4 + "/ButtonCallBingo"));
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75Jackpot(Clone)") != null, 10), "no jackpot popup\n" + Host.Look());
+			Assert.Contains("LabelPrize \"+5,000\"", Host.Look());
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75SpecialRound(Clone)") != null, 10), "no special round\n" + Host.Look());
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") != null, 15), "the special prize was not paid\n" + Host.Look());
+			Assert.Contains("LabelSubtitle \"+700\"", Host.Look());
+		}
+
 		// Job 29 (help): the buy panel's help button opens the room's help page in a webview popup. Its address is a locale text, and
 		// with no translation files the page fails to load (reported, not thrown) and the popup hides.
 		[Fact]
