@@ -20,14 +20,7 @@ namespace Game.Tests
 
 		static void StartInRoom()
 		{
-			string src = Path.Combine(AppContext.BaseDirectory, "ServerData");
-			dir = Path.Combine(Path.GetTempPath(), "bingo-extras-" + Path.GetRandomFileName());
-			foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-			{
-				string to = Path.Combine(dir, Path.GetRelativePath(src, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(f, to);
-			}
+			dir = RoomsTests.DataWith();
 			File.WriteAllText(Path.Combine(dir, "sfs/lobby.clientready.json"), File.ReadAllText(Path.Combine(dir, "sfs/rooms/bingo1/room.join.json"))
 				.Replace("\"roomName\": \"bingo1\",", "\"roomName\": \"bingo1\", \"benefitLuckyBall\": {\"de\": \"lobby.coins\", \"t\": 2, \"int\": 500},"));
 			string buy = Path.Combine(dir, "sfs/rooms/bingo1/store.buy.json");

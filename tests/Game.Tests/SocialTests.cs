@@ -31,25 +31,12 @@ namespace Game.Tests
 		static BingoLobbyScene lobby => (BingoLobbyScene)GameController.GetCurrentScene();
 		public SocialTests(Lobby fixture) { }
 
-		static string DataWith(params (string file, string json)[] files)
-		{
-			string src = Path.Combine(AppContext.BaseDirectory, "ServerData"), dir = Path.Combine(Path.GetTempPath(), "bingo-social-" + Path.GetRandomFileName());
-			foreach (string f in Directory.GetFiles(src, "*", SearchOption.AllDirectories))
-			{
-				string to = Path.Combine(dir, Path.GetRelativePath(src, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(f, to);
-			}
-			foreach (var (file, json) in files) { Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file))); File.WriteAllText(Path.Combine(dir, file), json); }
-			return dir;
-		}
-
 		static void Tap(string path) { Host.Wait(0.5f); Assert.True(Host.Tap(path), "no object " + path); Host.Wait(0.5f); }
 
 		static BingoLobbyScene ToLobby(params (string file, string json)[] files)
 		{
 			Host.Paced = true;
-			Server.GameServer.Start(DataWith(files));
+			Server.GameServer.Start(RoomsTests.DataWith(files));
 			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-social-test-" + Path.GetRandomFileName()));
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene());
 			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
