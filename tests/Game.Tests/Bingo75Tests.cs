@@ -102,6 +102,31 @@ namespace Game.Tests
 			Assert.Contains("LabelSubtitle \"+700\"", Host.Look());
 		}
 
+		// Job 18 (charge): back in the room (left from the store and entered again), a new round's bingo75.playerStatus pushes count the
+		// server's auto-marks toward the charger (2, then 4 of 4); the full charger offers the granted RANDOM_COINS, and its discard
+		// button sends bingo75.powerUpReset, whose answer empties the pieces.
+		[Fact]
+		public void TheStatusMarksChargeAPowerUpUntilItIsDiscarded()
+		{
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") == null, 15), "the round's end popup stays open");
+			string data = Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/"), add = File.ReadAllText(data + "rooms/bingo751/bingo75.addPlayer.json"), full = add.Substring(add.IndexOf("{\"delay\": 5.5"))[..^2];
+			Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.lobby.json", File.ReadAllText(data + "lobby.clientready.json")),
+				("sfs/rooms/bingo751/bingo75.addPlayer.json", add.Replace(full, full.Replace("5.5", "3.5").Replace("\"markedToPowerUp\": 4", "\"markedToPowerUp\": 2") + ", " + full))));
+			Assert.True(EnterRoom().OnBackButtonPressed());
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && !Traveler.IsTraveling, 30), "the lobby was not reached");
+			Host.Wait(2);
+			EnterRoom();
+			const string charger = "Bingo75GameScene/PlayWidget/VirtualPowerUpsManager/Bingo75GamePowerUpsManager(Clone)/PowerUpsCharger";
+			bool piece(int i, string p = "launched") => Host.Find(charger + "/AnimPiece" + i)?.GetComponent<Animator>().GetBool(p) == true;
+			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonBuy1"));
+			Assert.True(Host.WaitFor(() => piece(2) && !piece(3), 20), "the charger did not fill halfway\n" + Host.Look());
+			Assert.False(piece(2, "hasPowerUp"));
+			Assert.True(Host.WaitFor(() => piece(4) && piece(4, "hasPowerUp"), 10), "the charger was not filled");
+			Assert.Equal("Booster-RANDOM_COINS", Host.Find(charger + "/SpritePowerUp").GetComponent<tk2dSprite>().CurrentSprite.name);
+			Assert.True(Host.Tap(charger + "/ButtonClose"));
+			Assert.True(Host.WaitFor(() => !piece(1), 10), "the charge was not reset");
+		}
+
 		// Job 29 (help): the buy panel's help button opens the room's help page in a webview popup. Its address is a locale text, and
 		// with no translation files the page fails to load (reported, not thrown) and the popup hides.
 		[Fact]
