@@ -85,7 +85,11 @@ namespace Facebook.Unity
         public static void AppRequest(string message, IEnumerable<string> to = null, IEnumerable<object> filters = null, IEnumerable<string> excludeIds = null,
             int? maxRecipients = null, string data = "", string title = "", FacebookDelegate<IAppRequestResult> callback = null)
         {
-            Answer(callback, StandInResult.Cancel());
+            // The dialog is sent when the data file's "appRequestTo" lists the friends the player picks (to the game's own list where it
+            // gives one), and cancelled where it lists none.
+            var picked = ReadData()?["appRequestTo"]?.ToObject<List<string>>();
+            Answer(callback, picked == null || picked.Count == 0 ? StandInResult.Cancel()
+                : new StandInResult(new JObject { ["request"] = "1", ["to"] = new JArray((to ?? picked).ToArray()) }.ToString(), null));
         }
 
         public static void ShareLink(Uri contentURL = null, string contentTitle = "", string contentDescription = "", Uri photoURL = null, FacebookDelegate<IShareResult> callback = null)

@@ -89,10 +89,10 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => !Traveler.IsTraveling, 30), "the travel to the lobby did not end");
 		}
 
-		static void FacebookAnswers()
+		static void FacebookAnswers(string more = "")
 		{
 			string file = Path.Combine(Path.GetTempPath(), "bingo-signin-fb-" + Path.GetRandomFileName() + ".json");
-			File.WriteAllText(file, "{ \"userId\": \"10001\", \"token\": \"fb-access-1\" }");
+			File.WriteAllText(file, "{ \"userId\": \"10001\", \"token\": \"fb-access-1\"" + more + " }");
 			Environment.SetEnvironmentVariable(Facebook.Unity.FB.DataFileVariable, file);
 		}
 
@@ -119,6 +119,42 @@ namespace Game.Tests
 			Assert.True(Ready(TalsavikConnection.LoginType.Facebook), "the guest was not switched to Facebook");
 			Assert.Equal(TaldaRio.Connection.Account.UserExistsResponse.NEW_USER, TalsavikConnection.CurrentGuestInfo.LastMergeResult);
 			Assert.True(TalsavikConnection.CurrentGuestInfo.ShouldKnockPostMergeCampaign);
+		}
+
+		// Job 11: a Facebook player's locked invite-friends room. Its unlock button opens the app request: cancelled, nothing is sent;
+		// sent to the three friends the player picks, the message shows and the unlock is posted with amount 3, then the list is asked again.
+		[Fact]
+		public void InvitedFriendsUnlockTheRoom()
+		{
+			AtLogin();
+			Server.GameServer.Start(CopyData(d =>
+			{
+				File.WriteAllText(Path.Combine(d, "sfs/room.list.json"), File.ReadAllText(Path.Combine(d, "sfs/room.list.json")).Replace("\"level\": 5", "\"level\": 1").Replace("\"COINS\"", "\"INVITE_FRIENDS\"").Replace("10000 }", "3 }"));
+				Directory.CreateDirectory(Path.Combine(d, "rest/POST/api/bingo/{}/unlockroom"));
+				File.WriteAllText(Path.Combine(d, "rest/POST/api/bingo/{}/unlockroom/{}.json"), "{ \"roomName\": \"bingo2\", \"unlockType\": \"${unlockType}\" }");
+			}));
+			FacebookAnswers();
+			Tap("PopupLoginSelector(Clone)/ButtonFbLogin");
+			Assert.True(Ready(TalsavikConnection.LoginType.Facebook), "no Facebook session");
+			Host.Wait(8);
+			Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo90");
+			string unlock = "LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/bingo2/Bingo90Layout/ButtonUnlockFriends";
+			Assert.True(Host.WaitFor(() => Host.Find(unlock + "/LabelUnlockFriends")?.GetComponent<tk2dTextMesh>().text == "0/3", 20), "no invite cover\n" + Host.Look());
+			var log = new StringWriter();
+			TextWriter stderr = Console.Error;
+			Console.SetError(TextWriter.Synchronized(log));
+			try
+			{
+				Tap(unlock);
+				Assert.DoesNotContain("unlockroom", log.ToString());
+				FacebookAnswers(", \"appRequestTo\": [\"2002\", \"2003\", \"2004\"]");
+				Tap(unlock);
+				Assert.True(Host.WaitFor(() => log.ToString() is string t && t.Contains("unlockroom") && t.Substring(t.IndexOf("unlockroom")).Contains("smartfox: room.list"), 10), "no unlock, or the list was not asked again");
+			}
+			finally { Console.SetError(stderr); }
+			Assert.Contains("POST /api/bingo/1/unlockroom/bingo2/?unlockType=INVITE_FRIENDS&amount=3&", log.ToString());
+			Assert.Contains("\"PopupBingoInviteFriends.Message\"", Host.Look());
+			Server.GameServer.Start(Data);
 		}
 
 		// Job 4: the login popup takes an e-mail, AccountKit confirms it and the server gives that account's credentials.
