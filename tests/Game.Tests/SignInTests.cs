@@ -121,10 +121,12 @@ namespace Game.Tests
 			Assert.True(TalsavikConnection.CurrentGuestInfo.ShouldKnockPostMergeCampaign);
 		}
 
-		// Job 11: a Facebook player's locked invite-friends room. Its unlock button opens the app request: cancelled, nothing is sent;
-		// sent to the three friends the player picks, the message shows and the unlock is posted with amount 3, then the list is asked again.
+		// Job 11: a Facebook player unlocks rooms by inviting friends. The locked invite-friends cover's unlock button opens the app request:
+		// cancelled, nothing is sent; sent to the three friends the player picks, the message shows, the unlock is posted with amount 3 and
+		// the list is asked again. The invite popup (as a campaign's open.friends opens it) invites all ten invitable friends and asks for
+		// the friends room (lobby.action bingo.accessFriendsRoom).
 		[Fact]
-		public void InvitedFriendsUnlockTheRoom()
+		public void InvitedFriendsUnlockTheRooms()
 		{
 			AtLogin();
 			Server.GameServer.Start(CopyData(d =>
@@ -132,8 +134,12 @@ namespace Game.Tests
 				File.WriteAllText(Path.Combine(d, "sfs/room.list.json"), File.ReadAllText(Path.Combine(d, "sfs/room.list.json")).Replace("\"level\": 5", "\"level\": 1").Replace("\"COINS\"", "\"INVITE_FRIENDS\"").Replace("10000 }", "3 }"));
 				Directory.CreateDirectory(Path.Combine(d, "rest/POST/api/bingo/{}/unlockroom"));
 				File.WriteAllText(Path.Combine(d, "rest/POST/api/bingo/{}/unlockroom/{}.json"), "{ \"roomName\": \"bingo2\", \"unlockType\": \"${unlockType}\" }");
+				Directory.CreateDirectory(Path.Combine(d, "sfs/lobby.action"));
+				File.Copy(Path.Combine(d, "sfs/lobby.action.json"), Path.Combine(d, "sfs/lobby.action/d=bingo.accessFriendsRoom.json"));
 			}));
-			FacebookAnswers();
+			string friends = string.Join(", ", Enumerable.Range(1, 10).Select(i => "{ \"id\": \"30" + i + "\", \"name\": \"F" + i + "\", \"picture\": { \"data\": { \"url\": \"http://127.0.0.1:8080/cdn/f/image.png\" } } }"));
+			string graph = ", \"graph\": { \"me/invitable_friends?fields=name,id,picture.width(100)&limit=1000\": { \"data\": [" + friends + "] } }";
+			FacebookAnswers(graph);
 			Tap("PopupLoginSelector(Clone)/ButtonFbLogin");
 			Assert.True(Ready(TalsavikConnection.LoginType.Facebook), "no Facebook session");
 			Host.Wait(8);
@@ -147,13 +153,17 @@ namespace Game.Tests
 			{
 				Tap(unlock);
 				Assert.DoesNotContain("unlockroom", log.ToString());
-				FacebookAnswers(", \"appRequestTo\": [\"2002\", \"2003\", \"2004\"]");
+				FacebookAnswers(graph + ", \"appRequestTo\": [\"2002\", \"2003\", \"2004\"]");
 				Tap(unlock);
 				Assert.True(Host.WaitFor(() => log.ToString() is string t && t.Contains("unlockroom") && t.Substring(t.IndexOf("unlockroom")).Contains("smartfox: room.list"), 10), "no unlock, or the list was not asked again");
+				Assert.Contains("POST /api/bingo/1/unlockroom/bingo2/?unlockType=INVITE_FRIENDS&amount=3&", log.ToString());
+				Assert.Contains("\"PopupBingoInviteFriends.Message\"", Host.Look());
+				Tap("PopupSystem(Clone)/ButtonClose");
+				CampaignCommandProcessor.ProcessCommand("open.friends", new System.Collections.Hashtable(), new System.Collections.Hashtable());
+				Tap("PopupInviteFriends(Clone)/ButtonInvite");
+				Assert.True(Host.WaitFor(() => log.ToString().Contains("lobby.action -> sfs/lobby.action/d=bingo.accessFriendsRoom.json"), 10), "no friends room asked");
 			}
 			finally { Console.SetError(stderr); }
-			Assert.Contains("POST /api/bingo/1/unlockroom/bingo2/?unlockType=INVITE_FRIENDS&amount=3&", log.ToString());
-			Assert.Contains("\"PopupBingoInviteFriends.Message\"", Host.Look());
 			Server.GameServer.Start(Data);
 		}
 
