@@ -426,6 +426,7 @@ public class BingoRoomCoverHolder : Node
 		SubscribeToServerEvent("room.list", OnReceivedRoomList);
 		SubscribeToServerEvent("room.unlock", OnReceivedRoomUnlock);
 		SubscribeToServerExtension("store.buy", OnReceivedBuy);
+		SubscribeToServerExtension("store.itemsByEquipmentType", OnReceivedItemsByEquipmentType);
 		SubscribeToServerExtension("lobby.onRewardAction", OnReceivedRewardAction);
 	}
 

@@ -9,7 +9,7 @@ using Xunit;
 namespace Game.Tests
 {
 	// Jobs 10, 11, 13 and 25 from the lobby's 90-ball covers: a full room (queue, then paid entry), a too-poor buy in it, the dealer's tip and the
-	// way out; a locked room unlocked with coins; cards bought from the lobby. One game for all, in name order (each goes on from the last).
+	// way out; a locked room unlocked with coins, credits and the VIP item; cards bought from the lobby. One game for all, in name order (each goes on from the last).
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class LobbyRoomsTests : IClassFixture<LobbyRoomsTests.Lobby>
 	{
@@ -24,7 +24,10 @@ namespace Game.Tests
 					("sfs/room.list.json", "{\"params\": {\"mode\": \"bingo\", \"rooms\": [" +
 						"{\"roomName\": \"bingo1\", \"prettyName\": \"bingo 1\", \"type\": \"bingo\", \"active\": true, \"canJoin\": true, \"or\": 1, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 100, \"maxCards\": 4, \"dynRoomToJoin\": [11, \"bingo1\", \"bingo\", true, false, false, 12, 30, []]}," +
 						"{\"roomName\": \"bingo2\", \"prettyName\": \"bingo 2\", \"type\": \"bingo\", \"active\": true, \"canJoin\": false, \"or\": 2, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 500, \"maxCards\": 6, \"unlocktypedef\": \"COINS\", \"unlockamount\": 1000}," +
-						"{\"roomName\": \"bingo3\", \"prettyName\": \"bingo 3\", \"type\": \"bingo\", \"active\": true, \"canJoin\": true, \"isFull\": true, \"or\": 3, \"numUsers\": 30, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 100, \"maxCards\": 4, \"unlockGlobalUsersCredits\": 5}]}}"),
+						"{\"roomName\": \"bingo3\", \"prettyName\": \"bingo 3\", \"type\": \"bingo\", \"active\": true, \"canJoin\": true, \"isFull\": true, \"or\": 3, \"numUsers\": 30, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 100, \"maxCards\": 4, \"unlockGlobalUsersCredits\": 5}," +
+						// Locked as "canJoin":false (no space), which the coins test's rewrite leaves as it is.
+						"{\"roomName\": \"bingo4\", \"canJoin\":false, \"prettyName\": \"bingo 4\", \"type\": \"bingo\", \"active\": true, \"or\": 4, \"maxUsers\": 30, \"level\": 1, \"unlocktypedef\": \"CREDITS\", \"unlockamount\": 10}," +
+						"{\"roomName\": \"bingo5\", \"canJoin\":false, \"prettyName\": \"bingo 5\", \"type\": \"bingo\", \"active\": true, \"or\": 5, \"maxUsers\": 30, \"level\": 1, \"unlocktypedef\": \"ITEM\"}]}}"),
 					("sfs/rooms/bingo3/room.join.json", "{\"push\": [{\"delay\": 0.5, \"cmd\": \"room.queueStatus\", \"params\": {\"pos\": 2}}]}"),
 					("sfs/rooms/bingo3/store.buy.json", "{\"params\": {\"purchased\": false, \"c\": []}}"),
 					("sfs/room.buyCards.json", "{\"params\": {\"roomName\": \"${roomName}\", \"boughtCards\": ${amountOfCards}}}"),
@@ -33,7 +36,7 @@ namespace Game.Tests
 					("rest/POST/api/bingo/{}/unlockroom/{}.json", "{\"roomName\": \"bingo2\", \"unlockType\": \"COINS\", \"result\": \"UNLOCKED\"}"),
 					("rest/GET/api/user/filter/check/{}/{}.json", "[{\"uid\": \"lobbyBuyers\", \"valid\": true}]"));
 				string props = Path.Combine(data, "rest/GET/api/globalProperties.json");
-				File.WriteAllText(props, File.ReadAllText(props).Replace("\"bingo_game\": { \"rooms_list_request_time\": 15", "\"bingo_game\": { \"rooms_list_request_time\": 600, \"buycards_from_lobby\": true, \"filter_buy_cards_from_lobby\": [\"lobbyBuyers\"]").Replace("{ \"name\": \"bingo2\" },", "{ \"name\": \"bingo2\" }, { \"name\": \"bingo3\" },"));
+				File.WriteAllText(props, File.ReadAllText(props).Replace("\"bingo_game\": { \"rooms_list_request_time\": 15", "\"bingo_game\": { \"rooms_list_request_time\": 600, \"buycards_from_lobby\": true, \"filter_buy_cards_from_lobby\": [\"lobbyBuyers\"]").Replace("{ \"name\": \"bingo2\" },", "{ \"name\": \"bingo2\" }, { \"name\": \"bingo3\" }, { \"name\": \"bingo4\" }, { \"name\": \"bingo5\" },"));
 				Host.Paced = true;
 				Server.GameServer.Start(data);
 				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-lobbyrooms-test-" + Path.GetRandomFileName()));
@@ -112,6 +115,40 @@ namespace Game.Tests
 			var cover = Host.Find(Covers + "bingo2").GetComponent<RoomCoverWidget>();
 			cover.OnTouched(cover);
 			Assert.True(Host.WaitFor(() => Host.Find(Covers + "bingo2").GetComponent<RoomCoverWidget>().Room.IsJoinable, 10), "the room stayed locked\n" + Host.Look());
+		}
+
+		// The server's next list opens the room.
+		static void ListedJoinable(string room) => File.WriteAllText(Path.Combine(data, "sfs/room.list.json"), File.ReadAllText(Path.Combine(data, "sfs/room.list.json")).Replace("\"" + room + "\", \"canJoin\":false", "\"" + room + "\", \"canJoin\":true"));
+
+		static bool Unlocked(string room) => Host.WaitFor(() => Host.Find(Covers + room).GetComponent<RoomCoverWidget>().Room.IsJoinable, 10);
+
+		// Job 11 with credits (10 of the guest's 20): the CREDITS cover posts the unlock and the list asked again opens the room.
+		[Fact]
+		public void D_LockedRoomIsUnlockedWithCredits()
+		{
+			ListedJoinable("bingo4");
+			Assert.Equal("BingoLoungeScene.RequiresCredits", Text(Host.Find(Covers + "bingo4").transform, "Bingo90Layout/LabelRequirements"));
+			var cover = Host.Find(Covers + "bingo4").GetComponent<RoomCoverWidget>();
+			cover.OnTouched(cover);
+			Assert.True(Unlocked("bingo4"), "the room stayed locked\n" + Host.Look());
+		}
+
+		// Job 11 with the VIP item: the ITEM cover asks for the "vip" items and the cover holder offers item 3736; buying it with coins
+		// (store.buy) is confirmed and the list asked again opens the room.
+		[Fact]
+		public void D_LockedRoomIsUnlockedWithVip()
+		{
+			var cover = Host.Find(Covers + "bingo5").GetComponent<RoomCoverWidget>();
+			cover.OnTouched(cover);
+			var popup = Open<PopupBingoBuyVIP>();
+			Assert.Equal("25000", Text(popup, "LabelCoins"));
+			ListedJoinable("bingo5");
+			Host.Wait(1);
+			Assert.True(Host.Tap("PopupBingoBuyVIP(Clone)/ButtonBuyCoins"), "no coins button\n" + Host.Look());
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("\"PopupBingoBuyVIP.confirm\""), 10), "the purchase was not confirmed\n" + Host.Look());
+			Assert.True(Unlocked("bingo5"), "the room stayed locked\n" + Host.Look());
+			GameController.GetCurrentScene().ClosePopup<PopupError>();
+			Host.Wait(2);
 		}
 
 		// Job 13: with the lobby buy on (server flag and the user filter check), a cover opens the buy popup; one card is bought there
