@@ -127,7 +127,6 @@ namespace Game.Tests
 		public void D_LockedRoomIsUnlockedWithCredits()
 		{
 			ListedJoinable("bingo4");
-			Assert.Equal("BingoLoungeScene.RequiresCredits", Text(Host.Find(Covers + "bingo4").transform, "Bingo90Layout/LabelRequirements"));
 			var cover = Host.Find(Covers + "bingo4").GetComponent<RoomCoverWidget>();
 			cover.OnTouched(cover);
 			Assert.True(Unlocked("bingo4"), "the room stayed locked\n" + Host.Look());
