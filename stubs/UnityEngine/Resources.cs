@@ -204,7 +204,7 @@ namespace UnityEngine
 			}
 		}
 		// a blank object asked for a component gets it (a script filled the same way); not a camera, a transform or physics,
-		// whose presence the code reads as a fact
+		// whose presence the code reads as a fact, nor a bare tag script (straight from MonoBehaviour, nothing of its own)
 		static readonly Type[] s_NotBlank = { typeof(Transform), typeof(Camera), typeof(Rigidbody), typeof(Rigidbody2D), typeof(Collider), typeof(Collider2D) };
 		internal static Component BlankComponent(GameObject go, Type type)
 		{
@@ -212,6 +212,7 @@ namespace UnityEngine
 			bool sprite = type == typeof(tk2dBaseSprite);
 			if (sprite) type = typeof(tk2dSprite);
 			if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || type.ContainsGenericParameters || s_NotBlank.Any(t => t.IsAssignableFrom(type))) return null;
+			if (type.BaseType == typeof(MonoBehaviour) && type.GetMembers(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).All(m => m is ConstructorInfo)) return null;
 			bool template = !go.m_Live;
 			if (template) Engine.s_TemplateDepth++;
 			try { Component c = go.AddComponent(type); if (c is MonoBehaviour && !sprite) FillBlanks(c, 2); return c; }

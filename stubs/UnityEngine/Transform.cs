@@ -58,11 +58,17 @@ namespace UnityEngine
 				if (part.Length == 0) continue;
 				Transform next = null;
 				foreach (Transform c in t.m_Children) if (c.name == part) { next = c; break; }
-				if (next == null && t.gameObject.m_Placeholder) next = Resources.Blank(part, t);
+				if (next == null && t.gameObject.m_Placeholder) next = t.Below(part) ?? Resources.Blank(part, t);
 				if (next == null) return null;
 				t = next;
 			}
 			return t;
+		}
+		// a blank's lookup takes an object of that name already below it (as the game's own deeper search would), not a new empty twin
+		Transform Below(string n)
+		{
+			foreach (Transform c in m_Children) { Transform d = c.name == n ? c : c.Below(n); if (d != null) return d; }
+			return null;
 		}
 
 		public Vector3 localPosition { get { return m_LocalPosition; } set { m_LocalPosition = value; hasChanged = true; } }

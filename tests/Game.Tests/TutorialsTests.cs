@@ -80,7 +80,12 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is TaldaRio.Bingo.Bingo75GameScene s && s.RoomName == "rookie75" && Host.Find("PopupBingo75Tutorial(Clone)") != null, 30), Host.Look());
 			Host.Wait(2);
 			Assert.Contains("MessageLabel \"Bingo75GameScene.Tutorial.Step0\"", Host.Look());
-
+			// The room's own buy buttons are locked; the player taps the store power-up it points at: the tutorial moves on to the
+			// timer, and when the bought round starts, on to the game's part (remaining bingos and patterns).
+			Assert.False(Host.Find("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonBuy1").GetComponent<TaldaRio.Button>().HasInput);
+			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/PowerUpsBuyManager/VirtualPowerUpStorePosition1/Bingo75BuyStorePowerUpWidget(Clone)"));
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("MessageLabel \"Bingo75GameScene.Tutorial.Step1\""), 10), Host.Look());
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("MessageLabel \"Bingo75GameScene.Tutorial.Step2\""), 10), Host.Look());
 		}
 
 		[Fact]
