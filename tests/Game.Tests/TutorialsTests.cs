@@ -21,6 +21,14 @@ namespace Game.Tests
 				string data = RoomsTests.DataWith(("sfs/room.list/mode=bingo75.json", list.Replace("\"rooms\": [", room.Replace("{0}", "rookie75").Replace("{1}", "bingo75"))),
 					("sfs/room.list/mode=bingo.json", list.Replace("\"rooms\": [", room.Replace("{0}", "madrid").Replace("{1}", "bingo"))));
 				Copy(Path.Combine(data, "sfs/rooms/bingo751"), Path.Combine(data, "sfs/rooms/rookie75"), "bingo751", "rookie75");
+				// The rookie round is one game (2001) whose balls start when the tutorial asks for them (a mark of -1): four of the
+				// line, then two more, leaving 61 to the power-up.
+				string rookie = Path.Combine(data, "sfs/rooms/rookie75/"), marks = Path.Combine(data, "sfs/bingo75.markNumber");
+				File.WriteAllText(rookie + "bingo75.powerUp.json", File.ReadAllText(rookie + "bingo75.powerUp.json").Replace("2002", "2001"));
+				File.Move(rookie + "bingo75.markNumber.json", marks + ".json");
+				Directory.CreateDirectory(marks);
+				File.WriteAllText(Path.Combine(marks, "number=-1.json"), File.ReadAllText(rookie + "bingo75.addPlayer.json").Replace("46, 61]", "46, 2]")
+					.Replace("{\"delay\": 5.5", "{\"delay\": 7, \"event\": \"roomVariablesUpdate\", \"variables\": {\"playingGameStatus\": {\"gameId\": 2001, \"version\": 8, \"state\": \"PLAYING\", \"thrownBalls\": [1, 16, 31, 46, 2, 17], \"autoMark\": true, \"msPerBall\": 1000, \"patternsUIDs\": [\"LINE\"], \"maxBingos\": 3, \"winners\": []}}}, {\"delay\": 5.5"));
 				string props = Path.Combine(data, "rest/GET/api/globalProperties.json");
 				File.WriteAllText(props, File.ReadAllText(props).Replace("{ \"name\": \"bingo751\",", "{ \"name\": \"rookie75\", \"uses_bundles\": false }, { \"name\": \"madrid\" }, { \"name\": \"bingo751\","));
 				string res = Path.Combine(Path.GetTempPath(), "bingo-tutorials-res-" + Path.GetRandomFileName());
@@ -86,6 +94,11 @@ namespace Game.Tests
 			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/PowerUpsBuyManager/VirtualPowerUpStorePosition1/Bingo75BuyStorePowerUpWidget(Clone)"));
 			Assert.True(Host.WaitFor(() => Host.Look().Contains("MessageLabel \"Bingo75GameScene.Tutorial.Step1\""), 10), Host.Look());
 			Assert.True(Host.WaitFor(() => Host.Look().Contains("MessageLabel \"Bingo75GameScene.Tutorial.Step2\""), 10), Host.Look());
+			// A touch moves on to the power-up tip; a touch on that asks for the balls, and each of the first five points at its slot.
+			Assert.True(Host.Tap("PopupBingo75Tutorial(Clone)"));
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("MessageLabel \"Bingo75GameScene.Tutorial.Step3\""), 10), Host.Look());
+			Assert.True(Host.Tap("PopupBingo75Tutorial(Clone)"));
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("MessageLabel \"Bingo75GameScene.Tutorial.Step5\""), 15), Host.Look());
 		}
 
 		[Fact]
