@@ -18,11 +18,15 @@ namespace Game.Tests
 			{
 				Host.Paced = true;
 				string list = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/room.list.json")), room = "\"rooms\": [ { \"roomName\": \"{0}\", \"type\": \"{1}\", \"active\": true, \"canJoin\": true, \"or\": 0, \"level\": 1, \"maxCards\": 4 },";
+				string join = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json"));
 				string data = RoomsTests.DataWith(("sfs/room.list/mode=bingo75.json", list.Replace("\"rooms\": [", room.Replace("{0}", "rookie75").Replace("{1}", "bingo75"))),
-					("sfs/room.list/mode=bingo.json", list.Replace("\"rooms\": [", room.Replace("{0}", "madrid").Replace("{1}", "bingo"))));
+					("sfs/room.list/mode=bingo.json", list.Replace("\"rooms\": [", room.Replace("{0}", "madrid").Replace("{1}", "bingo")).Replace("\"rooms\": [", room.Replace("{0}", "rookie").Replace("{1}", "bingo"))),
+					("sfs/room.join/nameRoom=madrid.json", join.Replace("bingo1", "madrid")));
 				Copy(Path.Combine(data, "sfs/rooms/bingo751"), Path.Combine(data, "sfs/rooms/rookie75"), "bingo751", "rookie75");
+				Copy(Path.Combine(data, "sfs/rooms/bingo1"), Path.Combine(data, "sfs/rooms/rookie"), "bingo1", "rookie");
+				File.WriteAllText(Path.Combine(data, "sfs/rooms/rookie/room.join.json"), join.Replace("bingo1", "rookie").Replace("\"gv_en\": 2", "\"gv_en\": 2, \"rookie\": true, \"nextRoomAfterRookie\": \"madrid\""));
 				string props = Path.Combine(data, "rest/GET/api/globalProperties.json");
-				File.WriteAllText(props, File.ReadAllText(props).Replace("{ \"name\": \"bingo751\",", "{ \"name\": \"rookie75\", \"uses_bundles\": false }, { \"name\": \"madrid\" }, { \"name\": \"bingo751\","));
+				File.WriteAllText(props, File.ReadAllText(props).Replace("{ \"name\": \"bingo751\",", "{ \"name\": \"rookie75\", \"uses_bundles\": false }, { \"name\": \"madrid\" }, { \"name\": \"rookie\" }, { \"name\": \"bingo751\","));
 				string res = Path.Combine(Path.GetTempPath(), "bingo-tutorials-res-" + Path.GetRandomFileName());
 				Copy(UnityEngine.Engine.ResourcesPath, res, null, null);
 				Copy(Path.Combine(res, "bingo/Prefabs/Widgets/Bingo75/bingo751"), Path.Combine(res, "bingo/Prefabs/Widgets/Bingo75/rookie75"), null, null);
@@ -99,6 +103,31 @@ namespace Game.Tests
 				Traveler.Instance.HideLoadingPopup();
 				Assert.True(Host.WaitFor(() => Host.Find("PopupLoading(Clone)") == null, 10), Host.Look());
 			}
+		}
+
+		// The 90-ball rookie room (r.rookie, nextRoomAfterRookie madrid), entered from the lobby's list, hides its exit button; when the
+		// end popup of its round closes, the player is moved on into madrid.
+		[Fact]
+		public void TheNinetyBallRookieRoomMovesThePlayerOnToItsNextRoom()
+		{
+			Traveler.Instance.GoToLobby();
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && !Traveler.IsTraveling, 30), Host.Look());
+			// The lobby tutorial opens again (no game played): its steps are followed to the 90-ball list, then it is closed.
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingoGenericTutorial(Clone)") != null, 10), Host.Look());
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo90"));
+			Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/madrid/ArrowSprite") != null, 20), Host.Look());
+			GameController.GetCurrentScene().ClosePopup<PopupBingoGenericTutorial>();
+			Host.Wait(1);
+			Assert.True(Host.Tap("LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/rookie"));
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene s && s.RoomName == "rookie" && !Traveler.IsTraveling, 30), Host.Look());
+			Assert.False(Host.Find("GameScene/ButtonExitGame").activeSelf);
+			Host.Wait(2);
+			Assert.True(Host.Tap("GameScene/BuyWidget/ButtonCards2"));
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingoGameEnd(Clone)") != null, 30), Host.Look());
+			GameController.GetCurrentScene().ClosePopup<PopupSystem>();
+			Host.Wait(2);
+			Assert.True(Host.Tap("PopupBingoGameEnd(Clone)/acceptButton"));
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene s && s.RoomName == "madrid", 30), Host.Look());
 		}
 	}
 }
