@@ -8,7 +8,8 @@ using Host = PlayerHost.Player;
 namespace Game.Tests
 {
 	// Job 29: loading tips, the lobby tutorial and the rookie room, from the program's start (a guest in the lobby). The lobby scene's
-	// tutorial data and the rookie room (bingo751's answers and prefabs under the name rookie75) are this class's own copies.
+	// tutorial data and the rookie rooms (bingo751's answers and prefabs under the name rookie75, bingo1's answers under the name rookie)
+	// are this class's own copies.
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class TutorialsTests : IClassFixture<TutorialsTests.Lobby>
 	{
