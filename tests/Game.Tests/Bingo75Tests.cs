@@ -18,18 +18,7 @@ namespace Game.Tests
 		{
 			public Lobby()
 			{
-				Host.Paced = true;
-				Server.GameServer.Start(Path.Combine(AppContext.BaseDirectory, "ServerData"));
-				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-75-test-" + Path.GetRandomFileName()));
-				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
-				Host.Wait(1);
-				Host.Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
-				Host.Wait(2);
-				Host.Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
-				// The guest's first session drops and resumes in the lobby.
-				Host.WaitFor(() => !GameClient.Instance.IsConnected, 10);
-				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameController.Instance.Connection.IsConnectionReady() && ((BingoGameClient)GameClient.Instance).Rookies?.Count == 3 && !Traveler.IsTraveling, 60), "the lobby was not reached");
-				Host.Wait(3);
+				RoomsTests.GuestTapsToLobby(Path.Combine(AppContext.BaseDirectory, "ServerData"), "bingo-75-test-");
 			}
 		}
 

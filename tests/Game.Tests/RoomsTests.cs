@@ -39,6 +39,23 @@ namespace Game.Tests
 			Assert.True(Until(() => GameController.GetCurrentScene() is LoginScene), "LoginScene was not reached");
 		}
 
+		// A guest taps through the login selector and its advice from the program's start, to the lobby.
+		internal static void GuestTapsToLobby(string data, string name)
+		{
+			PlayerHost.Player.Paced = true;
+			Server.GameServer.Start(data);
+			PlayerHost.Player.Start(Path.Combine(Path.GetTempPath(), name + Path.GetRandomFileName()));
+			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
+			PlayerHost.Player.Wait(1);
+			PlayerHost.Player.Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
+			PlayerHost.Player.Wait(2);
+			PlayerHost.Player.Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
+			// The guest's first session drops and resumes in the lobby.
+			PlayerHost.Player.WaitFor(() => !GameClient.Instance.IsConnected, 10);
+			Assert.True(PlayerHost.Player.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameController.Instance.Connection.IsConnectionReady() && ((BingoGameClient)GameClient.Instance).Rookies?.Count == 3 && !Traveler.IsTraveling, 60), "the lobby was not reached");
+			PlayerHost.Player.Wait(3);
+		}
+
 		// Jobs 10, 14, 15 and 19: after a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
 		// the game scene opens on that room at store time. The buy button's purchase (2 cards) goes out as store.buy and its status
 		// deals the server's two cards, whose numbers the board lays out by line. The server's balls then auto-mark card 1 line by

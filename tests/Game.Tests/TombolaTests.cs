@@ -18,23 +18,12 @@ namespace Game.Tests
 		{
 			public Lobby()
 			{
-				Host.Paced = true;
 				string list = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/room.list.json"));
 				// The rooms show in mini lobbies; the first of each mode has its game room to buy cards for.
-				Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.list.json", list.Replace("\"active\": true,", "\"active\": true, \"miniLobbyVisible\": true,")
+				RoomsTests.GuestTapsToLobby(RoomsTests.DataWith(("sfs/room.list.json", list.Replace("\"active\": true,", "\"active\": true, \"miniLobbyVisible\": true,")
 						.Replace("\"or\": 1,", "\"or\": 1, \"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 12, 30, []],")),
 					("sfs/room.buyCards.json", "{\"params\": {\"roomName\": \"${roomName}\", \"boughtCards\": ${amountOfCards}}, \"push\": [{\"delay\": 1, \"cmd\": \"bingo.winners\", \"params\": " +
-						"{\"p\": 0, \"roomProperties\": {\"roomName\": \"${roomName}\", \"type\": \"bingo\"}, \"wn\": [{\"prize\": 0, \"playersIds\": [1001], \"prizeAmountPerPlayerCard\": 500, \"playersNumCardsAwarded\": [1]}]}}]}")));
-				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-tombola-test-" + Path.GetRandomFileName()));
-				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");
-				Host.Wait(1);
-				Host.Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
-				Host.Wait(2);
-				Host.Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
-				// The guest's first session drops and resumes in the lobby.
-				Host.WaitFor(() => !GameClient.Instance.IsConnected, 10);
-				Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && GameController.Instance.Connection.IsConnectionReady() && ((BingoGameClient)GameClient.Instance).Rookies?.Count == 3 && !Traveler.IsTraveling, 60), "the lobby was not reached");
-				Host.Wait(3);
+						"{\"p\": 0, \"roomProperties\": {\"roomName\": \"${roomName}\", \"type\": \"bingo\"}, \"wn\": [{\"prize\": 0, \"playersIds\": [1001], \"prizeAmountPerPlayerCard\": 500, \"playersNumCardsAwarded\": [1]}]}}]}")), "bingo-tombola-test-");
 			}
 		}
 
