@@ -295,6 +295,7 @@ namespace TaldaRio
         public void AddNewToastData(AchievementSimple achiev)
         {
             if (achiev == null || !achiev.IsValid) return;
+            AddNewToastData(new AchievementToastData(achiev));
         }
 
         /// <summary>

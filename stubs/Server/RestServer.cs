@@ -62,13 +62,13 @@ namespace Server
 			res.Close();
 		}
 
-		// The file for the segments from i on: an exact name before {}, then {...}; the last segment as a file (name, name.json, {}, {}.json).
+		// The file for the segments from i on: an exact name before {}, then {...}; the last segment as a file (name, name.json, {}, {}.json, {}.png).
 		static string Find(string dir, string[] segs, int i)
 		{
 			if (!Directory.Exists(dir) || segs.Length == 0) return null;
 			string seg = segs[i];
 			if (i == segs.Length - 1)
-				return new[] { seg + ".json", seg, "{}.json", "{}" }.Select(n => Path.Combine(dir, n)).FirstOrDefault(File.Exists);
+				return new[] { seg + ".json", seg, "{}.json", "{}", "{}.png" }.Select(n => Path.Combine(dir, n)).FirstOrDefault(File.Exists);
 			return Find(Path.Combine(dir, seg), segs, i + 1) ?? Find(Path.Combine(dir, "{}"), segs, i + 1) ?? Find(Path.Combine(dir, "{...}"), segs, segs.Length - 1);
 		}
 	}

@@ -23,7 +23,8 @@ namespace TaldaRio.Model.Friend
 
         /// <summary>
         /// Child objects are rebuilt from their keys, and a missing key passes an empty Hashtable
-        /// to CreateOrNull. LastLogin and Level come from the raw object.
+        /// to CreateOrNull, except the server: a friend without one is offline and has none.
+        /// LastLogin and Level come from the raw object.
         /// </summary>
         public override void UpdateObject()
         {
@@ -31,7 +32,7 @@ namespace TaldaRio.Model.Friend
             Relationship = CreateOrNull<UserFriend>(GetObject("relationship", new Hashtable()));
             VideoGame = CreateOrNull<VideoGame>(GetObject("videoGame", new Hashtable()));
             VideoGameType = CreateOrNull<VideoGameType>(GetObject("videoGameType", new Hashtable()));
-            Server = CreateOrNull<Server>(GetObject("server", new Hashtable()));
+            Server = CreateOrNull<Server>(GetObject("server"));
             LastLogin = GetLong("lastLogin");
             Level = GetInt("level");
             // The gift-sent flag is local only and is not read from the object, so every refresh
