@@ -1,5 +1,5 @@
 // Stand-in for the game's REST back end: HTTP on 127.0.0.1 answering METHOD /path from data/rest/METHOD/path(.json);
-// a directory or file named {} stands for any one path segment, a directory named {...} for any number of them; a .png or .bundle file is sent as it is.
+// a POST's X-HTTP-Method-Override header names the method it stands for; a directory or file named {} stands for any one path segment, a directory named {...} for any number of them; a .png or .bundle file is sent as it is.
 using System;
 using System.IO;
 using System.Linq;
@@ -39,7 +39,7 @@ namespace Server
 		void Answer(HttpListenerContext ctx)
 		{
 			var req = ctx.Request;
-			string method = req.HttpMethod == "HEAD" ? "GET" : req.HttpMethod;
+			string method = req.Headers["X-HTTP-Method-Override"] ?? (req.HttpMethod == "HEAD" ? "GET" : req.HttpMethod);
 			string[] segs = req.Url.AbsolutePath.Split('/', StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToArray();
 			string file = Find(Path.Combine(owner.DataFolder, "rest", method), segs, 0);
 			var res = ctx.Response;

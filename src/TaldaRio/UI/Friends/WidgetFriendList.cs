@@ -78,12 +78,11 @@ namespace TaldaRio.UI.Friends
 		
 		/// <summary>
 		/// Order matters: the menu must exist before the children are initialised, and the dim must
-		/// exist before the forced hide sets its opacity and deactivates it.
+		/// exist before the forced hide sets its opacity and deactivates it. Both are placed under the
+		/// panel's persistent parent before the panel leaves it, so they outlive a scene change too.
 		/// </summary>
 		public void Init(FriendListManager friendListManager)
 		{
-            gameObject.MakePersistent();
-
 			FriendListManager = friendListManager;
 
 			menuWidget = InstantiateMenu().GetComponent<WidgetFriendMenu>();
@@ -107,6 +106,8 @@ namespace TaldaRio.UI.Friends
 			ContentNotifications.Init(this);
 
 			AddDim();
+
+            gameObject.MakePersistent();
 
 			// Forced hides snap everything offscreen without animating, so the panel starts
 			// closed.
