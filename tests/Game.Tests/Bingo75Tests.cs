@@ -24,11 +24,20 @@ namespace Game.Tests
 
 		// Job 17: entered from the lobby (EnterRoom), a tap on the one-card buy button sends bingo75.addPlayer; the server's balls auto-mark the card's top line and a
 		// tap on the card's call-bingo button wins the round (bingo75.callBingo answers the winners and the finished game).
+		// Job 37: while the bought card waits for the round, the store shows the room's shooter (Bingo75BuyMiniGame), whose shot takes
+		// its bet and wins the server's prize.
 		[Fact]
 		public void BuyACardAndWinTheLine()
 		{
 			var scene = EnterRoom();
 			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonBuy1"));
+			const string shooter = "Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/MiniGameWidget/Bingo75BuyMiniGame(Clone)/Candy75Minigame";
+			Assert.True(Host.WaitFor(() => Host.Find(shooter)?.activeInHierarchy == true, 1), "no shooter at store time\n" + Host.Look());
+			var coins = GameClient.Instance.Player.UserVariables.Coins;
+			Host.Wait(0.3f); // the buy button's press holds the room's input while it scales back
+			Assert.True(Host.Tap(shooter + "/ButtonShoot"));
+			Assert.True(Host.WaitFor(() => Host.Find(shooter + "/LabelPrizeValue")?.GetComponent<tk2dTextMesh>().text == "400", 5), "the shot won nothing");
+			Assert.Equal(coins - 100, GameClient.Instance.Player.UserVariables.Coins);
 			Assert.True(Host.WaitFor(() => scene.playingGameStatus.GameId == 2001 && scene.playingGameStatus.ThrownBalls?.Length == 5, 30), "the balls were not called\n" + Host.Look());
 			// Job 28: the room's voice (gv_en) calls each ball in turn; the last one called is 61.
 			Assert.True(Host.WaitFor(() => AudioManager.Instance.GetComponents<AudioSource>().Any(a => a.clip?.name == "chico_ball_61"), 5), "ball 61 was not called out");

@@ -59,11 +59,15 @@ namespace Game.Tests
 		// Jobs 10, 14, 15 and 19: after a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
 		// the game scene opens on that room at store time. The buy button's purchase (2 cards) goes out as store.buy and its status
 		// deals the server's two cards, whose numbers the board lays out by line. The server's balls then auto-mark card 1 line by
-		// line; its line, two lines and bingo are won in turn and announced to the player.
+		// line; its line, two lines and bingo are won in turn and announced to the player. The win takes the player to level 2
+		// (lobby.levelUp): the level-up popup shows the levels either side and closes on its accept button.
 		[Fact]
 		public void RejoinAfterADropThenBuyCardsAndPlayARoundToBingo()
 		{
-			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
+			string buy = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/store.buy.json")).TrimEnd();
+			buy = buy.Substring(0, buy.Length - 2) + ", {\"delay\": 9.0, \"cmd\": \"lobby.levelUp\", \"params\": {\"l\": 2, \"ben\": [{\"de\": \"lobby.coins\", \"int\": 500}]}}]}";
+			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json"))),
+				("sfs/rooms/bingo1/store.buy.json", buy)));
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 			Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene), "the game scene was not reached");
 			Assert.True(Until(() => PlayerHost.Player.Find("GameScene/LabelGameId").GetComponent<tk2dTextMesh>().text == "id: 1001"), "the room's status did not arrive");
@@ -83,6 +87,12 @@ namespace Game.Tests
 			cards = UnityEngine.Object.FindObjectsOfType<CardBoardWidget>().Where(c => c.IsBought).OrderBy(c => c.CardId).ToArray();
 			Assert.Equal(new[] { 15, 0 }, cards.Select(c => c.CellPool.Count(x => x.IsMarked)).ToArray());
 			Assert.NotNull(UnityEngine.Object.FindObjectOfType<PopupBingoGameUserWins>());
+
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupLevelUp(Clone)") != null), "no level-up popup");
+			Assert.Equal(new[] { "2", "1", "3", "+500" }, new[] { "LabelLevel", "SpriteLevelBefore/LabelLevelBefore", "SpriteLevelAfter/LabelLevelAfter", "LabelRewardCoins" }
+				.Select(l => PlayerHost.Player.Find("PopupLevelUp(Clone)/" + l).GetComponent<tk2dTextMesh>().text));
+			Assert.True(PlayerHost.Player.Tap("PopupLevelUp(Clone)/ButtonAccept"));
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupLevelUp(Clone)") == null), "the level-up popup did not close");
 		}
 	}
 }

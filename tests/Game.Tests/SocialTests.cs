@@ -21,11 +21,19 @@ namespace Game.Tests
 			public readonly BingoLobbyScene Scene = ToLobby(
 				("rest/GET/api/user/config/{}/{}.json", "{ \"metadata\": { \"nounce\": 7 }, \"audio\": { \"music\": false, \"fx\": true } }"),
 				// Lucas (2003) asks to be a friend, then comes online.
+				// Pablo (2004), a friend who was offline, comes online; an achievement is won.
 				("sfs/lobby.timeserver.json", "{ \"params\": { \"t\": ${now} }, \"push\": [ { \"delay\": 1, \"cmd\": \"friend.request\", \"params\": { \"idUser\": 2003 } }, "
+					+ "{ \"delay\": 2, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2004 } }, "
+					+ "{ \"delay\": 3, \"cmd\": \"lobby.achievement\", \"params\": { \"id\": \"win1\", \"title\": \"First win\", \"points\": 10 } }, "
 					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"),
+				("rest/GET/api/user/friend/2004.json", "{ \"relationship\": { \"friend\": { \"id\": 2004, \"nickname\": \"Pablo\" }, \"authType\": \"Talsavik\" }, "
+					+ "\"videoGame\": { \"id\": 1 }, \"server\": { \"id\": 1 }, \"level\": 6 }"),
 				// A new nick is taken: the server updates the player's user variables with it.
 				("sfs/lobby.changeNickname.json", "{ \"params\": {}, \"push\": [ { \"event\": \"userVariablesUpdate\", \"variables\": { \"uc\": [1, 0, \"${nickname}\", 1001, \"US\", 1] } } ] }"));
 		}
+
+		// The toasts the game queued since the log-in (seen through the toast manager's own check).
+		static readonly System.Collections.Generic.List<TaldaRio.Widgets.Toasts.ToastData> toasts = new System.Collections.Generic.List<TaldaRio.Widgets.Toasts.ToastData>();
 
 		// The lobby the game shows now (a test may enter it anew).
 		static BingoLobbyScene lobby => (BingoLobbyScene)GameController.GetCurrentScene();
@@ -39,6 +47,7 @@ namespace Game.Tests
 			Server.GameServer.Start(RoomsTests.DataWith(files));
 			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-social-test-" + Path.GetRandomFileName()));
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene());
+			ToastManager.Instance.OnValidateToast += t => { toasts.Add(t); return true; };
 			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginGuestAdvice>() != null, 10), "no guest advice");
 			Tap("PopupLoginGuestAdvice(Clone)/ButtonGuestLogin");
@@ -61,6 +70,7 @@ namespace Game.Tests
 			Tap(PathOf(music.transform));
 			Assert.True(music.IsChecked());
 			Assert.True(AudioUserSettings.IsMusicEnabled);
+			popup.Close();
 		}
 
 		// Job 48: the friend list, a friend request pushed by the server and presence: the request is accepted, and when the new
@@ -77,6 +87,57 @@ namespace Game.Tests
 			Assert.Equal(0, friends.ReceivedRequestList.Count());
 			Assert.True(Host.WaitFor(() => friends.FriendList.Count() == 3, 25), "the new friend did not join the list");
 			Assert.Contains(friends.FriendList.GetListData(), f => f.Relationship.Friend.Id == 2003 && f.VideoGame.Id == 1);
+		}
+
+		// Job 51: a friend of the list who was offline (no server) comes online: his entry is fetched and a toast tells of him.
+		[Fact]
+		public void AnOfflineFriendComingOnlineShowsAToast()
+		{
+			Assert.True(Host.WaitFor(() => toasts.OfType<TaldaRio.Widgets.Toasts.FriendToastData>().Any(t => t.friendNickname == "Pablo"), 20), "no toast for Pablo");
+		}
+
+		// Job 41: an achievement the server pushes (lobby.achievement) is shown in a toast.
+		[Fact]
+		public void APushedAchievementShowsAToast()
+		{
+			Assert.True(Host.WaitFor(() => toasts.OfType<TaldaRio.Widgets.Toasts.AchievementToastData>().Any(t => t.Achievement.Title == "First win"), 20), "no achievement toast");
+		}
+
+		// Jobs 48 and 50: the options menu's friends tile slides in the friends panel, a row for each friend with his avatar; a tap on a friend's
+		// avatar asks for his profile (lobby.profile); a tap on his row opens his menu beside the row, whose profile button does the
+		// same and closes the panel.
+		[Fact]
+		public void TheFriendsPanelListsTheFriendsAndOpensTheirMenuAndProfile()
+		{
+			Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupMenuOptions>() != null, 5), "no options menu\n" + Host.Look());
+			Host.Wait(1);
+			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/friends");
+			Host.Wait(1);
+			var friends = FriendListManager.Instance.FriendList.GetListData().Select(f => f.Relationship.GetDisplayName()).ToArray();
+			var rows = Host.Find("WidgetFriendList/ContentFriends/Content").GetComponentsInChildren<TaldaRio.UI.Friends.FriendListElementWidget>();
+			Assert.Equal(friends, rows.Select(r => r.GetChildLabel("LabelRealName").text));
+			// Job 50: each row's avatar comes from the avatar server (the settings' avatar_api_url).
+			Assert.True(Host.WaitFor(() => rows.All(r => r.GetComponentInChildren<AvatarRemoteSprite>().RemoteTexture != null), 5), "the avatars did not load");
+			string row(string name) => PathOf(rows.First(r => r.GetChildLabel("LabelRealName").text == name).transform);
+
+			Tap(row("Pablo") + "/Avatar");
+			PopupUserProfile profile = null;
+			Assert.True(Host.WaitFor(() => (profile = UnityEngine.Object.FindObjectOfType<PopupUserProfile>()) != null, 10), "no profile popup");
+			Host.Wait(1);
+			Assert.Equal("Player2004", profile.GetChildLabel("LabelUserName").text);
+			profile.Close();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupUserProfile>() == null, 5), "the profile did not close");
+
+			Tap(row("Marta"));
+			var panel = Host.Find("WidgetFriendList").GetComponent<TaldaRio.UI.Friends.WidgetFriendList>();
+			Assert.True(Host.WaitFor(() => panel.IsMenuActive, 5), "no friend menu");
+			Tap("TaldaRio.FriendListManager/WidgetFrienMenu/BoxContainer/LayoutFriend/ProfileButton");
+			Assert.True(Host.WaitFor(() => (profile = UnityEngine.Object.FindObjectOfType<PopupUserProfile>()) != null && !panel.gameObject.activeSelf, 10), "no profile from the menu");
+			Host.Wait(1);
+			Assert.Equal("Player2002", profile.GetChildLabel("LabelUserName").text);
+			profile.Close();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupUserProfile>() == null, 5), "the profile did not close");
 		}
 
 		// Job 50: a tap on another player's avatar asks the server for his profile (lobby.profile); the profile popup shows his name,
