@@ -97,13 +97,20 @@ namespace PlayerHost
 			return condition();
 		}
 
+		// A path of names from a root; `name[N]` is the N-th (from 0) of the children of that name, where several share it.
 		public static GameObject Find(string path)
 		{
 			var names = path.Trim('/').Split('/');
 			var root = Engine.RootObjects.FirstOrDefault(o => o != null && o.activeInHierarchy && o.name == names[0]);
 			if (root == null || names.Length == 1) return root;
-			var child = root.transform.Find(string.Join("/", names.Skip(1)));
-			return child != null ? child.gameObject : null;
+			var child = root.transform;
+			foreach (var name in names.Skip(1))
+			{
+				var nth = System.Text.RegularExpressions.Regex.Match(name, @"^(.*)\[(\d+)\]$");
+				child = !nth.Success ? child.Find(name) : child.Cast<Transform>().Where(c => c.name == nth.Groups[1].Value).ElementAtOrDefault(int.Parse(nth.Groups[2].Value));
+				if (child == null) return null;
+			}
+			return child.gameObject;
 		}
 
 		// A touch down at the object's position (bounds center of its renderer/collider, else its transform), one frame, then up.

@@ -48,6 +48,7 @@ namespace UnityEngine
 					if (!b.m_Started && Ready(b)) { b.m_Started = true; if (Invoke(b, "Start", null) is IEnumerator e) StartCoroutine(b, e, "Start"); }
 			}
 			Rigidbody2D.StepAll(Time.deltaTime);
+			Physics2D.StepTriggers();
 			Each("FixedUpdate");
 			Resume(1);
 			Each("Update");
@@ -71,7 +72,7 @@ namespace UnityEngine
 			foreach (GameObject g in RootObjects) DestroyNow(g);
 			s_Objects.Clear(); s_Assets.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_DestroyQueue.Clear();
 			s_PendingScene = null; s_PendingOp = null; s_TemplateDepth = s_Suspend = 0;
-			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset(); SystemInfo.s_Id = null;
+			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset(); SystemInfo.s_Id = null; Physics2D.Reset();
 		}
 
 		static bool Ready(MonoBehaviour b) => b && b.m_Awoken && b.m_Enabled && b.gameObject.activeInHierarchy;

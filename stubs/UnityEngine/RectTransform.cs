@@ -1,10 +1,11 @@
-// Stands in for Unity's RectTransform, RectTransformUtility and Canvas: layout values are kept; the rect sits on the transform's position.
+// Stands in for Unity's RectTransform, RectTransformUtility and Canvas: layout values are kept (a prefab may give m_SizeDelta); the rect sits on the transform's position.
 namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
+		[SerializeField] Vector2 m_SizeDelta = new Vector2(100, 100);
+		public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; } }
 		public Vector2 anchoredPosition { get { return localPosition; } set { localPosition = new Vector3(value.x, value.y, localPosition.z); } }
 	}
 

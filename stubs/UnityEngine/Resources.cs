@@ -135,7 +135,7 @@ namespace UnityEngine
 				if (t == null || !typeof(Component).IsAssignableFrom(t)) { Debug.LogWarning("Resources: unknown component " + c["type"]); continue; }
 				Component comp = go.GetComponent(t) ?? go.AddComponent(t);
 				if (comp is Behaviour b && c["enabled"] != null) b.m_Enabled = (bool)c["enabled"];
-				if (!(comp is Transform)) fields.Add(new KeyValuePair<Component, JObject>(comp, c["fields"] as JObject ?? new JObject()));
+				if (!(comp is Transform) || comp is RectTransform) fields.Add(new KeyValuePair<Component, JObject>(comp, c["fields"] as JObject ?? new JObject()));
 			}
 			// blank only after its own components are on it, so their fields are filled after the file's (and its children's) values, not before
 			go.m_Placeholder = (bool?)jo["blank"] ?? false;
@@ -254,6 +254,8 @@ namespace UnityEngine
 				if (c.DefaultCreator == null && !t.IsAbstract && !t.IsInterface) c.DefaultCreator = () => Engine.New(t);
 				return c;
 			}
+			// a RectTransform's fields, not the children it enumerates
+			protected override JsonContract CreateContract(Type t) => t == typeof(RectTransform) ? CreateObjectContract(t) : base.CreateContract(t);
 		}
 		class ObjectRefConverter : JsonConverter
 		{

@@ -197,10 +197,9 @@ namespace Game.Tests
 			PlayerHost.Player.Wait(1);
 			Assert.Equal("+2000", Text(Popup + "LabelDouble"));
 			PlayerHost.Player.Tap(Popup + "ButtonPlay");
-			var flipper = UnityEngine.Object.FindObjectOfType<FlipperWidget>();
-			flipper.prize = PlayerHost.Player.Find(Popup + "Ruleta/Win");
 			WaitReal(() => false, 1);
 			Assert.True(PlayerHost.Player.WaitFor(() => Text(Popup + "LabelDouble") == "+4000", 90), "the double was not won");
+			Assert.Equal("Win", UnityEngine.Object.FindObjectOfType<FlipperWidget>().prize.name);
 			Assert.Equal("2000", Text(Popup + "LabelPrize"));
 			PlayerHost.Player.Tap(Popup + "ButtonClose");
 			Assert.True(WaitReal(() => PlayerHost.Player.Find("PopupDoubleOrNothing(Clone)") == null, 5), "the popup did not close");

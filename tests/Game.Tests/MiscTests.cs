@@ -5,7 +5,6 @@ using TaldaRio;
 using TaldaRio.Analytics;
 using UnityEngine;
 using Xunit;
-using UIButton = UnityEngine.UI.Button;
 using UIText = UnityEngine.UI.Text;
 
 namespace Game.Tests
@@ -40,20 +39,25 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene l && l != before && !Traveler.IsTraveling && PlayerHost.Player.Find("LobbyScene") != null), "the lobby was not reached from " + before + " " + GameController.GetCurrentScene() + " " + Traveler.IsTraveling);
 		}
 
-		// Job 56: an admin's lobby shows the bingo admin button (it opens the bingo admin menu); the admin menu lists the admin-only
-		// tabs, and Remote Prefs' user reset reaches the server (lobby.admin), which drops the connection.
+		// Job 56: the options menu's admin button opens the admin menu, which lists the admin-only tabs; hidden, it lets the lobby's bingo
+		// admin button open the bingo admin menu; shown again, Remote Prefs' user reset reaches the server (lobby.admin), which drops the
+		// connection.
 		[Fact]
 		public void AdminOpensTheMenusAndResetsTheUserOnTheServer()
 		{
+			const string Menu = "AdminMenu(Clone)/MainPanel/", Prefs = Menu + "CategoryPanel/Content/CategoryButton(Clone)[7]";
 			ToLobby(true);
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)") && PlayerHost.Player.Find("PopupMenuOptions(Clone)/ButtonAdminMenu") != null, 5), "no options menu");
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("PopupMenuOptions(Clone)/ButtonAdminMenu") && PlayerHost.Player.Find(Prefs) != null, 5), "no admin menu");
+			Assert.Equal("Remote Prefs (A)", PlayerHost.Player.Find(Prefs).GetComponentInChildren<UIText>().text);
+			PlayerHost.Player.Wait(0.5f);
+			PlayerHost.Player.Tap(Prefs);
+			Assert.Equal("Remote Prefs", PlayerHost.Player.Find(Menu + "CategoryTitleText").GetComponent<UIText>().text);
+			PlayerHost.Player.Tap(Menu + "HideButton");
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/BingoAdminButton") && PlayerHost.Player.Find("BingoAdminMenu(Clone)") != null, 5), "no bingo admin menu");
-			AdminMenu.Open();
-			PlayerHost.Player.Frame();
-			var tabs = PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryPanel/Content").GetComponentsInChildren<UIButton>();
-			tabs.First(b => b.GetComponentInChildren<UIText>().text == "Remote Prefs (A)").onClick.Invoke();
-			Assert.Equal("Remote Prefs", PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryTitleText").GetComponent<UIText>().text);
+			PlayerHost.Player.Tap("AdminMenu(Clone)/ShowButton");
 			Assert.True(GameClient.Instance.IsTheoreticallyConnected);
-			PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/ContentPanel/PrefsAdminMenu(Clone)/ResetUserButton").GetComponent<UIButton>().onClick.Invoke();
+			PlayerHost.Player.Tap(Menu + "ContentPanel/PrefsAdminMenu(Clone)/ResetUserButton");
 			Assert.True(RoomsTests.Until(() => !GameClient.Instance.IsTheoreticallyConnected, 5), "the server did not drop the reset user");
 		}
 

@@ -1,10 +1,12 @@
-// Stands in for Unity UI's graphics (Graphic, Text, Image): they keep their text and colour and draw nothing.
+// Stands in for Unity UI's graphics (Graphic, Text, Image): they keep their text and colour and draw nothing; a raycast target takes the
+// EventSystem's pointer over its rect.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
 	public abstract class Graphic : UIBehaviour
 	{
+		[SerializeField] internal bool m_RaycastTarget = true;
 		public Color color { get; set; } = Color.white;
 	}
 

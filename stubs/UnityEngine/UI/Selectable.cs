@@ -1,4 +1,4 @@
-// Stands in for Unity UI's controls (Selectable, Button, Toggle, InputField, Dropdown, ScrollRect): they keep their state and raise their events when the code sets values.
+// Stands in for Unity UI's controls (Selectable, Button, Toggle, InputField, Dropdown, ScrollRect): they keep their state and raise their events when the code sets values; a Button's onClick is also raised by the EventSystem's click (see EventSystems).
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
