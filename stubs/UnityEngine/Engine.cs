@@ -59,6 +59,7 @@ namespace UnityEngine
 				Invoke(i.owner, i.method, null);
 			}
 			Resume(0);
+			Animator.StepAll(Time.deltaTime);
 			Each("LateUpdate");
 			Resume(2);
 			foreach (KeyValuePair<Object, float> d in s_DestroyQueue.ToArray())

@@ -53,7 +53,7 @@ namespace Game.Tests
 			PlayerHost.Player.Tap(Slots + "SpriteLeverBall");
 			Assert.True(RoomsTests.Until(() => Text(Slots + "LabelPrizeAmount") == "4,000"), "the spin got no prize");
 			Assert.Equal(3000, Vars.Coins);
-			PlayerHost.Player.Find(Slots + "SlotDisplayGroup2").GetComponent<MinigameSlotsColumnWidget>().CarrouselStopped();
+			Assert.True(RoomsTests.Until(() => Vars.Coins != 3000, 15), "the last reel did not stop");
 			Assert.Equal(7000, Vars.Coins);
 			Close("PopupMiniGame(Clone)");
 		}

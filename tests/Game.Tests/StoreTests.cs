@@ -244,7 +244,6 @@ namespace Game.Tests
 			{
 				Assert.True(Host.WaitFor(() => card.gameObject.activeSelf, 10), "the card was not shown");
 				card.ButtonCollect.OnTouched(card.ButtonCollect);
-				card.GiftCollectedEvent();
 			}
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPromo>() == null, 10), "the promo did not close");
 			SyncSettings(ServerData);

@@ -80,8 +80,7 @@ namespace Game.Tests
 			Assert.False(chest.credits.gameObject.activeSelf);
 
 			var end = Open<PopupBingoGameEnd>();
-			end.ShowChestRewards();
-			Assert.Equal("PopupBingoGameEnd.prizes x1", Text(end, "chestOrigin/label"));
+			Assert.True(Host.WaitFor(() => Text(end, "chestOrigin/label") == "PopupBingoGameEnd.prizes x1", 15), "the chests were not reached");
 			Assert.True(Host.WaitFor(() => Text(end, "labelTotalCoins") == "16,750", 10), "the chest's coins were not added");
 		}
 

@@ -91,12 +91,9 @@ namespace Game.Tests
 			Assert.Equal("30", Text(End + "winTopLayout/labelWeeklyPoints"));
 			PlayerHost.Player.Tap("PopupBingoEndTournament(Clone)");
 			// the box's opening animation shows the first gift; its exit animation (after the collect) tells the popup, which then closes
-			UnityEngine.Object.FindObjectOfType<PopupBingoEndTournament>().ShowGift();
-			Assert.True(Until(() => Text(End + "WidgetBingoEndTournamentPrefab(Clone)/itemDescription") == "5,000 Coins", 3), "the prize was not shown");
-			Assert.True(PlayerHost.Player.Tap(End + "WidgetBingoEndTournamentPrefab(Clone)/buttonCollect"));
-			Until(() => false, 2);
-			UnityEngine.Object.FindObjectOfType<WidgetBingoEndTournament>().GiftCollectedEvent();
-			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoEndTournament(Clone)") == null, 3), "the popup did not close");
+			Assert.True(Until(() => PlayerHost.Player.Find(End + "WidgetBingoEndTournament(Clone)").activeSelf && Text(End + "WidgetBingoEndTournament(Clone)/itemDescription") == "5,000 Coins", 5), "the prize was not shown");
+			Assert.True(PlayerHost.Player.Tap(End + "WidgetBingoEndTournament(Clone)/buttonCollect"));
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoEndTournament(Clone)") == null, 5), "the popup did not close");
 			Assert.True(PlayerHost.Player.Tap(Widget + "ShowButton"));
 			Assert.True(Until(() => !BingoTournamentWidget.shown, 3), "the panel did not slide out");
 		}
