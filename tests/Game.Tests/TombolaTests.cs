@@ -80,7 +80,7 @@ namespace Game.Tests
 			Assert.False(chest.credits.gameObject.activeSelf);
 
 			var end = Open<PopupBingoGameEnd>();
-			Assert.True(Host.WaitFor(() => Text(end, "chestOrigin/label") == "PopupBingoGameEnd.prizes x1", 15), "the chests were not reached");
+			Assert.True(Host.WaitFor(() => Text(end, "chestOrigin/label") == "PopupBingoGameEnd.chests x1", 15), "the chests were not reached");
 			Assert.True(Host.WaitFor(() => Text(end, "labelTotalCoins") == "16,750", 10), "the chest's coins were not added");
 		}
 
