@@ -18,8 +18,8 @@ namespace UnityEngine
 		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 	}
 
-	// no state machine here: the state stays the one entered when the animator was added, one second long; a prefab file may list the
-	// states whose clips call animation events (states)
+	// no transitions here: GetCurrentAnimatorStateInfo answers the state entered when the animator was added, one second long; the
+	// states a prefab file lists (states) are entered by their parameters and play their clips' events
 	public class Animator : Behaviour
 	{
 		readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
