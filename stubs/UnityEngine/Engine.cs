@@ -107,13 +107,14 @@ namespace UnityEngine
 		}
 
 		// activation: Awake on first activity, OnEnable/OnDisable as enabled && activeInHierarchy changes
-		internal static void Sync(GameObject go)
+		// (only: a component just added, whose Awake runs at once, as in Unity, before the object's others not yet awoken)
+		internal static void Sync(GameObject go, Component only = null)
 		{
 			if (s_Suspend > 0 || go is null || !go.m_Live || go.m_Destroyed) return;
 			foreach (GameObject g in go.Tree(true).ToArray())
 				foreach (Component c in g.m_Components.ToArray())
 				{
-					if (!(c is MonoBehaviour mb) || mb.m_Destroyed || g.m_Destroyed) continue;
+					if (!(c is MonoBehaviour mb) || mb.m_Destroyed || g.m_Destroyed || (only != null && c != only)) continue;
 					if (g.activeInHierarchy && !mb.m_Awoken) { mb.m_Awoken = true; s_Behaviours.Add(mb); Invoke(mb, "Awake", null); }
 					bool on = mb.m_Awoken && g.activeInHierarchy && mb.m_Enabled && !mb.m_Destroyed;
 					if (on && !mb.m_OnEnableCalled) { mb.m_OnEnableCalled = true; Invoke(mb, "OnEnable", null); }

@@ -60,7 +60,7 @@ namespace UnityEngine
 				return rt;
 			}
 			Attach(c);
-			Engine.Sync(this);
+			Engine.Sync(this, c);
 			return c;
 		}
 

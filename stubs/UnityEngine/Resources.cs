@@ -8,7 +8,7 @@
 //   In fields, a value for an Object-typed field is either "other/resource/path" (loaded with Resources.Load) or
 //   {"ref":"child/path"} naming an object of the same prefab ("" is its root).
 // Any other file `<path>.<ext>` (.txt, .xml, .bytes, or a .json of another shape) loads as a TextAsset.
-// A missing prefab is a blank placeholder (see Placeholder): its looked-up children and the components asked of it are made on demand;
+// A missing prefab is a blank placeholder (see Placeholder): its looked-up children (each at a place of its own) and the components asked of it are made on demand;
 // a missing sprite, texture, clip or material is a blank one.
 using System;
 using System.Collections;
@@ -225,6 +225,8 @@ namespace UnityEngine
 			try
 			{
 				GameObject go = new GameObject(name) { m_Placeholder = true };
+				// a place of its own beside its parent's other children, as a real layout gives each, so a touch at one is not another's
+				go.transform.localPosition = new Vector3(2 * (parent.childCount + 1), 0, 0);
 				go.transform.SetParent(parent, false);
 				return go.transform;
 			}

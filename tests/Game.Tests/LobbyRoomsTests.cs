@@ -159,7 +159,7 @@ namespace Game.Tests
 			Assert.True(Host.Tap(Covers + "bingo1"));
 			var popup = Open<PopupBingoBuyCards>();
 			Host.Wait(1);
-			popup.BuyOneCardButton.OnTouched(popup.BuyOneCardButton);
+			Assert.True(Host.Tap("PopupBingoBuyCards(Clone)/BuyOneCardButton"));
 			Assert.True(Host.WaitFor(() => popup.LabelBoughtCards.text == "1", 10), "the card was not bought");
 		}
 	}

@@ -63,12 +63,27 @@ namespace Game.Tests
 		[Fact]
 		public void RejoinAfterADropThenBuyCardsAndPlayARoundToBingo()
 		{
-			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
+			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json"))),
+				("sfs/store.autoBuy/cards=2.json", "{}")));
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 			Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene), "the game scene was not reached");
 			Assert.True(Until(() => PlayerHost.Player.Find("GameScene/LabelGameId").GetComponent<tk2dTextMesh>().text == "id: 1001"), "the room's status did not arrive");
 			Assert.Equal("bingo1", ((BingoGameScene)GameController.GetCurrentScene()).RoomName);
 			Assert.Equal("+2", PlayerHost.Player.Find("GameScene/BuyWidget/ButtonCards2/LabelNumCards").GetComponent<tk2dTextMesh>().text);
+
+			// Job 14 (auto-buy): a tap on each slider takes half its range (2 of 4 cards, 15 of 30 games) and the save button sends them
+			// as store.autoBuy, which the server answers from the file for 2 cards.
+			Until(() => !Traveler.IsTraveling);
+			var log = new StringWriter();
+			TextWriter stderr = Console.Error;
+			Console.SetError(TextWriter.Synchronized(log));
+			try
+			{
+				foreach (string tap in new[] { "SliderCards", "SliderGames", "ButtonSave" }) Assert.True(PlayerHost.Player.Tap("GameScene/BuyWidget/" + tap));
+				Assert.True(Until(() => log.ToString().Contains("store.autoBuy -> sfs/store.autoBuy/cards=2.json"), 5), "no auto-buy of 2 cards was sent\n" + log);
+			}
+			finally { Console.SetError(stderr); }
+			Assert.Equal("15", PlayerHost.Player.Find("GameScene/BuyWidget/SliderGames/LabelValue").GetComponent<tk2dTextMesh>().text);
 
 			UnityEngine.Object.FindObjectOfType<BingoBuyWidget>().BuyCards(2, false);
 			CardBoardWidget[] cards = null;

@@ -108,13 +108,15 @@ namespace Game.Tests
 			Assert.Equal("fb-access-1", TalsavikConnection.CurrentFacebookToken.Token);
 		}
 
-		// Job 3: a guest who links Facebook (the settings' Facebook button) accepts the merge advice and comes back logged in with Facebook.
+		// Job 3: a guest who links Facebook (the options menu's settings, their Facebook button) accepts the merge advice and comes back logged in with Facebook.
 		[Fact]
 		public void GuestLinksFacebookAndIsMerged()
 		{
 			GuestInLobby();
 			FacebookAnswers();
-			Connection.MatchFacebookAccount(null);
+			Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)");
+			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/options");
+			Tap("PopupConfiguration(Clone)/ButtonFbMatch");
 			Tap("PopupSystem(Clone)/ButtonFacebook");
 			Assert.True(Ready(TalsavikConnection.LoginType.Facebook), "the guest was not switched to Facebook");
 			Assert.Equal(TaldaRio.Connection.Account.UserExistsResponse.NEW_USER, TalsavikConnection.CurrentGuestInfo.LastMergeResult);

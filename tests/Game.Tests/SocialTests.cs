@@ -24,7 +24,11 @@ namespace Game.Tests
 				("sfs/lobby.timeserver.json", "{ \"params\": { \"t\": ${now} }, \"push\": [ { \"delay\": 1, \"cmd\": \"friend.request\", \"params\": { \"idUser\": 2003 } }, "
 					+ "{ \"delay\": 20, \"cmd\": \"friend.online\", \"params\": { \"idUser\": 2003 } } ] }"),
 				// A new nick is taken: the server updates the player's user variables with it.
-				("sfs/lobby.changeNickname.json", "{ \"params\": {}, \"push\": [ { \"event\": \"userVariablesUpdate\", \"variables\": { \"uc\": [1, 0, \"${nickname}\", 1001, \"US\", 1] } } ] }"));
+				("sfs/lobby.changeNickname.json", "{ \"params\": {}, \"push\": [ { \"event\": \"userVariablesUpdate\", \"variables\": { \"uc\": [1, 0, \"${nickname}\", 1001, \"US\", 1] } } ] }"),
+				// Every player may change the nick, from the profile the options menu's profile tile opens.
+				("rest/GET/api/globalProperties.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/rest/GET/api/globalProperties.json"))
+					.Replace("\"options\": { ", "\"options\": { \"change_nick\": { \"change_nick_for_all\": true }, ")
+					.Replace("{ \"name\": \"more_games\"", "{ \"name\": \"profile\", \"type\": \"popup\", \"title\": \"Profile\" }, { \"name\": \"more_games\"")));
 		}
 
 		// The lobby the game shows now (a test may enter it anew).
@@ -111,25 +115,30 @@ namespace Game.Tests
 			// The server's list once the ban is made.
 			File.WriteAllText(Path.Combine(Server.GameServer.Start().DataFolder, "rest/GET/api/user/friend/banned.json"),
 				"{ \"values\": [ { \"user\": { \"id\": 1001 }, \"friend\": { \"id\": 2005, \"nickname\": \"Rita\" } } ], \"totalAmount\": 1 }");
-			block.OnTouched(block); // a blank placeholder: pressed as a tap presses it
+			Tap(PathOf(block.transform));
 			Assert.True(Host.WaitFor(() => FriendListManager.Instance.BlockedList.GetListData().Any(u => u.User.Id == 2005), 5), "the blocked list does not hold him");
 			Assert.Equal("UnblockFriend", block.GetChildWidget<LocalizedLabel>("LabelBlock").LocaleKey);
 			popup.Close();
 		}
 
-		// Job 50: the change-nick popup (as the profile's button opens it) sends the new nick (lobby.changeNickname); the server's
-		// user variables update brings it to the player.
+		// Job 50: the player's own profile (the options menu's profile tile) offers the nick change; its popup sends the typed nick
+		// (lobby.changeNickname) and the server's user variables update brings it to the player.
 		[Fact]
 		public void ChangingTheNickReachesThePlayer()
 		{
+			Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)");
+			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/profile");
+			Assert.True(Host.WaitFor(() => Host.Find("PopupUserProfile(Clone)/ButtonChangeNick")?.activeInHierarchy == true, 10), "no nick change offered");
+			Tap("PopupUserProfile(Clone)/ButtonChangeNick");
 			PopupChangeNick popup = null;
-			lobby.OpenPopup<PopupChangeNick>(p => { p.Init(-1); popup = p; });
-			Assert.True(Host.WaitFor(() => popup != null, 5), "no change-nick popup");
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupChangeNick>()) != null, 5), "no change-nick popup");
 			Assert.Equal("Guest1001", popup.GetChildWidget<TextField>("nickField").GetText());
-			popup.GetChildWidget<TextField>("nickField").SetText(" Lucky ");
-			var accept = popup.GetChildButton("buttonAccept");
-			accept.OnTouched(accept);
+			Tap("PopupChangeNick(Clone)/nickField");
+			Assert.True(Engine.TypeLine(" Lucky "), "no keyboard opened");
+			Tap("PopupChangeNick(Clone)/buttonAccept");
 			Assert.True(Host.WaitFor(() => GameClient.Instance.Player.UserVariables.NickName == "Lucky", 5), "the nick did not change: " + GameClient.Instance.Player.UserVariables.NickName);
+			UnityEngine.Object.FindObjectOfType<PopupUserProfile>().Close();
+			UnityEngine.Object.FindObjectOfType<PopupMenuOptions>().Close();
 		}
 
 		// Job 51: a push for this player arrives while the app runs (not opened from the tray): the game reports it processed to

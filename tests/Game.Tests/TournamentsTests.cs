@@ -172,7 +172,7 @@ namespace Game.Tests
 			Assert.True(Until(() => PlayerHost.Player.Find(Info + "labelTitle") != null, 5), "no tournament popup");
 			Assert.Equal(new[] { "Knockout Cup", "30000", "5/8", "PopupTournamentInfo.NotJoined" }, new[] { "labelTitle", "labelCoins", "labelPlayers", "labelState" }.Select(l => Text(Info + l)));
 			var join = PlayerHost.Player.Find(Info + "buttonJoin").GetComponent<TaldaRio.Button>();
-			join.OnTouched(join);
+			Assert.True(PlayerHost.Player.Tap(Info + "buttonJoin"));
 			Assert.True(Until(() => Text(Info + "labelState") == "PopupTournamentInfo.Joined", 5), "the player did not join");
 			Assert.Equal("6/8", Text(Info + "labelPlayers"));
 			Assert.False(join.gameObject.activeSelf);
