@@ -8,7 +8,7 @@
 //   In fields, a value for an Object-typed field is either "other/resource/path" (loaded with Resources.Load) or
 //   {"ref":"child/path"} naming an object of the same prefab ("" is its root).
 // Any other file `<path>.<ext>` (.txt, .xml, .bytes, or a .json of another shape) loads as a TextAsset.
-// A missing prefab is a blank placeholder (see Placeholder): its looked-up children and the components asked of it are made on demand;
+// A missing prefab is a blank placeholder (see Placeholder): its looked-up children (each at a place of its own) and the components asked of it are made on demand;
 // a missing sprite, texture, clip or material is a blank one.
 using System;
 using System.Collections;
@@ -135,7 +135,7 @@ namespace UnityEngine
 				if (t == null || !typeof(Component).IsAssignableFrom(t)) { Debug.LogWarning("Resources: unknown component " + c["type"]); continue; }
 				Component comp = go.GetComponent(t) ?? go.AddComponent(t);
 				if (comp is Behaviour b && c["enabled"] != null) b.m_Enabled = (bool)c["enabled"];
-				if (!(comp is Transform)) fields.Add(new KeyValuePair<Component, JObject>(comp, c["fields"] as JObject ?? new JObject()));
+				if (!(comp is Transform) || comp is RectTransform) fields.Add(new KeyValuePair<Component, JObject>(comp, c["fields"] as JObject ?? new JObject()));
 			}
 			// blank only after its own components are on it, so their fields are filled after the file's (and its children's) values, not before
 			go.m_Placeholder = (bool?)jo["blank"] ?? false;
@@ -225,6 +225,8 @@ namespace UnityEngine
 			try
 			{
 				GameObject go = new GameObject(name) { m_Placeholder = true };
+				// a place of its own beside its parent's other children, as a real layout gives each, so a touch at one is not another's
+				go.transform.localPosition = new Vector3(2 * (parent.childCount + 1), 0, 0);
 				go.transform.SetParent(parent, false);
 				return go.transform;
 			}
@@ -254,6 +256,8 @@ namespace UnityEngine
 				if (c.DefaultCreator == null && !t.IsAbstract && !t.IsInterface) c.DefaultCreator = () => Engine.New(t);
 				return c;
 			}
+			// a RectTransform's fields, not the children it enumerates
+			protected override JsonContract CreateContract(Type t) => t == typeof(RectTransform) ? CreateObjectContract(t) : base.CreateContract(t);
 		}
 		class ObjectRefConverter : JsonConverter
 		{
