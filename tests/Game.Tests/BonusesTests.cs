@@ -12,7 +12,7 @@ namespace Game.Tests
 	// Jobs 33-36 and 39-42: daily bonus, extra-bonus wheel, daily gift, gift inbox, missions, collections, achievements, chests and tickets.
 	public class BonusesTests
 	{
-		static readonly string Data = Path.Combine(AppContext.BaseDirectory, "ServerData");
+		static readonly string Data = RoomsTests.DataWith(RoomsTests.PlayedGuest);
 
 		// The shipped server data with the given files replaced (path relative to the data folder, JSON text).
 		static string DataWith(params string[] fileAndJson)

@@ -20,8 +20,8 @@ namespace Game.Tests
 		{
 			public Lobby()
 			{
-				data = RoomsTests.DataWith(
-					("sfs/room.list.json", "{\"params\": {\"mode\": \"bingo\", \"rooms\": [" +
+				data = RoomsTests.DataWith(RoomsTests.PlayedGuest,
+					("sfs/room.list/mode=bingo.json", "{\"params\": {\"mode\": \"bingo\", \"rooms\": [" +
 						"{\"roomName\": \"bingo1\", \"prettyName\": \"bingo 1\", \"type\": \"bingo\", \"active\": true, \"canJoin\": true, \"or\": 1, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 100, \"maxCards\": 4, \"dynRoomToJoin\": [11, \"bingo1\", \"bingo\", true, false, false, 12, 30, []]}," +
 						"{\"roomName\": \"bingo2\", \"prettyName\": \"bingo 2\", \"type\": \"bingo\", \"active\": true, \"canJoin\": false, \"or\": 2, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 500, \"maxCards\": 6, \"unlocktypedef\": \"COINS\", \"unlockamount\": 1000}," +
 						"{\"roomName\": \"bingo3\", \"prettyName\": \"bingo 3\", \"type\": \"bingo\", \"active\": true, \"canJoin\": true, \"isFull\": true, \"or\": 3, \"numUsers\": 30, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 100, \"maxCards\": 4, \"unlockGlobalUsersCredits\": 5}," +
@@ -109,7 +109,7 @@ namespace Game.Tests
 		[Fact]
 		public void D_LockedRoomIsUnlockedWithCoins()
 		{
-			File.WriteAllText(Path.Combine(data, "sfs/room.list.json"), File.ReadAllText(Path.Combine(data, "sfs/room.list.json")).Replace("\"canJoin\": false", "\"canJoin\": true"));
+			File.WriteAllText(Path.Combine(data, "sfs/room.list/mode=bingo.json"), File.ReadAllText(Path.Combine(data, "sfs/room.list/mode=bingo.json")).Replace("\"canJoin\": false", "\"canJoin\": true"));
 			Assert.Equal("BingoLoungeScene.RequiresCoins", Text(Host.Find(Covers + "bingo2").transform, "Bingo90Layout/LabelRequirements"));
 			// The cover is touched as the prefab's touch would (its unlock button lies over it).
 			var cover = Host.Find(Covers + "bingo2").GetComponent<RoomCoverWidget>();
@@ -118,7 +118,7 @@ namespace Game.Tests
 		}
 
 		// The server's next list opens the room.
-		static void ListedJoinable(string room) => File.WriteAllText(Path.Combine(data, "sfs/room.list.json"), File.ReadAllText(Path.Combine(data, "sfs/room.list.json")).Replace("\"" + room + "\", \"canJoin\":false", "\"" + room + "\", \"canJoin\":true"));
+		static void ListedJoinable(string room) => File.WriteAllText(Path.Combine(data, "sfs/room.list/mode=bingo.json"), File.ReadAllText(Path.Combine(data, "sfs/room.list/mode=bingo.json")).Replace("\"" + room + "\", \"canJoin\":false", "\"" + room + "\", \"canJoin\":true"));
 
 		static bool Unlocked(string room) => Host.WaitFor(() => Host.Find(Covers + room).GetComponent<RoomCoverWidget>().Room.IsJoinable, 10);
 

@@ -23,6 +23,9 @@ namespace Game.Tests
 			return dir;
 		}
 
+		// The shipped guest once it has played a game (the server's count, "g"): the lobby then keeps its first-time tutorial as shown.
+		internal static (string, string) PlayedGuest => ("sfs/login.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/login.json")).Replace("\"g\": [0, 0]", "\"g\": [1, 0]"));
+
 		// Frames run unpaced while the server stand-in answers on the clock, so a wait is bounded in real seconds.
 		internal static bool Until(Func<bool> condition, double seconds = 20)
 		{

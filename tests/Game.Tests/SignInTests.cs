@@ -18,7 +18,7 @@ namespace Game.Tests
 	// shipped data, with the store button restricted to guests in the global properties.
 	public class SignInTests
 	{
-		static readonly string ShippedData = Path.Combine(AppContext.BaseDirectory, "ServerData");
+		static readonly string ShippedData = RoomsTests.DataWith(RoomsTests.PlayedGuest);
 		static readonly string Data = CopyData(d =>
 		{
 			string file = Path.Combine(d, "rest/GET/api/globalProperties.json");
@@ -131,7 +131,7 @@ namespace Game.Tests
 			AtLogin();
 			Server.GameServer.Start(CopyData(d =>
 			{
-				File.WriteAllText(Path.Combine(d, "sfs/room.list.json"), File.ReadAllText(Path.Combine(d, "sfs/room.list.json")).Replace("\"level\": 5", "\"level\": 1").Replace("\"COINS\"", "\"INVITE_FRIENDS\"").Replace("10000 }", "3 }"));
+				File.WriteAllText(Path.Combine(d, "sfs/room.list/mode=bingo.json"), File.ReadAllText(Path.Combine(d, "sfs/room.list/mode=bingo.json")).Replace("\"level\": 5", "\"level\": 1").Replace("\"COINS\"", "\"INVITE_FRIENDS\"").Replace("10000 }", "3 }"));
 				Directory.CreateDirectory(Path.Combine(d, "rest/POST/api/bingo/{}/unlockroom"));
 				File.WriteAllText(Path.Combine(d, "rest/POST/api/bingo/{}/unlockroom/{}.json"), "{ \"roomName\": \"bingo2\", \"unlockType\": \"${unlockType}\" }");
 				Directory.CreateDirectory(Path.Combine(d, "sfs/lobby.action"));

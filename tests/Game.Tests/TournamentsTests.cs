@@ -29,6 +29,8 @@ namespace Game.Tests
 				.Replace("\"r\":", "\"tournamentData\": {\"tournament\": " + Tournament.Replace("LU", "1") + ", \"ranking\": [" + Player(7, "Marta", 120, 1)
 				+ "], \"prizes\": [{\"prize\": 10000, \"minPosition\": 1, \"maxPosition\": 1}, {\"prize\": 5000, \"minPosition\": 2, \"maxPosition\": 3}]}, \"r\":");
 			string ranking = "[" + Player(7, "Marta", 120, 1) + ", " + Player(1001, "Guest1001", 10, 2) + "]";
+			string list = "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
+				+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}";
 			Start(DataWith(("sfs/lobby.clientready.json", join),
 				("sfs/rooms/bingo1/store.buy.json", "{\"params\": {\"nCards\": 2}}"),
 				("sfs/rooms/bingo1/bingoTournament.playerInfo.json", "{\"params\": {\"tournament\": " + Tournament.Replace("LU", "2") + ", \"ranking\": " + ranking
@@ -38,8 +40,7 @@ namespace Game.Tests
 				("rest/POST/api/game/gift/{}/{}/collect.json", "{}"),
 				("sfs/room.tournamentPlayerHistory.json", "{\"params\": {\"playerHistory\": [{\"tournamentName\": \"Friday Cup\", \"tournamentRoom\": \"bingo1\", \"nickNameWinner\": \"Marta\", "
 					+ "\"idWinner\": 7, \"position\": 5, \"prize\": 5000, \"idTournament\": \"T-77\", \"date\": ${now}, \"rankingPoints\": 30, \"tournamentStart\": 1765000000000}]}}"),
-				("sfs/room.list.json", "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
-					+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}"),
+				("sfs/room.list.json", list), ("sfs/room.list/mode=bingo.json", list),
 				("rest/GET/api/globalProperties.json", Settings()),
 				("sfs/tournament.info.json", "{\"params\": {\"tournament\": " + Knockout + "}}"),
 				("sfs/tournament.next.json", "{\"params\": {\"tournament\": " + Knockout + ", \"joined\": false, \"playing\": false}}"),
