@@ -18,7 +18,7 @@ namespace Game.Tests
 		{
 			public Lobby()
 			{
-				RoomsTests.GuestTapsToLobby(RoomsTests.DataWith(RoomsTests.PlayedGuest), "bingo-75-test-");
+				RoomsTests.GuestTapsToLobby(RoomsTests.DataWith(RoomsTests.ReturningGuest), "bingo-75-test-");
 			}
 		}
 

@@ -12,7 +12,7 @@ namespace Game.Tests
 	// Jobs 33-36 and 39-42: daily bonus, extra-bonus wheel, daily gift, gift inbox, missions, collections, achievements, chests and tickets.
 	public class BonusesTests
 	{
-		static readonly string Data = RoomsTests.DataWith(RoomsTests.PlayedGuest);
+		static readonly string Data = RoomsTests.DataWith(RoomsTests.ReturningGuest);
 
 		// The shipped server data with the given files replaced (path relative to the data folder, JSON text).
 		static string DataWith(params string[] fileAndJson)
@@ -49,7 +49,7 @@ namespace Game.Tests
 			Host.Paced = true;
 			if (game == null || GameController.Instance != game || !(GameController.GetCurrentScene() is BingoLobbyScene) || !GameClient.Instance.IsLoggedIn)
 			{
-				lobbyData = DataWith("rest/GET/api/gameui/{}/{}/preferences.json", LobbyButtons);
+				lobbyData = DataWith("rest/GET/api/gameui/{}/{}/preferences.json", LobbyButtons, RoomsTests.ReturningPrefs.Item1, RoomsTests.ReturningPrefs.Item2);
 				Server.GameServer.Start(lobbyData);
 				Host.Start(Path.Combine(Path.GetTempPath(), "bingo-bonuses-player-" + Path.GetRandomFileName()));
 				Assert.True(Until(() => GameController.GetCurrentScene() is LoginScene, 60), "LoginScene was not reached");

@@ -20,7 +20,7 @@ namespace Game.Tests
 
 		static void StartInRoom()
 		{
-			dir = RoomsTests.DataWith();
+			dir = RoomsTests.DataWith(RoomsTests.ReturningGuest, RoomsTests.ReturningPrefs);
 			File.WriteAllText(Path.Combine(dir, "sfs/lobby.clientready.json"), File.ReadAllText(Path.Combine(dir, "sfs/rooms/bingo1/room.join.json"))
 				.Replace("\"roomName\": \"bingo1\",", "\"roomName\": \"bingo1\", \"benefitLuckyBall\": {\"de\": \"lobby.coins\", \"t\": 2, \"int\": 500},"));
 			string buy = Path.Combine(dir, "sfs/rooms/bingo1/store.buy.json");

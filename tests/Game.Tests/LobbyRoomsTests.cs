@@ -20,7 +20,7 @@ namespace Game.Tests
 		{
 			public Lobby()
 			{
-				data = RoomsTests.DataWith(RoomsTests.PlayedGuest,
+				data = RoomsTests.DataWith(RoomsTests.ReturningGuest, RoomsTests.ReturningPrefs,
 					("sfs/room.list/mode=bingo.json", "{\"params\": {\"mode\": \"bingo\", \"rooms\": [" +
 						"{\"roomName\": \"bingo1\", \"prettyName\": \"bingo 1\", \"type\": \"bingo\", \"active\": true, \"canJoin\": true, \"or\": 1, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 100, \"maxCards\": 4, \"dynRoomToJoin\": [11, \"bingo1\", \"bingo\", true, false, false, 12, 30, []]}," +
 						"{\"roomName\": \"bingo2\", \"prettyName\": \"bingo 2\", \"type\": \"bingo\", \"active\": true, \"canJoin\": false, \"or\": 2, \"maxUsers\": 30, \"level\": 1, \"prizeCards\": 500, \"maxCards\": 6, \"unlocktypedef\": \"COINS\", \"unlockamount\": 1000}," +

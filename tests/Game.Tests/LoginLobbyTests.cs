@@ -21,7 +21,7 @@ namespace Game.Tests
 	public class LoginLobbyTests
 	{
 
-		static readonly string ServerData = RoomsTests.DataWith(RoomsTests.PlayedGuest);
+		static readonly string ServerData = RoomsTests.DataWith(RoomsTests.ReturningGuest);
 
 		static bool Reach<T>(float seconds = 60) => Host.WaitFor(() => GameController.GetCurrentScene() is T, seconds);
 

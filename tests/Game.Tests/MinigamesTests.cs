@@ -17,7 +17,7 @@ namespace Game.Tests
 		{
 			public Lobby()
 			{
-				RoomsTests.Start(RoomsTests.DataWith(RoomsTests.PlayedGuest));
+				RoomsTests.Start(RoomsTests.DataWith(RoomsTests.ReturningGuest));
 				GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 				Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find("LobbyScene/MiniGameCarousel/RightButton") != null && QuizManager.Instance.NextQuizInfo != null, 60), "the lobby was not reached");
 				RoomsTests.Until(() => false, 5);

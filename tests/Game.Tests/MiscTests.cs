@@ -13,13 +13,13 @@ namespace Game.Tests
 	// Jobs 54-57: admin menu, themes and bundles, analytics, private tables; from the program's start against the server stand-in's data.
 	public class MiscTests
 	{
-		static string AdminLogin => RoomsTests.PlayedGuest.Item2.Replace("\"playerId\": 1 }", "\"playerId\": 1, \"privilegeId\": 3 }");
+		static string AdminLogin => RoomsTests.ReturningGuest.Item2.Replace("\"playerId\": 1 }", "\"playerId\": 1, \"privilegeId\": 3 }");
 
 		// The game runs once per process: started if not yet, logged in again (admin or not) against the stand-in's data, then the lobby entered anew.
 		internal static void ToLobby(bool admin)
 		{
 			PlayerHost.Player.Paced = false;
-			Server.GameServer.Start(admin ? RoomsTests.DataWith(("sfs/login.json", AdminLogin)) : RoomsTests.DataWith(RoomsTests.PlayedGuest));
+			Server.GameServer.Start(admin ? RoomsTests.DataWith(("sfs/login.json", AdminLogin)) : RoomsTests.DataWith(RoomsTests.ReturningGuest));
 			var started = UnityEngine.Object.FindObjectOfType<GameController>();
 			if (!started)
 			{

@@ -16,7 +16,7 @@ namespace Game.Tests
 			public Lobby()
 			{
 				Host.Paced = true;
-				Server.GameServer.Start(RoomsTests.DataWith(RoomsTests.PlayedGuest));
+				Server.GameServer.Start(RoomsTests.DataWith(RoomsTests.ReturningGuest));
 				Host.Start(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "bingo-ranking-test-" + System.IO.Path.GetRandomFileName()));
 				Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector");
 				Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");

@@ -23,8 +23,15 @@ namespace Game.Tests
 			return dir;
 		}
 
-		// The shipped guest once it has played a game (the server's count, "g"): the lobby then keeps its first-time tutorial as shown.
-		internal static (string, string) PlayedGuest => ("sfs/login.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/login.json")).Replace("\"g\": [0, 0]", "\"g\": [1, 0]"));
+		// The shipped guest once it has played before: the server counts a game ("g") and no longer marks it a newbie, so the lobby keeps
+		// its first-time tutorial closed and the 90-ball room opens no newbie tutorial.
+		internal static (string, string) ReturningGuest => ("sfs/login.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/login.json"))
+			.Replace("\"g\": [0, 0]", "\"g\": [1, 0]").Replace("\"newbie\": true", "\"newbie\": false"));
+
+		// Its prefs on the server (newer than the device's): the tutorials of the 90-ball room's gift button and of the lobby's bonus
+		// buttons shown.
+		internal static (string, string) ReturningPrefs => ("rest/GET/api/user/config/{}/{}.json",
+			"{ \"metadata\": { \"nounce\": 7 }, \"bingo\": { \"giftcardstutorialshown\": true, \"dailybonustutorialshown\": true, \"extrabonustutorialshown\": true } }");
 
 		// Frames run unpaced while the server stand-in answers on the clock, so a wait is bounded in real seconds.
 		internal static bool Until(Func<bool> condition, double seconds = 20)

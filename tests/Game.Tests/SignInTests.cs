@@ -18,7 +18,7 @@ namespace Game.Tests
 	// shipped data, with the store button restricted to guests in the global properties.
 	public class SignInTests
 	{
-		static readonly string ShippedData = RoomsTests.DataWith(RoomsTests.PlayedGuest);
+		static readonly string ShippedData = RoomsTests.DataWith(RoomsTests.ReturningGuest);
 		static readonly string Data = CopyData(d =>
 		{
 			string file = Path.Combine(d, "rest/GET/api/globalProperties.json");

@@ -36,7 +36,7 @@ namespace Game.Tests
 		static BingoLobbyScene ToLobby(params (string file, string json)[] files)
 		{
 			Host.Paced = true;
-			Server.GameServer.Start(RoomsTests.DataWith(files.Prepend(RoomsTests.PlayedGuest).ToArray()));
+			Server.GameServer.Start(RoomsTests.DataWith(files.Prepend(RoomsTests.ReturningGuest).ToArray()));
 			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-social-test-" + Path.GetRandomFileName()));
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene());
 			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");

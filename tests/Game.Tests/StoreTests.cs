@@ -22,7 +22,7 @@ namespace Game.Tests
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class StoreTests
 	{
-		static readonly string ServerData = RoomsTests.DataWith(RoomsTests.PlayedGuest);
+		static readonly string ServerData = RoomsTests.DataWith(RoomsTests.ReturningGuest);
 
 		// A copy of the shipped server data with some files replaced (path relative to the data folder -> its text).
 		static string DataWith(params (string file, string json)[] files)

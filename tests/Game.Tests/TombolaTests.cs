@@ -20,8 +20,8 @@ namespace Game.Tests
 			{
 				string list = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/room.list.json"));
 				// The rooms show in mini lobbies; the first of each mode has its game room to buy cards for.
-				RoomsTests.GuestTapsToLobby(RoomsTests.DataWith(RoomsTests.PlayedGuest, ("sfs/room.list.json", list.Replace("\"active\": true,", "\"active\": true, \"miniLobbyVisible\": true,")
-						.Replace("\"or\": 1,", "\"or\": 1, \"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 12, 30, []],")),
+				list = list.Replace("\"active\": true,", "\"active\": true, \"miniLobbyVisible\": true,").Replace("\"or\": 1,", "\"or\": 1, \"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 12, 30, []],");
+				RoomsTests.GuestTapsToLobby(RoomsTests.DataWith(RoomsTests.ReturningGuest, RoomsTests.ReturningPrefs, ("sfs/room.list.json", list), ("sfs/room.list/mode=bingo.json", list),
 					("sfs/room.buyCards.json", "{\"params\": {\"roomName\": \"${roomName}\", \"boughtCards\": ${amountOfCards}}, \"push\": [{\"delay\": 1, \"cmd\": \"bingo.winners\", \"params\": " +
 						"{\"p\": 0, \"roomProperties\": {\"roomName\": \"${roomName}\", \"type\": \"bingo\"}, \"wn\": [{\"prize\": 0, \"playersIds\": [1001], \"prizeAmountPerPlayerCard\": 500, \"playersNumCardsAwarded\": [1]}]}}]}")), "bingo-tombola-test-");
 			}

@@ -31,7 +31,7 @@ namespace Game.Tests
 			string ranking = "[" + Player(7, "Marta", 120, 1) + ", " + Player(1001, "Guest1001", 10, 2) + "]";
 			string list = "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
 				+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}";
-			Start(DataWith(("sfs/lobby.clientready.json", join),
+			Start(DataWith(ReturningGuest, ReturningPrefs, ("sfs/lobby.clientready.json", join),
 				("sfs/rooms/bingo1/store.buy.json", "{\"params\": {\"nCards\": 2}}"),
 				("sfs/rooms/bingo1/bingoTournament.playerInfo.json", "{\"params\": {\"tournament\": " + Tournament.Replace("LU", "2") + ", \"ranking\": " + ranking
 					+ "}, \"push\": [{\"delay\": 8, \"cmd\": \"bingoTournament.finish\", \"room\": \"bingo1\", \"params\": {\"tournament\": " + Tournament.Replace("LU", "3")
