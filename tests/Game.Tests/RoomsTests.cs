@@ -73,7 +73,7 @@ namespace Game.Tests
 		[Fact]
 		public void RejoinAfterADropThenBuyCardsAndPlayARoundToBingo()
 		{
-			Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json"))),
+			Start(DataWith(ReturningGuest, ReturningPrefs, ("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json"))),
 				("sfs/store.autoBuy/cards=2.json", "{}")));
 			GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 			Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene), "the game scene was not reached");
