@@ -47,6 +47,13 @@ namespace Game.Tests
 		{
 			ToLobby(true);
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/BingoAdminButton") && PlayerHost.Player.Find("BingoAdminMenu(Clone)") != null, 5), "no bingo admin menu");
+			// Its tutorials button opens the tutorials panel, whose lobby reset saves the user settings on the server.
+			PlayerHost.Player.Find("BingoAdminMenu(Clone)/TutorialsButton").GetComponent<UIButton>().onClick.Invoke();
+			var reset = PlayerHost.Player.Find("BingoAdminMenu(Clone)/ContentPanel/BingoTutorialsPanel(Clone)/ResetLobbyTutorialButton");
+			Assert.NotNull(reset);
+			reset.GetComponent<UIButton>().onClick.Invoke();
+			Assert.True(RoomsTests.Until(() => reset.GetComponentInChildren<UIText>().text.StartsWith("Done."), 5), "the lobby tutorials were not reset");
+			PlayerHost.Player.Find("BingoAdminMenu(Clone)/CloseButton").GetComponent<UIButton>().onClick.Invoke();
 			AdminMenu.Open();
 			PlayerHost.Player.Frame();
 			var tabs = PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryPanel/Content").GetComponentsInChildren<UIButton>();
