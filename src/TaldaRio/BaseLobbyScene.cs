@@ -110,6 +110,11 @@ namespace TaldaRio
 			OpenPopupWelcome();
 			OpenPopupRateApp();
 
+			// The create-game popup reads these items from the client's cache when it opens.
+			gameClient.RequestPrivateGameItem();
+			gameClient.RequestPairsGameItem();
+			gameClient.RequestFastGameItem();
+
 			// The match list is refreshed only when friends are enabled, the previous scene was a
 			// game, and the list already has entries; it asks for entries from 0 with a count of
 			// 20.

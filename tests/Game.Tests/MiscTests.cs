@@ -145,7 +145,7 @@ namespace Game.Tests
 		}
 
 		// Job 57: a challenge from another player's profile opens the create-game popup for him (as the profile's challenge button
-		// does); creating asks the server for a two-player room at the minimum bet (room.new), and the game joins the room it made.
+		// does) with its game configs; creating asks the server for a two-player room at the minimum bet (room.new), and the game joins the room it made.
 		[Fact]
 		public void AChallengeCreatesARoomWithTheFriendInvited()
 		{
@@ -155,6 +155,8 @@ namespace Game.Tests
 			GameObject popup = null;
 			Assert.True(RoomsTests.Until(() => (popup = PlayerHost.Player.Find("PopupCreateGame(Clone)")) != null, 5), "no create-game popup");
 			PlayerHost.Player.Frame();
+			// The lobby asked for the private, pairs and fast game items, so each of their configs shows.
+			Assert.True(popup.transform.Find("ImageFastGame").gameObject.activeSelf, "the game configs were not opened");
 			var create = popup.transform.Find("ButtonCreate").GetComponent<TaldaRio.Button>();
 			create.OnTouched(create);
 			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "duel610-2-5000", 10), "the room was not joined");
