@@ -93,15 +93,18 @@ namespace Game.Tests
 
 		static long Coins => GameClient.Instance.Player.UserVariables.Coins;
 
-		// Job 33, SmartFox form: the bonus state arrives (as the game asks for it on the 5th ball), the lobby's bonus button opens
-		// the five days with today's friend bonus, and Accept collects: the coins rise and the button counts down to the next one.
+		// Job 33, SmartFox form: the bonus state arrives (as the game asks for it on the 5th ball) with the next bonus two seconds
+		// away; the lobby's countdown to it ends and asks again, and the answer offers it. The lobby's bonus button opens the five
+		// days with today's friend bonus, and Accept collects: the coins rise and the button counts down to the next one.
 		[Fact]
 		public void DailyBonusOverSmartFoxShowsTheDaysAndCollects()
 		{
-			Lobby();
+			Lobby("sfs/lobby.dailybonus.json", "{ \"params\": { \"ncc\": ${now+2000}, \"lcc\": 0, \"tcc\": 1440, \"db\": [] } }");
 			GameClient.Instance.RequestDailyBonus();
 			var collected = UnityEngine.Object.FindObjectOfType<BingoLobbyWidget>().transform.Find("DailyBonusCollectedLabel").gameObject;
-			Assert.True(Until(() => !collected.activeSelf, 10), "the bonus is not offered");
+			Assert.True(Until(() => collected.activeSelf && UnityEngine.Object.FindObjectOfType<BingoLobbyWidget>().dailyBonusLabel?.text.StartsWith("00:00:0") == true, 10), "no countdown to the next bonus");
+			Server.GameServer.Start(lobbyData);
+			Assert.True(Until(() => !collected.activeSelf, 10), "the countdown's end did not offer the bonus");
 			Tap<BingoLobbyWidget>("ButtonDailyBonus");
 			var popup = Shown<PopupDailyBonus>();
 			Assert.NotNull(popup);
