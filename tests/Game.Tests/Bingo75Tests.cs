@@ -37,6 +37,8 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") != null, 10), "the bingo was not won\n" + Host.Look());
 			Assert.True(Host.Find(Card + "/AnimBingoCalled").activeInHierarchy);
 			Assert.Equal("FINISHED", scene.playingGameStatus.State);
+			// Job 26: the win is told in the room's chat, laid out between the menu button and the chat's roll button.
+			Assert.True(Host.WaitFor(() => Host.Find("Bingo75GameScene/ChatWidget/ChatWidget(Clone)/LastChatMsg/ChatMessageLabel")?.GetComponent<tk2dTextMesh>().text.Length > 0, 5), "the win's chat line was not shown");
 		}
 
 		// Job 18: at store time (here after the round) a tap on the store power-up spends its coins and

@@ -166,8 +166,8 @@ namespace Game.Tests
 		}
 
 		// Jobs 52 and 53: the lobby's menu button (from the server's button layout) opens the options menu, whose tiles come from the
-		// server settings; "more games" asks the game host for the other games and lists them but this one, and the help tile opens
-		// its page in a web view once the menu is gone, which shows itself when the page has loaded.
+		// server settings and which its close button closes; "more games" asks the game host for the other games and lists them but
+		// this one, and the help tile opens its page in a web view once the menu is gone, which shows itself when the page has loaded.
 		[Fact]
 		public void TheOptionsMenuListsTheOtherGamesAndOpensTheHelpPage()
 		{
@@ -176,6 +176,12 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => (menu = UnityEngine.Object.FindObjectOfType<PopupMenuOptions>()) != null, 5), "no options menu");
 			Host.Wait(1);
 			Assert.NotNull(menu.transform.Find("ItemsVirtualPosition/Content/options"));
+			// Its close button closes it; the lobby's menu button opens it again.
+			Tap("PopupMenuOptions(Clone)/ButtonClose");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupMenuOptions>() == null, 5), "the options menu did not close");
+			Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupMenuOptions>() != null, 5), "the options menu did not open again");
+			Host.Wait(1);
 			// The tiles are tapped through the menu's scroll panel, which hands the touch on to them.
 			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/more_games");
 			PopupMoreGames more = null;
