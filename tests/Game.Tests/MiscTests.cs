@@ -47,13 +47,6 @@ namespace Game.Tests
 		{
 			ToLobby(true);
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/BingoAdminButton") && PlayerHost.Player.Find("BingoAdminMenu(Clone)") != null, 5), "no bingo admin menu");
-			// Its tutorials button opens the tutorials panel, whose lobby reset saves the user settings on the server.
-			PlayerHost.Player.Find("BingoAdminMenu(Clone)/TutorialsButton").GetComponent<UIButton>().onClick.Invoke();
-			var reset = PlayerHost.Player.Find("BingoAdminMenu(Clone)/ContentPanel/BingoTutorialsPanel(Clone)/ResetLobbyTutorialButton");
-			Assert.NotNull(reset);
-			reset.GetComponent<UIButton>().onClick.Invoke();
-			Assert.True(RoomsTests.Until(() => reset.GetComponentInChildren<UIText>().text.StartsWith("Done."), 5), "the lobby tutorials were not reset");
-			PlayerHost.Player.Find("BingoAdminMenu(Clone)/CloseButton").GetComponent<UIButton>().onClick.Invoke();
 			AdminMenu.Open();
 			PlayerHost.Player.Frame();
 			var tabs = PlayerHost.Player.Find("AdminMenu(Clone)/MainPanel/CategoryPanel/Content").GetComponentsInChildren<UIButton>();
@@ -75,6 +68,22 @@ namespace Game.Tests
 			GameClient.EnableAdminMenu = true;
 			Assert.Null(PlayerHost.Player.Find("OldAdminMenu(Clone)"));
 			Assert.False(GameClient.EnableAdminMenu);
+		}
+
+		// Job 56: the bingo admin menu's tutorials button opens the tutorials panel, whose lobby reset saves the user settings; the
+		// menu's close button closes it.
+		[Fact]
+		public void BingoAdminMenuResetsTheLobbyTutorials()
+		{
+			ToLobby(true);
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/BingoAdminButton") && PlayerHost.Player.Find("BingoAdminMenu(Clone)") != null, 5), "no bingo admin menu");
+			PlayerHost.Player.Find("BingoAdminMenu(Clone)/TutorialsButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			var reset = PlayerHost.Player.Find("BingoAdminMenu(Clone)/ContentPanel/BingoTutorialsPanel(Clone)/ResetLobbyTutorialButton");
+			Assert.NotNull(reset);
+			reset.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.True(RoomsTests.Until(() => reset.GetComponentInChildren<UIText>().text.StartsWith("Done."), 5), "the lobby tutorials were not reset");
+			PlayerHost.Player.Find("BingoAdminMenu(Clone)/CloseButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find("BingoAdminMenu(Clone)") == null, 5), "the bingo admin menu did not close");
 		}
 
 		// Job 54: the campaign's theme command moves the lobby to that theme: its background comes from the theme's folder on the CDN
@@ -150,6 +159,7 @@ namespace Game.Tests
 		public void AChallengeCreatesARoomWithTheFriendInvited()
 		{
 			ToLobby(false);
+			AdminMenu.Close(); // an admin's menu outlives his log-in; this player is no admin
 			Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.new.json", "{ \"push\": [ { \"event\": \"roomJoin\", \"room\": { \"id\": 610, \"name\": \"duel610-${numUsers}-${coinsl}\", \"groupId\": \"game\" } } ] }")));
 			((LobbyScene)GameController.GetCurrentScene()).OpenPopupCreateGame(2002, "Player2002", true);
 			GameObject popup = null;
@@ -157,8 +167,8 @@ namespace Game.Tests
 			PlayerHost.Player.Frame();
 			// The lobby asked for the private, pairs and fast game items, so each of their configs shows.
 			Assert.True(popup.transform.Find("ImageFastGame").gameObject.activeSelf, "the game configs were not opened");
-			var create = popup.transform.Find("ButtonCreate").GetComponent<TaldaRio.Button>();
-			create.OnTouched(create);
+			PlayerHost.Player.Wait(1);
+			Assert.True(PlayerHost.Player.Tap("PopupCreateGame(Clone)/ButtonCreate"));
 			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "duel610-2-5000", 10), "the room was not joined");
 			ToLobby(false);
 		}
