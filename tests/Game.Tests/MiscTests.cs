@@ -48,6 +48,7 @@ namespace Game.Tests
 			const string Menu = "AdminMenu(Clone)/MainPanel/", Prefs = Menu + "CategoryPanel/Content/CategoryButton(Clone)[7]";
 			ToLobby(true);
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)") && PlayerHost.Player.Find("PopupMenuOptions(Clone)/ButtonAdminMenu") != null, 5), "no options menu");
+			PlayerHost.Player.Wait(1); // the menu's intro (a tap while it grows lands on its close button)
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("PopupMenuOptions(Clone)/ButtonAdminMenu") && PlayerHost.Player.Find(Prefs) != null, 5), "no admin menu");
 			Assert.Equal("Remote Prefs (A)", PlayerHost.Player.Find(Prefs).GetComponentInChildren<UIText>().text);
 			PlayerHost.Player.Wait(0.5f);
@@ -81,12 +82,11 @@ namespace Game.Tests
 		{
 			ToLobby(true);
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/BingoAdminButton") && PlayerHost.Player.Find("BingoAdminMenu(Clone)") != null, 5), "no bingo admin menu");
-			PlayerHost.Player.Find("BingoAdminMenu(Clone)/TutorialsButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-			var reset = PlayerHost.Player.Find("BingoAdminMenu(Clone)/ContentPanel/BingoTutorialsPanel(Clone)/ResetLobbyTutorialButton");
-			Assert.NotNull(reset);
-			reset.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-			Assert.True(RoomsTests.Until(() => reset.GetComponentInChildren<UIText>().text.StartsWith("Done."), 5), "the lobby tutorials were not reset");
-			PlayerHost.Player.Find("BingoAdminMenu(Clone)/CloseButton").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+			PlayerHost.Player.Tap("BingoAdminMenu(Clone)/TutorialsButton");
+			const string Reset = "BingoAdminMenu(Clone)/ContentPanel/BingoTutorialsPanel(Clone)/ResetLobbyTutorialButton";
+			Assert.True(PlayerHost.Player.Tap(Reset), "no tutorials panel");
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find(Reset).GetComponentInChildren<UIText>().text.StartsWith("Done."), 5), "the lobby tutorials were not reset");
+			PlayerHost.Player.Tap("BingoAdminMenu(Clone)/CloseButton");
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find("BingoAdminMenu(Clone)") == null, 5), "the bingo admin menu did not close");
 		}
 
@@ -158,7 +158,8 @@ namespace Game.Tests
 		}
 
 		// Job 57: a challenge from another player's profile opens the create-game popup for him (as the profile's challenge button
-		// does) with its game configs; creating asks the server for a two-player room at the minimum bet (room.new), and the game joins the room it made.
+		// does) with its game configs; creating asks the server for a two-player room at the minimum bet (room.new), and the game joins
+		// the room it made.
 		[Fact]
 		public void AChallengeCreatesARoomWithTheFriendInvited()
 		{
