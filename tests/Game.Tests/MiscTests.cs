@@ -48,6 +48,7 @@ namespace Game.Tests
 			const string Menu = "AdminMenu(Clone)/MainPanel/", Prefs = Menu + "CategoryPanel/Content/CategoryButton(Clone)[7]";
 			ToLobby(true);
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)") && PlayerHost.Player.Find("PopupMenuOptions(Clone)/ButtonAdminMenu") != null, 5), "no options menu");
+			PlayerHost.Player.Wait(1); // the menu's intro (a tap while it grows lands on its close button)
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("PopupMenuOptions(Clone)/ButtonAdminMenu") && PlayerHost.Player.Find(Prefs) != null, 5), "no admin menu");
 			Assert.Equal("Remote Prefs (A)", PlayerHost.Player.Find(Prefs).GetComponentInChildren<UIText>().text);
 			PlayerHost.Player.Wait(0.5f);
@@ -72,6 +73,21 @@ namespace Game.Tests
 			GameClient.EnableAdminMenu = true;
 			Assert.Null(PlayerHost.Player.Find("OldAdminMenu(Clone)"));
 			Assert.False(GameClient.EnableAdminMenu);
+		}
+
+		// Job 56: the bingo admin menu's tutorials button opens the tutorials panel, whose lobby reset saves the user settings; the
+		// menu's close button closes it.
+		[Fact]
+		public void BingoAdminMenuResetsTheLobbyTutorials()
+		{
+			ToLobby(true);
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Tap("LobbyScene/BingoAdminButton") && PlayerHost.Player.Find("BingoAdminMenu(Clone)") != null, 5), "no bingo admin menu");
+			PlayerHost.Player.Tap("BingoAdminMenu(Clone)/TutorialsButton");
+			const string Reset = "BingoAdminMenu(Clone)/ContentPanel/BingoTutorialsPanel(Clone)/ResetLobbyTutorialButton";
+			Assert.True(PlayerHost.Player.Tap(Reset), "no tutorials panel");
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find(Reset).GetComponentInChildren<UIText>().text.StartsWith("Done."), 5), "the lobby tutorials were not reset");
+			PlayerHost.Player.Tap("BingoAdminMenu(Clone)/CloseButton");
+			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find("BingoAdminMenu(Clone)") == null, 5), "the bingo admin menu did not close");
 		}
 
 		// Job 54: the campaign's theme command moves the lobby to that theme: its background comes from the theme's folder on the CDN
@@ -142,18 +158,22 @@ namespace Game.Tests
 		}
 
 		// Job 57: a challenge from another player's profile opens the create-game popup for him (as the profile's challenge button
-		// does); creating asks the server for a two-player room at the minimum bet (room.new), and the game joins the room it made.
+		// does) with its game configs; creating asks the server for a two-player room at the minimum bet (room.new), and the game joins
+		// the room it made.
 		[Fact]
 		public void AChallengeCreatesARoomWithTheFriendInvited()
 		{
 			ToLobby(false);
+			AdminMenu.Close(); // an admin's menu outlives his log-in; this player is no admin
 			Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.new.json", "{ \"push\": [ { \"event\": \"roomJoin\", \"room\": { \"id\": 610, \"name\": \"duel610-${numUsers}-${coinsl}\", \"groupId\": \"game\" } } ] }")));
 			((LobbyScene)GameController.GetCurrentScene()).OpenPopupCreateGame(2002, "Player2002", true);
 			GameObject popup = null;
 			Assert.True(RoomsTests.Until(() => (popup = PlayerHost.Player.Find("PopupCreateGame(Clone)")) != null, 5), "no create-game popup");
 			PlayerHost.Player.Frame();
-			var create = popup.transform.Find("ButtonCreate").GetComponent<TaldaRio.Button>();
-			create.OnTouched(create);
+			// The lobby asked for the private, pairs and fast game items, so each of their configs shows.
+			Assert.True(popup.transform.Find("ImageFastGame").gameObject.activeSelf, "the game configs were not opened");
+			PlayerHost.Player.Wait(1);
+			Assert.True(PlayerHost.Player.Tap("PopupCreateGame(Clone)/ButtonCreate"));
 			Assert.True(RoomsTests.Until(() => GameClient.Instance.GetLastJoinedRoom()?.Name == "duel610-2-5000", 10), "the room was not joined");
 			ToLobby(false);
 		}
