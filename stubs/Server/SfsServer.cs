@@ -2,6 +2,7 @@
 // (data/sfs/login.json), extension requests (data/sfs/rooms/<room>/<cmd>.json for a room's own answer, else data/sfs/<cmd>/<key>=<value>.json
 // for a request with that parameter value, else data/sfs/<cmd>.json)
 // and room group subscriptions (the group's rooms from data/sfs/roomGroups/<group>.json: {"rooms": [...]}); a data file gives the answer and may list messages pushed after it ("push": [{"delay": seconds, ...}]).
+// An extension request sent after a logout (and before the next login) is not answered, as the server has no user to run it for.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -22,6 +23,7 @@ namespace Server
 	{
 		readonly GameServer owner;
 		int nextUserId = 1, nextRoomId = 1;
+		readonly HashSet<SmartFox> loggedOut = new HashSet<SmartFox>();
 
 		public SfsServer(GameServer owner) { this.owner = owner; SfsEndpoints.Listen(owner.SfsPort, this); }
 
@@ -35,11 +37,15 @@ namespace Server
 		{
 			switch (request)
 			{
-				case LoginRequest login: Login(client, login); break;
+				case LoginRequest login: loggedOut.Remove(client); Login(client, login); break;
 				case LogoutRequest _:
+					loggedOut.Add(client);
 					client.Post(0, () => { client.MySelf = null; client.LastJoinedRoom = null; client.Dispatch(SFSEvent.LOGOUT, new Hashtable { ["zoneName"] = client.CurrentZone }); });
 					break;
-				case ExtensionRequest ext: Extension(client, ext); break;
+				case ExtensionRequest ext:
+					if (loggedOut.Contains(client)) GameServer.Log("smartfox: " + ext.ExtCmd + " after logout, not answered");
+					else Extension(client, ext);
+					break;
 				case SubscribeRoomGroupRequest sub:
 					var rooms = ((Load("roomGroups/" + sub.GroupId, null)?["rooms"] as JArray)?.OfType<JObject>() ?? new JObject[0]).Select(r => { r["groupId"] = sub.GroupId; return MakeRoom(r); }).ToList();
 					client.Post(0, () => { rooms.ForEach(client.RoomManager.AddRoom); client.Dispatch(SFSEvent.ROOM_GROUP_SUBSCRIBE, new Hashtable { ["groupId"] = sub.GroupId, ["newRooms"] = rooms }); });
