@@ -11,6 +11,15 @@ namespace TaldaRio
 	public class LobbyScene : BaseLobbyScene
 	{
 		/// <summary>
+		/// Sets up the lobby widget's buttons; the create-game button is locked for a rookie.
+		/// </summary>
+		protected override void OnStart()
+		{
+			base.OnStart();
+			GetComponentInChildren<NewLobbyWidget>().Map(w => w.InitButtons(gameClient.Player.IsRookie));
+		}
+
+		/// <summary>
 		/// Opens the create-game popup with every option on and the game's minimum bet; a friend id
 		/// makes it a challenge to that player.
 		/// </summary>
