@@ -27,6 +27,20 @@ namespace Game.Tests
 
 		static BingoGameClient Client => (BingoGameClient)GameClient.Instance;
 
+		// A copy of the shipped server data with some files replaced (path relative to the data folder -> its text).
+		static string DataWith(params (string file, string text)[] files)
+		{
+			string data = Path.Combine(Path.GetTempPath(), "bingo-server-" + Path.GetRandomFileName());
+			foreach (string f in Directory.GetFiles(ServerData, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(data, Path.GetRelativePath(ServerData, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
+			foreach (var (file, text) in files) File.WriteAllText(Path.Combine(data, file), text);
+			return data;
+		}
+
 		// Taps the named button of the open popup or widget T, as a touch on its place on the screen.
 		static void Tap<T>(string button) where T : Component
 		{
@@ -63,36 +77,34 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Client.Rookies?.Count == 3 && !Traveler.IsTraveling, 20), "the lobby did not get its room modes");
 		}
 
-		// Job 1: the Entry scene's gate opens on the server settings (game modes, rooms, log-in configuration).
+		// Job 1: the Entry scene's gate opens on the server settings (game modes, rooms, log-in configuration); the texts are the server's
+		// translations (api/translations, fetched as the game starts).
 		[Fact]
 		public void BootAppliesTheServerSettings()
 		{
 			Started();
+			Assert.True(Host.WaitFor(() => Locales.Instance.Get("PopupLoginSelector.LabelGuestLogin") == "Play as guest", 10), "no translations");
 			Assert.Equal(new[] { "bingo", "tombola", "bingo75" }, GameClient.Instance.GameModes.Select(m => m.Name));
 			Assert.NotNull(RoomSettings.GetRoomByName("tombola2"));
 			Assert.Equal(AutoLoginConfiguration.FacebookOrGuest, DefaultGameServerSettings.Configuration.AutoLoginConfig);
 		}
 
-		// Job 1: a server that asks for a newer game version stops the log-in; the next log-in with the usual server goes through.
+		// Job 1: a server that asks for a newer game version stops the guest's log-in with the update prompt (in the server's translations),
+		// which no connection-lost notice replaces; the next log-in with the usual server goes through.
 		[Fact]
 		public void OldGameVersionIsStoppedAtLogIn()
 		{
 			GuestInLobby();
-			string data = Path.Combine(Path.GetTempPath(), "bingo-server-" + Path.GetRandomFileName());
-			foreach (string f in Directory.GetFiles(ServerData, "*", SearchOption.AllDirectories))
-			{
-				string to = Path.Combine(data, Path.GetRelativePath(ServerData, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(f, to);
-			}
-			File.WriteAllText(Path.Combine(data, "sfs/login.json"), "{ \"data\": { \"minDeviceGameVersion\": 2000000000 } }");
-			Server.GameServer.Start(data);
-			var connection = GameController.Instance.Connection;
-			connection.ForceDisconnect();
-			Assert.True(Host.WaitFor(() => !GameClient.Instance.IsConnected && !connection.HasRunningJob(), 20), "no disconnect");
-			connection.Retry();
-			Assert.False(Host.WaitFor(() => connection.IsConnectionReady(), 10), "an old version was let in");
+			Server.GameServer.Start(DataWith(("sfs/login.json", File.ReadAllText(Path.Combine(ServerData, "sfs/login.json")).Replace("\"minDeviceGameVersion\": 0", "\"minDeviceGameVersion\": 2000000000"))));
+			GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.GoToLogin);
+			Assert.True(Reach<LoginScene>(), "the login scene was not reached");
+			Tap<PopupLoginSelector>("ButtonGuestLogin");
+			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("labelTitle \"New version\""), 20), "no update prompt\n" + Host.Look());
+			Host.Wait(3);
+			Assert.DoesNotContain("ConnectionLost", Host.Look());
 			Assert.False(GameClient.Instance.IsLoggedIn);
+			GameController.GetCurrentScene().ClosePopup<PopupGeneric>();
 			Server.GameServer.Start(ServerData);
 			GuestInLobby();
 		}
@@ -115,6 +127,8 @@ namespace Game.Tests
 			GuestInLobby();
 			GameClient.Instance.SendLobbyPing();
 			Assert.True(Host.WaitFor(() => GameClient.Instance.LastPLayers == 1234 && GameClient.Instance.LastGames == 56, 10), "no lobby.pong");
+			Assert.Contains("LabelNumPlayers \"1234\"", Host.Look());
+			Assert.Contains("LabelNumGames \"56\"", Host.Look());
 			var sfs = (Sfs2X.SmartFox)typeof(GameClient).GetField("smartfox", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameClient.Instance);
 			sfs.KillConnection();
 			Assert.True(Host.WaitFor(() => !GameClient.Instance.IsConnected, 5), "the connection did not drop");
@@ -131,6 +145,46 @@ namespace Game.Tests
 			Assert.Contains("LabelPlayerName \"Guest1001\"", Host.Look());
 		}
 
+		// Jobs 8, 30, 44 and 46: a server layout with the tournaments, daily offer, extra (a BoaCompra pack) and special offer buttons; each
+		// opens its screen from the lobby: the tournaments popup, the coin store, the payment page and the offer's purchase (unpaid).
+		[Fact]
+		public void LobbyLayoutButtonsOpenTheirScreens()
+		{
+			GuestInLobby();
+			Server.GameServer.Start(DataWith(("rest/GET/api/gameui/{}/{}/preferences.json", """
+				{ "preferences": { "id": 1, "testEnvironment": false }, "components": [
+				  { "id": 1, "visible": true, "gameUIComponentType": { "uid": "BINGO_BUTTON_TOURNAMENTS" } },
+				  { "id": 2, "visible": true, "gameUIComponentType": { "uid": "BINGO_BUTTON_DAILY_OFFER" } },
+				  { "id": 3, "visible": true, "gameUIComponentType": { "uid": "BINGO_BUTTON_MISCELLANEOUS" }, "gameUIComponentActionType": "COMMAND", "command": "payment.pack",
+				    "content": "{ \"pack_data\": { \"pack\": { \"paymentPlatform\": \"BOACOMPRA\", \"currency\": \"BRL\", \"formatPrice\": \"R$ 9,90\", \"idCurrencyPack\": 13, \"idCurrencyPackFilter\": 1 } } }" },
+				  { "id": 4, "visible": true, "gameUIComponentType": { "uid": "BINGO_BUTTON_PACK" }, "content": "{ \"specialOffer\": { \"packtorequest\": \"SPECIAL\" } }" } ] }
+				"""), ("rest/GET/api/payment/{}/{}/pack/uid/{}.json", """
+				{ "currencyPacks": [ { "idCurrencyPack": 13, "paymentUid": "bingo.coins.150000", "formatPrice": "4.99 EUR", "filterBenefits": [ { "benefit": { "id": 1, "type": "COINS", "intVal": 150000 } } ] } ] }
+				""")));
+			GameController.GetCurrentScene().TravelToScene("LobbyScene");
+			Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/LobbyButtons/Slot3/BingoSpecialOfferButton(Clone)") != null, 30), "the layout's buttons were not built");
+			var scene = GameController.GetCurrentScene();
+			try
+			{
+				Tap<BingoLobbyButtonsConfiguration>("Slot0/BingoLastTournamentsButton(Clone)");
+				Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoTournaments>() != null, 10), "no tournaments popup");
+				scene.ClosePopup<PopupBingoTournaments>();
+				Tap<BingoLobbyButtonsConfiguration>("Slot1/BingoDailyOfferButton(Clone)");
+				Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupStore>() != null, 10), "no coin store");
+				scene.ClosePopup<PopupStore>();
+				Tap<BingoLobbyButtonsConfiguration>("Slot2/BingoLobbyExtraButton(Clone)");
+				Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBoacompraWebview>() != null, 10), "no payment page\n" + Host.Look());
+				scene.ClosePopup<PopupBoacompraWebview>();
+				Assert.True(Host.WaitFor(() => Host.Find("LobbyScene/LobbyButtons/Slot3/BingoSpecialOfferButton(Clone)").transform.localScale.x == 1, 10), "the offer was not shown\n" + Host.Look());
+				Assert.Contains("LabelPrice \"4.99 EUR\"", Host.Look());
+				scene.ClosePopup<PopupError>();
+				Tap<BingoLobbyButtonsConfiguration>("Slot3/BingoSpecialOfferButton(Clone)");
+				Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "the offer was not bought");
+				scene.ClosePopup<PopupError>();
+			}
+			finally { Server.GameServer.Start(ServerData); }
+		}
+
 		// Job 9: choosing a mode lists that mode's rooms; a locked room is listed but not joinable.
 		[Fact]
 		public void ChoosingAModeListsItsRooms()
@@ -144,13 +198,13 @@ namespace Game.Tests
 			Assert.Contains("LabelRoomName \"tombola 1\"", Host.Look());
 		}
 
-		// Job 9: the lounge (opened as the lobby's create-game button does) lists the selected mode's rooms; Back (its button's action) returns to the lobby.
+		// Job 9: the lounge (opened by the lobby's create-game button) lists the selected mode's rooms; Back (its button's action) returns to the lobby.
 		[Fact]
 		public void LoungeListsTheModesRoomsAndGoesBack()
 		{
 			GuestInLobby();
-			Client.SetBingoMode(BingoGameClient.BingoGameMode.BINGO75);
-			Client.RequestCreateGame();
+			Tap<BingoModeSelectorGroupWidget>("ButtonBingo75");
+			Tap<BingoLobbyWidget>("ButtonCreateGame");
 			Assert.True(Reach<BingoLoungeScene>(), "the lounge was not reached");
 			var lounge = (BingoLoungeScene)GameController.GetCurrentScene();
 			Assert.True(Host.WaitFor(() => lounge.RoomList.Count == 2, 10), "no room list");

@@ -147,9 +147,10 @@ namespace Game.Tests
 			Assert.True(Until(() => (week = UnityEngine.Object.FindObjectsOfType<ThisWeekRankingRow>()).Length == 5, 10), "this week's tournament ranking was not listed");
 			Assert.Equal(new[] { "Marta", "Pablo", "Ana", "Luis", "Guest1001" }, week.Select(r => r.NameLabel.text));
 			Assert.Equal("#12", week[4].PositionLabel.text);
-			// the last week tab, as its tab button selects it: the podium and the rows below it
+			// the last week tab, tapped once the popup has slid in: the podium and the rows below it
 			var popup = UnityEngine.Object.FindObjectOfType<PopupBingoTournaments>();
-			popup.InitLastWeekTab();
+			Until(() => false, 2);
+			Assert.True(PlayerHost.Player.Tap("PopupBingoTournaments(Clone)/Pop/LastWeekTab"));
 			Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<LastWeekRankingRow>().Length == 2, 10), "last week's tournament ranking was not listed");
 			Assert.Equal(new[] { "Marta", "Pablo", "Ana" }, UnityEngine.Object.FindObjectOfType<LastWeekPodium>().NameLabels.Select(l => l.text));
 			popup.Close();
