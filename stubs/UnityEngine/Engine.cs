@@ -48,6 +48,7 @@ namespace UnityEngine
 					if (!b.m_Started && Ready(b)) { b.m_Started = true; if (Invoke(b, "Start", null) is IEnumerator e) StartCoroutine(b, e, "Start"); }
 			}
 			Rigidbody2D.StepAll(Time.deltaTime);
+			Physics2D.StepTriggers();
 			Each("FixedUpdate");
 			Resume(1);
 			Each("Update");
@@ -59,6 +60,7 @@ namespace UnityEngine
 				Invoke(i.owner, i.method, null);
 			}
 			Resume(0);
+			Animator.StepAll(Time.deltaTime);
 			Each("LateUpdate");
 			Resume(2);
 			foreach (KeyValuePair<Object, float> d in s_DestroyQueue.ToArray())
@@ -71,7 +73,7 @@ namespace UnityEngine
 			foreach (GameObject g in RootObjects) DestroyNow(g);
 			s_Objects.Clear(); s_Assets.Clear(); s_Behaviours.Clear(); s_Coroutines.Clear(); s_Invokes.Clear(); s_DestroyQueue.Clear();
 			s_PendingScene = null; s_PendingOp = null; s_TemplateDepth = s_Suspend = 0;
-			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset(); SystemInfo.s_Id = null;
+			Time.Reset(); Input.Reset(); PlayerPrefs.Reset(); Resources.Reset(); SceneManagement.SceneManager.Reset(); SystemInfo.s_Id = null; Physics2D.Reset();
 		}
 
 		static bool Ready(MonoBehaviour b) => b && b.m_Awoken && b.m_Enabled && b.gameObject.activeInHierarchy;
@@ -107,13 +109,14 @@ namespace UnityEngine
 		}
 
 		// activation: Awake on first activity, OnEnable/OnDisable as enabled && activeInHierarchy changes
-		internal static void Sync(GameObject go)
+		// (only: a component just added, whose Awake runs at once, as in Unity, before the object's others not yet awoken)
+		internal static void Sync(GameObject go, Component only = null)
 		{
 			if (s_Suspend > 0 || go is null || !go.m_Live || go.m_Destroyed) return;
 			foreach (GameObject g in go.Tree(true).ToArray())
 				foreach (Component c in g.m_Components.ToArray())
 				{
-					if (!(c is MonoBehaviour mb) || mb.m_Destroyed || g.m_Destroyed) continue;
+					if (!(c is MonoBehaviour mb) || mb.m_Destroyed || g.m_Destroyed || (only != null && c != only)) continue;
 					if (g.activeInHierarchy && !mb.m_Awoken) { mb.m_Awoken = true; s_Behaviours.Add(mb); Invoke(mb, "Awake", null); }
 					bool on = mb.m_Awoken && g.activeInHierarchy && mb.m_Enabled && !mb.m_Destroyed;
 					if (on && !mb.m_OnEnableCalled) { mb.m_OnEnableCalled = true; Invoke(mb, "OnEnable", null); }

@@ -17,7 +17,7 @@ namespace Game.Tests
 		{
 			public Lobby()
 			{
-				RoomsTests.Start(Path.Combine(AppContext.BaseDirectory, "ServerData"));
+				RoomsTests.Start(RoomsTests.DataWith(RoomsTests.ReturningGuest));
 				GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 				Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find("LobbyScene/MiniGameCarousel/RightButton") != null && QuizManager.Instance.NextQuizInfo != null, 60), "the lobby was not reached");
 				RoomsTests.Until(() => false, 5);
@@ -53,7 +53,7 @@ namespace Game.Tests
 			PlayerHost.Player.Tap(Slots + "SpriteLeverBall");
 			Assert.True(RoomsTests.Until(() => Text(Slots + "LabelPrizeAmount") == "4,000"), "the spin got no prize");
 			Assert.Equal(3000, Vars.Coins);
-			PlayerHost.Player.Find(Slots + "SlotDisplayGroup2").GetComponent<MinigameSlotsColumnWidget>().CarrouselStopped();
+			Assert.True(RoomsTests.Until(() => Vars.Coins != 3000, 15), "the last reel did not stop");
 			Assert.Equal(7000, Vars.Coins);
 			Close("PopupMiniGame(Clone)");
 		}

@@ -22,7 +22,7 @@ namespace Game.Tests
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class StoreTests
 	{
-		static string ServerData => Path.Combine(AppContext.BaseDirectory, "ServerData");
+		static readonly string ServerData = RoomsTests.DataWith(RoomsTests.ReturningGuest);
 
 		// A copy of the shipped server data with some files replaced (path relative to the data folder -> its text).
 		static string DataWith(params (string file, string json)[] files)
@@ -244,7 +244,6 @@ namespace Game.Tests
 			{
 				Assert.True(Host.WaitFor(() => card.gameObject.activeSelf, 10), "the card was not shown");
 				card.ButtonCollect.OnTouched(card.ButtonCollect);
-				card.GiftCollectedEvent();
 			}
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupPromo>() == null, 10), "the promo did not close");
 			SyncSettings(ServerData);

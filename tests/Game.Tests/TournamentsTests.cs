@@ -29,7 +29,9 @@ namespace Game.Tests
 				.Replace("\"r\":", "\"tournamentData\": {\"tournament\": " + Tournament.Replace("LU", "1") + ", \"ranking\": [" + Player(7, "Marta", 120, 1)
 				+ "], \"prizes\": [{\"prize\": 10000, \"minPosition\": 1, \"maxPosition\": 1}, {\"prize\": 5000, \"minPosition\": 2, \"maxPosition\": 3}]}, \"r\":");
 			string ranking = "[" + Player(7, "Marta", 120, 1) + ", " + Player(1001, "Guest1001", 10, 2) + "]";
-			Start(DataWith(("sfs/lobby.clientready.json", join),
+			string list = "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
+				+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}";
+			Start(DataWith(ReturningGuest, ReturningPrefs, ("sfs/lobby.clientready.json", join),
 				("sfs/rooms/bingo1/store.buy.json", "{\"params\": {\"nCards\": 2}}"),
 				("sfs/rooms/bingo1/bingoTournament.playerInfo.json", "{\"params\": {\"tournament\": " + Tournament.Replace("LU", "2") + ", \"ranking\": " + ranking
 					+ "}, \"push\": [{\"delay\": 8, \"cmd\": \"bingoTournament.finish\", \"room\": \"bingo1\", \"params\": {\"tournament\": " + Tournament.Replace("LU", "3")
@@ -38,8 +40,7 @@ namespace Game.Tests
 				("rest/POST/api/game/gift/{}/{}/collect.json", "{}"),
 				("sfs/room.tournamentPlayerHistory.json", "{\"params\": {\"playerHistory\": [{\"tournamentName\": \"Friday Cup\", \"tournamentRoom\": \"bingo1\", \"nickNameWinner\": \"Marta\", "
 					+ "\"idWinner\": 7, \"position\": 5, \"prize\": 5000, \"idTournament\": \"T-77\", \"date\": ${now}, \"rankingPoints\": 30, \"tournamentStart\": 1765000000000}]}}"),
-				("sfs/room.list.json", "{\"params\": {\"zone\": \"${zone}\", \"mode\": \"${mode}\", \"rooms\": [{\"roomName\": \"${mode}1\", \"type\": \"${mode}\", \"active\": true, \"canJoin\": true, "
-					+ "\"dynRoomToJoin\": [11, \"${mode}1\", \"${mode}\", true, false, false, 3, 30, [[\"tournamentData\", 18, {\"tournament\": " + Tournament.Replace("LU", "1") + "}]]]}]}}"),
+				("sfs/room.list.json", list), ("sfs/room.list/mode=bingo.json", list),
 				("rest/GET/api/globalProperties.json", Settings()),
 				("sfs/tournament.info.json", "{\"params\": {\"tournament\": " + Knockout + "}}"),
 				("sfs/tournament.next.json", "{\"params\": {\"tournament\": " + Knockout + ", \"joined\": false, \"playing\": false}}"),
@@ -91,12 +92,9 @@ namespace Game.Tests
 			Assert.Equal("30", Text(End + "winTopLayout/labelWeeklyPoints"));
 			PlayerHost.Player.Tap("PopupBingoEndTournament(Clone)");
 			// the box's opening animation shows the first gift; its exit animation (after the collect) tells the popup, which then closes
-			UnityEngine.Object.FindObjectOfType<PopupBingoEndTournament>().ShowGift();
-			Assert.True(Until(() => Text(End + "WidgetBingoEndTournamentPrefab(Clone)/itemDescription") == "5,000 Coins", 3), "the prize was not shown");
-			Assert.True(PlayerHost.Player.Tap(End + "WidgetBingoEndTournamentPrefab(Clone)/buttonCollect"));
-			Until(() => false, 2);
-			UnityEngine.Object.FindObjectOfType<WidgetBingoEndTournament>().GiftCollectedEvent();
-			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoEndTournament(Clone)") == null, 3), "the popup did not close");
+			Assert.True(Until(() => PlayerHost.Player.Find(End + "WidgetBingoEndTournament(Clone)").activeSelf && Text(End + "WidgetBingoEndTournament(Clone)/itemDescription") == "5,000 Coins", 5), "the prize was not shown");
+			Assert.True(PlayerHost.Player.Tap(End + "WidgetBingoEndTournament(Clone)/buttonCollect"));
+			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoEndTournament(Clone)") == null, 5), "the popup did not close");
 			Assert.True(PlayerHost.Player.Tap(Widget + "ShowButton"));
 			Assert.True(Until(() => !BingoTournamentWidget.shown, 3), "the panel did not slide out");
 		}
@@ -173,7 +171,7 @@ namespace Game.Tests
 			Assert.True(Until(() => PlayerHost.Player.Find(Info + "labelTitle") != null, 5), "no tournament popup");
 			Assert.Equal(new[] { "Knockout Cup", "30000", "5/8", "PopupTournamentInfo.NotJoined" }, new[] { "labelTitle", "labelCoins", "labelPlayers", "labelState" }.Select(l => Text(Info + l)));
 			var join = PlayerHost.Player.Find(Info + "buttonJoin").GetComponent<TaldaRio.Button>();
-			join.OnTouched(join);
+			Assert.True(PlayerHost.Player.Tap(Info + "buttonJoin"));
 			Assert.True(Until(() => Text(Info + "labelState") == "PopupTournamentInfo.Joined", 5), "the player did not join");
 			Assert.Equal("6/8", Text(Info + "labelPlayers"));
 			Assert.False(join.gameObject.activeSelf);
