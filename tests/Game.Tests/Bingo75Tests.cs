@@ -110,8 +110,7 @@ namespace Game.Tests
 		{
 			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") == null, 15), "the round's end popup stays open");
 			string data = Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/"), add = File.ReadAllText(data + "rooms/bingo751/bingo75.addPlayer.json"), full = add.Substring(add.IndexOf("{\"delay\": 5.5"))[..^2];
-			Server.GameServer.Start(RoomsTests.DataWith(("sfs/room.lobby.json", File.ReadAllText(data + "lobby.clientready.json")),
-				("sfs/rooms/bingo751/bingo75.addPlayer.json", add.Replace(full, full.Replace("5.5", "3.5").Replace("\"markedToPowerUp\": 4", "\"markedToPowerUp\": 2") + ", " + full))));
+			Server.GameServer.Start(RoomsTests.DataWith(("sfs/rooms/bingo751/bingo75.addPlayer.json", add.Replace(full, full.Replace("5.5", "3.5").Replace("\"markedToPowerUp\": 4", "\"markedToPowerUp\": 2") + ", " + full))));
 			Assert.True(EnterRoom().OnBackButtonPressed());
 			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && !Traveler.IsTraveling, 30), "the lobby was not reached");
 			Host.Wait(2);

@@ -32,7 +32,6 @@ namespace Game.Tests
 					("sfs/rooms/bingo3/store.buy.json", "{\"params\": {\"purchased\": false, \"c\": []}}"),
 					("sfs/room.buyCards.json", "{\"params\": {\"roomName\": \"${roomName}\", \"boughtCards\": ${amountOfCards}}}"),
 					("sfs/lobby.deleteCurrency.json", "{\"params\": {\"valid\": true, \"reason\": \"${reason}\", \"amount\": ${amount}}}"),
-					("sfs/room.lobby.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/lobby.clientready.json"))),
 					("rest/POST/api/bingo/{}/unlockroom/{}.json", "{\"roomName\": \"bingo2\", \"unlockType\": \"COINS\", \"result\": \"UNLOCKED\"}"),
 					("rest/GET/api/user/filter/check/{}/{}.json", "[{\"uid\": \"lobbyBuyers\", \"valid\": true}]"));
 				string props = Path.Combine(data, "rest/GET/api/globalProperties.json");

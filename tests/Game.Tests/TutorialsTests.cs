@@ -28,7 +28,6 @@ namespace Game.Tests
 				string data = RoomsTests.DataWith(("sfs/room.list/mode=bingo75.json", list.Replace("\"rooms\": [", room.Replace("{0}", "rookie75").Replace("{1}", "bingo75"))),
 					("sfs/room.list/mode=bingo.json", bingo.Replace("\"rooms\": [", room.Replace("{0}", "rookie").Replace("{1}", "bingo"))),
 					("sfs/room.join/nameRoom=madrid.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/madrid/room.join.json"))),
-					("sfs/room.lobby.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/lobby.clientready.json"))),
 					("sfs/rooms/madrid/store.buy.json", buy.Replace("\"push\": [", "\"push\": [{\"delay\": 0.5, \"event\": \"userVariablesUpdate\", \"variables\": {\"g\": [1, 0]}},")));
 				Copy(Path.Combine(data, "sfs/rooms/bingo751"), Path.Combine(data, "sfs/rooms/rookie75"), "bingo751", "rookie75");
 				// The rookie round is one game (2001) whose balls start when the tutorial asks for them (a mark of -1): four of the
