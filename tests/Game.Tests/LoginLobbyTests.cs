@@ -28,18 +28,7 @@ namespace Game.Tests
 		static BingoGameClient Client => (BingoGameClient)GameClient.Instance;
 
 		// A copy of the shipped server data with some files replaced (path relative to the data folder -> its text).
-		static string DataWith(params (string file, string text)[] files)
-		{
-			string data = Path.Combine(Path.GetTempPath(), "bingo-server-" + Path.GetRandomFileName());
-			foreach (string f in Directory.GetFiles(ServerData, "*", SearchOption.AllDirectories))
-			{
-				string to = Path.Combine(data, Path.GetRelativePath(ServerData, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(f, to);
-			}
-			foreach (var (file, text) in files) File.WriteAllText(Path.Combine(data, file), text);
-			return data;
-		}
+		static string DataWith(params (string file, string text)[] files) => RoomsTests.DataWith(files.Prepend(RoomsTests.ReturningGuest).ToArray());
 
 		// Taps the named button of the open popup or widget T, as a touch on its place on the screen.
 		static void Tap<T>(string button) where T : Component

@@ -25,22 +25,7 @@ namespace Game.Tests
 		static readonly string ServerData = RoomsTests.DataWith(RoomsTests.ReturningGuest);
 
 		// A copy of the shipped server data with some files replaced (path relative to the data folder -> its text).
-		static string DataWith(params (string file, string json)[] files)
-		{
-			string dir = Path.Combine(Path.GetTempPath(), "bingo-store-server-" + Path.GetRandomFileName());
-			foreach (string f in Directory.GetFiles(ServerData, "*", SearchOption.AllDirectories))
-			{
-				string to = Path.Combine(dir, Path.GetRelativePath(ServerData, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(to));
-				File.Copy(f, to);
-			}
-			foreach (var (file, json) in files)
-			{
-				Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(dir, file)));
-				File.WriteAllText(Path.Combine(dir, file), json);
-			}
-			return dir;
-		}
+		static string DataWith(params (string file, string text)[] files) => RoomsTests.DataWith(files.Prepend(RoomsTests.ReturningGuest).ToArray());
 
 		static Transform Shown<T>(string child) where T : Component
 		{
