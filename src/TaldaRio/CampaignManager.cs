@@ -176,7 +176,7 @@ namespace TaldaRio
             {
                 return;
             }
-            KnockDecisionPoint(DecisionPoint.AFTER_BUY_OK, BuildAfterBuyClientData(e.PaymentZone, e.Receipt.Id));
+            KnockDecisionPoint(DecisionPoint.AFTER_BUY_OK, BuildAfterBuyClientData(e.PaymentZone, e.Receipt?.Id));
         }
         private void OnStoreControllerPurchaseFailed(StoreControllerOnPurchaseFailedEvent e)
         {
@@ -186,7 +186,7 @@ namespace TaldaRio
             }
             // Failed purchases knock AFTER_BUY_CANCEL and cancelled ones AFTER_BUY_ERROR below;
             // the pairing is as written and the server sees these names.
-            KnockDecisionPoint(DecisionPoint.AFTER_BUY_CANCEL, BuildAfterBuyClientData(e.PaymentZone, e.Receipt.Id));
+            KnockDecisionPoint(DecisionPoint.AFTER_BUY_CANCEL, BuildAfterBuyClientData(e.PaymentZone, e.Receipt?.Id));
         }
         private void OnStoreControllerPurchaseCancelled(StoreControllerOnPurchaseCancelledEvent e)
         {
@@ -194,7 +194,7 @@ namespace TaldaRio
             {
                 return;
             }
-            KnockDecisionPoint(DecisionPoint.AFTER_BUY_ERROR, BuildAfterBuyClientData(e.PaymentZone, e.Receipt.Id));
+            KnockDecisionPoint(DecisionPoint.AFTER_BUY_ERROR, BuildAfterBuyClientData(e.PaymentZone, e.Receipt?.Id));
         }
 
         /// <summary>

@@ -191,18 +191,36 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
-		// Job 44: a campaign's BoaCompra pack asks the server for the signed request, posts it in the payment webview, and the page's failed result ends the purchase as failed.
+		// REST campaigns on for every player (the guest is in the A/B test's other group).
+		static (string, string) CampaignsForAll => ("rest/GET/api/globalProperties.json",
+			File.ReadAllText(Path.Combine(ServerData, "rest/GET/api/globalProperties.json")).Insert(1, "\"campaigns\": { \"options\": { \"test_ab_v2\": false } },"));
+
+		// Job 44: the lobby's BoaCompra pack button (a server layout's command) asks the server for the signed request, posts it in the payment webview, and
+		// the page's failed result ends the purchase unpaid as failed, with the after-buy campaign knocked.
 		[Fact]
 		public void BoaCompraPaymentEndsAsThePageReports()
 		{
 			GuestToLobby();
-			var pack = new System.Collections.Hashtable { { "paymentPlatform", "BOACOMPRA" }, { "currency", "BRL" }, { "formatPrice", "R$ 9,90" }, { "idCurrencyPack", 13 }, { "idCurrencyPackFilter", 1 } };
-			CampaignCommandProcessor.ProcessCommand("payment.pack", new System.Collections.Hashtable(), new System.Collections.Hashtable { { "pack_data", new System.Collections.Hashtable { { "pack", pack } } } });
+			SyncSettings(DataWith(CampaignsForAll, ("rest/GET/api/gameui/{}/{}/preferences.json", """
+				{ "preferences": { "id": 1, "testEnvironment": false }, "components": [ { "id": 1, "visible": true, "gameUIComponentType": { "uid": "BINGO_BUTTON_MISCELLANEOUS" }, "gameUIComponentActionType": "COMMAND",
+				  "command": "payment.pack", "content": "{ \"pack_data\": { \"pack\": { \"paymentPlatform\": \"BOACOMPRA\", \"currency\": \"BRL\", \"formatPrice\": \"R$ 9,90\", \"idCurrencyPack\": 13, \"idCurrencyPackFilter\": 1 } } }" } ] }
+				""")));
+			GameController.GetCurrentScene().TravelToScene("LobbyScene");
+			Assert.True(Host.WaitFor(() => !Traveler.IsTraveling && Host.Find("LobbyScene/LobbyButtons/Slot0/BingoLobbyExtraButton(Clone)") != null, 30), "the layout's button was not built");
+			Tap<Bingo.BingoLobbyButtonsConfiguration>("Slot0/BingoLobbyExtraButton(Clone)");
 			PopupBoacompraWebview page = null;
 			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupBoacompraWebview>()) != null, 10), "no payment page");
 			Assert.Equal("http://127.0.0.1:8080/boacompra/pay", page.widgetWebview.CurrentUrl);
-			PageSends(page.widgetWebview, "payment", ("command", "webview.onLoad"), ("resultPayment", "3"));
-			PageSends(page.widgetWebview, "payment", ("command", "webview.close"));
+			var log = new StringWriter();
+			TextWriter stderr = Console.Error;
+			Console.SetError(TextWriter.Synchronized(log));
+			try
+			{
+				PageSends(page.widgetWebview, "payment", ("command", "webview.onLoad"), ("resultPayment", "3"));
+				PageSends(page.widgetWebview, "payment", ("command", "webview.close"));
+				Assert.True(Host.WaitFor(() => log.ToString().Contains("decisionPoint=AFTER_BUY_CANCEL"), 10), "the after-buy campaign was not knocked");
+			}
+			finally { Console.SetError(stderr); }
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "no purchase error shown");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupBoacompraWebview>());
 			ClosePopups();
@@ -213,8 +231,7 @@ namespace Game.Tests
 		public void CampaignOnOpeningTheStoreRunsItsCommand()
 		{
 			GuestToLobby();
-			string settings = File.ReadAllText(Path.Combine(ServerData, "rest/GET/api/globalProperties.json")).Insert(1, "\"campaigns\": { \"options\": { \"test_ab_v2\": false } },");
-			SyncSettings(DataWith(("rest/GET/api/globalProperties.json", settings),
+			SyncSettings(DataWith(CampaignsForAll,
 				("rest/GET/api/campaign/{}/{}.json", "{ \"tree\": { \"id\": 10, \"idCampaign\": 5, \"idAction\": 1 }, \"actions\": [ { \"id\": 1, \"type\": 2, \"actionCommand\": { \"name\": \"fastpromo\" }, \"content\": { \"promo\": \"WELCOME\" } } ] }"),
 				("rest/POST/api/campaign/{}/{}/action/{}.json", "{}"),
 				("sfs/campaign.grantFastPromo.json", "{ \"params\": { \"status\": \"OK\", \"benefits\": [ { \"id\": 1, \"t\": 2, \"int\": 5000, \"de\": \"lobby.coins\", \"tr\": \"5000 coins\" }, { \"id\": 2, \"t\": 2, \"int\": 20, \"de\": \"lobby.credits\", \"tr\": \"20 credits\" } ] } }")));
