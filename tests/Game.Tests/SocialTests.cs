@@ -60,21 +60,32 @@ namespace Game.Tests
 			return (BingoLobbyScene)GameController.GetCurrentScene();
 		}
 
-		// Job 52: the remote prefs are newer than the device's (higher nounce) and turn the music off; the options panel shows it
-		// off and its music box turns it back on.
+		// Job 52: the remote prefs are newer than the device's (higher nounce) and turn the music off; the options menu's options tile
+		// opens the options panel, which shows it off and, with one host, no change-room option; its music box turns it back on and
+		// its help button opens the help page in a web view.
 		[Fact]
-		public void RemotePrefsSyncAndTheOptionsPanelTogglesMusic()
+		public void RemotePrefsSyncAndTheOptionsPanelTogglesMusicAndOpensHelp()
 		{
 			Assert.False(AudioUserSettings.IsMusicEnabled);
+			Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)");
+			Host.Wait(1);
+			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/options");
 			PopupConfiguration popup = null;
-			lobby.OpenPopup<PopupConfiguration>(p => { p.Init(); popup = p; });
-			Assert.True(Host.WaitFor(() => popup != null, 5), "no options panel");
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupConfiguration>()) != null, 5), "no options panel");
+			Assert.DoesNotContain("OptionButtonChangeRoom", Host.Look());
 			var music = popup.GetChildWidget<CheckBox>("ButtonMusic");
 			Assert.False(music.IsChecked());
 			Tap(PathOf(music.transform));
 			Assert.True(music.IsChecked());
 			Assert.True(AudioUserSettings.IsMusicEnabled);
+			Tap("PopupConfiguration(Clone)/ButtonHelp");
+			PopupWebview page = null;
+			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupWebview>()) != null && page.widgetWebview.Visible, 10), "the help page did not show");
+			Assert.EndsWith("/home/help", page.CurrentUrl);
+			Tap(PathOf(page.transform.Find("ButtonClose")));
 			popup.Close();
+			Tap("PopupMenuOptions(Clone)/ButtonClose");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupMenuOptions>() == null && UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the menu or the page did not close");
 		}
 
 		// Job 48: the friend list, a friend request pushed by the server and presence: the request is accepted, and when the new
