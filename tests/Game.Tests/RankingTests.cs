@@ -34,8 +34,11 @@ namespace Game.Tests
 		static string[] Nicks(string week) => Host.Find("PopupRanking(Clone)/" + week + "/WidgetRankingContent(Clone)").GetComponentsInChildren<tk2dTextMesh>()
 			.Where(l => l.name == "LabelUserNick").Select(l => l.text).ToArray();
 
+		static string Profile() => Host.Find("PopupUserProfile(Clone)/LabelUserName")?.GetComponent<tk2dTextMesh>().text;
+
 		// The options menu's ranking tile asks ranking.rankingstatus; its answer opens the ranking popup with the next prize, which asks
 		// ranking.ranking for this week (prev 0, the answer with the player's own row "rtp") and last week (prev 1), each into its page.
+		// A tap on a row's avatar (the third first) asks lobby.profile for that row's player, whose profile opens (the answer names them Player<id>).
 		[Fact]
 		public void TheMenuOpensTheWeeklyRankingOfBothWeeks()
 		{
@@ -47,6 +50,14 @@ namespace Game.Tests
 			Assert.Equal("20000", Host.Find("PopupRanking(Clone)/LabelPrize").GetComponent<tk2dTextMesh>().text);
 			Assert.Equal(new[] { "Marta", "Pablo", "Ana", "Luis" }, Nicks("ThisWeekContentPosition"));
 			Assert.Equal(new[] { "Ana", "Marta" }, Nicks("LastWeekContentPosition"));
+			Host.Wait(1); // the popup's intro (a 0.4 s scale-in)
+			foreach (var (row, id) in new[] { (3, 9), (1, 7), (2, 8) })
+			{
+				Tap("PopupRanking(Clone)/ThisWeekContentPosition/WidgetRankingContent(Clone)/VirtualPlayerPos" + row + "/WidgetRankingUserTop(Clone)/UserAvatar");
+				Assert.True(Host.WaitFor(() => Profile() == "Player" + id, 5), "row " + row + " opened the profile of " + Profile());
+				Tap("PopupUserProfile(Clone)/ButtonClose");
+				Assert.True(Host.WaitFor(() => Host.Find("PopupUserProfile(Clone)") == null, 5), "the profile did not close");
+			}
 			Tap("PopupRanking(Clone)/ButtonClose");
 			Assert.True(Host.WaitFor(() => Host.Find("PopupRanking(Clone)") == null, 5), "the ranking popup did not close");
 		}
