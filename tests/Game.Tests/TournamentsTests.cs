@@ -125,8 +125,8 @@ namespace Game.Tests
 
 		// Job 31: the weekly ranking (as the campaign's open.ranking asks it, with the server's new ranking on) reads the leagues
 		// (/game/{id}/leagues) and this and last week's ranking of the player's league (/game/{id}/ranking) into the crowns popup with the
-		// first position's prize; the tournaments popup's weekly tabs read the tournament league's weeks, and a player outside the list
-		// gets a row of their own from /game/{id}/ranking/position.
+		// first position's prize (a row's avatar opens that player's profile, lobby.profile); the tournaments popup's weekly tabs read the
+		// tournament league's weeks, and a player outside the list gets a row of their own from /game/{id}/ranking/position.
 		[Fact]
 		public void WeeklyRankingShowsTheLeagueAndTheTournamentWeeks()
 		{
@@ -136,6 +136,10 @@ namespace Game.Tests
 			Assert.Equal("20000", Text(Crowns + "LabelPrize"));
 			Assert.Equal("Ana", Text(Crowns + "ThisWeekContentPosition/WidgetRankingContent(Clone)/VirtualPlayerPos3/WidgetRankingUserTop(Clone)/LabelUserNick"));
 			Assert.Equal("Luis", Text(Crowns + "LastWeekContentPosition/WidgetRankingContent(Clone)/VirtualPlayerPos4/WidgetRankingUser(Clone)/LabelUserNick"));
+			Until(() => false, 1);
+			Assert.True(PlayerHost.Player.Tap(Crowns + "ThisWeekContentPosition/WidgetRankingContent(Clone)/VirtualPlayerPos3/WidgetRankingUserTop(Clone)/UserAvatar"));
+			Assert.True(Until(() => Text("PopupUserProfile(Clone)/LabelUserName") == "Player9", 5), "the third row's avatar did not open Ana's profile");
+			Assert.True(PlayerHost.Player.Tap("PopupUserProfile(Clone)/ButtonClose") && Until(() => PlayerHost.Player.Find("PopupUserProfile(Clone)") == null, 5), "the profile did not close");
 			var close = PlayerHost.Player.Find(Crowns + "ButtonClose").GetComponent<TaldaRio.Button>();
 			close.OnTouched(close);
 			Assert.True(Until(() => PlayerHost.Player.Find("PopupRankingCrowns(Clone)") == null, 5), "the ranking popup did not close");
