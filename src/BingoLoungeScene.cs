@@ -334,6 +334,26 @@ public class BingoLoungeScene : BaseLobbyScene
 
     private void OnRoomCoverTouched(RoomCoverWidget roomCover)
     {
+        BingoRoom room = roomCover.Room;
+        SendRoomWidgetEvent(room);
+
+        if (!room.IsJoinable)
+        {
+            // A room locked by the VIP item opens its purchase popup when the "vip" items arrive;
+            // any other locked room is asked to unlock, and the room.unlock answer refreshes the list.
+            if (room.UnlockTypeDef == BingoRoom.UnlockTypeDefEnum.ITEM)
+                gameClient.RequestItemsByEquipmentType("vip", "vip");
+            else
+                bingoGameClient.RequestRoomUnlock(room);
+        }
+        else if (!waitingForRoomJoin)
+        {
+            // Input stays locked until the room opens or the join is refused.
+            waitingForRoomJoin = true;
+            BlockInputMutex();
+            bingoGameClient.RoomNameToJoin = room.RoomName;
+            bingoGameClient.RequestRoomJoin(room);
+        }
     }
 
     #endregion

@@ -517,9 +517,9 @@ namespace TaldaRio
         {
             if (Rows > 0)
             {
-                // Converts a cell index to its column and then to a 0..1 scroll fraction. With a
-                // single column this divides by zero.
-                ScrollPanel.MoveTo(Mathf.FloorToInt(((float)cell) / Rows) / (Columns - 1f)
+                // Converts a cell index to its column and then to a 0..1 scroll fraction (0 with a
+                // single column).
+                ScrollPanel.MoveTo(Mathf.FloorToInt(((float)cell) / Rows) / Mathf.Max(1f, Columns - 1f)
                                     , TaldaRio.UI.UITypes.Axis2D.X);
             }
         }

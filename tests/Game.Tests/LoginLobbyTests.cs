@@ -21,14 +21,14 @@ namespace Game.Tests
 	public class LoginLobbyTests
 	{
 
-		static readonly string ServerData = RoomsTests.DataWith(RoomsTests.ReturningGuest);
+		static readonly string ServerData = RoomsTests.DataWith(RoomsTests.ReturningGuest, RoomsTests.ReturningPrefs);
 
 		static bool Reach<T>(float seconds = 60) => Host.WaitFor(() => GameController.GetCurrentScene() is T, seconds);
 
 		static BingoGameClient Client => (BingoGameClient)GameClient.Instance;
 
 		// A copy of the shipped server data with some files replaced (path relative to the data folder -> its text).
-		static string DataWith(params (string file, string text)[] files) => RoomsTests.DataWith(files.Prepend(RoomsTests.ReturningGuest).ToArray());
+		static string DataWith(params (string file, string text)[] files) => RoomsTests.DataWith(files.Prepend(RoomsTests.ReturningPrefs).Prepend(RoomsTests.ReturningGuest).ToArray());
 
 		// Taps the named button of the open popup or widget T, as a touch on its place on the screen.
 		static void Tap<T>(string button) where T : Component
@@ -187,19 +187,36 @@ namespace Game.Tests
 			Assert.Contains("LabelRoomName \"tombola 1\"", Host.Look());
 		}
 
-		// Job 9: the lounge (opened by the lobby's create-game button) lists the selected mode's rooms; Back (its button's action) returns to the lobby.
+		// Jobs 9 and 57: the lounge (opened by the lobby's create-game button) lists the selected mode's rooms; Back (its button's action)
+		// returns to the lobby; a tap on a cover whose join the server refuses leaves the lounge usable, and the next tap opens that room.
 		[Fact]
-		public void LoungeListsTheModesRoomsAndGoesBack()
+		public void LoungeListsTheModesRoomsAndJoinsOne()
 		{
 			GuestInLobby();
-			Tap<BingoModeSelectorGroupWidget>("ButtonBingo75");
+			Tap<BingoModeSelectorGroupWidget>("ButtonTombola");
 			Tap<BingoLobbyWidget>("ButtonCreateGame");
 			Assert.True(Reach<BingoLoungeScene>(), "the lounge was not reached");
 			var lounge = (BingoLoungeScene)GameController.GetCurrentScene();
 			Assert.True(Host.WaitFor(() => lounge.RoomList.Count == 2, 10), "no room list");
-			Assert.Equal(new[] { "bingo751", "bingo752" }, lounge.RoomList.Select(r => r.RoomName));
+			Assert.Equal(new[] { "tombola1", "tombola2" }, lounge.RoomList.Select(r => r.RoomName));
 			Assert.True(lounge.OnBackButtonPressed());
 			Assert.True(Reach<BingoLobbyScene>(), "Back did not return to the lobby");
+			Tap<BingoLobbyWidget>("ButtonCreateGame");
+			Assert.True(Reach<BingoLoungeScene>(), "the lounge was not reached again");
+			lounge = (BingoLoungeScene)GameController.GetCurrentScene();
+			Server.GameServer.Start(DataWith(("sfs/rooms/tombola1/room.join.json", "{ \"push\": [ { \"event\": \"roomJoinError\", \"errorMessage\": \"Room full\", \"errorCode\": 20 } ] }")));
+			try
+			{
+				Tap<BingoLoungeScene>("RowContainer/Content/tombola1");
+				Host.Wait(2);
+				Assert.Same(lounge, GameController.GetCurrentScene());
+			}
+			finally { Server.GameServer.Start(ServerData); }
+			Tap<BingoLoungeScene>("RowContainer/Content/tombola1");
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady && s.RoomName == "tombola1", 30), "the room did not open");
+			Host.Wait(2);
+			Assert.True(Host.Tap("GameScene/ButtonExitGame"));
+			Assert.True(Reach<BingoLobbyScene>(), "the room was not left");
 		}
 	}
 }
