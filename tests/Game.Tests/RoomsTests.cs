@@ -33,6 +33,16 @@ namespace Game.Tests
 		internal static (string, string) ReturningPrefs => ("rest/GET/api/user/config/{}/{}.json",
 			"{ \"metadata\": { \"nounce\": 7 }, \"bingo\": { \"giftcardstutorialshown\": true, \"dailybonustutorialshown\": true, \"extrabonustutorialshown\": true } }");
 
+		// Runs the body with the game's and the server stand-in's log (stderr) caught in the writer it is handed.
+		internal static void WithLog(Action<StringWriter> body)
+		{
+			var log = new StringWriter();
+			TextWriter stderr = Console.Error;
+			Console.SetError(TextWriter.Synchronized(log));
+			try { body(log); }
+			finally { Console.SetError(stderr); }
+		}
+
 		// Frames run unpaced while the server stand-in answers on the clock, so a wait is bounded in real seconds.
 		internal static bool Until(Func<bool> condition, double seconds = 20)
 		{
@@ -87,15 +97,11 @@ namespace Game.Tests
 			// Job 14 (auto-buy): a tap on each slider takes half its range (2 of 4 cards, 15 of 30 games) and the save button sends them
 			// as store.autoBuy, which the server answers from the file for 2 cards.
 			Until(() => !Traveler.IsTraveling);
-			var log = new StringWriter();
-			TextWriter stderr = Console.Error;
-			Console.SetError(TextWriter.Synchronized(log));
-			try
+			WithLog(log =>
 			{
 				foreach (string tap in new[] { "SliderCards", "SliderGames", "ButtonSave" }) Assert.True(PlayerHost.Player.Tap("GameScene/BuyWidget/" + tap));
 				Assert.True(Until(() => log.ToString().Contains("store.autoBuy -> sfs/store.autoBuy/cards=2.json"), 5), "no auto-buy of 2 cards was sent\n" + log);
-			}
-			finally { Console.SetError(stderr); }
+			});
 			Assert.Equal("15", PlayerHost.Player.Find("GameScene/BuyWidget/SliderGames/LabelValue").GetComponent<tk2dTextMesh>().text);
 
 			UnityEngine.Object.FindObjectOfType<BingoBuyWidget>().BuyCards(2, false);

@@ -148,10 +148,7 @@ namespace Game.Tests
 			Tap("LobbyScene/RoomCoverHolder/Movable/ModeSelector/ButtonBingo90");
 			string unlock = "LobbyScene/RoomCoverHolder/RoomCoversLayout/RowContainer/Content/bingo2/Bingo90Layout/ButtonUnlockFriends";
 			Assert.True(Host.WaitFor(() => Host.Find(unlock + "/LabelUnlockFriends")?.GetComponent<tk2dTextMesh>().text == "0/3", 20), "no invite cover\n" + Host.Look());
-			var log = new StringWriter();
-			TextWriter stderr = Console.Error;
-			Console.SetError(TextWriter.Synchronized(log));
-			try
+			RoomsTests.WithLog(log =>
 			{
 				Tap(unlock);
 				Assert.DoesNotContain("unlockroom", log.ToString());
@@ -164,8 +161,7 @@ namespace Game.Tests
 				CampaignCommandProcessor.ProcessCommand("open.friends", new System.Collections.Hashtable(), new System.Collections.Hashtable());
 				Tap("PopupInviteFriends(Clone)/ButtonInvite");
 				Assert.True(Host.WaitFor(() => log.ToString().Contains("lobby.action -> sfs/lobby.action/d=bingo.accessFriendsRoom.json"), 10), "no friends room asked");
-			}
-			finally { Console.SetError(stderr); }
+			});
 			Server.GameServer.Start(Data);
 		}
 

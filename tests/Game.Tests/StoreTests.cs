@@ -211,16 +211,12 @@ namespace Game.Tests
 			PopupBoacompraWebview page = null;
 			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupBoacompraWebview>()) != null, 10), "no payment page");
 			Assert.Equal("http://127.0.0.1:8080/boacompra/pay", page.widgetWebview.CurrentUrl);
-			var log = new StringWriter();
-			TextWriter stderr = Console.Error;
-			Console.SetError(TextWriter.Synchronized(log));
-			try
+			RoomsTests.WithLog(log =>
 			{
 				PageSends(page.widgetWebview, "payment", ("command", "webview.onLoad"), ("resultPayment", "3"));
 				PageSends(page.widgetWebview, "payment", ("command", "webview.close"));
 				Assert.True(Host.WaitFor(() => log.ToString().Contains("decisionPoint=AFTER_BUY_CANCEL"), 10), "the after-buy campaign was not knocked");
-			}
-			finally { Console.SetError(stderr); }
+			});
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupError>() != null, 10), "no purchase error shown");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupBoacompraWebview>());
 			ClosePopups();
