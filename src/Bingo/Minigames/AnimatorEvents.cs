@@ -16,6 +16,7 @@ namespace Bingo.Minigames
 		private Animator animator;
 		private int previousStateHash;
 		private int currentStateHash;
+		private int finishedCycles;
 
 		protected void Awake()
 		{
@@ -33,16 +34,23 @@ namespace Bingo.Minigames
 			{
 				OnStateChange(previousStateHash, currentStateHash);
 				previousStateHash = currentStateHash;
+				finishedCycles = 0;
 			}
 
-			// The fractional part is taken so looping states also report each cycle.
+			// The whole part counts completed cycles, so looping states also report each cycle.
 			float normalizedTime = animator.GetCurrentAnimatorStateInfo(layer).normalizedTime;
-			normalizedTime -= Mathf.FloorToInt(normalizedTime);
+			int completedCycles = Mathf.FloorToInt(normalizedTime);
 
-			// This fires on every frame past 0.99, so a listener can be called more than once per
-			// cycle, or never if a frame skips that window.
-			if (normalizedTime > 0.99f)
+			// The state was restarted, so count its cycles again.
+			if (completedCycles < finishedCycles)
 			{
+				finishedCycles = completedCycles;
+			}
+
+			// This fires once each time a cycle completes.
+			if (completedCycles > finishedCycles)
+			{
+				finishedCycles = completedCycles;
 				OnAnimationFinished(currentStateHash);
 			}
 		}
