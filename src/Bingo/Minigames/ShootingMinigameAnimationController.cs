@@ -104,8 +104,13 @@ namespace Bingo.Minigames
 
         public void FireToTargetWithReward(MinigameReward reward)
         {
-            // Returns -1 when no target matches, which makes GetAnimationName receive 0 below.
+            // Returns -1 when no target matches; the first target is then used so the shot still plays.
             currentTarget = FindTargetWithReward(reward);
+            if (currentTarget < 0)
+            {
+                PSLog.W(CommonLogCategories.Minigames).Invoke(PSLog.Format("No target matches reward! Amount: {0}, type: {1}", reward.Amount, reward.BenefitType));
+                currentTarget = 0;
+            }
 
             // Animation names are 1-based, so target index 2 plays AnimationMiniGame3.
             string animationName = GetAnimationName(currentTarget + 1);
