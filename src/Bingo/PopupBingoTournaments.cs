@@ -392,9 +392,9 @@ namespace Bingo
                 bool found = false;
                 List<UserRank> podium = new List<UserRank>();
 
-                // Assumes last week's ranking has at least 3 entries: the first three always fill
-                // the podium. A shorter list would index past its end.
-                for (int i = 0; i < 3; i++)
+                // The first three entries, or all of them when the ranking is shorter, fill the
+                // podium.
+                for (int i = 0; i < 3 && i < ranking.Count; i++)
                 {
                     bool isCurrentPlayer = ranking[i].IdUser == gameClient.GetPlayerTalsavikId();
 
