@@ -285,8 +285,8 @@ public class Bingo90RoomCoverWidget : Node
 		else
 		{
 			TournamentCover.gameObject.SetActive(false);
-			TimerWidget.SetActive(true);
-			BallAnim.SetActive(true);
+			TimerWidget.SetActive(room.IsJoinable && !room.IsBanned);
+			BallAnim.SetActive(room.GetSuperBingoJackpot() > 0);
 			Pot.SetActive(true);
 		}
 
