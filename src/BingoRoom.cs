@@ -307,12 +307,12 @@ public string UnlockFilterKey { get { return GetString("unlockFilterKey", string
 	}
 
 	/// <summary>
-	/// Unlike its neighbours, this does not check for a null variable.
+	/// Like its neighbours, this returns the default when the variable is null.
 	/// </summary>
 	public int GetSuperBingoHotBall()
 	{
 		ISFSObject roomVariable = GetBingoRoomVariable();
-		return roomVariable.GetInt("superBingoHotBall", -1);
+		return roomVariable == null ? -1 : roomVariable.GetInt("superBingoHotBall", -1);
 	}
 	
 	/// <summary>
