@@ -185,7 +185,10 @@ public class BingoTournamentWidget : WidgetContainer
 		Node.OnPopupVisibilityChanged -= OnPopupNewVisibilityChanged;
 		Node.OnPopupVisibilityChanged += OnPopupNewVisibilityChanged;
 		UpdateWidget();
-		UpdatePrizes();
+		if (TournamentData != null)
+		{
+			UpdatePrizes();
+		}
 		RankingButton.OnTouched = delegate
 		{
 			ShowRankingLayout(true);
@@ -276,8 +279,8 @@ public class BingoTournamentWidget : WidgetContainer
 		if (gameClient.GetLastJoinedRoom().ContainsVariable("tournamentData"))
 		{
 			BingoTournamentData bingoTournamentData = SFSObjectWrapper<BingoTournamentData>.CreateOrNull(gameClient.GetLastJoinedRoom().GetVariable("tournamentData").GetSFSObjectValue());
-			// CreateOrNull may return null. That result is dereferenced here without a check.
-			if (TournamentData == null || bingoTournamentData.Tournament.LastUpdate > TournamentData.Tournament.LastUpdate)
+			// CreateOrNull may return null. That result is checked before it is dereferenced here.
+			if (TournamentData == null || (bingoTournamentData != null && bingoTournamentData.Tournament.LastUpdate > TournamentData.Tournament.LastUpdate))
 			{
 				TournamentData = bingoTournamentData;
 			}
@@ -395,7 +398,12 @@ public class BingoTournamentWidget : WidgetContainer
 			RankingWidgets[i].SetActive(true);
 			if (i < 3)
 			{
-				RankingWidgets[i].Init(TournamentData.RankingLimited[TournamentData.RankingLimited.Count - 3 + i]);
+				int index = TournamentData.RankingLimited.Count - 3 + i;
+				RankingWidgets[i].SetActive(index >= 0);
+				if (index >= 0)
+				{
+					RankingWidgets[i].Init(TournamentData.RankingLimited[index]);
+				}
 			}
 			else
 			{
@@ -477,8 +485,8 @@ public class BingoTournamentWidget : WidgetContainer
 		if (prizeWidgets == null && BingoTournamentPrizeWidgetPrefab != null)
 		{
 			prizeWidgets = new List<BingoTournamentPrizeWidget>();
-			// TournamentData must be non-null here. OnStart calls this even when UpdateWidget has
-			// just found no data.
+			// TournamentData must be non-null here. OnStart calls this only when UpdateWidget has
+			// found data.
 			for (int i = 0; i < TournamentData.Prizes.Count; i++)
 			{
 				GameObject gameObject = InstantiateObject(BingoTournamentPrizeWidgetPrefab, PrizesContentGrid.transform);
