@@ -73,8 +73,11 @@ public class BingoTutorialUtils : Node
 					TaldaRio.Button buttonStart = obj[0].GetComponent<TaldaRio.Button>();
 					if (buttonStart != null)
 					{
+						bool startTouched = false;
 						buttonStart.OnTouched += delegate
 						{
+							if (startTouched) return;
+							startTouched = true;
 							ClosePopup<PopupBingoGenericTutorial>();
 
 							// IT, FR, DE and PT/BR each map to their own room; any other country,
@@ -94,8 +97,11 @@ public class BingoTutorialUtils : Node
 					RoomCoverWidget roomWidget = obj[0].GetComponent<RoomCoverWidget>();
 					if (roomWidget != null)
 					{
+						bool roomTouched = false;
 						roomWidget.OnTouched += delegate
 						{
+							if (roomTouched) return;
+							roomTouched = true;
 							ClosePopup<PopupBingoGenericTutorial>();
 
 							OpenLobbyTutorial(new[] {"ButtonJoinRoom"}, 2);
@@ -147,8 +153,11 @@ public class BingoTutorialUtils : Node
 					TaldaRio.Button buttonPlayNreset = obj[0].GetComponent<TaldaRio.Button>();
 					if (buttonPlayNreset != null)
 					{
+						bool playTouched = false;
 						buttonPlayNreset.OnTouched += delegate
 						{
+							if (playTouched) return;
+							playTouched = true;
 							// The lobby flag is set here, when the rookie tutorial starts, and
 							// saved straight away so a restart does not replay the lobby tutorial.
 							BingoUserSettings.LobbyTutorialShown = true;
