@@ -159,6 +159,7 @@ public class CardBoardWidget : Button, IPooledGameObject {
         // prize.
         if (RemainingCells == 0) {
           cardBestPrice = CardLines[i].GetNextPrice();
+          RemainingCells = CardLines[i].GetRemainingCellsForNextPrice(CardBoardWidget.CELLS_PER_LINE);
         }
       } else if (CardLines[i].GetMinPrice() == cardBestPrice) { // Lines with the same price
         RemainingCells = Mathf.Min(CardLines[i].GetRemainingCellsForPrice(CardBoardWidget.CELLS_PER_LINE), RemainingCells);
