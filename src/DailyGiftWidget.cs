@@ -99,6 +99,8 @@ public class DailyGiftWidget : Widget {
 					// The callback runs once per invitation batch. The reward is granted only
 					// after a batch succeeds and the queue is finished, so a success reported
 					// before the queue ends grants nothing on that call.
+					this.giveReward = false;
+					this.inviteQueueFinished = false;
 					InviteFriends(res =>
 					{
 						if (res)
@@ -108,6 +110,8 @@ public class DailyGiftWidget : Widget {
 
 						if (this.giveReward && this.inviteQueueFinished)
 						{
+							this.giveReward = false;
+							this.inviteQueueFinished = false;
 							// Counts how many invite rewards were granted; a missing key reads as
 							// 0.
 							int invitations = PlayerPrefs.GetInt("dailyGift.invite");
