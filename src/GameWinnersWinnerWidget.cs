@@ -14,7 +14,7 @@ public class GameWinnersWinnerWidget : Widget {
     if (showAvatar) {
       GetComponent<Avatar>().InitImage(idTalsavik, 0.65f, 0.65f, 0, Vector2.zero, "Game popups", gameObject.GetSortingOrder() - 1);
     } else {
-      GetComponent<Avatar>().gameObject.SetActive(false);
+      GetComponent<Avatar>().enabled = false;
     }
     GetChildLabel("LabelAvatarNickname").text = nick;
     GetChildLabel("LabelAvatarReward").text = price.ToStringLocale();
