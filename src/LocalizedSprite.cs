@@ -167,7 +167,7 @@ public class LocalizedSprite : MonoBehaviour, IUpdateHandler
 	{
 		// Matches any definition that contains the base name and whose last "_" part contains the
 		// locale, so "btn_play_fr" matches base "btn_play" with "fr".
-		return defName.Contains(spriteName.Substring(0, spriteName.LastIndexOf('_')) ) && defName.Substring(defName.LastIndexOf('_')).Contains("_"+localeCode);
+		return defName.Contains(spriteName.Substring(0, spriteName.LastIndexOf('_')) ) && defName.Contains('_') && defName.Substring(defName.LastIndexOf('_')).Contains("_"+localeCode);
 	}
 
 	private bool SpriteNameDoesNotExist(tk2dSprite spr, string spriteName)
