@@ -55,7 +55,11 @@ public class ParticlesBehavior : Node, TaldaRio.GameObjectPool.IPooledGameObject
 			// If no destination object is set but a name is, the first visible match is resolved
 			// once and stored back into the shared parameters.
 			if (parameters.destinationObject == null && !string.IsNullOrEmpty(parameters.destinationObjectName))
-				parameters.destinationObject = this.FindFirstDestinationVisible().gameObject;
+			{
+				var destination = this.FindFirstDestinationVisible();
+				if (destination != null)
+					parameters.destinationObject = destination.gameObject;
+			}
 
 			// Streaming runs only with a destination and a positive moveDuration; otherwise the
 			// system just plays with the settings above.
