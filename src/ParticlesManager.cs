@@ -96,7 +96,8 @@ public class ParticlesManager : PersistentSingleton<ParticlesManager, ShowInHier
 						// Assumes id matches an entry, which holds when a pool exists for it,
 						// since pools are built from entries.
 						var entry = settings.Entries.Find(e => e.Prefab.Path == id);
-						particles.parameters = entry.ParticlesParams;
+						// Copied so the pooled-only flag below does not alter the shared settings entry.
+						particles.parameters = Instantiate(entry.ParticlesParams);
 					}
 
 					if (particles.parameters.executeOnStart)
