@@ -74,9 +74,12 @@ public class PopupBasicEndGame : PopupEndGameBase
             // as InitBottomButtons left it.
             var roomVars = gameClient.GetRoomVariables("r");
             var isRookieGame = roomVars != null && roomVars.GetBool("rookie", false);
-            // This runs after InitBottomButtons, so it can also show a button that was hidden
-            // there; the grid is not re-laid out here.
-            buttonPlayAgain.SetActive(!isRookieGame);
+            // This runs after InitBottomButtons and only hides the button, re-laying out the grid.
+            if (isRookieGame)
+            {
+                buttonPlayAgain.SetActive(false);
+                buttonsContainer.Layout();
+            }
         }
     }
 
