@@ -337,8 +337,9 @@ public class PopupBingoBuyCards : Popup
                 // 30, for a final price of 170; 15% of 70 gives 10, not 10.5.
                 var discount = room.MaxCardsDiscount * maxCardsPrice / 100;
                 var finalPrice = maxCardsPrice - discount;
-                // The displayed price includes the discount, but BuyMaxCards checks coins against
-                // the undiscounted maxCardsPrice.
+                // The displayed price includes the discount, and BuyMaxCards checks coins against
+                // the same discounted maxCardsPrice.
+                maxCardsPrice = Mathf.CeilToInt(finalPrice);
                 LabelBuyMaxCardsPriceEnabled.text = finalPrice.ToStringLocale();
             }
             else
