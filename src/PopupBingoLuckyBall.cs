@@ -54,9 +54,9 @@ public class PopupBingoLuckyBall : Popup {
         var buttonChoose = this.GetChildButton("ButtonChoose");
         buttonChoose.SetPrice(currency, isFree ? null : (int?)price);
         buttonChoose.OnTouched = (_) => {
-            // Credits are compared to price even when isFree is set; short players get the credit
+            // Credits are compared to price only when the play is not free; short players get the credit
             // packs offer instead of a play request.
-            if (this.gameClient.Player.UserVariables.Credits < price) {
+            if (!isFree && this.gameClient.Player.UserVariables.Credits < price) {
                 this.gameClient.RequestCurrencyPacks(CurrencyType.Credits);
             } else {
                 this.bingoGameClient.RequestPlayLuckyBall(this.selectedBall.Number);
