@@ -296,7 +296,7 @@ public class PopupCreateGame : Popup
     private long GetFirstBetWithMoreCoinsThan(long bet) {
         for (int i = 0; i < sliderSlicesCoins.Length; i++) {
             if (sliderSlicesCoins[i] >= bet) {
-                return Mathf.FloorToInt(sliderSlicesCoins[i]);
+                return (long)Mathf.Floor(sliderSlicesCoins[i]);
             }
         }
         return minCoins;
@@ -753,7 +753,7 @@ public class PopupCreateGame : Popup
 			// on every move.
 			if (userCoins > minCoins)
 			{
-				betCoins = Mathf.FloorToInt(sanitizedValue);
+				betCoins = (long)Mathf.Floor(sanitizedValue);
 				if (betCoins > max)
 				{
 					betCoins = max;
