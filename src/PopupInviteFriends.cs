@@ -294,6 +294,8 @@ public class PopupInviteFriends : Popup
 		int timesToSendInvitation = friendsToInvite.Count;
 		List<string> inviteList = new List<string>();
 		FacebookController fbController = GameController.Instance.FBController;
+		bool lastSucceeded = true;
+		int answered = 0;
 
 		Scene.BlockInputStatic ();
 		for (int i = 0; i < timesToSendInvitation; i++){
@@ -308,14 +310,19 @@ public class PopupInviteFriends : Popup
 			fbController.SendInvitation (
 				Locales.Instance.Get ("Facebook.Invitation"),
 				inviteList.ToArray (),
-				callback
+				res => { lastSucceeded = res; answered++; callback (res); }
 			);
 			inviteList.Clear();
+		}
+		// Waits for the last request's answer; isSendingInvitation stays set until its success
+		// popup closes, which blocked input would never allow.
+		while (answered < timesToSendInvitation) {
+			yield return null;
 		}
 		// Input stays blocked from the first batch to the last, so the player cannot touch
 		// anything in between.
 		Scene.UnblockInputStatic ();
-		if (totalFriendsInvited.Count > 0) {
+		if (totalFriendsInvited.Count > 0 && lastSucceeded) {
 			OnInviteSuccess (string.Empty, totalFriendsInvited);
 		} else {
 			OnInviteCancel ();
