@@ -58,6 +58,7 @@ public class PopupLogin : Popup
 	private void Login()
 	{
 		emailOrPhone = GetChildWidget<TextField>("TextFieldMail").GetText();
+		isPhone = false;
 
 		if (LooksLikePhone())
 		{
@@ -88,6 +89,7 @@ public class PopupLogin : Popup
 			PhoneUtils.GetUsersCountryCode((error, countryCode)=>{
 				if (!String.IsNullOrEmpty(error))
 				{
+					CloseLoadingPopup();
 					OpenErrorPopup(Locales.Instance.Get("PopupLoading.connecting"));
 					return;
 				}
