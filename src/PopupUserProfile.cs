@@ -354,6 +354,7 @@ public class PopupUserProfile : Popup
 					challengeButton.OnTouched += _ => { RequestChallenge (friend.Nickname); };
 				} else {
 					challengeButton.gameObject.SetActive (false);
+					inviteButton.gameObject.SetActive (true);
 					inviteButton.OnTouched += _ => { RequestInvite (friend.PlatformId.ToString ()); };
 				}
 			} else {
