@@ -109,6 +109,12 @@ namespace PriroVio
 		{
 			// The default is turned into JSON and parsed back with the same call as a stored
 			// value. A null default is read as an empty JSON object.
+			// A nested object that the parser already stored as a Hashtable is returned as is.
+			Hashtable nested = this.rawData != null && key != null ? this.rawData[key] as Hashtable : null;
+			if (nested != null)
+			{
+				return nested;
+			}
 			return GetString(key, defaultValue == null ? "{}" : defaultValue.toJson()).hashtableFromJson();
 		}
     }
