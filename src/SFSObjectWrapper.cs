@@ -73,6 +73,9 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
 
     public virtual void UpdateObject()
     {
+        cachedDump = null;
+        cachedJson = null;
+        cachedHash = null;
         SetDirty();
     }
 
@@ -403,6 +406,11 @@ public abstract class SFSObjectWrapper<T> : DataProvider where T : class
 
     public Hashtable GetHash(string key, Hashtable defaultValue)
     {
+        if (WrapperType == DataType.SmartFox)
+        {
+            ISFSObject obj = sfsObj.GetObject(key, null);
+            return obj != null ? obj.ToHash() : defaultValue;
+        }
         return hashObj.GetHash(key, defaultValue);
     }
 
