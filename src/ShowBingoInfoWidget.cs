@@ -31,6 +31,7 @@ public class ShowBingoInfoWidget : Node
 			superBingoWidget.OnActiveStateUpdate += UpdatePrizeState;
 		}
 		DisablePrize();
+		lastSuperBingoState = true;
 	}
 
 	private void UpdatePrizeState(bool isSuperBingoActive)
