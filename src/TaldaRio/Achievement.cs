@@ -67,7 +67,7 @@ namespace TaldaRio {
         /// the same id.
         /// </summary>
         public override bool Equals(object obj) {
-            return obj != null && obj.GetType() == typeof(Achievement<T>) && ((Achievement<T>)obj).Id == Id;
+            return obj != null && obj.GetType() == GetType() && ((Achievement<T>)obj).Id == Id;
         }
 
         public override int GetHashCode() {
