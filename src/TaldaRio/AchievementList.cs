@@ -67,7 +67,8 @@ namespace TaldaRio
 
                     // Plain subtraction; Orders far apart in sign can overflow int and flip the
                     // result.
-                    return x.Order - y.Order;
+                    int result = x.Order - y.Order;
+                    return result != 0 ? result : string.CompareOrdinal(x.Name, y.Name);
                 }
             }
         }
@@ -128,11 +129,12 @@ namespace TaldaRio
 
                 /// <summary>
                 /// Sorts subcategories by the largest order among their achievements; two
-                /// subcategories with the same maximum compare equal and collide as one key.
+                /// subcategories with the same maximum are ordered by name.
                 /// </summary>
                 public int Compare(Subcategory x, Subcategory y)
                 {
-                    return subcategoryOrders[x.Name] - subcategoryOrders[y.Name];
+                    int result = subcategoryOrders[x.Name] - subcategoryOrders[y.Name];
+                    return result != 0 ? result : string.CompareOrdinal(x.Name, y.Name);
                 }
             }
         }
