@@ -561,12 +561,11 @@ namespace TaldaRio.Analytics
         {
             if (StringUtils.IsValid(path))
             {
-                // Groups.Count is fixed by the pattern, one group plus the whole match, so this
-                // branch is taken even when nothing matches. In that case the group value is an
-                // empty string, and the length cut below is not reached.
+                // Only a successful match returns the anchor name. Otherwise the path falls
+                // through to the length cut below.
                 var match = System.Text.RegularExpressions.Regex.Match(path, @"Anchor [(]([a-zA-Z ]*)[)]");
 
-                if (match.Groups.Count > 1)
+                if (match.Success)
                 {
                     return match.Groups[1].Value;
                 }
