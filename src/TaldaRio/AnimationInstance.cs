@@ -38,6 +38,8 @@ namespace TaldaRio
 		/// </summary>
 		public AnimBundle.AnimationDefinition AnimDefinition { get; private set; }
 
+		private bool holdsFrameCache;
+
 		/// <summary>
 		/// Per-frame updates are needed so that TrackAnimations can keep the shared frame cache
 		/// current.
@@ -137,6 +139,7 @@ namespace TaldaRio
 						// Reading the cached frame also counts one more user for the clip;
 						// ResetInstance releases it.
 						initialSpriteFrame = GetCachedFrame(spriteAnimator.DefaultClip);
+						holdsFrameCache = true;
 					}
 
 					spriteAnimator.PlayFromFrame(initialSpriteFrame);
@@ -214,11 +217,12 @@ namespace TaldaRio
 				spriteAnimator.Stop();
 
 				// only clear cached frame if this instance has a real definiation
-				if (AnimDefinition != null && AnimDefinition.SyncFrames)
+				if (holdsFrameCache && AnimDefinition != null && AnimDefinition.SyncFrames)
 				{
 					// Releases the count taken in Play; the entry is removed when no instance uses
 					// the clip any more.
 					ClearFrameCache(spriteAnimator.DefaultClip);
+					holdsFrameCache = false;
 				}
 			}
 
