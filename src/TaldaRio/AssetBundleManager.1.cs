@@ -608,6 +608,14 @@ namespace TaldaRio
 			if (!HasAssetBundle(bundle))
 			{
 				string path = GenerateAssetBundleLocalPath(bundle.GetGUID(), version, isPreInstalled);
+				if (path == null)
+				{
+					if (onFinished != null)
+					{
+						onFinished(false);
+					}
+					yield break;
+				}
 				int protoIndex = path.IndexOf("://");
 				if (protoIndex != -1)
 				{
@@ -712,8 +720,8 @@ namespace TaldaRio
 			if (newProgress > 0f && totalTasks > 0)
 			{
 				// Progress from every bundle is summed into one running total and divided by the
-				// task count. With 4 bundles, reports of 0.5 and 0.5 give 1.0 / 4 = 0.25. Repeated
-				// reports from one bundle add up, and zero reports are skipped.
+				// task count. With 4 bundles, reports of 0.5 and 0.5 give 1.0 / 4 = 0.25. Callers
+				// pass each bundle's gain since its last report, and zero reports are skipped.
 				progress += newProgress;
 				onUpdate.SafeInvoke(progress / (float)totalTasks);
 			}
@@ -740,10 +748,14 @@ namespace TaldaRio
 		public IEnumerator DownloadAssetBundles(List<BundleConfig> bundles, bool preload = false, Action<bool, bool> onFinished = null, Action<float> onUpdate = null, Action onStepFinished = null)
 		{
 			bool result = true;
+			while (downloadInProgress)
+			{
+				yield return null;
+			}
 			downloadInProgress = true;
 			downloadCancelled = false;
-			// These counters live on the manager, not the batch, so starting a second batch while
-			// one runs resets them and both batches share the same progress and slot accounting.
+			// These counters live on the manager, not the batch, so a second batch waits above
+			// until the running one has finished before it resets them.
 			totalTasks = bundles.Count;
 			tasksLeft = totalTasks;
 			activeTasks = 0;
@@ -759,7 +771,13 @@ namespace TaldaRio
 					{
 						yield return 0;
 					}
+					if (downloadCancelled)
+					{
+						tasksLeft--;
+						continue;
+					}
 					activeTasks++;
+					float bundleProgress = 0f;
 					DownloadAssetBundleStatic(bundle, preload, delegate(bool success, BundleConfig bundle2)
 					{
 						// A required bundle that fails, or any cancel, turns the whole batch
@@ -775,7 +793,8 @@ namespace TaldaRio
 						}
 					}, delegate(float progress)
 					{
-						NotifyUpdateProgress(progress, onUpdate);
+						NotifyUpdateProgress(progress - bundleProgress, onUpdate);
+						bundleProgress = Mathf.Max(bundleProgress, progress);
 					});
 					yield return 0;
 				}
@@ -909,12 +928,11 @@ namespace TaldaRio
 
 		public AssetBundleRef GetAssetBundle(string bundleName)
 		{
-			// HasAssetBundle matches names without case but this Find uses exact Equals, so a name
-			// differing only in case passes the check and then finds nothing. Entries whose bundle
-			// was destroyed also return null.
+			// Names are matched without case, as in HasAssetBundle. Entries whose bundle
+			// was destroyed return null.
 			AssetBundleRef value = (!HasAssetBundle(bundleName)) ? null : assetBundlesList.Find((AssetBundleRef bundleRef) =>
 			{
-				return (bundleName.Equals(bundleRef.Config.Name));
+				return (bundleRef.Config.Name.EqualsIgnoreCase(bundleName));
 			});
 			return (value == null || !(value.Bundle != null)) ? null : value;
 		}
