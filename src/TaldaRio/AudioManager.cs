@@ -449,6 +449,11 @@ namespace TaldaRio
                     // later when music is switched back on.
                     audioSource.volume = 0f;
                     audioSource.Play();
+
+                    if (lastAudioSource)
+                    {
+                        this.StopFade(lastAudioSource, destroy: true);
+                    }
                 }
 
                 // State is only updated when a change was applied. Otherwise the same key keeps
