@@ -67,8 +67,8 @@ namespace TaldaRio
             // argument.
             source.loop = !isSfx;
             source.volume = currentVolume;
-            // Plays at defaultVolume, not the currentVolume set just above.
-            Play();
+            // Plays at the currentVolume set just above.
+            Play(currentVolume);
         }
 
         public void Mute()
