@@ -356,6 +356,14 @@ namespace TaldaRio
                 // Drops the last curve. At least one curve is always kept.
                 Array.Resize(ref points, points.Length - 3);
                 Array.Resize(ref modes, modes.Length - 1);
+
+                if (loop)
+                {
+                    points[points.Length - 1] = points[0];
+                    modes[modes.Length - 1] = modes[0];
+                    EnforceMode(0);
+                }
+
                 Array.Resize(ref ChunksPerCurve, CurveCount);
             }
         }
