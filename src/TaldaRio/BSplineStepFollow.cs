@@ -200,8 +200,9 @@ namespace TaldaRio {
 		}
 
 		private bool ConsumeIgnorePause() {
+			bool pause = ignorePauseSteps <= 0;
 			ignorePauseSteps = Mathf.Max(ignorePauseSteps-1,0);
-			return ignorePauseSteps == 0;
+			return pause;
 		}
 
 		public void AddIgnorePauseStep() {
