@@ -302,7 +302,7 @@ namespace TaldaRio.Bingo
         {
             this.playerStatus = playerStatus;
 
-            labelNumCardsBought.text = StringUtils.ToSafeString(playerStatus.Cards.Count);
+            labelNumCardsBought.text = StringUtils.ToSafeString(playerStatus.Cards != null ? playerStatus.Cards.Count : 0);
 
             UpdateButtons();
         }
