@@ -161,10 +161,10 @@ namespace TaldaRio.Bingo {
             DisableCard(!card.Active, !card.Active);
 
             CheckButtonCallBingo(true);
-            // Cards restored with more than one bingo replay the bingo state without animation.
+            // Cards restored with at least one bingo replay the bingo state without animation.
             // Otherwise hot slots are only computed for active cards.
-            if (card.Bingos > 1) {
-                BingoCalled(card.Bingos > 1, card.DoubleBingo, card.JackpotBingo, card.Bingos, false);
+            if (card.Bingos > 0) {
+                BingoCalled(card.Bingos > 0, card.DoubleBingo, card.JackpotBingo, card.Bingos, false);
             } else if (card.Active) {
                 CheckPatterns();
             }
@@ -572,7 +572,7 @@ namespace TaldaRio.Bingo {
             int ballsToAutoCallBingoAux = !specialRound ? numBallsToAutoCallBingo : numBallsToAutoCallBingoSpecial;
             // A negative threshold turns auto-call off. With a threshold of 0 the bingo is called
             // on the first check after the button appears.
-            if (numCalledBingos == card.Bingos && ballsToAutoCallBingoAux >= 0 && numBallsSinceBingo >= ballsToAutoCallBingoAux) {
+            if (buttonCallBingo.IsActive() && numCalledBingos == card.Bingos && ballsToAutoCallBingoAux >= 0 && numBallsSinceBingo >= ballsToAutoCallBingoAux) {
                 CallBingo();
                 numBallsSinceBingo = 0;
             }
