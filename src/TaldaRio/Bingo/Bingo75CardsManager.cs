@@ -222,7 +222,7 @@ namespace TaldaRio.Bingo
                 powerUpUid == "BINGO_MULTIPLIER_CARD")
             {
                 // A missing "card" key gives -1, which shows the effect on every card. Any other
-                // index is used without a range check.
+                // index outside the built widgets is ignored.
                 int cardIndex = recievedParams.GetInt("card", -1);
                 if (cardIndex == -1)
                 {
@@ -232,7 +232,7 @@ namespace TaldaRio.Bingo
                         cardBoardList[i].ShowAnimPowerUp(powerUpUid);
                     }
                 }
-                else
+                else if (cardIndex < cardBoardList.Count)
                 {
                     // This power up only affects to the current card with cardIndex
                     cardBoardList[cardIndex].ShowAnimPowerUp(powerUpUid);
@@ -389,7 +389,7 @@ namespace TaldaRio.Bingo
                     BlockAllCards(cardsInputBlocked);
 
                     // Checking if the user is waiting for autoanimations
-                    if ((playingGameStatus.StopInputAt - 500) <= TimeUtils.CurrentAdjustedServerTimeMillis())
+                    if (playingGameStatus.StopInputAt > 0 && (playingGameStatus.StopInputAt - 500) <= TimeUtils.CurrentAdjustedServerTimeMillis())
                     {
                         // Clear queue calls
                         bingoGameClient.ResetQueueCalls();
