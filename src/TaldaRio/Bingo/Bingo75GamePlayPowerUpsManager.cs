@@ -107,9 +107,8 @@ namespace TaldaRio.Bingo
 
         public void UpdatePowerUp(Bingo75PlayerPowerUp powerUp, string state, bool waitingForPowerUp)
         {
-            // Assumes a loader exists whenever CreatedByPowerUp is set; otherwise this
-            // dereferences null.
-            if (!string.IsNullOrEmpty(powerUp.CreatedByPowerUp) && powerUp.CreatedByPowerUp == powerUpLoader.GetPowerUp().Uid)
+            // Only forwards the update when a loader exists and it created this power-up.
+            if (!string.IsNullOrEmpty(powerUp.CreatedByPowerUp) && powerUpLoader != null && powerUp.CreatedByPowerUp == powerUpLoader.GetPowerUp().Uid)
             {
                 powerUpLoader.UpdatePowerUp(powerUp, state, waitingForPowerUp);
             }
