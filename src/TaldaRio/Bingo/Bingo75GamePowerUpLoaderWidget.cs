@@ -130,6 +130,9 @@ namespace TaldaRio.Bingo
 
 		private void UsePowerUp()
 		{
+			if (buttonPressed)
+				return;
+
 			(CurrentScene as Bingo75GameScene).Map(scene => scene.OnPowerUpPressed(powerUp));
 
 			LaunchAnimationCompleted();
@@ -139,6 +142,7 @@ namespace TaldaRio.Bingo
 			// Once used, the button stays disabled for this widget's lifetime, whatever later
 			// Enable calls ask for.
 			buttonPressed = true;
+			Enable(false);
 		}
 
 		public void Enable(bool enable)
