@@ -84,7 +84,7 @@ namespace TaldaRio.Bingo {
 			if (powerUpMarked) {
 				// Only active, owned, non-store power-ups qualify; the first match is the one
 				// offered.
-				var lstPowerUps = playerStatus.PlayerPowerUps.FindAll(t => t.Active && t.Amount > 0 && !bingoGameClient.GetCachedRoomPowerUps()[t.Uid].StorePowerUp);
+				var lstPowerUps = playerStatus.PlayerPowerUps.FindAll(t => t.Active && t.Amount > 0 && bingoGameClient.GetCachedRoomPowerUps().ContainsKey(t.Uid) && !bingoGameClient.GetCachedRoomPowerUps()[t.Uid].StorePowerUp);
 
 				if (lstPowerUps != null && lstPowerUps.Count > 0) {
 					UpdatePowerUp(lstPowerUps[0]);
