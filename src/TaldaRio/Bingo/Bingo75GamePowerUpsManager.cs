@@ -104,11 +104,10 @@ namespace TaldaRio.Bingo {
 				}
 			}
 
-			// Slots left unfilled this update are hidden; Map skips a null entry, but the index
-			// still has to exist in the list.
-			for (int i = numPower; i < MaxPowers; ++i) powerUpsList[i].Map(o => o.SetActive(false));
-			for (int i = numStorePowers; i < MaxStorePowers; ++i) powerUpsStoreList[i].Map(o => o.SetActive(false));
-			for (int i = numPackPowers; i < MaxPackPowers; ++i) powerUpsPackList[i].Map(o => o.SetActive(false));
+			// Slots left unfilled this update are hidden; Map skips a null or missing entry.
+			for (int i = numPower; i < MaxPowers; ++i) GetPowerUp(powerUpsList, i).Map(o => o.SetActive(false));
+			for (int i = numStorePowers; i < MaxStorePowers; ++i) GetPowerUp(powerUpsStoreList, i).Map(o => o.SetActive(false));
+			for (int i = numPackPowers; i < MaxPackPowers; ++i) GetPowerUp(powerUpsPackList, i).Map(o => o.SetActive(false));
 		}
 
 		private Bingo75GamePowerUpBase GetPowerUp(List<Bingo75GamePowerUpBase> list, int pos) {
