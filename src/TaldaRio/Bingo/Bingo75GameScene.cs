@@ -342,11 +342,10 @@ namespace TaldaRio.Bingo
                     
                     for (var i = 0; i < gameStatusQueue.Count; i++)
                     {
-                        // A status is applied when it has a higher version or an equal-or-newer
-                        // game id than the current one. Because of the ">=" on game id, every
-                        // queued status of the current or a later game passes, including repeats
-                        // of the same version, and each one triggers a full widget update.
-                        if (playingGameStatus == null || gameStatusQueue[i].Version >  playingGameStatus.Version || gameStatusQueue[i].GameId >= playingGameStatus.GameId)
+                        // A status is applied when it belongs to a newer game, or to the current
+                        // game with an equal or higher version. Repeats of the same version still
+                        // pass, and each one triggers a full widget update.
+                        if (playingGameStatus == null || gameStatusQueue[i].GameId > playingGameStatus.GameId || (gameStatusQueue[i].GameId == playingGameStatus.GameId && gameStatusQueue[i].Version >= playingGameStatus.Version))
                         {
                                 playingGameStatus = gameStatusQueue[i];
                                 if (bingoGameClient.EventWaitingResponse) PSLog.E(BingoLogCategories.Bingo75)(PSLog.Format(BingoLogCategories.Bingo75,"UPDATE WIDGET GAMESTATUS: EVENTWAITINGRESPONSE: {0}, playingGameStatus: {1}", () => new object[]{wasWaitingResponse, playingGameStatus.Version}));
