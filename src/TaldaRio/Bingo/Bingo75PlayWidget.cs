@@ -125,7 +125,7 @@ namespace TaldaRio.Bingo
 				(userInStore && playingGameStatus.State != "PLAYING_ALLOW_PLAYERS" && 
 				 playingGameStatus.State != "NEW" && (playingGameStatus.State != "FINISHED" || ballsManager.GetThrownBalls().Length == 0))) {
 				ballsManager.Map(x => x.ResetWidget(false));
-				ballsManager.Map(x => x.UpdateNumBalls(playingGameStatus.ThrownBalls.Length));
+				ballsManager.Map(x => x.UpdateNumBalls(playingGameStatus.ThrownBalls == null ? 0 : playingGameStatus.ThrownBalls.Length));
 				if(roomStatus.StartDate > 0) {
 					ballsManager.Map(x => x.StartCountDown());
 				}
@@ -385,10 +385,12 @@ namespace TaldaRio.Bingo
 				Bingo75SFX.PlayOpenCard();
 			}
 			cardsManager.SetActive(show);
-			if(!powerUpsManager.IsActive && show) {
-				Bingo75SFX.PlayPowerUpsEnter();
+			if(powerUpsManager != null) {
+				if(!powerUpsManager.IsActive && show) {
+					Bingo75SFX.PlayPowerUpsEnter();
+				}
+				powerUpsManager.SetActive(show);
 			}
-			powerUpsManager.SetActive(show);
 			if( !show ) {
 				ballsManager.ResetWidget(false);
 			}
