@@ -56,7 +56,7 @@ namespace TaldaRio.Bingo
         
         protected void CacheSafeRoomName(bool resetName = false)
 		{
-			if( resetName ) RoomName = null;
+			if( resetName ) { RoomName = null; RoomBundleName = null; }
 
 			// Only fetched when empty, so pass resetName to pick up a new room's name.
 			if( string.IsNullOrEmpty( RoomName ) )
