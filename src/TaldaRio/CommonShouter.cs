@@ -349,7 +349,7 @@ namespace TaldaRio
             // check if we want to change the volume to the same value...
             doChange = (finalVolume != currentVolume);
 
-            UnityEngine.AudioSource oldbgSource = null;
+            UnityEngine.AudioSource oldbgSource = this.bgSource;
             UnityEngine.AudioSource newbgSource = null;
             // This will Load the clip but will not Start playing...
             newbgSource = LoadShout(shout, true);
@@ -392,6 +392,10 @@ namespace TaldaRio
                 else
                 {
                     // just play it silently !
+                    if (oldbgSource)
+                    {
+                        Utils.Destroy(oldbgSource, 0f);
+                    }
                     newbgSource.volume = 0f;
                     newbgSource.Play();
                 }
