@@ -96,6 +96,8 @@ namespace TaldaRio.Connection
 
         private void OnCheckUserExistsError(ApiError error)
         {
+            Scene.UnblockInputStatic();
+
             // Logging out of Facebook on failure leaves the player on the guest account alone.
             facebookAuthenticationProvider.Logout();
             Callback(false, MatchAction.STAYS_IN_CURRENT_ACCOUNT, userExistsResponse);
