@@ -123,9 +123,17 @@ namespace TaldaRio.Connection
             }
             catch (ResultIsNotTokenRefreshResult)
             {
-                // Thrown outside the try in Authenticate's callback, so a limit error raised here
-                // is not caught by this method.
-                TryRefreshToken();
+                // Runs outside the try in Authenticate's callback, so a limit error raised here
+                // is reported to the listener by this method.
+                try
+                {
+                    TryRefreshToken();
+                }
+                catch (MaxAuthenticationTriesLimitError e)
+                {
+                    listener.OnAuthenticationError(TalsavikCredentials.Error.PlatformError(string.Format("Maximum authentication retries limit exceeded: {0}",
+                                                   e.Retries)));
+                }
             }
         }
     }
