@@ -61,6 +61,7 @@ namespace TaldaRio
 		    // Unsubscribing first makes each subscription show the popup once per travel
 		    // completion.
 		    Traveler.OnTravelFinished -= onTravelFinished;
+		    IsReconnectPending = false;
 		    ShowReconnectPopupInternal(retryAction, retryTitle, retryDesc, retryButton);
 		}
 
