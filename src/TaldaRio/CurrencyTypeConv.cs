@@ -39,6 +39,7 @@ namespace TaldaRio
                 case 7:     return CurrencyType.Lives;
                 case 8:     return CurrencyType.MaxLives;
                 case 254:   return CurrencyType.Points;
+                case 9:     return CurrencyType.Items;
 
                 default:
                     // Null for any unmapped code, including 6 and -1.
