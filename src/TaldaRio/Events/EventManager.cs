@@ -166,7 +166,9 @@ namespace TaldaRio.Events
                 }
 
                 // Remove any invocation that have been registered to execute once automatically
-                foreach (EventDelegate invoker in delegates[e.GetType()].GetInvocationList())
+                EventDelegate remaining;
+                if (delegates.TryGetValue(e.GetType(), out remaining))
+                foreach (EventDelegate invoker in remaining.GetInvocationList())
                 {
                     if (onceLookups.ContainsKey(invoker))
                     {
