@@ -134,7 +134,7 @@ namespace TaldaRio.Extensions {
 
 		// SFS Array
 		public static bool IsNullOrEmpty(this Sfs2X.Entities.Data.ISFSArray array) {
-			return array != null && array.Count > 0;
+			return array == null || array.Count == 0;
 		}
 
 		/// <summary>
