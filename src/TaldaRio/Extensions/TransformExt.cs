@@ -166,35 +166,35 @@ namespace TaldaRio.Extensions {
 		}
 
 		public static void SetParent(this Transform t, GameObject parent) {
-			t.parent.SetParent(parent.transform.parent);
+			t.SetParent(parent.transform);
 		}
 
 		public static void SetParent(this Transform t, Component parent) {
-			t.parent.SetParent(parent.transform.parent);
+			t.SetParent(parent.transform);
 		}
 
 		public static void SetParent(this GameObject go, Transform parent) {
-			go.transform.parent.SetParent(parent);
+			go.transform.SetParent(parent);
 		}
 
 		public static void SetParent(this GameObject go, GameObject parent) {
-			go.transform.parent.SetParent(parent.transform.parent);
+			go.transform.SetParent(parent.transform);
 		}
 
 		public static void SetParent(this GameObject go, Component parent) {
-			go.transform.parent.SetParent(parent.transform.parent);
+			go.transform.SetParent(parent.transform);
 		}
 
 		public static void SetParent(this Component comp, Transform parent) {
-			comp.transform.parent.SetParent(parent);
+			comp.transform.SetParent(parent);
 		}
 
 		public static void SetParent(this Component comp, GameObject parent) {
-			comp.transform.parent.SetParent(parent);
+			comp.transform.SetParent(parent.transform);
 		}
 
 		public static void SetParent(this Component comp, Component parent) {
-			comp.transform.parent.SetParent(parent);
+			comp.transform.SetParent(parent.transform);
 		}
 
 
