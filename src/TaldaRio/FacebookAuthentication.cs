@@ -214,7 +214,7 @@ namespace TaldaRio
         private static void RequestCredentials(AccessToken token, string talsavikToken,
                                 System.Action<TalsavikCredentials> onSuccess,
                                 System.Action<TalsavikCredentials.Error> onError,
-                                long? idUserGuest = null)
+                                long? idUserGuest = null, bool isRetry = false)
 		{
 			string gamehost = PersistentSingleton<GameController,ShowInHierarchyNoSpawn>.Instance.GameHost;
 			long expiration = GetExpirationDate(token);
@@ -254,14 +254,16 @@ namespace TaldaRio
             PersistentSingleton<HTTPClient,ReuseGameObject>.GetInstance()
                 .Get(url, delegate(HTTPClient.ResponseData response)
                 {
-                    // Any HTTP error leads to a token refresh and a full retry. The retry passes
-                    // no idUserGuest, so a guest merge is dropped on the second attempt. If the
-                    // retry fails with a valid token, it refreshes again; nothing here limits the
-                    // number of rounds.
-                    if (response.HasError)
+                    // An HTTP error leads to a token refresh and one full retry with the same
+                    // parameters. An HTTP error on the retry is reported through onError.
+                    if (response.HasError && isRetry)
+                    {
+                        onError(TalsavikCredentials.Error.HTTPError(response.Error));
+                    }
+                    else if (response.HasError)
                     {
                         TryRefreshToken(delegate(AccessToken newToken){
-                            RequestCredentials(newToken, talsavikToken, onSuccess, onError);
+                            RequestCredentials(newToken, talsavikToken, onSuccess, onError, idUserGuest, true);
                         },
                         delegate(TalsavikCredentials.Error credentialsError){
                             onError(credentialsError);
