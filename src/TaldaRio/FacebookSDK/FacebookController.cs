@@ -58,6 +58,7 @@ namespace TaldaRio.FacebookSDK
 
         public static System.Uri DeepLink { get; private set; }
         public static Dictionary<string, string> DeepLinkArgs { get; private set; }
+        private static System.Uri rawDeepLink;
 
         #region Permission
 
@@ -182,12 +183,13 @@ namespace TaldaRio.FacebookSDK
                 // A link equal to the one already stored is skipped, so resuming the app with the
                 // same invite does not resolve it again or force another reconnect. Without this
                 // check every unpause would reconnect.
-                if (deepLink != null && !deepLink.Equals(DeepLink))
+                if (deepLink != null && !deepLink.Equals(rawDeepLink))
                 {
                     // The link is resolved through its redirects first, and the final location is
                     // what gets parsed and stored. Resolution is given a 30 second timeout.
                     HTTPClient.ResolveUrl(deepLink.AbsoluteUri, redirectLocation =>
                     {
+                        rawDeepLink = deepLink;
                         try
                         {
                             DeepLink = new System.Uri(redirectLocation);
