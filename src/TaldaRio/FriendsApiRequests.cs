@@ -252,8 +252,8 @@ namespace TaldaRio
         }
 
         /// <summary>
-        /// Each id is passed to Add under the same "idFriends" key. If more than one id is sent,
-        /// the dictionary's Add throws on the second one. An empty array sends no ids.
+        /// All ids are sent under the same "idFriends" key. If more than one id is sent,
+        /// they are joined with commas. An empty array sends no ids.
         /// </summary>
         public static void PostSendGift(Action onSuccess, Action<string> onError, long[] idFriends)
         {
@@ -261,7 +261,14 @@ namespace TaldaRio
             Dictionary<string, object> data = new Dictionary<string, object>();
             foreach (long idFriend in idFriends)
             {
-                data.Add("idFriends", idFriend.ToString());
+                if (data.ContainsKey("idFriends"))
+                {
+                    data["idFriends"] = data["idFriends"] + "," + idFriend.ToString();
+                }
+                else
+                {
+                    data.Add("idFriends", idFriend.ToString());
+                }
             }
             RESTClient.Post(url, data, null, null, (response) =>
             {
