@@ -1530,6 +1530,7 @@ namespace TaldaRio
             PSLog.L(CommonLogCategories.SmartFox, true).Invoke(PSLog.Format("Connection RESUME"));
             this.IsTheoreticallyConnected = true;
             this.LastPingPongTime = Time.time;
+            ProcessPendingPausedRequests();
             ServerCommand command = new ServerCommand(SFSEvent.CONNECTION_RESUME, evt);
             serverCommands.Add(command);
         }
@@ -3318,11 +3319,12 @@ namespace TaldaRio
                 // The elapsed pause time picks the recovery path. Past ReconnectAfterPauseMs, the
                 // SFS session is rebuilt through the connection layer. Otherwise, a socket dropped
                 // by the timer is revived through the stored managed reconnection. If neither
-                // applies, the socket was never dropped and nothing is done.
+                // applies, the socket was never dropped. Requests queued during the pause are sent
+                // once the socket is back.
                 if ((TimeUtils.GetUtcTimeNow() - pauseTimestamp).TotalMilliseconds > DefaultGameServerSettings.ReconnectAfterPauseMs)
                 {
                     PSLog.L(CommonLogCategories.Core, true).Invoke(PSLog.Format("Returned from pause after long time, reconnecting"));
-                    PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.Reconnect(DisconnectionFlag.SfsOnly, null);
+                    PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.Reconnect(DisconnectionFlag.SfsOnly, _ => ProcessPendingPausedRequests());
                 }else
                 if (managedReconnection != null)
                 {
@@ -3335,6 +3337,7 @@ namespace TaldaRio
                 else
                 {
                     PSLog.L(CommonLogCategories.Core, true).Invoke(PSLog.Format("Returned from pause without disconnect"));
+                    ProcessPendingPausedRequests();
                 }
             }
         }
