@@ -76,7 +76,7 @@ namespace TaldaRio
 
             /// <summary>
             /// The template may arrive later through the load callback. Until Setup runs, Template,
-            /// Config and container stay null, so Init and Request would fail on Config.
+            /// Config and container stay null, so Request would fail on Config; Init waits for it.
             /// </summary>
             public Pool(string assetPath, StringAssetRefType assetType, GameObject parent, PoolConfig config)
             {
@@ -86,9 +86,17 @@ namespace TaldaRio
                 void Setup(GameObject go)
                 {
                     this.Setup(go, parent, config);
+
+                    if (initPending)
+                    {
+                        initPending = false;
+                        Init();
+                    }
                 }
 
             }
+
+            private bool initPending;
 
             public GameObject Template { get; private set; }
             public PoolConfig Config { get; private set; }
@@ -113,6 +121,12 @@ namespace TaldaRio
             /// </summary>
             public Pool Init()
             {
+                if (Config == null)
+                {
+                    initPending = true;
+                    return this;
+                }
+
                 if (Config.InitialSize > 0)
                 {
                     for (int i = 0; i < Config.InitialSize; ++i)
