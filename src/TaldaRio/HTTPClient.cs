@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -159,7 +160,7 @@ namespace TaldaRio {
 					foreach (var request in foundTimeOut) {
 						// The caller is told about the timeout before the request is removed and
 						// aborted; once removed, WaitForRequest finds no entry and stays silent.
-						request.OnFinished(ResponseData.CreateError(request.Request, ERROR_TIMEOUT));
+						request.OnFinished.SafeInvoke(ResponseData.CreateError(request.Request, ERROR_TIMEOUT));
 						if (activeRequests.ContainsKey(request.Request) && activeRequests.Remove(request.Request)) {
 							DisposeSafe(request.Request);
 						}
@@ -343,8 +344,8 @@ namespace TaldaRio {
 			try {
 				var form = new WWWForm();
 				foreach (var item in formData) {
-					// A value that is not a string becomes null through the as cast.
-					form.AddField(item.Key, item.Value as string);
+					// A value that is not a string is converted to text with the invariant culture.
+					form.AddField(item.Key, Convert.ToString(item.Value, CultureInfo.InvariantCulture));
 				}
 
 				// Headers are built from the URL before BuildURL runs, so the game-host check sees
