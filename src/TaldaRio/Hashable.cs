@@ -110,10 +110,13 @@ namespace TaldaRio
 							}
 							else
 							{
-								// Each dotted key builds a fresh intermediate table with Add, so
-								// two dotted keys that share a prefix (for example "a.b" and
-								// "a.c") hit a duplicate-key exception here.
-								current.Add(k, new Hashtable());
+								// An intermediate table is created only when missing, so dotted
+								// keys that share a prefix (for example "a.b" and "a.c") are
+								// written into the same nested table.
+								if (!current.ContainsKey(k))
+								{
+									current.Add(k, new Hashtable());
+								}
 								current = current[k] as Hashtable;
 							}
 						}
