@@ -99,6 +99,10 @@ namespace TaldaRio
                             {
                                 i++; // ignore '&'
                             }
+                            catch (OverflowException)
+                            {
+                                i++; // ignore '&'
+                            }
                         }
                         else
                         {
