@@ -28,10 +28,10 @@ namespace TaldaRio.IOC
 		private static Dictionary<Type, List<MemberInfo>> _memberCache = new Dictionary<Type, List<MemberInfo>>();
 		private static Dictionary<Type, Dictionary<Type, List<Pair<Type, MemberInfo>>>> _injectionForServiceCache = new Dictionary<Type, Dictionary<Type, List<Pair<Type, MemberInfo>>>>();
 		/// <summary>
-		/// Static and keyed by hash pair, so the first implementation class resolved for a key is
-		/// reused by every later injector, even one that binds a different class.
+		/// Kept per injector and keyed by hash pair, so the first implementation class resolved
+		/// for a key is reused by later resolves of this injector only.
 		/// </summary>
-		private static Dictionary<Pair<int, int>, Type> _serviceImplementationClassCache = new Dictionary<Pair<int, int>, Type>();
+		private Dictionary<Pair<int, int>, Type> _serviceImplementationClassCache = new Dictionary<Pair<int, int>, Type>();
 
 		private Dictionary<Type, List<Type>> services = new Dictionary<Type, List<Type>>();		// <ServiceType, ServiceDependencies>
 		private Dictionary<Pair<int, int>, Type> injections = new Dictionary<Pair<int, int>, Type>();		// <ServiceHash, ImplementationClassType>
@@ -458,6 +458,7 @@ namespace TaldaRio.IOC
 
 			// Listeners are only given the service type; the new top instance passed here is not
 			// forwarded in the event.
+			RefreshServiceBridge(serviceHashCode, instances[serviceHashCode].First.Value);
 			NotifyServiceImplementationChanged(serviceType, instances[serviceHashCode].First.Value);
 
 			return result;
@@ -519,7 +520,7 @@ namespace TaldaRio.IOC
 				Resolve(service.Key);
 
 			// Verify resolves everything to prove it can be built, then drops the instances.
-			// Bridges and the static implementation-class cache stay in place.
+			// Bridges and the implementation-class cache stay in place.
 			instances.Clear();
 		}
 
@@ -556,14 +557,17 @@ foreach (Type dependency in services[serviceType])
 		{
 			if (dependencies == null || dependencies.Count == 0)
 				return;
-			// Detects only cycles that lead back to the starting service. The trace is shared
-			// across sibling branches, so it can also hold types from other branches.
+			// Detects cycles that lead back to the starting service or to any type on the current
+			// path. The trace holds only the path being walked.
 			if (dependencies.Contains(serviceType))
 				throw new CircularDependency(serviceType, typeTrace);
 			foreach (Type dependency in dependencies)
 			{
+				if (typeTrace.Contains(dependency))
+					throw new CircularDependency(dependency, typeTrace);
 				typeTrace.Add(dependency);
 				VerifyCircularDependency(serviceType, services[dependency], typeTrace);
+				typeTrace.RemoveAt(typeTrace.Count - 1);
 			}
 		}
 
@@ -694,6 +698,8 @@ foreach (Type dependency in services[serviceType])
 			instances[serviceHashCode].AddFirst(instance);
 
 			// Update service bridge.
+			if (!brigdes.ContainsKey(serviceHashCode))
+				InjectBridge(serviceType, serviceImplClass, serviceHashCode);
 			RefreshServiceBridge(serviceHashCode, instance);
 
 			return instance;
