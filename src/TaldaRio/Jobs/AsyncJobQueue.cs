@@ -22,18 +22,24 @@ namespace TaldaRio.Jobs
         {
             get
             {
-                if (!activeQueues.ContainsKey(queue))
-                    activeQueues.Add(queue, false);
+                lock (activeQueues)
+                {
+                    if (!activeQueues.ContainsKey(queue))
+                        activeQueues.Add(queue, false);
 
-                return activeQueues[queue];
+                    return activeQueues[queue];
+                }
             }
 
             set
             {
-                if (!activeQueues.ContainsKey(queue))
-                    activeQueues.Add(queue, false);
+                lock (activeQueues)
+                {
+                    if (!activeQueues.ContainsKey(queue))
+                        activeQueues.Add(queue, false);
 
-                activeQueues[queue] = value;
+                    activeQueues[queue] = value;
+                }
             }
         }
 
@@ -118,7 +124,6 @@ namespace TaldaRio.Jobs
                 queue.Clear();
                 // A job that is already running is not stopped. Its callback then finds an empty
                 // queue and leaves the state not busy.
-                Busy = false;
             }
         }
 
