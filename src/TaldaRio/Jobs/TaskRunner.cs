@@ -215,6 +215,7 @@ namespace TaldaRio.Jobs
                 {
                     actions.AddRange(_actions);
                 }
+                int immediateCount = actions.Count;
 
                 lock (_delayed)
                 {
@@ -273,12 +274,17 @@ namespace TaldaRio.Jobs
 
                 // Only jobs that ran are removed. Those from index up were executed, and the
                 // skipped ones stay queued for the next frame. Delayed jobs that were skipped are
-                // not in _actions, so they are lost.
+                // moved to _actions so they run on a later frame.
                 lock (_actions)
                 {
                     for (int i = index; i < actions.Count; i++)
                     {
                         _actions.Remove(actions.ElementAt(i));
+                    }
+
+                    for (int i = immediateCount; i < index; i++)
+                    {
+                        _actions.Add(actions.ElementAt(i));
                     }
 
                 }
