@@ -39,7 +39,7 @@ namespace TaldaRio
             }
             else
             {
-                _previous = Empty;
+                _previous = Empty ?? this;
             }
         }
 
