@@ -137,12 +137,18 @@ namespace TaldaRio
             LoadingProgress.SetBackColor(config.SecondaryColor);
 
             //tip color
-            loadingTipFill.SetColorVal(config.FontStyle.FontColor);
-            loadingTipBackground.SetColorVal(config.FontStyle.ShadowColor);
+            if (loadingTipFill != null)
+            {
+                loadingTipFill.SetColorVal(config.FontStyle.FontColor);
+                loadingTipBackground.SetColorVal(config.FontStyle.ShadowColor);
+            }
 
             //progress color
-            progressLabelFill.SetColorVal(config.FontStyle.FontColor);
-            progressLabelBackground.SetColorVal(config.FontStyle.ShadowColor);
+            if (progressLabelFill != null)
+            {
+                progressLabelFill.SetColorVal(config.FontStyle.FontColor);
+                progressLabelBackground.SetColorVal(config.FontStyle.ShadowColor);
+            }
         }
 
         /// <summary>
