@@ -200,8 +200,8 @@ namespace TaldaRio
 
 		/// <summary>
 		/// Each failed attempt retries with paramsToAdd set to the last array length plus one, so
-		/// the padding grows quickly (1, 3, 5, 11...). A format error that padding can't fix never
-		/// stops recursing.
+		/// the padding grows quickly (1, 3, 5, 11...). A format error that padding can't fix returns
+		/// the unformatted text.
 		/// </summary>
 		private string TryToFormat(string key, object[] args, int paramsToAdd = 1)
 		{
@@ -223,8 +223,26 @@ namespace TaldaRio
 			}
 			catch
 			{
+				if (fixParams.Length >= GetPlaceholderCount(localizations[key]))
+				{
+					return localizations[key];
+				}
 				return TryToFormat(key, args, fixParams.Length + 1);
 			}
+		}
+
+		private static int GetPlaceholderCount(string text)
+		{
+			int needed = 0;
+			foreach (Match m in Regex.Matches(text, @"\{(\d+)"))
+			{
+				int index;
+				if (int.TryParse(m.Groups[1].Value, out index) && index >= needed)
+				{
+					needed = index + 1;
+				}
+			}
+			return needed;
 		}
 
 		public bool TryGet(string key, out string localized, params object[] args)
