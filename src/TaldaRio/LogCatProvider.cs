@@ -83,9 +83,8 @@ namespace TaldaRio
 
         public override int GetHashCode()
         {
-            // This mixes in the object's identity hash, so equal items can produce different hash
-            // codes.
-            return base.GetHashCode() ^ Category.GetHashCode();
+            // Hashes on Category only, so equal items produce the same hash code.
+            return Category.GetHashCode();
         }
 
         public LogCatItem GenerateCopy()
