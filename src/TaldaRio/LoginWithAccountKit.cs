@@ -33,7 +33,8 @@ namespace TaldaRio
                 {
                     if (!string.IsNullOrEmpty(error))
                     {
-                        // On failure the loading popup stays open and the login is not retried.
+                        // On failure the loading popup is closed and the login is not retried.
+                        this.scene.CloseLoading("PopupLoginLoading");
                         this.scene.ShowErrorMessage("PopupLoading.connecting", PopupError.FeedbackType.Error);
                         return;
                     }
