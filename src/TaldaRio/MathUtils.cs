@@ -73,7 +73,7 @@ namespace TaldaRio
 				var vv = polygon.Count - 1;
 				while(v < polygon.Count)
 				{
-					var cross = polygon[v].x * polygon[vv].y - polygon[vv].x * polygon[v].y;
+					var cross = polygon[vv].x * polygon[v].y - polygon[v].x * polygon[vv].y;
 					fTemp += cross;
 					fCenterX += (polygon[v].x + polygon[vv].x) * cross;
 					fCenterY += (polygon[v].y + polygon[vv].y) * cross;
