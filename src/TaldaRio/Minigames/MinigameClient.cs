@@ -26,6 +26,7 @@ namespace TaldaRio.Minigames
 		private int receivedResponses = 0;
 
 		private List<BetBenefits> rewards = new List<BetBenefits> ();
+		private List<int> rewardBetOrder = new List<int> ();
 
 		public AvailableBetWrapper DefaultBet { get; protected set; }
 		public PlayMinigameResponseWrapper PlayLastBetResponse { get; private set; }
@@ -144,9 +145,12 @@ namespace TaldaRio.Minigames
 
 		private void AddRewardForBet (long bet, BenefitWrapper[] benefits)
 		{
-			// Rewards are added in reply order, which need not be the bet order, so
-			// GetBenefitsForBetIndex maps an index only to the n-th reply, not the n-th bet.
-			rewards.Add (new BetBenefits (bet, benefits));
+			// Rewards are kept in bet order whatever the reply order, so once every reply is in,
+			// GetBenefitsForBetIndex maps an index to the n-th bet.
+			int order = Array.FindIndex (bets, b => b.Bet == bet);
+			int position = rewardBetOrder.Count (o => o < order);
+			rewardBetOrder.Insert (position, order);
+			rewards.Insert (position, new BetBenefits (bet, benefits));
 		}
 
 		public AvailableBetWrapper[] GetAvailableBets()
