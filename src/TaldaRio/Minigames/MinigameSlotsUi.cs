@@ -256,9 +256,9 @@ namespace TaldaRio.Minigames
 
         public override void SetReward(MinigameReward reward)
         {
-            // Reads SpinResult[0..2] before the null and length check below, so a short or null
-            // result throws here.
-            PSLog.L(CommonLogCategories.Minigames).Invoke(PSLog.Format("REWARD: {0} --> {1},{2},{3}", reward.Amount, reward.SpinResult[0], reward.SpinResult[1], reward.SpinResult[2]));
+            // Logs SpinResult[0..2] only when the result holds at least three entries.
+            if (reward.SpinResult != null && reward.SpinResult.Length >= 3)
+                PSLog.L(CommonLogCategories.Minigames).Invoke(PSLog.Format("REWARD: {0} --> {1},{2},{3}", reward.Amount, reward.SpinResult[0], reward.SpinResult[1], reward.SpinResult[2]));
             labelPrizeValue.text = reward.Amount.ToStringLocale();
             if (reward.SpinResult != null && widgetColumnsList != null)
             {
