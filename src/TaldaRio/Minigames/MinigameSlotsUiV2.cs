@@ -88,10 +88,10 @@ namespace TaldaRio.Minigames
         
         private void InitializeButtons()
         {
-            buttonDecreaseBet   = GetChildButton("SpriteButtonBetUp");
+            buttonDecreaseBet   = GetChildButton("SpriteButtonBetDown");
             buttonDecreaseBet.OnTouched += OnDecreaseBet;
 
-            buttonIncreaseBet   = GetChildButton("SpriteButtonBetDown");
+            buttonIncreaseBet   = GetChildButton("SpriteButtonBetUp");
             buttonIncreaseBet.OnTouched += OnIncreaseBet;
 
             buttonSpin          = GetChildButton("SpriteLeverBall"   );
@@ -292,9 +292,11 @@ namespace TaldaRio.Minigames
 
         public override void SetReward(TaldaRio.REST.Minigames.MinigameReward reward)
         {
-            // Indexes SpinResult before the null check below, so a reward with fewer than three
-            // results throws here.
-            PSLog.L(CommonLogCategories.Minigames).Invoke(PSLog.Format("REWARD: {0} --> {1},{2},{3}", reward.Amount, reward.SpinResult[0], reward.SpinResult[1], reward.SpinResult[2]));
+            // The spin results are logged only when at least three are present.
+            if ((reward.SpinResult != null) && (reward.SpinResult.Length >= 3))
+            {
+                PSLog.L(CommonLogCategories.Minigames).Invoke(PSLog.Format("REWARD: {0} --> {1},{2},{3}", reward.Amount, reward.SpinResult[0], reward.SpinResult[1], reward.SpinResult[2]));
+            }
 
             labelPrizeValue.text = reward.Amount.ToStringLocale();
             
