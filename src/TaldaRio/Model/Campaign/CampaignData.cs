@@ -287,7 +287,7 @@ namespace TaldaRio.Model.Campaign
         /// Gets the button reject.
         /// </summary>
         /// <value>The button reject.</value>
-        public string ButtonReject { get { return GetString( "ButtonReject", string.Empty ); } }
+        public string ButtonReject { get { return GetString( "buttonReject", string.Empty ); } }
 
         /// <summary>
         /// Returns a <see cref="System.String"/> that represents the current <see cref="TaldaRio.Model.Campaign.ActionTranslationData"/>.
