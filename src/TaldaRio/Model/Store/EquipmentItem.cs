@@ -470,7 +470,7 @@ namespace TaldaRio.Model.Store
             var IndexY = List.FindIndex( item => item.Id == y.Id);
             // Each Comparison result is negated and combined with "|", the earlier steps taking
             // priority. A step yields true for the wanted item, so ~ puts true first.
-            return (~Comparison.Of<bool>(x.Types.Count == 0, y.Types.Count == 0) |
+            return (~Comparison.Of<bool>(x.Types.Count != 0, y.Types.Count != 0) |
 
                    ~Comparison.Of<bool>(UserX != null && UserX.BeingUsed, UserY != null && UserY.BeingUsed) |
 
