@@ -27,7 +27,7 @@ namespace TaldaRio.Model.Twitter
         /// </summary>
         public virtual string Replace( string original )
         {
-            return original.Replace( Text, string.Empty );
+            return string.IsNullOrEmpty( Text ) ? original : original.Replace( Text, string.Empty );
         }
 
         /// <summary>
