@@ -31,12 +31,12 @@ namespace TaldaRio {
 		}
 
 		protected override void PerformActionLogic() {
-			// The linear blend is passed as the interpolator's start value, so the curve runs from
-			// an already moving point toward the end; at Percent 1 both meet at end.r.
-			var r = Interpolator.Eval(startR + ((end.r - startR) * Percent), end.r, Percent);
-			var g = Interpolator.Eval(startG + ((end.g - startG) * Percent), end.g, Percent);
-			var b = Interpolator.Eval(startB + ((end.b - startB) * Percent), end.b, Percent);
-			var a = Interpolator.Eval(startA + ((end.a - startA) * Percent), end.a, Percent);
+			// The interpolator runs each channel from its start value toward the end value;
+			// at Percent 1 it reaches end.r.
+			var r = Interpolator.Eval(startR, end.r, Percent);
+			var g = Interpolator.Eval(startG, end.g, Percent);
+			var b = Interpolator.Eval(startB, end.b, Percent);
+			var a = Interpolator.Eval(startA, end.a, Percent);
 			var result = new Color(r, g, b, a);
 			SetGameObjectColor(result);
 		}
