@@ -19,9 +19,9 @@ namespace TaldaRio {
 		}
 
 		protected override void FetchNodeProperties() {
-			// The space chosen here is the opposite of the one written below; absolut reads local
-			// but writes world.
-			initialRotation = !absolut?GameObject.transform.rotation.eulerAngles.z:GameObject.transform.localRotation.eulerAngles.z;
+			// The space chosen here is the same as the one written below; absolut reads world
+			// and writes world.
+			initialRotation = absolut?GameObject.transform.rotation.eulerAngles.z:GameObject.transform.localRotation.eulerAngles.z;
 			finalRotation = degrees;
 		}
 
