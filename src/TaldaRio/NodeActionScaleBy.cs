@@ -10,6 +10,8 @@ namespace TaldaRio {
 		private float initialScaleY;
 		private float finalScaleX;
 		private float finalScaleY;
+		private float factorX;
+		private float factorY;
 
 		public override void Init(params object[] args) {
 			base.Init(args.GetOrDefault(0, 0f));
@@ -21,15 +23,17 @@ namespace TaldaRio {
 				finalScaleX = args.GetOrDefault(1, 1f);
 				finalScaleY = args.GetOrDefault(2, 1f);
 			}
+			factorX = finalScaleX;
+			factorY = finalScaleY;
 		}
 
 		protected override void FetchNodeProperties() {
 			initialScaleX = GameObject.transform.localScale.x;
 			initialScaleY = GameObject.transform.localScale.y;
-			// The factor fields are overwritten with the target scale, so a second fetch
-			// multiplies again; a repeat with factor 2 from scale 1 goes 1 to 2, then 2 to 8.
-			finalScaleX = initialScaleX*finalScaleX;
-			finalScaleY = initialScaleY*finalScaleY;
+			// The target scale is the scale at each fetch times the stored factors,
+			// so a repeat with factor 2 from scale 1 goes 1 to 2, then 2 to 4.
+			finalScaleX = initialScaleX*factorX;
+			finalScaleY = initialScaleY*factorY;
 		}
 
 
