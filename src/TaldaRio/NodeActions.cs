@@ -57,6 +57,7 @@ namespace TaldaRio
             }
             else
             {
+                sprite = null;
                 initialScaleX = GameObject.transform.localScale.x;
                 initialScaleY = GameObject.transform.localScale.y;
                 initialScaleZ = GameObject.transform.localScale.z;
@@ -135,7 +136,8 @@ namespace TaldaRio
             // to the factory here.
             foreach (NodeAction action in actionQueue)
             {
-                NodeActionFactory.ReleaseNodeAction(action);
+                if (action != runningAction)
+                    NodeActionFactory.ReleaseNodeAction(action);
             }
             actionQueue.Clear();
             if (runningAction != null)
