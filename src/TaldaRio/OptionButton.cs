@@ -148,6 +148,10 @@ namespace TaldaRio
 
 			if( select )
 			{
+				if( index <= SelectedIndex )
+				{
+					SelectedIndex++;
+				}
 				Select( index );
 			}
 			else
@@ -260,7 +264,7 @@ namespace TaldaRio
 		{
 			// Out-of-range indices wrap through Utils.Mod with the option count, so -1 with 3
 			// options reaches the last item when Cycle allows it.
-			SelectedIndex = SelectedIndex >= 0 && SelectedIndex < options.Count ? SelectedIndex : Utils.Mod( SelectedIndex, options.Count );
+			SelectedIndex = SelectedIndex >= 0 && SelectedIndex < options.Count ? SelectedIndex : Cycle ? Utils.Mod( SelectedIndex, options.Count ) : Mathf.Min( Mathf.Max( SelectedIndex, 0 ), options.Count - 1 );
 		}
 
 		void UpdateOptionButton()
