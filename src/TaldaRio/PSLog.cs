@@ -24,11 +24,15 @@ namespace TaldaRio {
 		public delegate void DebugLogger(string message);
 		static DebugLogger noop = logNoop;
 		/// <summary>
-		/// Debug has no entry here, so Log() always returns noop for Debug and Debug-level messages
-		/// are never emitted.
+		/// Maps each log type to the UnityEngine.Debug method that emits it; Debug-level messages
+		/// go out through UnityEngine.Debug.Log.
 		/// </summary>
 		static Dictionary<ELogType, DebugLogger> loggermap = new Dictionary<ELogType, DebugLogger>()
 		{
+			{
+				ELogType.Debug,
+				UnityEngine.Debug.Log
+			},
 			{
 				ELogType.Log,
 				UnityEngine.Debug.Log
