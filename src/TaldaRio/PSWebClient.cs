@@ -404,7 +404,7 @@ namespace TaldaRio
 
 				PSLog.D(CommonLogCategories.HTTPVerbose, true).Invoke(PSLog.Format("GET request url:{0}", ()=> new object[]{url}));
 
-				var data = Encoding.UTF8.GetBytes(DownloadString(url));
+				var data = DownloadData(url);
 
 				result = new PSWebResponse(this, null).SetResult(data);
 
@@ -615,6 +615,7 @@ namespace TaldaRio
 			PSWebResponse webResponse = null;
 			try 
 			{
+				nextHeaders				= headers;
 				var request 			= GetWebRequest(new Uri(url));
 				request.Method			= "POST";
 				// The tick count makes the boundary differ on each upload; parts use "--" plus the
@@ -646,8 +647,8 @@ namespace TaldaRio
 						requestStream.Write(buffer, 0, buffer.Length);
 						buffer = Encoding.ASCII.GetBytes(string.Format("Content-Type: {0}{1}{1}", file.ContentType, Environment.NewLine));
 						requestStream.Write(buffer, 0, buffer.Length);
-                        // Streams are read from their current position, so a retried upload sends
-                        // whatever remains after the failed attempt.
+                        // Seekable streams are rewound so a retried upload sends the whole file.
+                        if (file.Stream.CanSeek) { file.Stream.Position = 0; }
                         Utils.CopyTo(file.Stream, requestStream);
 						buffer = Encoding.ASCII.GetBytes(Environment.NewLine);
 						requestStream.Write(buffer, 0, buffer.Length);
