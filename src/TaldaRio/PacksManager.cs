@@ -78,9 +78,8 @@ namespace TaldaRio
                 var data = response.FromJSONString();
                 // CreateOrNull can hand back null, so onSuccess may receive a null pack.
                 var pack = SFSObjectWrapper<StorePack>.CreateOrNull(data);
-                // Invoke is used here, so a null onSuccess, the declared default, throws once the
-                // response arrives.
-                onSuccess.Invoke(pack);
+                // onSuccess is only invoked when supplied, since its declared default is null.
+                if (onSuccess != null) onSuccess(pack);
             }, onError);
         }
         
@@ -96,8 +95,8 @@ namespace TaldaRio
             {
                 // Each array entry becomes one StorePack, in server order.
                 var pack = SFSObjectWrapper<StorePack>.CreateFromArray(response);
-                // As above, onSuccess must be supplied despite its null default.
-                onSuccess.Invoke(pack);
+                // As above, onSuccess may be omitted.
+                if (onSuccess != null) onSuccess(pack);
             }, onError);
         }
 
