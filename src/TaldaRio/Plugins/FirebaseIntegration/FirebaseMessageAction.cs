@@ -114,7 +114,7 @@ namespace TaldaRio.Plugins.FirebaseIntegration
             Scene current = GameController.GetCurrentScene();
             // A message with no user id is ready in any scene; others wait for a lobby or game
             // scene.
-            return (this.handle.IdUser == 0 || (current.IsLobby || current.IsGame));
+            return (this.handle.IdUser == 0 || (current != null && (current.IsLobby || current.IsGame)));
         }
 
         public void Ignore()
