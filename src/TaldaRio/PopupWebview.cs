@@ -142,7 +142,7 @@ namespace TaldaRio
         void OnWebViewLoadComplete(bool success, string errorMessage)
         {
             PSLog.L(LOG_CATEGORY)(PSLog.Format(":PopupWebview OnWebViewLoadComplete: success: {0}, errorMessage: {1}", success, errorMessage));
-            ChangeVisibility(success);
+            ChangeVisibility(success && !covering.Exists(p => p != this));
         }
 
         public override void IntroTween()
@@ -234,7 +234,7 @@ namespace TaldaRio
             // The native view is hidden while the app is paused and shown again through the normal
             // path on resume.
             if (pauseStatus) widgetWebview.Visible = false;
-            else ChangeVisibility(true);
+            else ChangeVisibility(!covering.Exists(p => p != this));
         }
     }
 
