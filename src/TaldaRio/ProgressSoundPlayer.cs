@@ -19,7 +19,7 @@ namespace TaldaRio
         {
             this.shouter = GameClient.Instance.Shouter;
             // If there is no shouter or bank, numProgressSounds stays 0 and every SetProgress call
-            // uses the generic shout.
+            // uses the generic shout once a shouter is available.
             ShouterBank shouterBank = this.shouter != null ? this.shouter.GetShouterBank(this.progressShouterKey.Name()) : null;
 
             if (this.shouter == null || shouterBank == null)
@@ -31,6 +31,14 @@ namespace TaldaRio
         }
         public void SetProgress(int progress)
         {
+            if (this.shouter == null)
+            {
+                this.shouter = GameClient.Instance.Shouter;
+                if (this.shouter == null)
+                {
+                    return;
+                }
+            }
             if (progress == 0 && playSoundOnProgress0)
             {
                 // Progress 0 returns early, so the completion sound is skipped even when maxValue
