@@ -891,6 +891,7 @@ public class ProjectSettings : BaseSettings<ProjectSettings> {
 		{
 			RuntimeSettingsEntry copy = new RuntimeSettingsEntry();
 			copy.Environment = Environment;
+			copy.BuildType = BuildType;
 			return copy;
 		}
 	}
