@@ -56,22 +56,22 @@ namespace TaldaRio.Properties
 
         public static bool GetBool(string propertyName, string key, bool defaultValue)
         {
-            return Instance.instance.Get(key, defaultValue);
+            return Instance.instance.Get($"{propertyName}.{key}", defaultValue);
         }
 
         public static int GetInt(string propertyName, string key, int defaultValue)
         {
-            return Instance.instance.Get(key, defaultValue);
+            return Instance.instance.Get($"{propertyName}.{key}", defaultValue);
         }
 
         public static float GetFloat(string propertyName, string key, float defaultValue)
         {
-            return Instance.instance.Get(key, defaultValue);
+            return Instance.instance.Get($"{propertyName}.{key}", defaultValue);
         }
 
         public static string GetString(string propertyName, string key, string defaultValue)
         {
-            return Instance.instance.Get(key, defaultValue);
+            return Instance.instance.Get($"{propertyName}.{key}", defaultValue);
         }
     }
 
