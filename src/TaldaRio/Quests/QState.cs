@@ -152,7 +152,7 @@ namespace TaldaRio.Quests
                         // An accepted path whose destination still needs atoms is kept as a
                         // candidate and the next transition is tried.
                         if (lastValidResult.Completion != QStateCompletion.MoreAtomsRequired)
-                            return BuildResult(lastValidResult.Completion, fromTransitionResult, lastToResult);
+                            return BuildResult(lastValidResult, fromTransitionResult);
 
                         break;
                     case QStateCompletion.Rejected:
