@@ -16,7 +16,7 @@ namespace TaldaRio.Quests
         {
             if (x.UserMission == null)
             {
-                return 1;
+                return y.UserMission == null ? 0 : 1;
             }
             else if (y.UserMission == null)
             {
