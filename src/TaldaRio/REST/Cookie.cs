@@ -80,14 +80,15 @@ namespace TaldaRio.REST
 			if (restResponse.IsInvalidToken && sendCount == 1) {
 				PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.Connection.Reconnect(DisconnectionFlag.ClearToken, (ok) => { Send(); });
 				PSLog.E(CommonLogCategories.RESTClient, true)(PSLog.Format($"Invalid token for REST call! Resending!"));
+				return;
 			}
 			// Resets the count so a later token expiry on a reused request can retry again.
 			if (restResponse.IsSuccess)
 				sendCount = 0;
 
 			try {
-				// The caller still gets the invalid-token response even while a resend is pending,
-				// so it may be called twice for one request.
+				// The caller gets the response only when no resend is pending, so it is called
+				// once for one request.
 				if (onCompleted != null)
 					onCompleted(restResponse);
 			} catch (Exception ex) {
