@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 
 namespace TaldaRio.REST.Minigames
 {
@@ -37,12 +38,17 @@ namespace TaldaRio.REST.Minigames
 
 		public override int GetHashCode ()
 		{
-			return Symbols.GetHashCode ();
+			int hash = Multiplier.GetHashCode ();
+			if (Symbols != null)
+				foreach (int s in Symbols)
+					hash = hash * 31 + s;
+			return hash;
 		}
 
 		public bool Equals (PaytableCombinationWrapper other)
 		{
-			return other != null && this.Multiplier == other.Multiplier && this.Symbols == other.Symbols;
+			return other != null && this.Multiplier == other.Multiplier
+				&& (this.Symbols == other.Symbols || (this.Symbols != null && other.Symbols != null && this.Symbols.SequenceEqual (other.Symbols)));
 		}
 
 	}
