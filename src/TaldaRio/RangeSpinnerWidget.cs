@@ -91,9 +91,8 @@ namespace TaldaRio
         //@param newIndex the index of the Value to set.
         public bool TryUpdateValue(int newIndex)
         {
-            // Only the upper bound is checked; a negative index throws, so the -1 from
-            // GetNextPosibleStep must not reach here.
-            if (newIndex >= this.Values.Length)
+            // Both bounds are checked, so the -1 from GetNextPosibleStep is rejected here.
+            if (newIndex < 0 || newIndex >= this.Values.Length)
             {
                 return false;
             }
@@ -123,10 +122,10 @@ namespace TaldaRio
         public void TryUpdateMaxPossibleValue()
         {
             // The loop only caps the number of attempts; each pass steps right from the current
-            // index, so it stops at the first veto or at the end. With CycleRight set it can wrap
-            // back to the start.
+            // index, so it stops at the first veto or at the last index, without wrapping back
+            // to the start.
             for (int i = this.CurrentValueIndex; i < this.Values.Length; i++) {
-                if (!TryUpdateValue(true)) {
+                if (this.CurrentValueIndex >= this.Values.Length - 1 || !TryUpdateValue(true)) {
                     break;
                 }
             }
@@ -175,9 +174,8 @@ namespace TaldaRio
         // finds the first possible value from the top of the list
         private int FindFirstPossibleFromTop()
         {
-            // Stops at i > 0, so index 0 is never tested and -1 comes back even when Values[0]
-            // would pass.
-            for (var i = Values.Length - 1; i > 0; i--) {
+            // Tests every index down to 0; -1 comes back only when no value passes.
+            for (var i = Values.Length - 1; i >= 0; i--) {
                 var newValue = Values [i];
 
                 if (mNewValueValidatorInternal != null && !mNewValueValidatorInternal(newValue)) {
