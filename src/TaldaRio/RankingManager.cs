@@ -29,14 +29,14 @@ namespace TaldaRio
 
 		/// <summary>
 		/// Uses the legacy server-message flow when the new ranking is off; otherwise a loaded
-		/// league list decides whether the cached path can be used.
+		/// league list and last week's ranking decide whether the cached path can be used.
 		/// </summary>
 		public static void RequestRanking()
 		{
 			if (!IsNewRankingActive)
 				GameClient.Instance.RequestRankingStatus();
 			else {
-				bool cachedResult = Instance.leagueResult != null;
+				bool cachedResult = Instance.leagueResult != null && Instance.lastWeekRankingResult != null;
 				if (cachedResult)
 					RequestRankingCached();
 				else
@@ -71,8 +71,8 @@ namespace TaldaRio
 		{
 			RankingApiRequests.GetLeagues(0, 50, leaguesPagination => {
 
-				// Leagues are stored before the rankings arrive, so a later call takes the cached
-				// path even if this chain stopped partway.
+				// Leagues are stored before the rankings arrive; the cached path also needs last
+				// week's ranking, so a chain that stopped partway is fetched again next time.
 				Instance.leagueResult = leaguesPagination;
 
 				var league = Instance.leagueResult.Values[0];
