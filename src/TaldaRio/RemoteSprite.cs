@@ -323,18 +323,18 @@ namespace TaldaRio
                 else
                 {
                     Debug.LogWarning(":RemoteSprite: Failed to download sprite. Not a valid texture");
+                    Clear();
                     if (onFinished != null) {
                         onFinished(false);
                     }
-                    Clear();
                 }
             }
             else
             {            
+                Clear();
                 if (onFinished != null) {
                     onFinished(false);
                 }
-                Clear();
             }
         }
 
@@ -350,7 +350,7 @@ namespace TaldaRio
         {
             base.OnDie();
             Clear(true);
-            // Set after Clear, so downloads still pending see it and apply nothing to the
+            // Set after Clear, so downloads started later see it and apply nothing to the
             // destroyed renderer.
             AlreadyDead = true;
             PersistentEventManager<GlobalEventManager>.RemoveListener<OnDownloadCacheCleared>(RefreshSprite);
@@ -367,6 +367,13 @@ namespace TaldaRio
         // Clears the RemoteTexture and hides the RemoteRenderer
         public virtual void Clear(bool destroyRenderer = false, bool unloadResources = false)
         {
+            // a download still pending now finds a different nonce and is ignored
+            nounce++;
+            if(this.spinner != null)
+            {
+                this.spinner.Stop();
+                this.spinner.SetActive(false);
+            }
             if (RemoteRenderer != null)
             {
                 if (destroyRenderer) {
