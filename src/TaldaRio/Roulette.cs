@@ -401,6 +401,7 @@ namespace TaldaRio
 				RotateBody(-angles);
 			}
 
+			updatingSlice = false;
 			UpdateCurrentSlice();
 		}
 
