@@ -66,7 +66,7 @@ namespace TaldaRio
         /// Only counts while collisions are enabled; the kick speed is three times the wheel's
         /// velocity, so a velocity of 40 gives 120 degrees per second.
         /// </summary>
-        void OnTriggerEnter(Collider other)
+        void OnTriggerEnter2D(Collider2D other)
         {
             if (HasCollisions())
             {
