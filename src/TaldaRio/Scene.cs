@@ -1092,13 +1092,17 @@ namespace TaldaRio
         public void OnReceivedNewListFriends(List<FriendExtract> friends)
         {
             // With no friends and a friend list widget present, the empty label is shown and
-            // nothing else happens; with no widget, the loop below still runs and needs a non-null
-            // list.
+            // nothing else happens; with no widget, a null list returns and an empty one still
+            // runs the code below.
             if (friends == null || friends.Count <= 0)
             {
                 if (GameClient.Instance.FriendListWidget())
                 {
                     FriendListManager.Instance.WidgetFriendList.SetActiveFriendsLabel(true);
+                    return;
+                }
+                if (friends == null)
+                {
                     return;
                 }
             }
