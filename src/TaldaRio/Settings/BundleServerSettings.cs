@@ -54,7 +54,9 @@ namespace TaldaRio.Settings {
             cachedMasterBundles.Clear();
             // Local bundles go in first, so with AddUniqueRange a server bundle with the same name
             // does not replace the local entry.
-            cachedMasterBundles.AddRange(localMasterBundles);
+            if (localMasterBundles != null) {
+                cachedMasterBundles.AddRange(localMasterBundles);
+            }
             cachedMasterBundles.AddUniqueRange(masterBundles);
         }
     }
