@@ -53,10 +53,9 @@ namespace TaldaRio.Settings
 		{
 			get
 			{
-				// The cast instance is cached once. Initializing a second group of the same type
-				// afterwards changes the instance field, but Instance keeps returning the first
-				// one.
-				if(cachedInstance == null)
+				// The cast instance is cached, and the cache is refreshed when a newer group of
+				// the same type has been initialized since.
+				if(cachedInstance == null || !ReferenceEquals(cachedInstance, instance))
 				{
 					cachedInstance = (TSettingsGroup)instance;
 				}
