@@ -93,7 +93,7 @@ namespace TaldaRio.Settings
 			{
 				// Children are always serialized data only; the wrapping key here is the
 				// dictionary key.
-				dataHash.Add(kvp.Key, kvp.Value.ToHash(true));
+				dataHash.Add(kvp.Key, kvp.Value.ToHash(true, withDefaults));
 			}
 
 			if (dataOnly || string.IsNullOrEmpty(Name))
