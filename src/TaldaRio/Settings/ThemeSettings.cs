@@ -23,10 +23,10 @@ namespace TaldaRio.Settings
 		[HashableField("startup_set_name", null, "StartupPreloadSetName")]
 		private string startupPreloadSetName;
 		/// <summary>
-		/// The serialized key starts with a backtick, so stored data must use that exact key to
+		/// The serialized key is the plain name, so stored data must use that exact key to
 		/// match this field.
 		/// </summary>
-		[HashableField("`startup_blocking_preload", false, "BlockingStartupPreload")]
+		[HashableField("startup_blocking_preload", false, "BlockingStartupPreload")]
 		[SerializeField]
 		private bool blockingStartupPreload;
 		
