@@ -122,9 +122,9 @@ namespace TaldaRio.Settings
 					toProcess.Add( item.Value );
 				}
 			}
-			// The finish callback is kept only if something matched. With no matches and an empty
-			// queue, the queue drains at once, so this onFinished is never called.
-			if( onFinished != null && toProcess.Count > 0 )
+			// The finish callback is kept even if nothing matched. With no matches and an empty
+			// queue, the queue drains at once and onFinished is called straight away.
+			if( onFinished != null )
 			{
 				onBulkActionFinished += onFinished;
 			}
