@@ -11,6 +11,7 @@ namespace TaldaRio
     {
         private static readonly Dictionary<int, int> sharedDict = new Dictionary<int, int>();
         private int pointeeHash = 0;
+        private bool disposed = false;
 
         protected SharedPointer(TPointee pointee)
         {
@@ -55,6 +56,12 @@ namespace TaldaRio
         {
             lock(sharedDict)
             {
+                if(this.disposed)
+                {
+                    return;
+                }
+
+                this.disposed = true;
                 try
                 {
                     var hash = this.pointeeHash;
