@@ -146,7 +146,7 @@ namespace TaldaRio
 
 		protected void CleanupShout(Enum shout)
 		{
-			CleanupShout (shout.Name ());
+			CleanupShout (shout.Name ().ToLowerInvariant ());
 		}
 		#endregion
 	}
