@@ -60,7 +60,6 @@ namespace TaldaRio
         public static void InitializeStatic()
         {
             T initInit = Instance;
-            initInit.Initialize();
         }
 
         protected Singleton()
