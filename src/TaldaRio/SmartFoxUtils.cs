@@ -60,7 +60,7 @@ namespace TaldaRio
         /// </summary>
         public static Action ManagedSocketDisconnectAndReconnect(SmartFox smartfox)
         {
-            if (smartfox.Version.Equals(LAST_SUPPORTED_VERSION))
+            if (!smartfox.Version.Equals(LAST_SUPPORTED_VERSION))
                 throw new RuntimeException(string.Format("Please review this code after updating the smartfox libraries: supported {0} current {1}", LAST_SUPPORTED_VERSION, smartfox.Version));
             // Initialize reflection stuff if needed
             InitSocketClientInfo(smartfox);
