@@ -208,7 +208,7 @@ namespace TaldaRio
         /// </summary>
         private bool PreLoadColection(tk2dBaseSprite sprite, string collectionName)
         {
-            LoadedCollectionName = CollectionIDName;
+            LoadedCollectionName = collectionName;
 
             var collection = AssetBundleManager.Instance.LoadCollection(LoadedCollectionName);
 
@@ -262,7 +262,7 @@ namespace TaldaRio
             var sprite = GetSprite();
             var spriteName = GetSpriteName();
 
-            return PostLoad(sprite != null && sprite.Collection.GetSpriteIdByName(spriteName) != -1 && sprite.SetSprite(spriteName), sprite != null && sprite.Collection != null ? sprite.Collection.name : "None");
+            return PostLoad(sprite != null && sprite.Collection != null && sprite.Collection.GetSpriteIdByName(spriteName) != -1 && sprite.SetSprite(spriteName), sprite != null && sprite.Collection != null ? sprite.Collection.name : "None");
         }
 
         /// <summary>
