@@ -101,7 +101,7 @@ namespace TaldaRio.States
         {
             // The run ends when ForceTerminate is set or index has moved past the input.
             bool reachEnd = ForceTerminate || !input.InRange(index);
-            if(remainingSteps != 0 && !reachEnd)
+            if(steps != 0 && !reachEnd)
             {
                 DataDrivenState ddstateAux = null;
                 int nextIndex = index;
