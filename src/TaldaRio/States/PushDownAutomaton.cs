@@ -27,10 +27,13 @@ namespace TaldaRio.States
         {
             if (states.ContainsKey(id))
             {
-                // Removes the whole id entry after popping, discarding any states pushed below the
-                // top.
+                // Removes the id entry only once its stack is empty, exposing any state pushed below
+                // the top.
                 states[id].Pop();
-                states.Remove(id);
+                if (states[id].Count == 0)
+                {
+                    states.Remove(id);
+                }
                 return true;
             }
 
