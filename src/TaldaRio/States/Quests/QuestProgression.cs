@@ -98,6 +98,10 @@ namespace TaldaRio.States.Quests
         public bool UpdateQuest(DataDrivenStateAtom Activity, object payLoad=null)
         {
             var ret= false;
+            if (State == QuestState.InProgress)
+            {
+                LoadQuest();
+            }
             // Inputs acts as a watch list when Blacklist is false and as an ignore list when it is
             // true.
             if (quest &&
