@@ -66,6 +66,11 @@ namespace TaldaRio
             StoreApiRequests.GetCollections(delegate(Hashtable items)
             {
                 StoreItemsCollection collectionData = SFSObjectWrapper<StoreItemsCollection>.CreateOrNull(items);
+                if (collectionData == null)
+                {
+                    onError.SafeInvoke("Could not parse collections response");
+                    return;
+                }
                 // Replaced in full on each response, so providers from an earlier response are
                 // discarded.
                 StoreItemLists.Clear();
@@ -96,6 +101,11 @@ namespace TaldaRio
                 // Cleared before parsing, so a response that fails to parse leaves the list empty.
                 InventoryItemList.Clear();
                 EquipmentInventories inventory = SFSObjectWrapper<EquipmentInventories>.CreateOrNull(items);
+                if (inventory == null)
+                {
+                    onError.SafeInvoke("Could not parse inventory response");
+                    return;
+                }
                 foreach (var data in inventory.Inventories)
                 {
                     StoreItemListProvider storeData = StoreItemLists.Find(x => x.Id == data.storeCollection.Id);
