@@ -79,7 +79,7 @@ namespace TaldaRio
 		}
 
 		/// <summary>
-		/// The pattern is built from the current culture's decimal separator, and only 0–3 decimals
+		/// The output uses the current culture's decimal separator, and only 0–3 decimals
 		/// are supported; any other count uses 2. For example, 1234567 with 2 decimals gives
 		/// "1.23M".
 		/// </summary>
@@ -94,16 +94,16 @@ namespace TaldaRio
 					number = "0";
 					break;
 				case 1:
-					number = "0" + info.NumberFormat.NumberDecimalSeparator + "#";
+					number = "0.#";
 					break;
 				case 2:
-					number = "0" + info.NumberFormat.NumberDecimalSeparator + "##";
+					number = "0.##";
 					break;
 				case 3:
-					number = "0" + info.NumberFormat.NumberDecimalSeparator + "###";
+					number = "0.###";
 					break;
 				default:
-					number = "0" + info.NumberFormat.NumberDecimalSeparator + "##";
+					number = "0.##";
 					break;
 			}
 
