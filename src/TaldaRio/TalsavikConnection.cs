@@ -172,7 +172,7 @@ public class TalsavikConnection {
         PSLog.W(CONN_LOG_CATEGORY).Invoke(PSLog.Format(CONN_LOG_CATEGORY, "Connection may be lost"));
 
         Req.RequestMaintenanceStatus((bool? maintenance) => {
-            if (maintenance == null) {
+            if (maintenance == null || maintenance.Value) {
                 if (currentJob != null) {
                     PSLog.W(CONN_LOG_CATEGORY).Invoke(PSLog.Format(CONN_LOG_CATEGORY, "Connection has been lost, but a connection job is already running"));
                 }
@@ -185,13 +185,14 @@ public class TalsavikConnection {
     }
 
     /// <summary>
-    /// Below Connected there is no socket to protect, so pauses change nothing. A pause drops only
+    /// Below Connected there is no socket to protect, so pauses change nothing, except that a resume
+    /// still finishes a pause already in progress. A pause drops only
     /// the SFS socket. Requests queued during the pause are replayed once the reconnect job ends,
     /// whatever its result.
     /// </summary>
     public void DisconnectOnApplicationPause(bool pauseStatus) {
         PSLog.L(CONN_LOG_CATEGORY).Invoke(PSLog.Format(CONN_LOG_CATEGORY, "Pause Status: {0}", pauseStatus));
-        if (GetConnectionState() < ConnectionState.Connected) {
+        if (GetConnectionState() < ConnectionState.Connected && (pauseStatus || !IsPausedInProgress)) {
             return;
         }
         if (pauseStatus) {
