@@ -25,7 +25,7 @@ namespace TaldaRio
 
         public static bool IsMaintenanceError(this TalsavikCredentials.Error error)
         {
-            return error.ErrorCode >= TalsavikCredentials.ErrorCode.Maintenance;
+            return error.ErrorCode == TalsavikCredentials.ErrorCode.Maintenance || error.IsNetworkError();
         }
 
         public static bool IsInvalidPassword(this TalsavikCredentials.Error? error)
