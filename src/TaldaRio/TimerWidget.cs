@@ -123,7 +123,7 @@ namespace TaldaRio
             {
                 // Right runs from 1 down to 0 as time passes; Left runs 0 up to 1. E.g. 3000 ms
                 // left of 12000 gives 0.25 Right or 0.75 Left.
-                var progress = timeOver ? ((this.Direction == ProgressDirection.Right) ? 1.0f : 0.0f) : (this.Direction == ProgressDirection.Right) ? ((float)left / this.Duration) : 1.0f - ((float)left / this.Duration);
+                var progress = timeOver ? ((this.Direction == ProgressDirection.Right) ? 0.0f : 1.0f) : (this.Direction == ProgressDirection.Right) ? ((float)left / this.Duration) : 1.0f - ((float)left / this.Duration);
                 this.alphaParam.FloatVal = Mathf.Clamp01(progress);
             }
 
