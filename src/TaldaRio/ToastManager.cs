@@ -86,6 +86,7 @@ namespace TaldaRio
             WidgetToast[] toasts = showingToasts.ToArray();
             foreach (WidgetToast toast in toasts)
             {
+                toast.Last = true;
                 DismissToast(toast);
             }
         }
