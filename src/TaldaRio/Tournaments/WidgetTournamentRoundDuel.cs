@@ -18,6 +18,7 @@ namespace TaldaRio.Tournaments
                 return;
             }
 
+            gameObject.SetActive(true);
             WidgetTournamentPlayer player1 = GetChildGameObject("Player1").GetComponent<WidgetTournamentPlayer>();
             WidgetTournamentPlayer player2 = GetChildGameObject("Player2").GetComponent<WidgetTournamentPlayer>();
 
@@ -39,6 +40,10 @@ namespace TaldaRio.Tournaments
             if (game.Players.Count > 0 && game.Players[0].Winner)
             {
                 GetComponent<tk2dBaseSprite>().scale = new Vector3(-1,1,1);
+            }
+            else
+            {
+                GetComponent<tk2dBaseSprite>().scale = new Vector3(1,1,1);
             }
         }
     }
