@@ -181,6 +181,7 @@ namespace TaldaRio {
       // worker is running and one must be started here; otherwise the running worker's completion
       // callback picks this entry up.
       if (pendingTravels.Count == 1) {  // We will only be 1 if we are not already traveling
+        interrupt = false;
         ProcessTravelQueue();
       }
     }
