@@ -32,8 +32,19 @@ namespace TaldaRio.UI.Achievements
         protected override void UpdateElements()
         {
             base.UpdateElements();
-            // Each update adds new subcategory widgets and keeps earlier ones, so repeated updates
-            // add more.
+            // Each update removes earlier subcategory widgets before adding new ones.
+            foreach ( var spawnedSubcategory in spawnedSubcategories )
+            {
+                if ( spawnedSubcategory == null )
+                {
+                    continue;
+                }
+                var oldGo = spawnedSubcategory.gameObject;
+                oldGo.SetActive( false );
+                oldGo.transform.SetParent( null, false );
+                UnityEngine.Object.Destroy( oldGo );
+            }
+            spawnedSubcategories.Clear();
             SpawnSubcategories();
         }
 
