@@ -41,8 +41,11 @@ namespace TaldaRio.UI.Achievements
                 }
             }
 
-            // Each call spawns a full new set of achievement widgets.
-            SpawnAchievements();
+            // Achievement widgets are spawned only once.
+            if ( spawnedAchievements.Count == 0 )
+            {
+                SpawnAchievements();
+            }
         }
 
         private void SpawnAchievements()
