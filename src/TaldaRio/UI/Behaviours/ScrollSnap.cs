@@ -138,6 +138,10 @@ namespace TaldaRio.UI.Behaviours
         {
             scrolRegion = gameObject.GetComponent<ScrollRegion>();
 
+            scrolRegion.OnDrag -= OnDrag;
+            scrolRegion.OnEndDrag -= OnEndDrag;
+            scrolRegion.OnPositionChanged -= OnPositionChanged;
+
             scrolRegion.OnDrag += OnDrag;
             scrolRegion.OnEndDrag += OnEndDrag;
             scrolRegion.OnPositionChanged += OnPositionChanged;
@@ -152,8 +156,8 @@ namespace TaldaRio.UI.Behaviours
         /// </summary>
         public void Reload()
         {
-            // Start subscribes to the region events again, so each Reload adds another handler for
-            // OnDrag, OnEndDrag and OnPositionChanged.
+            // Start removes the region event handlers before adding them, so each Reload keeps a
+            // single handler for OnDrag, OnEndDrag and OnPositionChanged.
             Start();
         }
 
