@@ -29,8 +29,8 @@ namespace TaldaRio.UI.Friends
 		}
 
 		/// <summary>
-		/// Bars are reused by index and only created past the current count; extra bars are kept
-		/// when the new list is shorter.
+		/// Bars are reused by index and only created past the current count; extra bars are kept,
+		/// hidden, when the new list is shorter.
 		/// </summary>
 		public void UpdateFriends(List<FriendExtract> friendList)
 		{
@@ -53,8 +53,15 @@ namespace TaldaRio.UI.Friends
 				else
 				{
 					GameObject obj = friendBars[i];
+					obj.SetActive(true);
 					obj.GetComponent<WidgetFriendBar>().Init(fe);
 				}
+			}
+
+			for(int i = friendList.Count; i < friendBars.Count; i++)
+			{
+				if(friendBars[i] == selectedBar) BarUnselected();
+				friendBars[i].SetActive(false);
 			}
 		}
 			
