@@ -29,10 +29,13 @@ namespace TaldaRio.UI.Friends
 		}
 
 		/// <summary>
-		/// Every call adds new bars after those already held; none are reused or removed.
+		/// Every call replaces the bars already held with new ones.
 		/// </summary>
 		public void UpdateMatches(List<Game> gameList)
 		{
+			foreach(GameObject bar in matchBars) UnityEngine.Object.Destroy(bar);
+			matchBars.Clear();
+			selectedBar = null;
 			for(int i = 0; i < gameList.Count; i++)
 			{
 				Game game = gameList[i];
