@@ -184,10 +184,7 @@ namespace TaldaRio.UI.Friends
 		{
 			base.OnTouchBegan(input);
 
-			if (CheckOutside(input.TouchPos))
-			{
-				isOutside = true;
-			}
+			isOutside = CheckOutside(input.TouchPos);
 		}
 
 		protected override void OnTouchEnded(UITypes.InputData input)
