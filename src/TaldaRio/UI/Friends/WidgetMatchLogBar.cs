@@ -69,17 +69,21 @@ namespace TaldaRio.UI.Friends
 			spriteGame.SetSprite(string.Format("{0}", newGameInfo.VideoGame.Id));
 			labelTitle.color = !isLocalPlayerWinner ? LossColor : WinColor;
 
-			// Only avatars.Length avatars exist, so when a match has more players the loop hides
-			// avatars counting down from the last slot, one per extra player; extra players never
+			// Only avatars.Length avatars exist, so when a match has fewer players the loop hides
+			// avatars counting down from the last slot, one per unused slot; extra players never
 			// get an avatar.
-			var missing = GameInfo.UserGameCoinsList.Count - avatars.Length;
+			var missing = avatars.Length - GameInfo.UserGameCoinsList.Count;
 
-			var currentAvatarIndex = GameInfo.UserGameCoinsList.Count - 1;
+			var currentAvatarIndex = avatars.Length - 1;
+
+			// A reused bar shows again the slots an earlier, smaller match hid.
+			for (var i = 0; i < avatars.Length; i++)
+				avatars[i].SetActive(true);
 
 			while (missing > 0)
 			{
-				// Indices above the last slot are clamped to it; with 6 players the loop hides
-				// slots 3 and 3.
+				// Indices above the last slot are clamped to it; with 2 players the loop hides
+				// slots 3 and 2.
 				int AvatarIndex = currentAvatarIndex <= avatars.Length - 1 ? currentAvatarIndex : avatars.Length - 1;
 
 				avatars[AvatarIndex].SetActive(false);
