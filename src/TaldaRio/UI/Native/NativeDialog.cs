@@ -52,7 +52,7 @@ namespace TaldaRio.UI.Native {
 		void Init (string _title, string _content, Action<bool> callback, string _acceptText, string _cancelText, bool _closeOnResult){
 			this.MakePersistent();
 
-			buttonCancel.gameObject.SetActive(false);
+			buttonCancel.gameObject.SetActive(true);
 
 			// With closeOnResult false, OK reports true but leaves the dialog open; Cancel always
 			// closes it.
