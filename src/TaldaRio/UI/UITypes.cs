@@ -161,12 +161,12 @@ namespace TaldaRio.UI
             }
 
             /// <summary>
-            /// The range is ignored and the whole list is returned. The cast gives null unless the
-            /// list is literally a List of IDataProvider.
+            /// The range is ignored and the whole list is returned. Unless the list is literally a
+            /// List of IDataProvider, a converted copy is returned.
             /// </summary>
             public virtual List<UITypes.IDataProvider> GetData(Pair<int, int> range)
             {
-                return this.data as List<UITypes.IDataProvider>;
+                return (this.data as List<UITypes.IDataProvider>) ?? ((this.data == null) ? null : this.data.ConvertAll<UITypes.IDataProvider>(item => item));
             }
 
             public virtual List<T> GetListData(Pair<int, int> range = null)
