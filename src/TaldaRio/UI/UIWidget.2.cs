@@ -30,6 +30,11 @@ namespace TaldaRio.UI
             where T : UIWidget
         {
             PersistentSingleton<GameController, ShowInHierarchyNoSpawn>.Instance.StartCoroutine(PersistentSingleton<UIWidgetManager, ReuseGameObject>.Instance.LoadTemplate<T>(delegate(GameObject go) {
+                if (go == null)
+                {
+                    onCreated(null);
+                    return;
+                }
                 T component = UnityEngine.Object.Instantiate<GameObject>(go).GetComponent<T>();
                 DebugUtils.Assert(component != null, "The {0} template does not contain a {0} behaviour!", new object[] { typeof(T) });
                 if ((component != null) && (parent != null))
