@@ -55,16 +55,15 @@ namespace TaldaRio.UI
                     }
                     else
                     {
-                        // When Cache is set, the template is cached and a pool is created for it;
-                        // without Cache the widget is loaded again on each call and no pool is
-                        // made.
+                        // When Cache is set, the template is cached; when Pool is set, a pool is
+                        // created for it. Without Cache the widget is loaded again on each call.
                         if (pooledAttrib != null)
                         {
                             if (pooledAttrib.Cache)
                             {
                                 this.templateCache[t] = widget;
                             }
-                            if (pooledAttrib.Cache)
+                            if (pooledAttrib.Pool)
                             {
                                 GameObjectPool.PoolConfig cfg = new GameObjectPool.PoolConfig(pooledAttrib.InitialSize, pooledAttrib.MaxSize, pooledAttrib.Behavior);
                                 PersistentSingleton<GameObjectPool, ReuseGameObject>.Instance.InitPool(widget, cfg);
