@@ -14,7 +14,7 @@ namespace TaldaRio
         /// </summary>
         public static string FromUnicodeToString(string input)
         {
-            return new Regex(@"\\[uU]([0-9A-F]{4})").Replace(input,
+            return new Regex(@"\\[uU]([0-9A-Fa-f]{4})").Replace(input,
                 match => ((char)int.Parse(match.Groups[1].Value, NumberStyles.HexNumber)).ToString());
         }
 
