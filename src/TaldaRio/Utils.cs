@@ -58,6 +58,7 @@ namespace TaldaRio {
                                                                                   return new object[]{GetDisplayName(obj), obj.GetType()};
                                                                               }));
                 Resources.UnloadAsset(obj);
+                return true;
             }
             catch(Exception e) {
                 PSLog.F(CommonLogCategories.TrackDestroys, true, e)(PSLog.Format("Failed to unload obj"));
@@ -796,14 +797,14 @@ namespace TaldaRio {
             Type ct = typeof(TBase);
             
             // Walks from leafType up its BaseType chain while each type is still assignable to
-            // TBase, so the list runs leaf first.
-            for (;Helpers.CrossPlatform.ReflectionHelpers.IsAssignableFromX(ct, cur); cur = cur.BaseType) {
+            // TBase, stopping before TBase itself, so the list runs leaf first.
+            for (;cur != ct && Helpers.CrossPlatform.ReflectionHelpers.IsAssignableFromX(ct, cur); cur = cur.BaseType) {
                 cs.Add(cur);
             }
             
-            // TBase is added only when at least one type was found. An unrelated leafType yields
-            // an empty list.
-            if (cs.Count > 0) {
+            // TBase is added only when at least one type was found or leafType is TBase. An
+            // unrelated leafType yields an empty list.
+            if (cs.Count > 0 || leafType == ct) {
                 if (inclusive)
                     cs.Add(ct);
             }
