@@ -101,7 +101,7 @@ public class WidgetLobbyDynamicButtons : Node
 		{
 			// The doubled braces are string.Format escapes. The asset path is the base path
 			// followed by the button name, such as ".../lobbyButtons/news".
-			return new ButtonModel(string.Format("{{ \"name\": \"{0}\", \"graphicResources\": {{ \"path\": \"{1}/{0}\" }}", (!left) ? "coins" : "news", "graphicResources/mobile/common/lobbyButtons"));
+			return new ButtonModel(string.Format("{{ \"name\": \"{0}\", \"graphicResources\": {{ \"path\": \"{1}/{0}\" }} }}", (!left) ? "coins" : "news", "graphicResources/mobile/common/lobbyButtons"));
 		}
 	}
 
