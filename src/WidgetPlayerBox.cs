@@ -33,16 +33,16 @@ public class WidgetPlayerBox : WidgetContainer
 
     protected int GetRemainingTurnTime()
     {
-        // Uses the seconds part of the TimeSpan only, so 65000 ms gives 5, not 65; -1 when there
+        // Uses the whole seconds of the TimeSpan, so 65000 ms gives 65; -1 when there
         // is no scene.
-        return (!gameScene) ? -1 : TimeSpan.FromMilliseconds(gameScene.turnTimeProgressLeft).Seconds;
+        return (!gameScene) ? -1 : (int)TimeSpan.FromMilliseconds(gameScene.turnTimeProgressLeft).TotalSeconds;
     }
 
     protected int GetTotalTurnTime()
     {
-        // Same seconds-part rule for goal minus start, e.g. 30000 ms gives 30; -1 when there is no
+        // Same whole-seconds rule for goal minus start, e.g. 30000 ms gives 30; -1 when there is no
         // scene.
-        return (!gameScene) ? -1 : TimeSpan.FromMilliseconds(gameScene.turnTimeGoal - gameScene.turnTimeStart).Seconds;
+        return (!gameScene) ? -1 : (int)TimeSpan.FromMilliseconds(gameScene.turnTimeGoal - gameScene.turnTimeStart).TotalSeconds;
     }
 
     public virtual void Init(GameScene currentGameScene)
