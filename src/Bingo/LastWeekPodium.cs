@@ -14,11 +14,11 @@ namespace Bingo {
         public List<GridLayout> Grids;
 
         /// <summary>
-        /// users must hold at least as many entries as Avatars, and the other lists at least as
-        /// many slots, or indexing throws.
+        /// Fills one slot per entry of users, up to the number of Avatars; the other lists must hold
+        /// at least as many slots, or indexing throws.
         /// </summary>
         public void Init(List<UserRank> users) {
-            for (var i = 0; i < this.Avatars.Count; i++) {
+            for (var i = 0; i < this.Avatars.Count && i < users.Count; i++) {
                 this.Avatars[i].Init(users[i].IdUser);
                 this.NameLabels[i].text = users[i].Nickname;
                 this.PointsLabels[i].text = users[i].WeekTrophies.ToStringLocale();
