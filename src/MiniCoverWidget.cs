@@ -205,8 +205,8 @@ public class MiniCoverWidget : Widget {
                 // maxCardsToBuy and maxCardsPrice are captured from this update, so a touch buys
                 // the amount shown.
                 buttonBuyMaxCards.OnTouched = delegate (Button _) {
-                    // The coin check uses the full price, even when a discount is displayed.
-                    if (client.Player.UserVariables.Coins >= maxCardsPrice) {
+                    // The coin check uses the discounted price when a discount is displayed.
+                    if (client.Player.UserVariables.Coins >= Mathf.CeilToInt(maxCardsPrice - Room.MaxCardsDiscount * maxCardsPrice / 100f)) {
                         client.BuyCardsOtherRoom(Room.RoomName, Room.NameDynRoom, maxCardsToBuy);
                     } else {
                         CampaignManager.KnockDecisionPoint(CampaignManager.DecisionPoint.NO_COINS, null);
