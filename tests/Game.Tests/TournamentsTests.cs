@@ -159,6 +159,26 @@ namespace Game.Tests
 			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournaments(Clone)") == null, 5), "the popup did not close");
 		}
 
+		// Job 31: a last week of only two players puts both on the podium, and the tab (as the campaign opens it) shows with the
+		// player's own row below.
+		[Fact]
+		public void LastWeekOfTwoPlayersShowsThePodium()
+		{
+			string file = Path.Combine(Server.GameServer.Start().DataFolder, "rest/GET/api/game/{}/ranking.json"), kept = File.ReadAllText(file);
+			try
+			{
+				File.WriteAllText(file, "{\"values\": [{\"idUser\": 7, \"nickname\": \"Marta\", \"weekTrophies\": 40, \"position\": 1}, {\"idUser\": 8, \"nickname\": \"Pablo\", \"weekTrophies\": 39, \"position\": 2}]}");
+				CampaignCommandProcessor.ProcessCommand("bingo.openPopupTournaments", new System.Collections.Hashtable { { "tab", 2 } }, null);
+				PopupBingoTournaments popup = null;
+				Assert.True(Until(() => (popup = UnityEngine.Object.FindObjectOfType<PopupBingoTournaments>()) != null && !popup.Spinner.activeSelf
+					&& UnityEngine.Object.FindObjectsOfType<LastWeekRankingRow>().Length == 1, 10), "last week's tournament ranking was not shown");
+				Assert.Equal(new[] { "Marta", "Pablo" }, UnityEngine.Object.FindObjectOfType<LastWeekPodium>().NameLabels.Take(2).Select(l => l.text));
+				popup.Close();
+				Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournaments(Clone)") == null, 5), "the popup did not close");
+			}
+			finally { File.WriteAllText(file, kept); }
+		}
+
 		// Job 32: the options menu's tournament tile (a menu_metro widget) asks the framework's knockout tournament (tournament.next and
 		// tournament.info); tapped, it shows the tournament with the round to come, and joining it (tournament.join) updates the popup.
 		[Fact]
