@@ -50,6 +50,31 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Host.Find("Bingo75GameScene/ChatWidget/ChatWidget(Clone)/LastChatMsg/ChatMessageLabel")?.GetComponent<tk2dTextMesh>().text.Length > 0, 5), "the win's chat line was not shown");
 		}
 
+		// Job 17 (auto-call): in a room whose status sets the bingo auto-call at 0 balls, a new card (no pattern yet, its call-bingo
+		// button hidden) calls no bingo: back in the room (left and entered again), the bought card's round plays its five balls, and the
+		// line, which the server's status then reports on the card, is called by itself and won.
+		[Fact]
+		public void BuyACardAndWinTheLineWithAutoCallAtZero()
+		{
+			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") == null, 15), "the round's end popup stays open");
+			string add = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo751/bingo75.addPlayer.json")), line = "\"maxBingos\": 1, \"patternsUIDs\": [\"LINE\"]";
+			add = add.Remove(add.IndexOf(line), line.Length).Insert(add.IndexOf(line), "\"maxBingos\": 1, \"patternsUIDs\": []");
+			Server.GameServer.Start(RoomsTests.DataWith(("sfs/rooms/bingo751/bingo75.addPlayer.json", add.Replace("\"autoMark\": true,", "\"autoMark\": true, \"numBallsToAutoCallBingo\": 0,"))));
+			Assert.True(EnterRoom().OnBackButtonPressed());
+			Assert.True(Host.WaitFor(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene && !Traveler.IsTraveling, 30), "the lobby was not reached");
+			Host.Wait(2);
+			var scene = EnterRoom();
+			Assert.True(Host.Tap("Bingo75GameScene/VirtualBuyWidget/Bingo75BuyWidget(Clone)/ButtonBuy1"));
+			bool allBalls = false;
+			Assert.True(Host.WaitFor(() =>
+			{
+				allBalls |= scene.playingGameStatus.GameId == 2001 && scene.playingGameStatus.State == "PLAYING" && scene.playingGameStatus.ThrownBalls?.Length == 5;
+				return Host.Find("PopupBingo75EndGameWinner(Clone)") != null;
+			}, 30), "the line was not called\n" + Host.Look());
+			Assert.True(allBalls, "a bingo was called before the card had its line");
+			Server.GameServer.Start(RoomsTests.DataWith(RoomsTests.ReturningGuest));
+		}
+
 		// Job 18: at store time (here after the round) a tap on the store power-up spends its coins and
 		// sends bingo75.powerUp; the answer brings the pack's four cards and the spent power-up leaves the store.
 		[Fact]
