@@ -117,7 +117,7 @@ public class PopupSignUp : Popup
 
     /// <summary>
     /// The loading popup stays open until RegisterPlayer closes it. If the country code lookup
-    /// fails, the error popup opens but this loading popup is not closed.
+    /// fails, it is closed and the error popup opens.
     /// </summary>
     private void BeforeRegisterPlayer()
     {
@@ -130,6 +130,7 @@ public class PopupSignUp : Popup
             {
                 if (!string.IsNullOrEmpty(error))
                 {
+                    CloseLoadingPopup();
                     OpenErrorPopup(Locales.Instance.Get("PopupLoading.connecting"));
                     return;
                 }
