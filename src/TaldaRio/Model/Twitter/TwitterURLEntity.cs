@@ -47,7 +47,7 @@ namespace TaldaRio.Model.Twitter
         {
             // The short link in the post is replaced by the readable display address rather than
             // removed.
-            return original.Replace( Text, DisplayUrl );
+            return string.IsNullOrEmpty( Text ) ? original : original.Replace( Text, DisplayUrl );
         }
 
         public override bool IsValid()
