@@ -58,6 +58,19 @@ namespace Game.Tests
 			Close("PopupMiniGame(Clone)");
 		}
 
+		// Job 37: the bet buttons step through the bets (500, 1000, 2000, the top one preselected): down lowers it, up raises it.
+		[Fact]
+		public void MinislotsBetButtonsLowerAndRaiseTheBet()
+		{
+			SetCoins(5000);
+			OpenSlots();
+			PlayerHost.Player.Tap(Slots + "SpriteButtonBetDown");
+			Assert.True(RoomsTests.Until(() => Text(Slots + "LabelBetAmount") == "1,000", 5), "the bet-down button did not lower the bet");
+			PlayerHost.Player.Tap(Slots + "SpriteButtonBetUp");
+			Assert.True(RoomsTests.Until(() => Text(Slots + "LabelBetAmount") == "2,000", 5), "the bet-up button did not raise the bet");
+			Close("PopupMiniGame(Clone)");
+		}
+
 		// With fewer coins than the bet the spin sends nothing and takes nothing (the client knocks the NO_COINS decision point).
 		[Fact]
 		public void MinislotsSpinWithTooFewCoinsIsNotPlayed()
