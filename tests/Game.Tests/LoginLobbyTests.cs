@@ -98,6 +98,26 @@ namespace Game.Tests
 			GuestInLobby();
 		}
 
+		// Job 2: a server that refuses the guest's saved session (invalid session) stops the log-in on the login scene with its
+		// log-in error, not with the reconnect prompt of a network or maintenance error; the next log-in with the usual server goes through.
+		[Fact]
+		public void RefusedSessionIsStoppedAtLogIn()
+		{
+			GuestInLobby();
+			Server.GameServer.Start(DataWith(("rest/GET/api/platform/status/{}/{}.json", "{ \"errorCode\": 7, \"error\": \"Invalid session\" }")));
+			GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.GoToLogin);
+			Assert.True(Reach<LoginScene>(), "the login scene was not reached");
+			Tap<PopupLoginSelector>("ButtonGuestLogin");
+			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
+			Assert.True(Host.WaitFor(() => Host.Look().Contains("LabelText \"PSLoginError.error7\""), 20), "no log-in error\n" + Host.Look());
+			Assert.IsType<LoginScene>(GameController.GetCurrentScene());
+			Assert.False(GameClient.Instance.IsLoggedIn);
+			Assert.DoesNotContain("ConnectionLost", Host.Look());
+			Tap<PopupError>("ButtonAccept");
+			Server.GameServer.Start(ServerData);
+			GuestInLobby();
+		}
+
 		// Job 2: the guest gets its credentials, logs in to SmartFox with its user variables and is put in the lobby.
 		[Fact]
 		public void GuestLogsInAndReachesTheLobby()
