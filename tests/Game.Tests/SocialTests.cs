@@ -231,6 +231,19 @@ namespace Game.Tests
 			UnityEngine.Object.FindObjectOfType<PopupInbox>().Close();
 		}
 
+		// Job 51: "collect all" in an empty inbox has nothing to run and closes the inbox at once.
+		[Fact]
+		public void CollectAllInAnEmptyInboxClosesIt()
+		{
+			foreach (var message in UserInboxSettings.Messages.Values.ToList()) UserInboxSettings.RemoveFromInbox(message);
+			lobby.OpenInbox();
+			PopupInbox popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupInbox>()) != null, 5), "no inbox");
+			Host.Wait(1);
+			Tap(PathOf(((Button)typeof(PopupInbox).GetField("buttonCollectAll", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(popup)).transform));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupInbox>() == null, 5), "the inbox did not close");
+		}
+
 		// Job 49: "invite friends" opens the invite popup; the Facebook app request dialog comes back cancelled (nobody picks friends
 		// here), so no confirmation shows, and the popup closes.
 		[Fact]
