@@ -161,9 +161,8 @@ namespace TaldaRio
                 // frame past the goal plays no countdown sound.
                 if (turnTimeProgressLeft >= 0L)
                 {
-                    // Uses the Seconds component, not TotalSeconds; with at most a turn length
-                    // under a minute this is the whole remaining seconds, e.g. 3400 ms gives 3.
-                    int seconds = TimeSpan.FromMilliseconds(turnTimeProgressLeft).Seconds;
+                    // The whole remaining seconds, e.g. 3400 ms gives 3 and 64000 ms gives 64.
+                    int seconds = (int)TimeSpan.FromMilliseconds(turnTimeProgressLeft).TotalSeconds;
 
                     // Each second in playCountDownAt sounds at most once per turn because it is
                     // removed after playing; the list is refilled with 0..4 by InitGame and
