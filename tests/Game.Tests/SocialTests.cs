@@ -173,6 +173,23 @@ namespace Game.Tests
 			popup.Close();
 		}
 
+		// Job 41: the profile's achievement list answered again while the profile is open (lobby.achievedAchievements) refills the
+		// rows it has: each achievement still shows once, the earlier subcategories gone.
+		[Fact]
+		public void AProfilesAchievementsAnsweredAgainShowEachOnce()
+		{
+			GameClient.Instance.RequestUserProfile(2002);
+			PopupUserProfile popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupUserProfile>()) != null, 10), "no profile popup");
+			Host.Wait(1);
+			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
+			GameClient.Instance.RequestAchievementList(2002);
+			Host.Wait(1);
+			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
+			popup.Close();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupUserProfile>() == null, 5), "the profile did not close");
+		}
+
 		// Job 48: blocking a player from his profile (not a friend: the friends test keeps its list) bans him on the server
 		// (/user/friend/banned/{id}); the blocked list is fetched again and holds him, and his profile then offers to unblock.
 		[Fact]
