@@ -173,6 +173,23 @@ namespace Game.Tests
 			popup.Close();
 		}
 
+		// Job 41: the profile's achievement list answered again while the profile is open (lobby.achievedAchievements) refills the
+		// rows it has: each achievement still shows once, the earlier subcategories gone.
+		[Fact]
+		public void AProfilesAchievementsAnsweredAgainShowEachOnce()
+		{
+			GameClient.Instance.RequestUserProfile(2002);
+			PopupUserProfile popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupUserProfile>()) != null, 10), "no profile popup");
+			Host.Wait(1);
+			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
+			GameClient.Instance.RequestAchievementList(2002);
+			Host.Wait(1);
+			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
+			popup.Close();
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupUserProfile>() == null, 5), "the profile did not close");
+		}
+
 		// Job 48: blocking a player from his profile (not a friend: the friends test keeps its list) bans him on the server
 		// (/user/friend/banned/{id}); the blocked list is fetched again and holds him, and his profile then offers to unblock.
 		[Fact]
@@ -231,6 +248,19 @@ namespace Game.Tests
 			UnityEngine.Object.FindObjectOfType<PopupInbox>().Close();
 		}
 
+		// Job 51: "collect all" in an empty inbox has nothing to run and closes the inbox at once.
+		[Fact]
+		public void CollectAllInAnEmptyInboxClosesIt()
+		{
+			foreach (var message in UserInboxSettings.Messages.Values.ToList()) UserInboxSettings.RemoveFromInbox(message);
+			lobby.OpenInbox();
+			PopupInbox popup = null;
+			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupInbox>()) != null, 5), "no inbox");
+			Host.Wait(1);
+			Tap(PathOf(((Button)typeof(PopupInbox).GetField("buttonCollectAll", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(popup)).transform));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupInbox>() == null, 5), "the inbox did not close");
+		}
+
 		// Job 49: "invite friends" opens the invite popup; the Facebook app request dialog comes back cancelled (nobody picks friends
 		// here), so no confirmation shows, and the popup closes.
 		[Fact]
@@ -274,6 +304,30 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupWebview>()) != null && page.widgetWebview.Visible, 10), "the help page did not show");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupMenuOptions>());
 			Assert.EndsWith("/home/help", page.CurrentUrl);
+			Tap(PathOf(page.transform.Find("ButtonClose")));
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the page did not close");
+		}
+
+		// Job 53: a popup opened over the help page hides it; a pause and resume of the app then leave it hidden under that popup,
+		// and it shows again once the popup has gone.
+		[Fact]
+		public void TheHelpPageStaysUnderAPopupOverItAcrossAPause()
+		{
+			Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)");
+			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupMenuOptions>() != null, 5), "no options menu");
+			Host.Wait(1);
+			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/help");
+			PopupWebview page = null;
+			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupWebview>()) != null && page.widgetWebview.Visible, 10), "the help page did not show");
+			lobby.ShowErrorMessage("over the page", PopupError.FeedbackType.Neutral, false);
+			PopupError error = null;
+			Assert.True(Host.WaitFor(() => (error = UnityEngine.Object.FindObjectOfType<PopupError>()) != null && !page.widgetWebview.Visible, 5), "the page was not hidden under the popup");
+			page.OnApplicationPause(true);
+			page.OnApplicationPause(false);
+			Host.Wait(2);
+			Assert.False(page.widgetWebview.Visible, "the page showed over the popup after the resume");
+			error.Close();
+			Assert.True(Host.WaitFor(() => page.widgetWebview.Visible, 5), "the page did not show again");
 			Tap(PathOf(page.transform.Find("ButtonClose")));
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the page did not close");
 		}
