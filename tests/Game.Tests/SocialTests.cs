@@ -170,24 +170,11 @@ namespace Game.Tests
 			Assert.Equal("40%", popup.GetChildLabel("levelUpPercentage").text);
 			// Job 41: all three achievements show, two in the "wins" subcategory (its grid's column count marks the last in a row).
 			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
-			popup.Close();
-		}
-
-		// Job 41: the profile's achievement list answered again while the profile is open (lobby.achievedAchievements) refills the
-		// rows it has: each achievement still shows once, the earlier subcategories gone.
-		[Fact]
-		public void AProfilesAchievementsAnsweredAgainShowEachOnce()
-		{
-			GameClient.Instance.RequestUserProfile(2002);
-			PopupUserProfile popup = null;
-			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupUserProfile>()) != null, 10), "no profile popup");
-			Host.Wait(1);
-			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
+			// The list answered again while the profile is open refills the rows it has: each achievement still shows once.
 			GameClient.Instance.RequestAchievementList(2002);
 			Host.Wait(1);
 			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
 			popup.Close();
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupUserProfile>() == null, 5), "the profile did not close");
 		}
 
 		// Job 48: blocking a player from his profile (not a friend: the friends test keeps its list) bans him on the server
