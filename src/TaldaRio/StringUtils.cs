@@ -85,7 +85,6 @@ namespace TaldaRio
 		/// </summary>
 		public static string ShortenFriendlyNumber(float num, int _decimals = 2)
 		{
-			System.Globalization.CultureInfo info = System.Globalization.CultureInfo.CurrentCulture;
 			string number = string.Empty;
 
 			switch (_decimals)
