@@ -9,7 +9,7 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Jobs 17, 18, 28 and 29: the 75-ball room, its power-ups, voices and tutorials, from the program's start.
+	// The 75-ball room, its power-ups, voices and tutorials, from the program's start.
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class Bingo75Tests : IClassFixture<Bingo75Tests.Lobby>
 	{
@@ -22,9 +22,9 @@ namespace Game.Tests
 			}
 		}
 
-		// Job 17: entered from the lobby (EnterRoom), a tap on the one-card buy button sends bingo75.addPlayer; the server's balls auto-mark the card's top line and a
+		// Entered from the lobby (EnterRoom), a tap on the one-card buy button sends bingo75.addPlayer; the server's balls auto-mark the card's top line and a
 		// tap on the card's call-bingo button wins the round (bingo75.callBingo answers the winners and the finished game).
-		// Job 37: while the bought card waits for the round, the store shows the room's shooter (Bingo75BuyMiniGame), whose shot takes
+		// While the bought card waits for the round, the store shows the room's shooter (Bingo75BuyMiniGame), whose shot takes
 		// its bet and wins the server's prize.
 		[Fact]
 		public void BuyACardAndWinTheLine()
@@ -39,18 +39,18 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Host.Find(shooter + "/LabelPrizeValue")?.GetComponent<tk2dTextMesh>().text == "400", 5), "the shot won nothing");
 			Assert.Equal(coins - 100, GameClient.Instance.Player.UserVariables.Coins);
 			Assert.True(Host.WaitFor(() => scene.playingGameStatus.GameId == 2001 && scene.playingGameStatus.ThrownBalls?.Length == 5, 30), "the balls were not called\n" + Host.Look());
-			// Job 28: the room's voice (gv_en) calls each ball in turn; the last one called is 61.
+			// The room's voice (gv_en) calls each ball in turn; the last one called is 61.
 			Assert.True(Host.WaitFor(() => AudioManager.Instance.GetComponents<AudioSource>().Any(a => a.clip?.name == "chico_ball_61"), 5), "ball 61 was not called out");
 			Host.Wait(1);
 			Assert.True(Host.Tap(Card + "/ButtonCallBingo"), Host.Look());
 			Assert.True(Host.WaitFor(() => Host.Find("PopupBingo75EndGameWinner(Clone)") != null, 10), "the bingo was not won\n" + Host.Look());
 			Assert.True(Host.Find(Card + "/AnimBingoCalled").activeInHierarchy);
 			Assert.Equal("FINISHED", scene.playingGameStatus.State);
-			// Job 26: the win is told in the room's chat, laid out between the menu button and the chat's roll button.
+			// The win is told in the room's chat, laid out between the menu button and the chat's roll button.
 			Assert.True(Host.WaitFor(() => Host.Find("Bingo75GameScene/ChatWidget/ChatWidget(Clone)/LastChatMsg/ChatMessageLabel")?.GetComponent<tk2dTextMesh>().text.Length > 0, 5), "the win's chat line was not shown");
 		}
 
-		// Job 17 (auto-call): in a room whose status sets the bingo auto-call at 0 balls, a new card (no pattern yet, its call-bingo
+		// Auto-call: in a room whose status sets the bingo auto-call at 0 balls, a new card (no pattern yet, its call-bingo
 		// button hidden) calls no bingo: back in the room (left and entered again), the bought card's round plays its five balls, and the
 		// line, which the server's status then reports on the card, is called by itself and won.
 		[Fact]
@@ -75,7 +75,7 @@ namespace Game.Tests
 			Server.GameServer.Start(RoomsTests.DataWith(RoomsTests.ReturningGuest));
 		}
 
-		// Job 18: at store time (here after the round) a tap on the store power-up spends its coins and
+		// At store time (here after the round) a tap on the store power-up spends its coins and
 		// sends bingo75.powerUp; the answer brings the pack's four cards and the spent power-up leaves the store.
 		[Fact]
 		public void StoreTimeBuysTheFourCardsPowerUp()
@@ -91,7 +91,7 @@ namespace Game.Tests
 			Assert.False(Host.Find(powerUp).activeInHierarchy);
 		}
 
-		// Job 18 (use): the pack's game starts; the player's free coins power-up, enabled in play, is tapped and sent as bingo75.powerUp
+		// Use: the pack's game starts; the player's free coins power-up, enabled in play, is tapped and sent as bingo75.powerUp
 		// (its uid); the answer plays the power-up on every card.
 		[Fact]
 		public void TheFourCardsPlayWithTheCoinsPowerUp()
@@ -104,7 +104,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Host.Find("Bingo75GameScene/PlayWidget/CardsManager/VirtualCardPosition4/Bingo75CardBoardWidget(Clone)/RANDOM_COINS")?.activeInHierarchy == true, 10), Host.Look());
 		}
 
-		// Job 17 (special round, jackpot): game 2002's call bingo is answered with a jackpot card and a SPECIAL_ROUND status; the card opens
+		// Special round, jackpot: game 2002's call bingo is answered with a jackpot card and a SPECIAL_ROUND status; the card opens
 		// PopupBingo75Jackpot with the jackpot prize, the round opens PopupBingo75SpecialRound, and the FINISHED round pays the special prize.
 		[Fact]
 		public void TheSpecialRoundPaysTheJackpotAndTheSpecialPrize()
@@ -127,7 +127,7 @@ namespace Game.Tests
 			Assert.Contains("LabelSubtitle \"+700\"", Host.Look());
 		}
 
-		// Job 18 (charge): back in the room (left from the store and entered again), a new round's bingo75.playerStatus pushes count the
+		// Charge: back in the room (left from the store and entered again), a new round's bingo75.playerStatus pushes count the
 		// server's auto-marks toward the charger (2, then 4 of 4); the full charger offers the granted RANDOM_COINS, and its discard
 		// button sends bingo75.powerUpReset, whose answer empties the pieces.
 		[Fact]
@@ -151,7 +151,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => !piece(1), 10), "the charge was not reset");
 		}
 
-		// Job 29 (help): the buy panel's help button opens the room's help page in a webview popup. Its address is a locale text, and
+		// Help: the buy panel's help button opens the room's help page in a webview popup. Its address is a locale text, and
 		// with no translation files the page fails to load (reported, not thrown) and the popup hides.
 		[Fact]
 		public void HelpButtonOpensTheRoomsHelpPage()

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 33-36 and 39-42: daily bonus, extra-bonus wheel, daily gift, gift inbox, missions, collections, achievements, chests and tickets.
+	// Daily bonus, extra-bonus wheel, daily gift, gift inbox, missions, collections, achievements, chests and tickets.
 	public class BonusesTests
 	{
 		static readonly string Data = RoomsTests.DataWith(RoomsTests.ReturningGuest);
@@ -93,7 +93,7 @@ namespace Game.Tests
 
 		static long Coins => GameClient.Instance.Player.UserVariables.Coins;
 
-		// Job 33, SmartFox form: the bonus state arrives (as the game asks for it on the 5th ball) with the next bonus two seconds
+		// SmartFox form: the bonus state arrives (as the game asks for it on the 5th ball) with the next bonus two seconds
 		// away; the lobby's countdown to it ends and asks again, and the answer offers it. The lobby's bonus button opens the five
 		// days with today's friend bonus, and Accept collects: the coins rise and the button counts down to the next one.
 		[Fact]
@@ -118,7 +118,7 @@ namespace Game.Tests
 			Assert.True(GameClient.Instance.dailyBonusShowed);
 		}
 
-		// Job 33: collecting a bonus already collected gets the server's error, which the scene shows as an error message.
+		// Collecting a bonus already collected gets the server's error, which the scene shows as an error message.
 		[Fact]
 		public void CollectingACollectedBonusShowsTheServersError()
 		{
@@ -131,7 +131,7 @@ namespace Game.Tests
 			error.Close();
 		}
 
-		// Job 33, REST form: the lobby's daily bonus button asks for the status, opens the day's box and collects it.
+		// REST form: the lobby's daily bonus button asks for the status, opens the day's box and collects it.
 		[Fact]
 		public void DailyBonusOverRestCollectsAndCountsDown()
 		{
@@ -162,7 +162,7 @@ namespace Game.Tests
 			return (DailyBonusRouletteSlice)ui.Roulette.CurrentSlice;
 		}
 
-		// Job 34: the lobby's extra-bonus button opens the free wheel (the list's EXTRA_BONUS uid, its config's prizes); Spin plays
+		// The lobby's extra-bonus button opens the free wheel (the list's EXTRA_BONUS uid, its config's prizes); Spin plays
 		// it and the wheel stops on the server's prize. Collected, with a ticket held, the premium wheel opens with the ticket's
 		// pack (best prize moved to the first slice), and its spin plays the ticket. The button then counts down to the next free spin.
 		[Fact]
@@ -187,7 +187,7 @@ namespace Game.Tests
 			Assert.True(Until(() => button.Disabled && button.Timer.enabled && button.TimerLabel.text.StartsWith("59:"), 5), "the button does not count down to the next spin");
 		}
 
-		// Job 36: the keep-alive's answer tells of gifts; the inbox is fetched, the level-up gift is taken at once and the friend's
+		// The keep-alive's answer tells of gifts; the inbox is fetched, the level-up gift is taken at once and the friend's
 		// request is offered in a dialog, whose Accept takes it.
 		[Fact]
 		public void GiftInboxTakesAutomaticGiftsAndAsksForTheRest()
@@ -203,7 +203,7 @@ namespace Game.Tests
 			Lobby();
 		}
 
-		// Job 36: closing the gift dialog leaves the gift pending, unused.
+		// Closing the gift dialog leaves the gift pending, unused.
 		[Fact]
 		public void ClosingTheGiftDialogKeepsTheGift()
 		{
@@ -217,7 +217,7 @@ namespace Game.Tests
 			Assert.False(gifts.PendingGifts.Single().IsUsed);
 		}
 
-		// Job 35: a reward action (as a daily gift widget reports a done action) is paid by the server, whose reward-action
+		// A reward action (as a daily gift widget reports a done action) is paid by the server, whose reward-action
 		// notice makes the lobby widget confirm it.
 		[Fact]
 		public void DailyGiftActionIsRewarded()
@@ -228,7 +228,7 @@ namespace Game.Tests
 			Assert.True(Until(() => Coins == coins + 500, 10), "the reward action was not paid");
 		}
 
-		// Job 35: the daily gift popup shows its benefits; choosing the Facebook login gift with the login cancelled gives nothing.
+		// The daily gift popup shows its benefits; choosing the Facebook login gift with the login cancelled gives nothing.
 		[Fact]
 		public void DailyGiftNeedsTheFacebookLogin()
 		{
@@ -244,7 +244,7 @@ namespace Game.Tests
 			Assert.Equal(3, PlayerPrefs.GetInt("dailyGift.facebook"));
 		}
 
-		// Job 41: the player's achievements come from the server: only valid "A" achievements count, grouped by their
+		// The player's achievements come from the server: only valid "A" achievements count, grouped by their
 		// category's localized name, and the achieved ones are counted.
 		[Fact]
 		public void AchievementListCountsAndGroupsTheAchievements()
@@ -261,7 +261,7 @@ namespace Game.Tests
 
 		static TaldaRio.Quests.UserMission Mission(int id) => TaldaRio.Settings.UserMissionsSettings.UserMissions.FirstOrDefault(m => m.Id == id);
 
-		// Job 39: the decision point's mission is tracked from the atoms any server reply carries; at three games played
+		// The decision point's mission is tracked from the atoms any server reply carries; at three games played
 		// it is reported complete, and once its reward is collected it leaves the list.
 		[Fact]
 		public void MissionProgressesFromAtomsAndIsCollected()
@@ -280,7 +280,7 @@ namespace Game.Tests
 			Assert.Null(Mission(1));
 		}
 
-		// Job 39: a cancelled mission leaves the list the server sends back.
+		// A cancelled mission leaves the list the server sends back.
 		[Fact]
 		public void CancelledMissionLeavesTheList()
 		{
@@ -294,7 +294,7 @@ namespace Game.Tests
 			Assert.Null(Mission(1));
 		}
 
-		// Job 40: the collections come in their groups with each collection's summary; a full collection's prize is pending
+		// The collections come in their groups with each collection's summary; a full collection's prize is pending
 		// until it is collected.
 		[Fact]
 		public void CollectionPrizeIsPendingUntilCollected()
@@ -312,7 +312,7 @@ namespace Game.Tests
 			Assert.False(after.Collection.HasPrizeAvailable());
 		}
 
-		// Job 42: the player's chests are split by kind, a chest of several uses counts once per use, level chests open from
+		// The player's chests are split by kind, a chest of several uses counts once per use, level chests open from
 		// the lowest level, and an opened chest gives its benefits.
 		[Fact]
 		public void ChestsOpenLowestLevelFirst()
@@ -332,7 +332,7 @@ namespace Game.Tests
 			Assert.Equal(31, chests.LevelUpChestsToOpen.Single().Id);
 		}
 
-		// Job 42: the tickets of a kind are the player's inventory items of that equipment type.
+		// The tickets of a kind are the player's inventory items of that equipment type.
 		[Fact]
 		public void TicketsAreTheItemsOfTheirType()
 		{

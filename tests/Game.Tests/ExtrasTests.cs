@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 21-24, 26 and 27: the room extras (chat, lucky ball, ...), run from the program's start in the 90-ball room.
+	// The room extras (chat, lucky ball, ...), run from the program's start in the 90-ball room.
 	public class ExtrasTests : IClassFixture<ExtrasTests.Room>
 	{
 		// The game is started once for these tests (a second start in one process does not reach the login scene).
@@ -67,7 +67,7 @@ namespace Game.Tests
 			PlayerHost.Player.Wait(0.5f);
 		}
 
-		// Job 26: the chat unrolls, sends nothing for an empty line and a typed line (lobby.message), shows it with another player's line and a tweet, and the report
+		// The chat unrolls, sends nothing for an empty line and a typed line (lobby.message), shows it with another player's line and a tweet, and the report
 		// form sends the logged chat with the player's note (lobby.report).
 		[Fact]
 		public void ChatSendsReceivesTweetsAndReports()
@@ -97,7 +97,7 @@ namespace Game.Tests
 			PlayerHost.Player.Wait(1);
 		}
 
-		// Job 21: with no card the lucky ball button warns; buying one there offers the lucky ball (utils.existLuckyBall), and the
+		// With no card the lucky ball button warns; buying one there offers the lucky ball (utils.existLuckyBall), and the
 		// chosen ball is played (utils.playLuckyBall) and shown in the room.
 		[Fact]
 		public void LuckyBallNeedsACardThenPlaysTheChosenBall()
@@ -113,7 +113,7 @@ namespace Game.Tests
 			Assert.Equal(23, ((BingoGameScene)GameController.GetCurrentScene()).LuckyBall);
 		}
 	
-		// Job 22: the extra ball popup (no code of the game opens it; a prefab would, with the room's extra ball info and the player's
+		// The extra ball popup (no code of the game opens it; a prefab would, with the room's extra ball info and the player's
 		// card) plays a ball (utils.playExtraBall) and a winning ball opens the win popup with the coins.
 		[Fact]
 		public void ExtraBallPlayWins()
@@ -121,7 +121,7 @@ namespace Game.Tests
 			Assert.Equal("Win 2500", PlayExtraBall("{ \"params\": { \"isWinner\": true, \"thrownBall\": 42, \"attempts\": 1 } }"));
 		}
 
-		// Job 22: a miss on the server's third attempt ends the extra ball with the lose popup.
+		// A miss on the server's third attempt ends the extra ball with the lose popup.
 		[Fact]
 		public void ExtraBallThirdMissLoses()
 		{
@@ -147,7 +147,7 @@ namespace Game.Tests
 			return end;
 		}
 	
-		// Job 23: the gift button asks how many cards are left to gift (store.amountOfCardsToGift) and opens the room's other players;
+		// The gift button asks how many cards are left to gift (store.amountOfCardsToGift) and opens the room's other players;
 		// selecting all prices a card for each, and Gift sends them (store.giftCards, its answer caught here) and closes the popup.
 		[Fact]
 		public void GiftCardsToThePlayersInTheRoom()
@@ -169,7 +169,7 @@ namespace Game.Tests
 			Assert.True(PlayerHost.Player.WaitFor(() => PlayerHost.Player.Find("PopupBingoGiftCards(Clone)") == null, 3), "the gift popup stayed open");
 		}
 
-		// Job 23: a card gift in the player's gifts (fetched when the keep-alive counts one) opens the received popup with its sender,
+		// A card gift in the player's gifts (fetched when the keep-alive counts one) opens the received popup with its sender,
 		// room and cards; Accept takes it (store.actionGift) and asks again for the gifted cards.
 		[Fact]
 		public void ReceivedGiftCardsAreAccepted()
@@ -185,7 +185,7 @@ namespace Game.Tests
 			Assert.True(WaitReal(() => gifts.PendingGifts.Count == 0 && PlayerHost.Player.Find("PopupBingoGiftCardsReceived(Clone)") == null, 5), "the gift was not accepted");
 		}
 
-		// Job 24: after a bingo the next store time asks for double or nothing (doubleOrNothing.status, asked here as the scene does);
+		// After a bingo the next store time asks for double or nothing (doubleOrNothing.status, asked here as the scene does);
 		// the wheel opens on the prize, Play spins it (doubleOrNothing.execute) and, the server's win under the flipper as the wheel
 		// stops, it offers the doubled prize.
 		[Fact]
@@ -205,7 +205,7 @@ namespace Game.Tests
 			Assert.True(WaitReal(() => PlayerHost.Player.Find("PopupDoubleOrNothing(Clone)") == null, 5), "the popup did not close");
 		}
 
-		// Job 27: the screenshot button saves the screen to the data folder and opens the share popup, whose share button hands the
+		// The screenshot button saves the screen to the data folder and opens the share popup, whose share button hands the
 		// file to the device's share sheet (a stand-in that does nothing) and which closes.
 		[Fact]
 		public void ScreenshotIsSavedAndOffered()

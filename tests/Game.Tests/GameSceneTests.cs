@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Job 57 in a process of its own: the framework's game scene stays loaded after its test.
+	// In a process of its own: the framework's game scene stays loaded after its test.
 	public class GameSceneTests
 	{
 		// The lobby is reached anew from the framework's game scene that a test before left loaded.
@@ -18,7 +18,7 @@ namespace Game.Tests
 			MiscTests.ToLobby(false);
 		}
 
-		// Job 57: the framework's game scene (TaldaRio.GameScene; no bingo path travels to it, so the test does): in a joined room
+		// The framework's game scene (TaldaRio.GameScene; no bingo path travels to it, so the test does): in a joined room
 		// a tap on its raise button opens the increase-bet popup, accepting proposes double the
 		// bet (game.increaseBet), and the room's increaseBet variable from the server holds the button while the others answer.
 		[Fact]
@@ -43,7 +43,7 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => button.Disabled, 5), "the raise button is not held while waiting");
 		}
 
-		// Job 57: in the framework's game scene a joined room that waits for players opens the waiting popup (from the cached player
+		// In the framework's game scene a joined room that waits for players opens the waiting popup (from the cached player
 		// status); the server's game.start asks to confirm the start, accepting sends game.confirm, and game.startcancel closes the wait.
 		[Fact]
 		public void WaitingForPlayersAndConfirmingTheServersStart()

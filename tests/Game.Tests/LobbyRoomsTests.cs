@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 10, 11, 13 and 25 from the lobby's 90-ball covers: a full room (queue, then paid entry), a too-poor buy in it, the dealer's tip and the
+	// From the lobby's 90-ball covers: a full room (queue, then paid entry), a too-poor buy in it, the dealer's tip and the
 	// way out; a locked room unlocked with coins, credits and the VIP item; cards bought from the lobby. One game for all, in name order (each goes on from the last).
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class LobbyRoomsTests : IClassFixture<LobbyRoomsTests.Lobby>
@@ -62,7 +62,7 @@ namespace Game.Tests
 
 		static string Text(Component c, string child) => c.transform.Find(child)?.GetComponent<tk2dTextMesh>()?.text;
 
-		// Job 10: the full room's cover queues the player (room.join with queue) and the popup shows the queue position the server pushes;
+		// The full room's cover queues the player (room.join with queue) and the popup shows the queue position the server pushes;
 		// paying the room's credits asks to join it (room.join with unlockGlobalUsers, sent under roomName) and the game scene opens on it.
 		[Fact]
 		public void A_FullRoomQueuesThenCreditsJoinIt()
@@ -87,7 +87,7 @@ namespace Game.Tests
 			Host.Wait(2);
 		}
 
-		// Job 25: the dealer's tip (900 coins) goes out as lobby.deleteCurrency and comes back to the scene; the exit button leaves the room
+		// The dealer's tip (900 coins) goes out as lobby.deleteCurrency and comes back to the scene; the exit button leaves the room
 		// (room.lobby) for the lobby.
 		[Fact]
 		public void C_TipTheDealerThenLeaveTheRoom()
@@ -104,7 +104,7 @@ namespace Game.Tests
 			ToCovers();
 		}
 
-		// Job 11: the locked room's cover, with coins enough, posts the unlock (REST) and the list is asked again.
+		// The locked room's cover, with coins enough, posts the unlock (REST) and the list is asked again.
 		[Fact]
 		public void D_LockedRoomIsUnlockedWithCoins()
 		{
@@ -121,7 +121,7 @@ namespace Game.Tests
 
 		static bool Unlocked(string room) => Host.WaitFor(() => Host.Find(Covers + room).GetComponent<RoomCoverWidget>().Room.IsJoinable, 10);
 
-		// Job 11 with credits (10 of the guest's 20): the CREDITS cover posts the unlock and the list asked again opens the room.
+		// With credits (10 of the guest's 20): the CREDITS cover posts the unlock and the list asked again opens the room.
 		[Fact]
 		public void D_LockedRoomIsUnlockedWithCredits()
 		{
@@ -131,7 +131,7 @@ namespace Game.Tests
 			Assert.True(Unlocked("bingo4"), "the room stayed locked\n" + Host.Look());
 		}
 
-		// Job 11 with the VIP item: the ITEM cover asks for the "vip" items and the cover holder offers item 3736; buying it with coins
+		// With the VIP item: the ITEM cover asks for the "vip" items and the cover holder offers item 3736; buying it with coins
 		// (store.buy) is confirmed and the list asked again opens the room.
 		[Fact]
 		public void D_LockedRoomIsUnlockedWithVip()
@@ -149,7 +149,7 @@ namespace Game.Tests
 			Host.Wait(2);
 		}
 
-		// Job 13: with the lobby buy on (server flag and the user filter check), a cover opens the buy popup; one card is bought there
+		// With the lobby buy on (server flag and the user filter check), a cover opens the buy popup; one card is bought there
 		// (room.buyCards) and the popup shows it.
 		[Fact]
 		public void E_CardsAreBoughtFromTheLobby()

@@ -17,7 +17,7 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Jobs 1, 2, 6, 8 and 9: boot, guest sign-in, the SmartFox session, the lobby and its room lists, from the program's start.
+	// Boot, guest sign-in, the SmartFox session, the lobby and its room lists, from the program's start.
 	public class LoginLobbyTests
 	{
 
@@ -66,7 +66,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Client.Rookies?.Count == 3 && !Traveler.IsTraveling, 20), "the lobby did not get its room modes");
 		}
 
-		// Job 1: the Entry scene's gate opens on the server settings (game modes, rooms, log-in configuration); the texts are the server's
+		// The Entry scene's gate opens on the server settings (game modes, rooms, log-in configuration); the texts are the server's
 		// translations (api/translations, fetched as the game starts).
 		[Fact]
 		public void BootAppliesTheServerSettings()
@@ -78,7 +78,7 @@ namespace Game.Tests
 			Assert.Equal(AutoLoginConfiguration.FacebookOrGuest, DefaultGameServerSettings.Configuration.AutoLoginConfig);
 		}
 
-		// Job 1: a server that asks for a newer game version stops the guest's log-in with the update prompt (in the server's translations),
+		// A server that asks for a newer game version stops the guest's log-in with the update prompt (in the server's translations),
 		// which no connection-lost notice replaces; the next log-in with the usual server goes through.
 		[Fact]
 		public void OldGameVersionIsStoppedAtLogIn()
@@ -98,7 +98,7 @@ namespace Game.Tests
 			GuestInLobby();
 		}
 
-		// Job 2: a server that refuses the guest's saved session (invalid session) stops the log-in on the login scene with its
+		// A server that refuses the guest's saved session (invalid session) stops the log-in on the login scene with its
 		// log-in error, not with the reconnect prompt of a network or maintenance error; the next log-in with the usual server goes through.
 		[Fact]
 		public void RefusedSessionIsStoppedAtLogIn()
@@ -118,7 +118,7 @@ namespace Game.Tests
 			GuestInLobby();
 		}
 
-		// Job 2: the guest gets its credentials, logs in to SmartFox with its user variables and is put in the lobby.
+		// The guest gets its credentials, logs in to SmartFox with its user variables and is put in the lobby.
 		[Fact]
 		public void GuestLogsInAndReachesTheLobby()
 		{
@@ -129,7 +129,7 @@ namespace Game.Tests
 			Assert.Equal(5000, GameClient.Instance.Player.UserVariables.Coins);
 		}
 
-		// Job 6: the keep-alive ping is answered with the lobby counts, and a dropped connection resumes in the lobby.
+		// The keep-alive ping is answered with the lobby counts, and a dropped connection resumes in the lobby.
 		[Fact]
 		public void SessionKeepsAliveAndResumesAfterADrop()
 		{
@@ -145,7 +145,7 @@ namespace Game.Tests
 			Assert.IsType<BingoLobbyScene>(GameController.GetCurrentScene());
 		}
 
-		// Job 8: the lobby (entered with its room modes, see GuestInLobby) enables the modes the server has and shows the player in its header.
+		// The lobby (entered with its room modes, see GuestInLobby) enables the modes the server has and shows the player in its header.
 		[Fact]
 		public void LobbyShowsModesAndThePlayer()
 		{
@@ -154,7 +154,7 @@ namespace Game.Tests
 			Assert.Contains("LabelPlayerName \"Guest1001\"", Host.Look());
 		}
 
-		// Jobs 8, 30, 44 and 46: a server layout with the tournaments, daily offer, extra (a BoaCompra pack) and special offer buttons; each
+		// A server layout with the tournaments, daily offer, extra (a BoaCompra pack) and special offer buttons; each
 		// opens its screen from the lobby: the tournaments popup, the coin store, the payment page and the offer's purchase (unpaid).
 		[Fact]
 		public void LobbyLayoutButtonsOpenTheirScreens()
@@ -194,7 +194,7 @@ namespace Game.Tests
 			finally { Server.GameServer.Start(ServerData); }
 		}
 
-		// Job 9: choosing a mode lists that mode's rooms; a locked room is listed but not joinable.
+		// Choosing a mode lists that mode's rooms; a locked room is listed but not joinable.
 		[Fact]
 		public void ChoosingAModeListsItsRooms()
 		{
@@ -207,7 +207,7 @@ namespace Game.Tests
 			Assert.Contains("LabelRoomName \"tombola 1\"", Host.Look());
 		}
 
-		// Jobs 9 and 57: the lounge (opened by the lobby's create-game button) lists the selected mode's rooms; Back (its button's action)
+		// The lounge (opened by the lobby's create-game button) lists the selected mode's rooms; Back (its button's action)
 		// returns to the lobby; a tap on a cover whose join the server refuses leaves the lounge usable, and the next tap opens that room.
 		[Fact]
 		public void LoungeListsTheModesRoomsAndJoinsOne()

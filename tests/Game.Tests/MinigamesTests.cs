@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 37 and 38: the minigames and the quiz, run from the program's start in the lobby against the shipped server data.
+	// The minigames and the quiz, run from the program's start in the lobby against the shipped server data.
 	public class MinigamesTests : IClassFixture<MinigamesTests.Lobby>
 	{
 		// The game is started once for these tests.
@@ -42,7 +42,7 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find(popup) == null, 5), popup + " did not close");
 		}
 
-		// Job 37: the lobby carousel opens the native minislots (minislots_v2); its bets are shares of the balance in the config,
+		// The lobby carousel opens the native minislots (minislots_v2); its bets are shares of the balance in the config,
 		// clamped to the max bet (5000/100*50 -> 2000). A spin takes the bet, sends /play and sets the server's prize; when the last
 		// reel stops (its animation event) the balance is the server's extract.
 		[Fact]
@@ -58,7 +58,7 @@ namespace Game.Tests
 			Close("PopupMiniGame(Clone)");
 		}
 
-		// Job 37: the bet buttons step through the bets (500, 1000, 2000, the top one preselected): down lowers it, up raises it.
+		// The bet buttons step through the bets (500, 1000, 2000, the top one preselected): down lowers it, up raises it.
 		[Fact]
 		public void MinislotsBetButtonsLowerAndRaiseTheBet()
 		{
@@ -84,7 +84,7 @@ namespace Game.Tests
 			SetCoins(5000);
 		}
 
-		// Job 37: the carousel's next entry is a webview minigame; its page is loaded from the CDN with the uid to load.
+		// The carousel's next entry is a webview minigame; its page is loaded from the CDN with the uid to load.
 		[Fact]
 		public void CarouselOpensAWebviewMinigame()
 		{
@@ -101,7 +101,7 @@ namespace Game.Tests
 			PlayerHost.Player.Wait(0.5f);
 		}
 
-		// Job 37: each 75-ball shooter, spawned as the 75-ball buy widget spawns it, gets its bets and target prizes from the config;
+		// Each 75-ball shooter, spawned as the 75-ball buy widget spawns it, gets its bets and target prizes from the config;
 		// a shot takes the bet and shows the server's prize (on the animation's ShowReward event).
 		[Theory]
 		[InlineData("Candy75")]
@@ -125,7 +125,7 @@ namespace Game.Tests
 
 		static bool ReadyToShoot(GameObject shooter) => (bool)typeof(Minigame).GetField("initialized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(shooter.GetComponent<Minigame>());
 
-		// Job 38: the quiz button charges the quiz's cost and shows the server's question; a tapped answer is posted and the
+		// The quiz button charges the quiz's cost and shows the server's question; a tapped answer is posted and the
 		// server's verdict is shown. With too few coins the button offers the coin packs instead.
 		[Fact]
 		public void QuizChargesShowsTheQuestionAndTheVerdict()

@@ -9,7 +9,7 @@ using UIText = UnityEngine.UI.Text;
 
 namespace Game.Tests
 {
-	// Jobs 54-57: admin menu, themes and bundles, analytics, private tables; from the program's start against the server stand-in's data.
+	// Admin menu, themes and bundles, analytics, private tables; from the program's start against the server stand-in's data.
 	public class MiscTests
 	{
 		static string AdminLogin => RoomsTests.ReturningGuest.Item2.Replace("\"playerId\": 1 }", "\"playerId\": 1, \"privilegeId\": 3 }");
@@ -39,7 +39,7 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => GameController.GetCurrentScene() is Bingo.BingoLobbyScene l && l != before && !Traveler.IsTraveling && PlayerHost.Player.Find("LobbyScene") != null), "the lobby was not reached from " + before + " " + GameController.GetCurrentScene() + " " + Traveler.IsTraveling);
 		}
 
-		// Job 56: the options menu's admin button opens the admin menu, which lists the admin-only tabs; hidden, it lets the lobby's bingo
+		// The options menu's admin button opens the admin menu, which lists the admin-only tabs; hidden, it lets the lobby's bingo
 		// admin button open the bingo admin menu; shown again, Remote Prefs' user reset reaches the server (lobby.admin), which drops the
 		// connection.
 		[Fact]
@@ -75,7 +75,7 @@ namespace Game.Tests
 			Assert.False(GameClient.EnableAdminMenu);
 		}
 
-		// Job 56: the bingo admin menu's tutorials button opens the tutorials panel, whose lobby reset saves the user settings; the
+		// The bingo admin menu's tutorials button opens the tutorials panel, whose lobby reset saves the user settings; the
 		// menu's close button closes it.
 		[Fact]
 		public void BingoAdminMenuResetsTheLobbyTutorials()
@@ -90,7 +90,7 @@ namespace Game.Tests
 			Assert.True(RoomsTests.Until(() => PlayerHost.Player.Find("BingoAdminMenu(Clone)") == null, 5), "the bingo admin menu did not close");
 		}
 
-		// Job 54: the campaign's theme command moves the lobby to that theme: its background comes from the theme's folder on the CDN
+		// The campaign's theme command moves the lobby to that theme: its background comes from the theme's folder on the CDN
 		// stand-in and the theme gate opens once the downloads land.
 		[Fact]
 		public void ThemeCommandReskinsTheLobbyFromTheCdn()
@@ -108,7 +108,7 @@ namespace Game.Tests
 			finally { ThemeManager.Instance.UpdateTheme(ThemeManager.DEFAULT_THEME); }
 		}
 
-		// Job 55: with the server's analytics settings the logged-in player's device and UI events reach the deltaDNA stand-in with the
+		// With the server's analytics settings the logged-in player's device and UI events reach the deltaDNA stand-in with the
 		// player's facts, a special offer press goes out as its own event, and the HTTP profiling group times the game's GET requests.
 		[Fact]
 		public void AnalyticsEventsAndProfilingStatsAreRecorded()
@@ -136,7 +136,7 @@ namespace Game.Tests
 			finally { TaldaRio.Profiling.ScriptProfiler.EnableStatGroup(typeof(HTTPStatGroup), false); TaldaRio.Profiling.ScriptProfiler.Flush(); }
 		}
 
-		// Job 57: the lobby's match listing (opened as its lobby button opens it) subscribes to the game room group and lists the
+		// The lobby's match listing (opened as its lobby button opens it) subscribes to the game room group and lists the
 		// public rooms above the minimum bet, highest bet first; a row's join button asks the server to join that room, without its '$'.
 		[Fact]
 		public void MatchListingListsPublicRoomsAndJoinsOne()
@@ -157,7 +157,7 @@ namespace Game.Tests
 			ToLobby(false); // back in the lobby for the tests that follow
 		}
 
-		// Job 57: a challenge from another player's profile opens the create-game popup for him (as the profile's challenge button
+		// A challenge from another player's profile opens the create-game popup for him (as the profile's challenge button
 		// does) with its game configs; creating asks the server for a two-player room at the minimum bet (room.new), and the game joins
 		// the room it made.
 		[Fact]

@@ -7,7 +7,7 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Job 31 with the server's new ranking off (the shipped settings): the weekly ranking over SmartFox, run from the program's start to the lobby.
+	// With the server's new ranking off (the shipped settings): the weekly ranking over SmartFox, run from the program's start to the lobby.
 	public class RankingTests : IClassFixture<RankingTests.Lobby>
 	{
 		// The game is started once for these tests (a guest in the lobby) on the shipped server data.

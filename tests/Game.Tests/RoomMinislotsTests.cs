@@ -6,7 +6,7 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Job 37 in a room: the minislots of the 90-ball room, in a process of their own (the game.settings command lays the chat out
+	// In a room: the minislots of the 90-ball room, in a process of their own (the game.settings command lays the chat out
 	// again, which the chat's own tests in ExtrasTests do not expect). The room is entered as ExtrasTests enters it.
 	public class RoomMinislotsTests : IClassFixture<ExtrasTests.Room>
 	{

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	// Jobs 10, 14-17 and 19: rooms and bingo play, run from the program's start against the server stand-in's data.
+	// Rooms and bingo play, run from the program's start against the server stand-in's data.
 	public class RoomsTests
 	{
 		internal static string DataWith(params (string file, string json)[] files)
@@ -76,7 +76,7 @@ namespace Game.Tests
 			PlayerHost.Player.Wait(3);
 		}
 
-		// Jobs 10, 14, 15 and 19: after a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
+		// After a drop the server puts the player back in the 90-ball room (client ready answered with the room join);
 		// the game scene opens on that room at store time. The buy button's purchase (2 cards) goes out as store.buy and its status
 		// deals the server's two cards, whose numbers the board lays out by line. The server's balls then auto-mark card 1 line by
 		// line; its line, two lines and bingo are won in turn and announced to the player. The win takes the player to level 2
@@ -94,7 +94,7 @@ namespace Game.Tests
 			Assert.Equal("bingo1", ((BingoGameScene)GameController.GetCurrentScene()).RoomName);
 			Assert.Equal("+2", PlayerHost.Player.Find("GameScene/BuyWidget/ButtonCards2/LabelNumCards").GetComponent<tk2dTextMesh>().text);
 
-			// Job 14 (auto-buy): a tap on each slider takes half its range (2 of 4 cards, 15 of 30 games) and the save button sends them
+			// Auto-buy: a tap on each slider takes half its range (2 of 4 cards, 15 of 30 games) and the save button sends them
 			// as store.autoBuy, which the server answers from the file for 2 cards.
 			Until(() => !Traveler.IsTraveling);
 			WithLog(log =>

@@ -13,7 +13,7 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Jobs 3, 4, 5 and 7: logging in with Facebook (and linking a guest to it), with e-mail (AccountKit) and by signing up, with a
+	// Logging in with Facebook (and linking a guest to it), with e-mail (AccountKit) and by signing up, with a
 	// Talsavik account, and the guest's restrictions, from the login scene the way a player taps it. The server answers from the
 	// shipped data, with the store button restricted to guests in the global properties.
 	public class SignInTests
@@ -96,7 +96,7 @@ namespace Game.Tests
 			Environment.SetEnvironmentVariable(Facebook.Unity.FB.DataFileVariable, file);
 		}
 
-		// Job 3: the selector's Facebook button logs in with the Facebook token, which the server swaps for the player's credentials.
+		// The selector's Facebook button logs in with the Facebook token, which the server swaps for the player's credentials.
 		[Fact]
 		public void FacebookLogInReachesTheLobby()
 		{
@@ -108,7 +108,7 @@ namespace Game.Tests
 			Assert.Equal("fb-access-1", TalsavikConnection.CurrentFacebookToken.Token);
 		}
 
-		// Job 3: a guest who links Facebook (the options menu's settings, their Facebook button) accepts the merge advice and comes back logged in with Facebook.
+		// A guest who links Facebook (the options menu's settings, their Facebook button) accepts the merge advice and comes back logged in with Facebook.
 		[Fact]
 		public void GuestLinksFacebookAndIsMerged()
 		{
@@ -123,7 +123,7 @@ namespace Game.Tests
 			Assert.True(TalsavikConnection.CurrentGuestInfo.ShouldKnockPostMergeCampaign);
 		}
 
-		// Job 11: a Facebook player unlocks rooms by inviting friends. The locked invite-friends cover's unlock button opens the app request:
+		// A Facebook player unlocks rooms by inviting friends. The locked invite-friends cover's unlock button opens the app request:
 		// cancelled, nothing is sent; sent to the three friends the player picks, the message shows, the unlock is posted with amount 3 and
 		// the list is asked again. The invite popup (as a campaign's open.friends opens it) invites all ten invitable friends and asks for
 		// the friends room (lobby.action bingo.accessFriendsRoom).
@@ -165,7 +165,7 @@ namespace Game.Tests
 			Server.GameServer.Start(Data);
 		}
 
-		// Job 4: the login popup takes an e-mail, AccountKit confirms it and the server gives that account's credentials.
+		// The login popup takes an e-mail, AccountKit confirms it and the server gives that account's credentials.
 		[Fact]
 		public void EmailLogInReachesTheLobby()
 		{
@@ -179,7 +179,7 @@ namespace Game.Tests
 			Assert.Equal("ak-token-3001", TalsavikConnection.CurrentToken.Token);
 		}
 
-		// Job 4: signing up names the player after the e-mail and keeps the chosen gender for the account the server creates.
+		// Signing up names the player after the e-mail and keeps the chosen gender for the account the server creates.
 		[Fact]
 		public void SignUpCreatesTheAccount()
 		{
@@ -195,7 +195,7 @@ namespace Game.Tests
 			Assert.Equal(1, PlayerPrefs.GetInt("savedMale"));
 		}
 
-		// Job 4: a phone number on the login popup is prefixed with the device's country code (from the plugin) and confirmed by AccountKit.
+		// A phone number on the login popup is prefixed with the device's country code (from the plugin) and confirmed by AccountKit.
 		[Fact]
 		public void PhoneLogInReachesTheLobby()
 		{
@@ -209,7 +209,7 @@ namespace Game.Tests
 			Assert.Equal("34-600123456", PlayerPrefs.GetString("savedEmailOrPhone"));
 		}
 
-		// Job 5: a Google+ login takes the account the device's plugin signs in and the server swaps its tokens for the player's credentials.
+		// A Google+ login takes the account the device's plugin signs in and the server swaps its tokens for the player's credentials.
 		[Fact]
 		public void GooglePlusLogInReachesTheLobby()
 		{
@@ -222,7 +222,7 @@ namespace Game.Tests
 			Assert.Equal("gp-token-5001", TalsavikConnection.CurrentToken.Token);
 		}
 
-		// Job 5: a guest in the lobby who switches to a saved Talsavik account is disconnected and logs in with its e-mail and
+		// A guest in the lobby who switches to a saved Talsavik account is disconnected and logs in with its e-mail and
 		// password (the guest's token is not that login's), back in the lobby under it.
 		[Fact]
 		public void TalsavikAccountLogsIn()
@@ -256,7 +256,7 @@ namespace Game.Tests
 			Server.GameServer.Start(Data);
 		}
 
-		// Job 7: a button the server restricts for guests is refused and the guest is shown the reminder to log in instead.
+		// A button the server restricts for guests is refused and the guest is shown the reminder to log in instead.
 		[Fact]
 		public void GuestIsRemindedInsteadOfARestrictedButton()
 		{

@@ -12,7 +12,7 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Jobs 48-53: friends, invites, the profile, notifications, settings and web pages, run from the program's start to the lobby.
+	// Friends, invites, the profile, notifications, settings and web pages, run from the program's start to the lobby.
 	public class SocialTests : IClassFixture<SocialTests.Lobby>
 	{
 		// The game started once for these tests (a guest in the lobby), on the shipped server data with the files below.
@@ -60,7 +60,7 @@ namespace Game.Tests
 			return (BingoLobbyScene)GameController.GetCurrentScene();
 		}
 
-		// Job 52: the remote prefs are newer than the device's (higher nounce) and turn the music off; the options menu's options tile
+		// The remote prefs are newer than the device's (higher nounce) and turn the music off; the options menu's options tile
 		// opens the options panel, which shows it off and, with one host, no change-room option; its music box turns it back on and
 		// its help button opens the help page in a web view.
 		[Fact]
@@ -88,7 +88,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupMenuOptions>() == null && UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the menu or the page did not close");
 		}
 
-		// Job 48: the friend list, a friend request pushed by the server and presence: the request is accepted, and when the new
+		// The friend list, a friend request pushed by the server and presence: the request is accepted, and when the new
 		// friend comes online his entry is fetched and joins the list.
 		[Fact]
 		public void FriendRequestAcceptedAndTheFriendComesOnline()
@@ -104,21 +104,21 @@ namespace Game.Tests
 			Assert.Contains(friends.FriendList.GetListData(), f => f.Relationship.Friend.Id == 2003 && f.VideoGame.Id == 1);
 		}
 
-		// Job 51: a friend of the list who was offline (no server) comes online: his entry is fetched and a toast tells of him.
+		// A friend of the list who was offline (no server) comes online: his entry is fetched and a toast tells of him.
 		[Fact]
 		public void AnOfflineFriendComingOnlineShowsAToast()
 		{
 			Assert.True(Host.WaitFor(() => toasts.OfType<TaldaRio.Widgets.Toasts.FriendToastData>().Any(t => t.friendNickname == "Pablo"), 20), "no toast for Pablo");
 		}
 
-		// Job 41: an achievement the server pushes (lobby.achievement) is shown in a toast.
+		// An achievement the server pushes (lobby.achievement) is shown in a toast.
 		[Fact]
 		public void APushedAchievementShowsAToast()
 		{
 			Assert.True(Host.WaitFor(() => toasts.OfType<TaldaRio.Widgets.Toasts.AchievementToastData>().Any(t => t.Achievement.Title == "First win"), 20), "no achievement toast");
 		}
 
-		// Jobs 48 and 50: the options menu's friends tile slides in the friends panel, a row for each friend with his avatar; a tap on a friend's
+		// The options menu's friends tile slides in the friends panel, a row for each friend with his avatar; a tap on a friend's
 		// avatar asks for his profile (lobby.profile); a tap on his row opens his menu beside the row, whose profile button does the
 		// same and closes the panel.
 		[Fact]
@@ -132,7 +132,7 @@ namespace Game.Tests
 			var friends = FriendListManager.Instance.FriendList.GetListData().Select(f => f.Relationship.GetDisplayName()).ToArray();
 			var rows = Host.Find("WidgetFriendList/ContentFriends/Content").GetComponentsInChildren<TaldaRio.UI.Friends.FriendListElementWidget>();
 			Assert.Equal(friends, rows.Select(r => r.GetChildLabel("LabelRealName").text));
-			// Job 50: each row's avatar comes from the avatar server (the settings' avatar_api_url).
+			// Each row's avatar comes from the avatar server (the settings' avatar_api_url).
 			Assert.True(Host.WaitFor(() => rows.All(r => r.GetComponentInChildren<AvatarRemoteSprite>().RemoteTexture != null), 5), "the avatars did not load");
 			string row(string name) => PathOf(rows.First(r => r.GetChildLabel("LabelRealName").text == name).transform);
 
@@ -155,7 +155,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupUserProfile>() == null, 5), "the profile did not close");
 		}
 
-		// Job 50: a tap on another player's avatar asks the server for his profile (lobby.profile); the profile popup shows his name,
+		// A tap on another player's avatar asks the server for his profile (lobby.profile); the profile popup shows his name,
 		// level and weekly games, and asks for his user variables (lobby.userVariables) for the level bar and trophies.
 		[Fact]
 		public void AnotherPlayersProfileShowsTheServerStats()
@@ -168,7 +168,7 @@ namespace Game.Tests
 			Assert.Equal("14", popup.GetChildLabel("levelStarLabel").text);
 			Assert.Equal("2", popup.GetChildLabel("LabelTrophies").text);
 			Assert.Equal("40%", popup.GetChildLabel("levelUpPercentage").text);
-			// Job 41: all three achievements show, two in the "wins" subcategory (its grid's column count marks the last in a row).
+			// All three achievements show, two in the "wins" subcategory (its grid's column count marks the last in a row).
 			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
 			// The list answered again while the profile is open refills the rows it has: each achievement still shows once.
 			GameClient.Instance.RequestAchievementList(2002);
@@ -177,7 +177,7 @@ namespace Game.Tests
 			popup.Close();
 		}
 
-		// Job 48: blocking a player from his profile (not a friend: the friends test keeps its list) bans him on the server
+		// Blocking a player from his profile (not a friend: the friends test keeps its list) bans him on the server
 		// (/user/friend/banned/{id}); the blocked list is fetched again and holds him, and his profile then offers to unblock.
 		[Fact]
 		public void BlockingAPlayerFromHisProfileBansHim()
@@ -197,7 +197,7 @@ namespace Game.Tests
 			popup.Close();
 		}
 
-		// Job 50: the player's own profile (the options menu's profile tile) offers the nick change; its popup sends the typed nick
+		// The player's own profile (the options menu's profile tile) offers the nick change; its popup sends the typed nick
 		// (lobby.changeNickname) and the server's user variables update brings it to the player.
 		[Fact]
 		public void ChangingTheNickReachesThePlayer()
@@ -217,7 +217,7 @@ namespace Game.Tests
 			UnityEngine.Object.FindObjectOfType<PopupMenuOptions>().Close();
 		}
 
-		// Job 51: a push for this player arrives while the app runs (not opened from the tray): the game reports it processed to
+		// A push for this player arrives while the app runs (not opened from the tray): the game reports it processed to
 		// /fcm/{game}/{platform}/stat and keeps it in the inbox, which the inbox popup lists.
 		[Fact]
 		public void APushLandsInTheInbox()
@@ -235,7 +235,7 @@ namespace Game.Tests
 			UnityEngine.Object.FindObjectOfType<PopupInbox>().Close();
 		}
 
-		// Job 51: "collect all" in an empty inbox has nothing to run and closes the inbox at once.
+		// "collect all" in an empty inbox has nothing to run and closes the inbox at once.
 		[Fact]
 		public void CollectAllInAnEmptyInboxClosesIt()
 		{
@@ -248,7 +248,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupInbox>() == null, 5), "the inbox did not close");
 		}
 
-		// Job 49: "invite friends" opens the invite popup; the Facebook app request dialog comes back cancelled (nobody picks friends
+		// "invite friends" opens the invite popup; the Facebook app request dialog comes back cancelled (nobody picks friends
 		// here), so no confirmation shows, and the popup closes.
 		[Fact]
 		public void InviteFriendsByFacebookCancelledShowsNoConfirmation()
@@ -263,7 +263,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupBingoInviteFriends>() == null, 5), "the invite popup did not close");
 		}
 
-		// Jobs 52 and 53: the lobby's menu button (from the server's button layout) opens the options menu, whose tiles come from the
+		// The lobby's menu button (from the server's button layout) opens the options menu, whose tiles come from the
 		// server settings and which its close button closes; "more games" asks the game host for the other games and lists them but
 		// this one, and the help tile opens its page in a web view once the menu is gone, which shows itself when the page has loaded.
 		[Fact]
@@ -295,7 +295,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the page did not close");
 		}
 
-		// Job 53: a popup opened over the help page hides it; a pause and resume of the app then leave it hidden under that popup,
+		// A popup opened over the help page hides it; a pause and resume of the app then leave it hidden under that popup,
 		// and it shows again once the popup has gone.
 		[Fact]
 		public void TheHelpPageStaysUnderAPopupOverItAcrossAPause()
@@ -319,7 +319,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the page did not close");
 		}
 
-		// Job 53: a round won with a prize asks for the rating (PopupBingoGameEnd sets the flag); the next lobby opens the rate popup,
+		// A round won with a prize asks for the rating (PopupBingoGameEnd sets the flag); the next lobby opens the rate popup,
 		// and rating records this version, so the next lobby asks no more.
 		[Fact]
 		public void AWinAsksForARatingInTheNextLobbyOnce()

@@ -18,7 +18,7 @@ namespace Game.Tests
 			=> cases.OrderBy(c => c.TestMethod.Method.Name, StringComparer.Ordinal);
 	}
 
-	// Jobs 43, 45 and 12: the coin store, the item store and VIP access, run from the lobby.
+	// The coin store, the item store and VIP access, run from the lobby.
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class StoreTests
 	{
@@ -84,7 +84,7 @@ namespace Game.Tests
 			Tap<PopupStore>("VirtualBandsList/Band1/StoreBandWidget(Clone)/ButtonBuy");
 		}
 
-		// Job 43: the coin store lists the server's packs; a purchase from the player ends unpaid and credits nothing.
+		// The coin store lists the server's packs; a purchase from the player ends unpaid and credits nothing.
 		[Fact]
 		public void CoinStorePurchaseEndsUnpaid()
 		{
@@ -98,7 +98,7 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
-		// Job 43: a purchase the test pays goes through the receipt check on the server, which credits the pack.
+		// A purchase the test pays goes through the receipt check on the server, which credits the pack.
 		[Fact]
 		public void PaidPurchaseIsVerifiedAndCredited()
 		{
@@ -115,7 +115,7 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
-		// Job 43: a paid receipt the server refuses stays pending and the player is asked to verify it again; the next check, once the server accepts it, clears it.
+		// A paid receipt the server refuses stays pending and the player is asked to verify it again; the next check, once the server accepts it, clears it.
 		[Fact]
 		public void RefusedReceiptStaysPendingUntilVerifiedAgain()
 		{
@@ -134,7 +134,7 @@ namespace Game.Tests
 			Server.GameServer.Start(ServerData);
 		}
 
-		// Job 12: a VIP-locked room asks for the VIP item (as its cover does); the lounge offers it and buying it with coins is confirmed.
+		// A VIP-locked room asks for the VIP item (as its cover does); the lounge offers it and buying it with coins is confirmed.
 		[Fact]
 		public void VipAccessIsOfferedAndBought()
 		{
@@ -176,7 +176,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => done, 10), "the settings were not read again");
 		}
 
-		// Job 44: the coin store's SMS button pays through Fortumo; an unpaid payment leaves the store open, a billed one closes it.
+		// The coin store's SMS button pays through Fortumo; an unpaid payment leaves the store open, a billed one closes it.
 		[Fact]
 		public void FortumoPaymentClosesTheStoreOnlyWhenBilled()
 		{
@@ -195,7 +195,7 @@ namespace Game.Tests
 		static (string, string) CampaignsForAll => ("rest/GET/api/globalProperties.json",
 			File.ReadAllText(Path.Combine(ServerData, "rest/GET/api/globalProperties.json")).Insert(1, "\"campaigns\": { \"options\": { \"test_ab_v2\": false } },"));
 
-		// Job 44: the lobby's BoaCompra pack button (a server layout's command) asks the server for the signed request, posts it in the payment webview, and
+		// The lobby's BoaCompra pack button (a server layout's command) asks the server for the signed request, posts it in the payment webview, and
 		// the page's failed result ends the purchase unpaid as failed, with the after-buy campaign knocked.
 		[Fact]
 		public void BoaCompraPaymentEndsAsThePageReports()
@@ -222,7 +222,7 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
-		// Job 46: with REST campaigns on for every player, opening the coin store knocks its decision point; the server's campaign runs its command (a fast promo, job 47) and the promo opens.
+		// With REST campaigns on for every player, opening the coin store knocks its decision point; the server's campaign runs its command (a fast promo) and the promo opens.
 		[Fact]
 		public void CampaignOnOpeningTheStoreRunsItsCommand()
 		{
@@ -249,7 +249,7 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
-		// Job 46: the special-offer sticker of a campaign's "label.specialoffer" command, placed as the framework's lobby places it
+		// The special-offer sticker of a campaign's "label.specialoffer" command, placed as the framework's lobby places it
 		// (this game's lobby leaves the command empty): over the named button with the pack's price; a tap buys it, unpaid from the player.
 		[Fact]
 		public void SpecialOfferStickerShowsThePriceAndBuysUnpaid()
@@ -272,7 +272,7 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
-		// Job 47: the app resumed from a link with a promo: the game reads the link and reconnects; when the server sends the player's variables it asks to grant the promo, which opens.
+		// The app resumed from a link with a promo: the game reads the link and reconnects; when the server sends the player's variables it asks to grant the promo, which opens.
 		[Fact]
 		public void DeepLinkPromoIsGrantedAfterResuming()
 		{
@@ -293,7 +293,7 @@ namespace Game.Tests
 			ClosePopups();
 		}
 
-		// Job 45: the lobby's item store button opens the web item store with the player's session; the page's close message closes it.
+		// The lobby's item store button opens the web item store with the player's session; the page's close message closes it.
 		[Fact]
 		public void ItemStoreOpensWithTheSessionAndClosesOnThePagesMessage()
 		{

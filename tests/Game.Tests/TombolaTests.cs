@@ -9,7 +9,7 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Jobs 16, 20 and 13 (mini lobby): the tombola room from the lobby's mode selector, a round played to its last prize, a round whose
+	// The tombola room from the lobby's mode selector, a round played to its last prize, a round whose
 	// cells carry ball prizes (chests), then the other rooms listed in the room. One game for all, in name order (each goes on from the last).
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class TombolaTests : IClassFixture<TombolaTests.Lobby>
@@ -36,7 +36,7 @@ namespace Game.Tests
 
 		static string Text(Component c, string child) => c.transform.Find(child)?.GetComponent<tk2dTextMesh>()?.text;
 
-		// Job 16: a guest picks the tombola mode, taps the tombola room's cover and buys two cards with the buy button; the server's
+		// A guest picks the tombola mode, taps the tombola room's cover and buys two cards with the buy button; the server's
 		// calls mark card 1 and its six prizes (duplo to tombola, then tombolino on card 2) are won in turn; the game's end shows each.
 		[Fact]
 		public void A_ChooseTombolaEnterARoomAndPlayToTheTombolino()
@@ -60,7 +60,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Text(end, "labelTotalCoins") == "16,500", 10), "the prizes' coins were not added");
 		}
 
-		// Job 20: the next round's status gives ball 12 a coin chest on both cards (ball 62's credit chest wants 5 cards, so none);
+		// The next round's status gives ball 12 a coin chest on both cards (ball 62's credit chest wants 5 cards, so none);
 		// ball 12 called in this competitive round opens the chest popup with its coins, and the game's end counts the chest's
 		// 250 coins when its animation reaches the chests.
 		[Fact]
@@ -84,7 +84,7 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Text(end, "labelTotalCoins") == "16,750", 10), "the chest's coins were not added");
 		}
 
-		// Job 13 (mini lobby): the campaign's bingo.minilobby command marks this room as one that shows the mini lobby; it asks for the
+		// Mini lobby: the campaign's bingo.minilobby command marks this room as one that shows the mini lobby; it asks for the
 		// bingo and tombola lists and covers the other rooms shown in mini lobbies (tombola1 is this room); its button slides it open.
 		// A card bought there for bingo1 (room.buyCards) shows on its cover, and that room's line won by the player is announced here.
 		[Fact]

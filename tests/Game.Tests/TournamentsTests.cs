@@ -9,7 +9,7 @@ using static Game.Tests.RoomsTests;
 
 namespace Game.Tests
 {
-	// Jobs 30-32: bingo tournaments, the weekly ranking and the framework's knockout tournaments, run from the program's start in the
+	// Bingo tournaments, the weekly ranking and the framework's knockout tournaments, run from the program's start in the
 	// 90-ball room, which holds a running tournament.
 	public class TournamentsTests : IClassFixture<TournamentsTests.Room>
 	{
@@ -64,7 +64,7 @@ namespace Game.Tests
 
 		static string Text(string path) => PlayerHost.Player.Find(path)?.GetComponent<tk2dTextMesh>()?.text;
 
-		// Job 30: the room's tournament shows in its panel; a card purchase asks the player's standing (bingoTournament.playerInfo), which
+		// The room's tournament shows in its panel; a card purchase asks the player's standing (bingoTournament.playerInfo), which
 		// ranks the player; the paytable lists the points; at the end (bingoTournament.finish) the winner's popup hands out the prize gift
 		// (/game/gift list and collect).
 		[Fact]
@@ -99,7 +99,7 @@ namespace Game.Tests
 			Assert.True(Until(() => !BingoTournamentWidget.shown, 3), "the panel did not slide out");
 		}
 
-		// Job 30: the tournaments popup (as a campaign opens it) lists the running tournaments of the 90-ball and tombola rooms (room.list of
+		// The tournaments popup (as a campaign opens it) lists the running tournaments of the 90-ball and tombola rooms (room.list of
 		// the tournaments zone) and the player's past ones (room.tournamentPlayerHistory); a past prize still among the player's gifts of
 		// that value and time is collected from its row, and the row's info box shows that tournament.
 		[Fact]
@@ -123,7 +123,7 @@ namespace Game.Tests
 			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournaments(Clone)") == null, 5), "the popup did not close");
 		}
 
-		// Job 31: the weekly ranking (as the campaign's open.ranking asks it, with the server's new ranking on) reads the leagues
+		// The weekly ranking (as the campaign's open.ranking asks it, with the server's new ranking on) reads the leagues
 		// (/game/{id}/leagues) and this and last week's ranking of the player's league (/game/{id}/ranking) into the crowns popup with the
 		// first position's prize (a row's avatar opens that player's profile, lobby.profile); the tournaments popup's weekly tabs read the
 		// tournament league's weeks, and a player outside the list gets a row of their own from /game/{id}/ranking/position.
@@ -159,7 +159,7 @@ namespace Game.Tests
 			Assert.True(Until(() => PlayerHost.Player.Find("PopupBingoTournaments(Clone)") == null, 5), "the popup did not close");
 		}
 
-		// Job 31: a last week of only two players puts both on the podium, and the tab (as the campaign opens it) shows with the
+		// A last week of only two players puts both on the podium, and the tab (as the campaign opens it) shows with the
 		// player's own row below.
 		[Fact]
 		public void LastWeekOfTwoPlayersShowsThePodium()
@@ -179,7 +179,7 @@ namespace Game.Tests
 			finally { File.WriteAllText(file, kept); }
 		}
 
-		// Job 32: the options menu's tournament tile (a menu_metro widget) asks the framework's knockout tournament (tournament.next and
+		// The options menu's tournament tile (a menu_metro widget) asks the framework's knockout tournament (tournament.next and
 		// tournament.info); tapped, it shows the tournament with the round to come, and joining it (tournament.join) updates the popup.
 		[Fact]
 		public void KnockoutTournamentTileShowsAndJoinsTheTournament()
@@ -204,7 +204,7 @@ namespace Game.Tests
 			Assert.True(Until(() => PlayerHost.Player.Find("PopupMenuOptions(Clone)") == null && PlayerHost.Player.Find("PopupTournamentInfo(Clone)") == null, 5), "the popups did not close");
 		}
 
-		// Job 32: the campaign's open.tournament asks the next tournament (tournament.next) and shows it when none is open yet.
+		// The campaign's open.tournament asks the next tournament (tournament.next) and shows it when none is open yet.
 		[Fact]
 		public void OpenTournamentCampaignShowsTheTournament()
 		{

@@ -7,7 +7,7 @@ using Host = PlayerHost.Player;
 
 namespace Game.Tests
 {
-	// Job 29: loading tips, the tutorials (the game's own data), the room's info and the rookie rooms, from the program's start (a new
+	// Loading tips, the tutorials (the game's own data), the room's info and the rookie rooms, from the program's start (a new
 	// guest in the lobby). The rookie rooms (bingo751's answers and prefabs under the name rookie75, bingo1's answers under the name
 	// rookie) are this class's own copies.
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]

@@ -9,7 +9,7 @@ using static Game.Tests.RoomsTests;
 
 namespace Game.Tests
 {
-	// Job 28 and issue 10: the ball-call voices and the bingo SFX, run from the program's start in the 90-ball room, then the 75-ball room.
+	// The ball-call voices and the bingo SFX, run from the program's start in the 90-ball room, then the 75-ball room.
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class VoicesTests : IClassFixture<VoicesTests.Room>
 	{
