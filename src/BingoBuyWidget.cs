@@ -209,8 +209,8 @@ public class BingoBuyWidget : Node
         {
             // The total is the card count times the per-card price, e.g. 20 cards at 5 coins is
             // 100.
-            int num = Cards * Cost;
-            LabelCoinsDisabled.text = (LabelCoins.text = num.ToString());
+            int total = Cards * Cost;
+            LabelCoinsDisabled.text = (LabelCoins.text = total.ToString());
             if (IsMaxButton)
             {
                 GameObject childGameObject = ButtonBuy.GetChildGameObject("DiscountLayer");
@@ -219,17 +219,17 @@ public class BingoBuyWidget : Node
                     roomVars = parentBuyWidget.bingoGameClient.GetRoomVariables("r");
                     // The discount is a percentage from the room variables; -1 or 0 hides the
                     // discount layer. For example, 10% of 100 gives a final price of 90.
-                    float num2 = roomVars.GetFloat("maxCardsDiscount", -1f);
-                    if (num2 > 0f)
+                    float discountPercent = roomVars.GetFloat("maxCardsDiscount", -1f);
+                    if (discountPercent > 0f)
                     {
-                        discountLabel.text = num2 + "%";
-                        float num3 = num2 * (float)num / 100f;
-                        float num4 = (float)num - num3;
-                        finalPriceLabel.text = num4.ToString();
+                        discountLabel.text = discountPercent + "%";
+                        float discount = discountPercent * (float)total / 100f;
+                        float finalPrice = (float)total - discount;
+                        finalPriceLabel.text = finalPrice.ToString();
                         LabelCoins.transform.position = labelCardsDisabled.transform.position;
                         LabelCards.SetActive(isActive: false);
                         labelCardsDisabled.SetActive(isActive: false);
-                        lineSprite.SetActive(num4 > 0f);
+                        lineSprite.SetActive(finalPrice > 0f);
                     }
                     else
                     {
