@@ -223,8 +223,8 @@ public class BingoBuyWidget : Node
                     if (discountPercent > 0f)
                     {
                         discountLabel.text = discountPercent + "%";
-                        float discount = discountPercent * (float)total / 100f;
-                        float finalPrice = (float)total - discount;
+                        float discount = discountPercent * total / 100f;
+                        float finalPrice = total - discount;
                         finalPriceLabel.text = finalPrice.ToString();
                         LabelCoins.transform.position = labelCardsDisabled.transform.position;
                         LabelCards.SetActive(isActive: false);
