@@ -29,8 +29,8 @@ namespace Bingo
         protected override void OnStart()
         {
             base.OnStart();
-            bool flag = this.amount == -1L;
-            if (flag)
+            if (this.amount == -1L)
+
             {
                 this.SetAmount(0L);
             }
