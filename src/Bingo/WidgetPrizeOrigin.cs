@@ -31,10 +31,10 @@ namespace Bingo
         {
             base.OnAwake();
             this.customParams = new List<CustomShader.CustomParam>();
-            CustomShader[] array = this.customShaders;
-            for (int i = 0; i < array.Length; i++)
+            CustomShader[] shaders = this.customShaders;
+            for (int i = 0; i < shaders.Length; i++)
             {
-                CustomShader customShader = array[i];
+                CustomShader customShader = shaders[i];
                 // One param per shader, in array order, each starting at saturation 0.
                 this.customParams.Add(customShader.SetParam(new CustomShader.CustomParam("_Sat", CustomShader.ParamType.Float, 0f)));
             }
@@ -45,8 +45,7 @@ namespace Bingo
             base.OnStart();
             // If SetAmount or RemoveAmount already ran before Start, the label text is valid. In
             // that case their text is kept and not reset.
-            bool flag = StringUtils.IsNotValid(this.labelText);
-            if (flag)
+            if (StringUtils.IsNotValid(this.labelText))
             {
                 this.InitializeLabelText();
                 this.label.text = this.labelText;
@@ -56,10 +55,10 @@ namespace Bingo
         protected override void OnActiveChanged(bool active)
         {
             base.OnActiveChanged(active);
-            CustomShader[] array = this.customShaders;
-            for (int i = 0; i < array.Length; i++)
+            CustomShader[] shaders = this.customShaders;
+            for (int i = 0; i < shaders.Length; i++)
             {
-                CustomShader customShader = array[i];
+                CustomShader customShader = shaders[i];
                 // Marks every shader dirty whenever the active state changes, whatever the
                 // saturation value.
                 customShader.Dirty = true;
@@ -68,8 +67,7 @@ namespace Bingo
 
         public void SetAmount(int amount)
         {
-            bool flag = StringUtils.IsNotValid(this.labelText);
-            if (flag)
+            if (StringUtils.IsNotValid(this.labelText))
             {
                 this.InitializeLabelText();
             }
@@ -79,8 +77,7 @@ namespace Bingo
 
         public void RemoveAmount()
         {
-            bool flag = StringUtils.IsNotValid(this.labelText);
-            if (flag)
+            if (StringUtils.IsNotValid(this.labelText))
             {
                 this.InitializeLabelText();
             }
@@ -94,9 +91,8 @@ namespace Bingo
 
         private string GetLocalizationLabel()
         {
-            BingoPrizeOrigin bingoPrizeOrigin = this.origin;
             string result;
-            switch (bingoPrizeOrigin)
+            switch (this.origin)
             {
                 // GAMEPLAY and any origin not listed fall back to the prizes key.
                 default:
@@ -117,11 +113,12 @@ namespace Bingo
 
         public void Activate()
         {
-            foreach (CustomShader.CustomParam current in this.customParams)
+            foreach (CustomShader.CustomParam param in this.customParams)
             {
-                current.FloatVal = 1f;
+                param.FloatVal = 1f;
                 // The owning shader is marked dirty next to each value change.
-                current.Owner.Dirty = true;
+                param.Owner.Dirty = true;
+
             }
         }
     }
