@@ -268,19 +268,19 @@ namespace Bingo
 
                 for (int i = 0; i < activeBingo90Tournaments.Count; i++)
                 {
-                    GameObject obj = InstantiateObject(WidgetLastTournaments, content);
-                    obj.GetComponent<LastTournamentsRow>().InitActiveTournament(activeBingo90Tournaments[i].Tournament);
+                    GameObject row = InstantiateObject(WidgetLastTournaments, content);
+                    row.GetComponent<LastTournamentsRow>().InitActiveTournament(activeBingo90Tournaments[i].Tournament);
                 }
 
                 for (int i = 0; i < activeTombolaTournaments.Count; i++)
                 {
-                    GameObject obj = InstantiateObject(WidgetLastTournaments, content);
-                    obj.GetComponent<LastTournamentsRow>().InitActiveTournament(activeTombolaTournaments[i].Tournament);
+                    GameObject row = InstantiateObject(WidgetLastTournaments, content);
+                    row.GetComponent<LastTournamentsRow>().InitActiveTournament(activeTombolaTournaments[i].Tournament);
                 }
 
                 for (int i = 0; i < data.PlayerHistory.Count; i++)
                 {
-                    GameObject obj = InstantiateObject(WidgetLastTournaments, content);
+                    GameObject row = InstantiateObject(WidgetLastTournaments, content);
                     GiftModel gift = null;
 
                     // Links a past result to a received gift of the same value. The gift must be
@@ -302,7 +302,7 @@ namespace Bingo
                         }
                     }
 
-                    obj.GetComponent<LastTournamentsRow>().InitPastTournament(data.PlayerHistory[i], gift, InfoBox);
+                    row.GetComponent<LastTournamentsRow>().InitPastTournament(data.PlayerHistory[i], gift, InfoBox);
                 }
 
                 Spinner.SetActive(false);
