@@ -472,7 +472,7 @@ public class BingoBuyWidget : Node
             sliderCards.Max = autoBuyMaxCards;
             sliderCards.OnValueChanged += delegate(float _, float __, float sanitized)
             {
-                labelTotalNum.text = (sanitized * (float)bingoGameClient.GetRoomCardPrize()).ToString();
+                labelTotalNum.text = (sanitized * bingoGameClient.GetRoomCardPrize()).ToString();
             };
             sliderGames = this.GetChildWidget<Slider>("SliderGames");
             sliderGames.Continous = true;
@@ -487,20 +487,20 @@ public class BingoBuyWidget : Node
             };
             // Bundle sizes per button. Rooms with at least 25 cards get 1, 2, 5, 10, 20; the last
             // slot is always the full room maximum and is later reset to the remaining count.
-            int[] array = new int[6] { 1, 2, 3, 4, 5, 5 };
+            int[] bundleSizes = new int[6] { 1, 2, 3, 4, 5, 5 };
             if (maxRoomCards >= 25)
             {
-                array[2] = 5;
-                array[3] = 10;
-                array[4] = 20;
+                bundleSizes[2] = 5;
+                bundleSizes[3] = 10;
+                bundleSizes[4] = 20;
             }
-            array[5] = maxRoomCards;
+            bundleSizes[5] = maxRoomCards;
             int roomCardPrize = bingoGameClient.GetRoomCardPrize();
             for (int i = 0; i < 6; i++)
             {
                 // Button 0 is the gift button and button 5 the "all remaining" button; the cost
                 // passed in is a per-card price.
-                buyButtons[i] = new BingoBuyButton(this, i, i == 0, i == 5, array[i], roomCardPrize);
+                buyButtons[i] = new BingoBuyButton(this, i, i == 0, i == 5, bundleSizes[i], roomCardPrize);
             }
             UpdateAutoBuy(AutoCards, AutoGames);
             // Runs with empty lists here, so every button starts with the full maxRoomCards
@@ -615,16 +615,16 @@ public class BingoBuyWidget : Node
                     timerClock.RunAction(NodeActionScaleTo.Create(0.125f, 1f));
                     // The loading popup opens only when cards are coming: auto-buy is on, a
                     // purchase was sent, or the one-card buy below fires.
-                    bool flag = autoBuyEnabled || purchasedCardsSent.Count > 0;
+                    bool cardsComing = autoBuyEnabled || purchasedCardsSent.Count > 0;
                     if (!autoBuyEnabled && lastResourceEnabled && purchasedCardsSent.Count == 0)
                     {
                         PSLog.L(BingoLogCategories.Timer).Invoke(PSLog.Format(BingoLogCategories.Timer, "Performing last resource auto buy!"));
                         // onZero marks this as the automatic purchase made when time runs out; it
                         // runs only when nothing was sent by hand.
                         BuyCards(1, onZero: true);
-                        flag = true;
+                        cardsComing = true;
                     }
-                    if (flag)
+                    if (cardsComing)
                     {
                         timerWidget.Running = false;
                         gameScene.OpenLoadingCardsPopup();
@@ -808,7 +808,7 @@ public class BingoBuyWidget : Node
 
     private int[] GetCardsToPurchase(int numCards)
     {
-        List<int> list = new List<int>();
+        List<int> cards = new List<int>();
         List<int> range = remainingCardsList.GetRange(0, remainingCardsList.Count);
         for (int i = 0; i < numCards; i++)
         {
@@ -817,10 +817,11 @@ public class BingoBuyWidget : Node
                 break;
             }
             int index = UnityEngine.Random.Range(0, range.Count);
-            list.Add(range[index]);
+            cards.Add(range[index]);
             range.RemoveAt(index);
         }
-        return list.ToArray();
+        return cards.ToArray();
+
     }
 
     public void UpdateCardsBought(int[] purchasedCards, int[] remainingCardsList)
