@@ -569,8 +569,8 @@ public class BingoGameClient : GameClient
 	public void RequestQueueExit(string name)
 	{
 		var dataObj = new SFSObject();
-		ISFSObject obj = dataObj;
-		obj.PutUtfString("roomName", name);
+		dataObj.PutUtfString("roomName", name);
+
 		smartfox.Send(CreateExtensionRequest("room.queueExit", dataObj));
 	}
 
