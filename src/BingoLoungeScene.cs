@@ -267,10 +267,11 @@ public class BingoLoungeScene : BaseLobbyScene
 
         if (roomList != null)
         {
-            var list = SFSObjectWrapper<BingoRoom>.EnumerateFromArray(roomList)
+            var rooms = SFSObjectWrapper<BingoRoom>.EnumerateFromArray(roomList)
                 .Where(r => r.GetRoomType() != BingoGameClient.BingoGameMode.NONE && r.IsValid && r.IsActive).ToList();
-            list.Sort(BingoRoom.PreferedSort(bestRoom));
-            UpdateRooms(list);
+            rooms.Sort(BingoRoom.PreferedSort(bestRoom));
+            UpdateRooms(rooms);
+
         }
     }
 
