@@ -195,11 +195,12 @@ public class BingoMiniLobby : WidgetContainer
 
             if (roomList != null)
             {
-                var list = SFSObjectWrapper<BingoRoom>.EnumerateFromArray(roomList)
+                var rooms = SFSObjectWrapper<BingoRoom>.EnumerateFromArray(roomList)
                         .Where(r => r.GetRoomType() != BingoGameClient.BingoGameMode.NONE && r.IsValid && r.IsActive)
                         .ToList();
-                list.Sort(BingoRoom.PreferedSort(bestRoom));
-                UpdateRooms(list);
+                rooms.Sort(BingoRoom.PreferedSort(bestRoom));
+                UpdateRooms(rooms);
+
 
                 if (firstTime)
                 {
