@@ -160,8 +160,8 @@ public class PopupBingoGenericTutorial:Popup
   {
     if (this.item.HasBoxWidget)
     {
-      GameObject gameObject = this.InstantiateObject(this.TutorialWidget, base.transform);
-      gameObject.GetComponent<BingoTutorialWidget>().Init(this.item);
+      GameObject boxWidget = this.InstantiateObject(this.TutorialWidget, base.transform);
+      boxWidget.GetComponent<BingoTutorialWidget>().Init(this.item);
     }
   }
   
@@ -173,8 +173,8 @@ public class PopupBingoGenericTutorial:Popup
     this.HighlightObjects();
     if (this.applyDim)
     {
-      NodeActionFadeIn a = NodeActionFadeIn.Create(0.5f, Interpolator.FadeInst);
-      base.RunAction(a);
+      NodeActionFadeIn fadeIn = NodeActionFadeIn.Create(0.5f, Interpolator.FadeInst);
+      base.RunAction(fadeIn);
     }
     if (this.item.AutoClose)
     {
@@ -191,28 +191,28 @@ public class PopupBingoGenericTutorial:Popup
   
   public override void OutroTween()
   {
-    NodeActionFadeOut a = NodeActionFadeOut.Create(0.25f, Interpolator.FadeInst);
-    NodeActionInvoke a2 = NodeActionInvoke.Create(delegate
+    NodeActionFadeOut fadeOut = NodeActionFadeOut.Create(0.25f, Interpolator.FadeInst);
+    NodeActionInvoke notifyPreDestroy = NodeActionInvoke.Create(delegate
     {
       if (this.OnPreDestroy != null)
       {
         this.OnPreDestroy.Invoke(this);
       }
     });
-    NodeActionInvoke a3 = NodeActionInvoke.Create(delegate
+    NodeActionInvoke destroy = NodeActionInvoke.Create(delegate
     {
       UnityEngine.Object.Destroy(base.gameObject);
     });
-    NodeActionSequence a4 = NodeActionSequence.Create(new NodeAction[]
+    NodeActionSequence sequence = NodeActionSequence.Create(new NodeAction[]
     {
-      a,
-      a2,
-      a3
+      fadeOut,
+      notifyPreDestroy,
+      destroy
     });
-    bool flag = base.RunAction(a4);
+    bool started = base.RunAction(sequence);
     // If the fade cannot run or the step has no fade-out, the pre-destroy callbacks run and the
     // object goes at once. Otherwise the sequence does both after a 0.25 second fade.
-    if (!flag || this.item.FadeOut == FadeOut.inactive)
+    if (!started || this.item.FadeOut == FadeOut.inactive)
     {
       if (this.OnPreDestroy != null)
       {
@@ -267,9 +267,9 @@ public class PopupBingoGenericTutorial:Popup
     base.OnActiveChanged(bEnable);
     if (!bEnable)
     {
-      this.arrow.Map(delegate(tk2dSprite a)
+      this.arrow.Map(delegate(tk2dSprite sprite)
       {
-        a.gameObject.SetActive(false);
+        sprite.gameObject.SetActive(false);
       });
     }
   }
@@ -321,12 +321,13 @@ public class PopupBingoGenericTutorial:Popup
   {
     if (this.highlightedObject[index].GetComponent<Button>() != null)
     {
-      GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this.highlightedObject[index], base.gameObject.transform, true);
-      gameObject.SetSortingLayerRecursively("Default");
+      GameObject copy = UnityEngine.Object.Instantiate<GameObject>(this.highlightedObject[index], base.gameObject.transform, true);
+      copy.SetSortingLayerRecursively("Default");
       // The copy shares the original's handlers and also fires the original's touch-began, so
       // tapping the copy acts like tapping the original.
-      gameObject.GetComponent<Button>().OnTouched = this.highlightedObject[index].GetComponent<Button>().OnTouched;
-      gameObject.GetComponent<Button>().OnTouched += delegate (Button _)
+      copy.GetComponent<Button>().OnTouched = this.highlightedObject[index].GetComponent<Button>().OnTouched;
+      copy.GetComponent<Button>().OnTouched += delegate (Button _)
+
       {
         this.highlightedObject[index].GetComponent<Button>().OnTouchBegan(null);
       };
