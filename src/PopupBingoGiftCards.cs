@@ -142,17 +142,17 @@ public class PopupBingoGiftCards : Popup
     {
       Node node = this.tabsArrow.GetOrAddComponent<Node>();
       node.StopAllActions();
-      NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(this.buttonAll.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
-      a.Interpolator = new Interpolator.ElasticOut(0.7f);
-      node.RunAction(a);
-      tk2dBaseSprite component = this.buttonAll.GetComponent<tk2dBaseSprite>();
-      tk2dTextMesh childLabel = this.GetChildLabel(this.buttonAll.name + "/Label");
-      tk2dBaseSprite component2 = this.buttonFriends.GetComponent<tk2dBaseSprite>();
-      tk2dTextMesh childLabel2 = this.GetChildLabel(this.buttonFriends.name + "/Label");
-      component.color = new Color32(27, 48, 115, 255);
-      childLabel.color = new Color32(255, 172, 0, 255);
-      component2.color = new Color32(36, 64, 145, 255);
-      childLabel2.color = new Color32(74, 100, 158, 255);
+      NodeActionMoveTo moveArrow = NodeActionMoveTo.Create(0.8f, new Vector2(this.buttonAll.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
+      moveArrow.Interpolator = new Interpolator.ElasticOut(0.7f);
+      node.RunAction(moveArrow);
+      tk2dBaseSprite selectedSprite = this.buttonAll.GetComponent<tk2dBaseSprite>();
+      tk2dTextMesh selectedLabel = this.GetChildLabel(this.buttonAll.name + "/Label");
+      tk2dBaseSprite otherSprite = this.buttonFriends.GetComponent<tk2dBaseSprite>();
+      tk2dTextMesh otherLabel = this.GetChildLabel(this.buttonFriends.name + "/Label");
+      selectedSprite.color = new Color32(27, 48, 115, 255);
+      selectedLabel.color = new Color32(255, 172, 0, 255);
+      otherSprite.color = new Color32(36, 64, 145, 255);
+      otherLabel.color = new Color32(74, 100, 158, 255);
       this.ShowAllPlayersList();
     };
     this.buttonFriends = this.GetChildButton("ButtonFriends");
@@ -160,23 +160,23 @@ public class PopupBingoGiftCards : Popup
     {
       Node node = this.tabsArrow.GetOrAddComponent<Node>();
       node.StopAllActions();
-      NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(this.buttonFriends.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
-      a.Interpolator = new Interpolator.ElasticOut(0.7f);
-      node.RunAction(a);
-      tk2dBaseSprite component = this.buttonFriends.GetComponent<tk2dBaseSprite>();
-      tk2dTextMesh childLabel = this.GetChildLabel(this.buttonFriends.name + "/Label");
-      tk2dBaseSprite component2 = this.buttonAll.GetComponent<tk2dBaseSprite>();
-      tk2dTextMesh childLabel2 = this.GetChildLabel(this.buttonAll.name + "/Label");
-      component.color = new Color32(27, 48, 115, 255);
-      childLabel.color = new Color32(255, 172, 0, 255);
-      component2.color = new Color32(36, 64, 145, 255);
-      childLabel2.color = new Color32(74, 100, 158, 255);
+      NodeActionMoveTo moveArrow = NodeActionMoveTo.Create(0.8f, new Vector2(this.buttonFriends.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
+      moveArrow.Interpolator = new Interpolator.ElasticOut(0.7f);
+      node.RunAction(moveArrow);
+      tk2dBaseSprite selectedSprite = this.buttonFriends.GetComponent<tk2dBaseSprite>();
+      tk2dTextMesh selectedLabel = this.GetChildLabel(this.buttonFriends.name + "/Label");
+      tk2dBaseSprite otherSprite = this.buttonAll.GetComponent<tk2dBaseSprite>();
+      tk2dTextMesh otherLabel = this.GetChildLabel(this.buttonAll.name + "/Label");
+      selectedSprite.color = new Color32(27, 48, 115, 255);
+      selectedLabel.color = new Color32(255, 172, 0, 255);
+      otherSprite.color = new Color32(36, 64, 145, 255);
+      otherLabel.color = new Color32(74, 100, 158, 255);
       this.ShowFriendList();
     };
     this.giftButton.OnTouched = delegate(Button _)
     {
-      int num = cardPrize * this.selectedPlayers.Count * this.totalGifts;
-      if (num > this.gameClient.Player.UserVariables.Coins)
+      int totalCost = cardPrize * this.selectedPlayers.Count * this.totalGifts;
+      if (totalCost > this.gameClient.Player.UserVariables.Coins)
       {
         this.OpenPopup<PopupSystem>(delegate(PopupSystem p)
         {
@@ -217,23 +217,23 @@ public class PopupBingoGiftCards : Popup
   {
     // Starts 1000 units below the screen and springs up to the origin.
     base.transform.position = new Vector3(0f, -1000f, 0f);
-    NodeActionMoveTo a = NodeActionMoveTo.Create(1f, Vector2.zero, false, Interpolator.Elastic06OutInst);
-    base.RunAction(a);
+    NodeActionMoveTo moveIn = NodeActionMoveTo.Create(1f, Vector2.zero, false, Interpolator.Elastic06OutInst);
+    base.RunAction(moveIn);
   }
   
   public override void OutroTween()
   {
-    NodeActionMoveTo a = NodeActionMoveTo.Create(0.4f, new Vector2(0f, -1000f), false, Interpolator.Elastic06OutInst);
-    NodeActionInvoke a2 = NodeActionInvoke.Create(delegate
+    NodeActionMoveTo moveOut = NodeActionMoveTo.Create(0.4f, new Vector2(0f, -1000f), false, Interpolator.Elastic06OutInst);
+    NodeActionInvoke destroy = NodeActionInvoke.Create(delegate
     {
       UnityEngine.Object.Destroy(base.gameObject);
     });
-    NodeActionSequence a3 = NodeActionSequence.Create(new NodeAction[]
+    NodeActionSequence sequence = NodeActionSequence.Create(new NodeAction[]
     {
-      a,
-      a2
+      moveOut,
+      destroy
     });
-    base.RunAction(a3);
+    base.RunAction(sequence);
   }
   
   private void InitLists()
@@ -241,26 +241,26 @@ public class PopupBingoGiftCards : Popup
     List<Sfs2X.Entities.User> playerList = this.bingoGameClient.GetLastJoinedRoom().PlayerList;
     long playerTalsavikId = this.gameClient.GetPlayerTalsavikId();
     List<Friend> friends = this.gameClient.Player.Friends;
-    bool flag = false;
+    bool isFriend = false;
     // Builds the widget lists. The local player is left out, and repeated ids are shown only once.
     for (int i = 0; i < playerList.Count; i++)
     {
-      flag = false;
+      isFriend = false;
       Sfs2X.Entities.SFSUser sfsuser = playerList[i] as Sfs2X.Entities.SFSUser;
       if (sfsuser != null)
       {
         long talsavikId = this.gameClient.GetTalsavikId(sfsuser);
         if (talsavikId != playerTalsavikId)
         {
-          GameObject obj = this.InstantiateObject(this.UserWidget, this.scrollZone.gameObject.transform);
-          WidgetUserGiftCard component = obj.GetComponent<WidgetUserGiftCard>();
-          component.Init(talsavikId, playerList[i].Name);
-          bool flag2 = false;
+          GameObject widgetObject = this.InstantiateObject(this.UserWidget, this.scrollZone.gameObject.transform);
+          WidgetUserGiftCard widget = widgetObject.GetComponent<WidgetUserGiftCard>();
+          widget.Init(talsavikId, playerList[i].Name);
+          bool alreadyListed = false;
           for (int j = 0; j < friends.Count; j++)
           {
             if (talsavikId == friends[j].TalsavikId)
             {
-              flag = true;
+              isFriend = true;
               break;
             }
           }
@@ -270,7 +270,7 @@ public class PopupBingoGiftCards : Popup
           {
             if (talsavikId == this.friends[d].userId)
             {
-              flag2 = true;
+              alreadyListed = true;
               break;
             }
           }
@@ -278,24 +278,24 @@ public class PopupBingoGiftCards : Popup
           {
             if (talsavikId == this.nonFriends[k].userId)
             {
-              flag2 = true;
+              alreadyListed = true;
               break;
             }
           }
-          if (!flag2)
+          if (!alreadyListed)
           {
-            if (flag)
+            if (isFriend)
             {
-              this.friends.Add(component);
+              this.friends.Add(widget);
             }
             else
             {
-              this.nonFriends.Add(component);
+              this.nonFriends.Add(widget);
             }
           }
           else
           {
-            UnityEngine.Object.Destroy(obj);
+            UnityEngine.Object.Destroy(widgetObject);
           }
         }
       }
@@ -319,25 +319,25 @@ public class PopupBingoGiftCards : Popup
       this.friends[j].SetActive(true);
       // Friends are packed from the left edge of the scroll zone at spacingX apart, and z is fixed
       // at 50.
-      this.friends[j].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * (float)j, friends[j].transform.position.y, 50f);
+      this.friends[j].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * j, friends[j].transform.position.y, 50f);
     }
   }
   
   private void ShowAllPlayersList()
   {
     // One running index across both lists, so non-friends follow the friends without a gap.
-    int num = 0;
+    int slot = 0;
     for (int i = 0; i < this.friends.Count; i++)
     {
       this.friends[i].SetActive(true);
-      this.friends[i].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * (float)num, friends[i].transform.position.y, 50f);
-      num++;
+      this.friends[i].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * slot, friends[i].transform.position.y, 50f);
+      slot++;
     }
     for (int j = 0; j < this.nonFriends.Count; j++)
     {
       this.nonFriends[j].SetActive(true);
-      this.nonFriends[j].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * (float)num, nonFriends[j].transform.position.y, 50f);
-      num++;
+      this.nonFriends[j].transform.position = new Vector3(this.scrollZone.transform.position.x + this.spacingX * slot, nonFriends[j].transform.position.y, 50f);
+      slot++;
     }
   }
   
@@ -356,11 +356,11 @@ public class PopupBingoGiftCards : Popup
         widgetUserGiftCard.Select(this.checkAllWidget.IsChecked());
       }
     }
-    foreach (WidgetUserGiftCard widgetUserGiftCard2 in this.friends)
+    foreach (WidgetUserGiftCard widgetUserGiftCard in this.friends)
     {
-      if (widgetUserGiftCard2.IsActive)
+      if (widgetUserGiftCard.IsActive)
       {
-        widgetUserGiftCard2.Select(this.checkAllWidget.IsChecked());
+        widgetUserGiftCard.Select(this.checkAllWidget.IsChecked());
       }
     }
     UpdatePriceLabel();
@@ -371,14 +371,14 @@ public class PopupBingoGiftCards : Popup
   {
     // One id per selected widget, in selection order. If nothing is selected the array is empty
     // and no request is sent.
-    long[] array = new long[this.selectedPlayers.Count];
-    int num = 0;
+    long[] userIds = new long[this.selectedPlayers.Count];
+    int index = 0;
     foreach (WidgetUserGiftCard widgetUserGiftCard in this.selectedPlayers)
     {
-      array[num] = widgetUserGiftCard.userId;
-      num++;
+      userIds[index] = widgetUserGiftCard.userId;
+      index++;
     }
-    return array;
+    return userIds;
   }
   
   public void UpdatePriceLabel()
@@ -392,24 +392,25 @@ public class PopupBingoGiftCards : Popup
   {
     Node node = this.tabsArrow.GetOrAddComponent<Node>();
     node.StopAllActions();
-    NodeActionMoveTo a = NodeActionMoveTo.Create(0.8f, new Vector2(newTab.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
-    a.Interpolator = new Interpolator.ElasticOut(0.7f);
-    node.RunAction(a);
+    NodeActionMoveTo moveArrow = NodeActionMoveTo.Create(0.8f, new Vector2(newTab.transform.localPosition.x, this.tabsArrow.transform.localPosition.y), false, null);
+    moveArrow.Interpolator = new Interpolator.ElasticOut(0.7f);
+    node.RunAction(moveArrow);
     for (int i = 0; i < tabs.Count; i++)
     {
       if (tabs[i].name.Equals(newTab.name))
       {
-        tk2dBaseSprite component = newTab.GetComponent<tk2dBaseSprite>();
-        tk2dTextMesh childLabel = this.GetChildLabel(newTab.name + "/Label");
-        component.color = new Color32(27, 48, 115, 255);
-        childLabel.color = new Color32(255, 172, 0, 255);
+        tk2dBaseSprite newTabSprite = newTab.GetComponent<tk2dBaseSprite>();
+        tk2dTextMesh newTabLabel = this.GetChildLabel(newTab.name + "/Label");
+        newTabSprite.color = new Color32(27, 48, 115, 255);
+        newTabLabel.color = new Color32(255, 172, 0, 255);
       }
       else
       {
-        tk2dBaseSprite component2 = tabs[i].GetComponent<tk2dBaseSprite>();
-        tk2dTextMesh childLabel2 = this.GetChildLabel(tabs[i].name + "/Label");
-        component2.color = new Color32(36, 64, 145, 255);
-        childLabel2.color = new Color32(74, 100, 158, 255);
+        tk2dBaseSprite tabSprite = tabs[i].GetComponent<tk2dBaseSprite>();
+        tk2dTextMesh tabLabel = this.GetChildLabel(tabs[i].name + "/Label");
+        tabSprite.color = new Color32(36, 64, 145, 255);
+        tabLabel.color = new Color32(74, 100, 158, 255);
+
       }
     }
   }
