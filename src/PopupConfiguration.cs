@@ -34,8 +34,8 @@ public class PopupConfiguration : Popup
 		NodeActionSequence nodeActionSequence = null;
 		if (gameCamera)
 		{
-			tk2dCamera component = gameCamera.GetComponent<tk2dCamera>();
-			NodeActionMoveTo nodeActionMoveTo = NodeActionMoveTo.Create(0.33f, new Vector3(component.ScreenExtents.width / 2f + base.GetComponent<Renderer>().bounds.size.x / 2f, 0f), false, null);
+			tk2dCamera tk2dCam = gameCamera.GetComponent<tk2dCamera>();
+			NodeActionMoveTo nodeActionMoveTo = NodeActionMoveTo.Create(0.33f, new Vector3(tk2dCam.ScreenExtents.width / 2f + base.GetComponent<Renderer>().bounds.size.x / 2f, 0f), false, null);
 			NodeActionInvoke nodeActionInvoke = NodeActionInvoke.Create(delegate()
 			{
 				if (this.OnPreDestroy != null)
@@ -107,9 +107,9 @@ public class PopupConfiguration : Popup
 		// The admin button may be absent from the prefab; in that case it is skipped.
 		if (childButton != null)
 		{
-			bool flag = AdminMenu.CanShowMenuButton();
-			childButton.SetActive(flag);
-			if (flag)
+			bool showAdminMenu = AdminMenu.CanShowMenuButton();
+			childButton.SetActive(showAdminMenu);
+			if (showAdminMenu)
 			{
 				childButton.OnTouched = delegate(Button x)
 				{
@@ -257,8 +257,9 @@ public class PopupConfiguration : Popup
 			Touch touch = Input.GetTouch(0);
 			if (touch.phase == TouchPhase.Ended)
 			{
-				Vector3 vector = Camera.main.ScreenToWorldPoint(touch.position);
-				this.ConditionalClose(new Vector2(vector.x, vector.y));
+				Vector3 worldPoint = Camera.main.ScreenToWorldPoint(touch.position);
+				this.ConditionalClose(new Vector2(worldPoint.x, worldPoint.y));
+
 			}
 		}
 	}
