@@ -58,8 +58,7 @@ public class SuperBingoPrizeWidget : Widget
     {
         // Fire plays only while active and when the super-bingo ball is at or past the hot ball.
         // For example, ball 30 with hot ball 25 shows fire, and ball 20 does not.
-        bool flag = this.ballNumber >= this.superBingoHotBall && state;
-        if (flag)
+        if (this.ballNumber >= this.superBingoHotBall && state)
         {
             this.fireAnimation.SetActive(true);
         }
@@ -68,11 +67,10 @@ public class SuperBingoPrizeWidget : Widget
             this.fireAnimation.SetActive(false);
         }
         this.isActive = state;
-        this.shaderAlphaParam.FloatVal = (float)((!state) ? 0 : 1);
+        this.shaderAlphaParam.FloatVal = (!state) ? 0 : 1;
         this.normalText.SetActive(state);
         this.disabledText.SetActive(!state);
-        bool flag2 = this.OnActiveStateUpdate != null;
-        if (flag2)
+        if (this.OnActiveStateUpdate != null)
         {
             this.OnActiveStateUpdate(state);
         }
@@ -95,11 +93,11 @@ public class SuperBingoPrizeWidget : Widget
 
     private void SetPrizeLabel(long prize)
     {
-        tk2dTextMesh[] array = this.prizeAmountLabels;
-        for (int i = 0; i < array.Length; i++)
+        tk2dTextMesh[] labels = this.prizeAmountLabels;
+        for (int i = 0; i < labels.Length; i++)
         {
-            tk2dTextMesh tk2dTextMesh = array[i];
-            tk2dTextMesh.text = prize.ToStringLocale();
+            tk2dTextMesh label = labels[i];
+            label.text = prize.ToStringLocale();
         }
     }
 
@@ -124,8 +122,7 @@ public class SuperBingoPrizeWidget : Widget
         base.OnTouchEnded(input);
         // Hides only when the box is visible and no close is in progress. Otherwise it shows, and
         // ShowBoxHelp waits out any running close.
-        bool flag = this.boxHelp.IsActive() && this.IsNotClosing();
-        if (flag)
+        if (this.boxHelp.IsActive() && this.IsNotClosing())
         {
             this.HideBoxHelp();
         }
@@ -142,8 +139,7 @@ public class SuperBingoPrizeWidget : Widget
 
     private void ShowBoxHelp()
     {
-        bool flag = this.IsHelpBoxHideActionRunning();
-        if (flag)
+        if (this.IsHelpBoxHideActionRunning())
         {
             this.ShowHelpBoxAfterHideAction();
         }
@@ -155,8 +151,7 @@ public class SuperBingoPrizeWidget : Widget
 
     private void HideBoxHelp()
     {
-        bool flag = this.IsHelpBoxShowActionRunning();
-        if (flag)
+        if (this.IsHelpBoxShowActionRunning())
         {
             this.HideHelpBoxAfterShowAction();
         }
@@ -227,30 +222,28 @@ public class SuperBingoPrizeWidget : Widget
     private string GetHelpLabelText()
     {
         string result = string.Empty;
-        bool flag = this.isActive;
-        if (flag)
+        if (this.isActive)
         {
             BingoGameClient bingoGameClient = PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance as BingoGameClient;
-            bool flag2 = bingoGameClient != null;
-            if (flag2)
+            if (bingoGameClient != null)
             {
                 // Any mode other than TOMBOLA, including NONE, uses the Bingo wording.
-                bool flag3 = bingoGameClient.GetBingoRoomType(BingoGameClient.BingoGameMode.NONE) == BingoGameClient.BingoGameMode.TOMBOLA;
-                if (flag3)
+                if (bingoGameClient.GetBingoRoomType(BingoGameClient.BingoGameMode.NONE) == BingoGameClient.BingoGameMode.TOMBOLA)
                 {
-                    string @string = Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoGameWinners.Tombola");
+                    string gameName = Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoGameWinners.Tombola");
                     result = Singleton<Locales, SingletonNoFeatures>.Instance.Get("BingoGameScene.SuperBingoHelp", new object[]
                     {
-                    @string,
+                    gameName,
                     this.ballNumber
                     });
                 }
                 else
                 {
-                    string string2 = Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoGameWinners.Bingo");
+                    string gameName = Singleton<Locales, SingletonNoFeatures>.Instance.Get("PopupBingoGameWinners.Bingo");
                     result = Singleton<Locales, SingletonNoFeatures>.Instance.Get("BingoGameScene.SuperBingoHelp", new object[]
                     {
-                    string2,
+                    gameName,
+
                     this.ballNumber
                     });
                 }
