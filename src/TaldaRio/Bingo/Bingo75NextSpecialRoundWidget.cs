@@ -30,24 +30,25 @@ namespace TaldaRio.Bingo
 		{
 			// While a game is running, the index has already been advanced for that game, so one
 			// increment is stepped back.
-			int num = roomStatus.RateSequenceIndex - (currentGame ? roomStatus.RateSequenceIncrementPerMatch : 0);
-			if (num == lastRateSequenceIndex)
+			int rateSequenceIndex = roomStatus.RateSequenceIndex - (currentGame ? roomStatus.RateSequenceIncrementPerMatch : 0);
+			if (rateSequenceIndex == lastRateSequenceIndex)
 			{
 				return;
 			}
 			int length = roomStatus.RateSequence.Length;
-			int num2 = 0;
-			int num3 = num;
+			int roundsAway = 0;
+			int sequenceIndex = rateSequenceIndex;
 			// The sequence is walked at most once around, in steps of the per-match increment and
 			// wrapping with modulo. If no special round is found, the widget keeps its old
 			// content.
 			for (int i = 0; i < length; i++)
 			{
-				num2++;
-				num3 = (num3 + roomStatus.RateSequenceIncrementPerMatch) % length;
-				if (roomStatus.RateSequence[num3] != "NORMAL")
+				roundsAway++;
+				sequenceIndex = (sequenceIndex + roomStatus.RateSequenceIncrementPerMatch) % length;
+				if (roomStatus.RateSequence[sequenceIndex] != "NORMAL")
 				{
-					UpdateSpecialRoundWidget(num2, roomStatus.RateSequence[num3]);
+					UpdateSpecialRoundWidget(roundsAway, roomStatus.RateSequence[sequenceIndex]);
+
 					break;
 				}
 			}
