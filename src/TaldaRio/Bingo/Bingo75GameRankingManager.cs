@@ -178,11 +178,11 @@ namespace TaldaRio.Bingo
 			for (int i = 0; i < 3; i++)
 			{
 				GameObject childGameObject = GetChildGameObject("VirtualUserPosition{0}".Fmt(i + 1));
-				Bingo75GameRankingUserWidget component = PrefabSpawner.Instantiate(widgetTemplate, childGameObject.transform).GetComponent<Bingo75GameRankingUserWidget>();
-				rankingUsersList.Add(component);
+				Bingo75GameRankingUserWidget userWidget = PrefabSpawner.Instantiate(widgetTemplate, childGameObject.transform).GetComponent<Bingo75GameRankingUserWidget>();
+				rankingUsersList.Add(userWidget);
 			}
-			GameObject childGameObject2 = GetChildGameObject("VirtualUserSpecialPosition");
-			rankingUsersSpecial = PrefabSpawner.Instantiate(widgetTemplate, childGameObject2.transform).GetComponent<Bingo75GameRankingUserWidget>();
+			GameObject specialChildGameObject = GetChildGameObject("VirtualUserSpecialPosition");
+			rankingUsersSpecial = PrefabSpawner.Instantiate(widgetTemplate, specialChildGameObject.transform).GetComponent<Bingo75GameRankingUserWidget>();
 			// wasSpecial is still null at this point, so the layout is set instantly rather than
 			// animated.
 			UpdateSpecial(false);
@@ -194,10 +194,10 @@ namespace TaldaRio.Bingo
 			for (int i = 0; i < 3; i++)
 			{
 				// A position with no winners gets null, and the widget clears its avatar for it.
-				List<Bingo75Winner> list = ((i < winners.Count) ? winners[i] : null);
+				List<Bingo75Winner> positionWinners = ((i < winners.Count) ? winners[i] : null);
 				// A position with no multiplier sent defaults to x1.
-				int num = ((gameStatus.MultipliersPerWinnerPosition.Length <= i) ? 1 : gameStatus.MultipliersPerWinnerPosition[i]);
-				rankingUsersList[i].UpdateWinners(num, list);
+				int multiplier = ((gameStatus.MultipliersPerWinnerPosition.Length <= i) ? 1 : gameStatus.MultipliersPerWinnerPosition[i]);
+				rankingUsersList[i].UpdateWinners(multiplier, positionWinners);
 			}
 			List<Bingo75Winner> source = ((gameStatus.WinnersSpecial != null && gameStatus.WinnersSpecial.Count > 0) ? gameStatus.WinnersSpecial[0] : null);
 			// Passing -1 hides the multiplier label on the special slot.
@@ -222,9 +222,9 @@ namespace TaldaRio.Bingo
 		/// </summary>
 		private void UpdateMultiplier(Bingo75GameStatus gameStatus, int cardsMultiplier, string[] playerPowerUpsUsed)
 		{
-			bool flag = HasUsedPowerUpMultiplier(playerPowerUpsUsed);
-			spriteMultiplierFixed.SetActive(flag);
-			labelMultiplierValue.text = ((!flag) ? GetMultiplier(gameStatus).ToString() : cardsMultiplier.ToString());
+			bool usedFixedMultiplier = HasUsedPowerUpMultiplier(playerPowerUpsUsed);
+			spriteMultiplierFixed.SetActive(usedFixedMultiplier);
+			labelMultiplierValue.text = ((!usedFixedMultiplier) ? GetMultiplier(gameStatus).ToString() : cardsMultiplier.ToString());
 		}
 
 		private bool HasUsedPowerUpMultiplier(string[] playerPowerUpsUsed)
@@ -244,17 +244,17 @@ namespace TaldaRio.Bingo
 			int length = gameStatus.ThrownBalls.Length;
 			if (gameStatus.PrizeMultipliersPerBallPosition != null && gameStatus.PrizeMultipliersPerBallPosition.Count > 0)
 			{
-				int num = 0;
+				int previousLimit = 0;
 				for (int i = 0; i < gameStatus.PrizeMultipliersPerBallPosition.Count; i++)
 				{
 					Pair<int, int> pair = gameStatus.PrizeMultipliersPerBallPosition[i];
 					if (pair.First >= length)
 					{
-						float num2 = (float)(length - num) / (float)(pair.First - num);
-						progressBarMultiplier.SetProgress(num2);
+						float progress = (float)(length - previousLimit) / (float)(pair.First - previousLimit);
+						progressBarMultiplier.SetProgress(progress);
 						return pair.Second;
 					}
-					num = pair.First;
+					previousLimit = pair.First;
 				}
 			}
 			return 1;
@@ -286,8 +286,8 @@ namespace TaldaRio.Bingo
 			{
 				rankingNormal.transform.localPosition = ((!special) ? Vector3.zero : widgetStartPosition.localPosition);
 				rankingSpecial.transform.localPosition = ((!special) ? widgetStartPosition.localPosition : Vector3.zero);
-				float num = ((!special) ? 0.5f : 0.8f);
-				widgetPatterns.transform.localScale = new Vector3(num, num, num);
+				float patternScale = ((!special) ? 0.5f : 0.8f);
+				widgetPatterns.transform.localScale = new Vector3(patternScale, patternScale, patternScale);
 				widgetPatterns.transform.localPosition = ((!special) ? widgetPatternNormalPosition.localPosition : widgetPatternSpecialPosition.localPosition);
 				rankingNormal.SetActive(!special);
 				rankingSpecial.SetActive(special);
@@ -295,14 +295,14 @@ namespace TaldaRio.Bingo
 			else
 			{
 				NodeActionParallel nodeActionParallel = NodeActionParallel.Create();
-				// gameObject is the panel leaving and gameObject2 the one arriving. Both stay
+				// leavingPanel is the panel leaving and arrivingPanel the one arriving. Both stay
 				// active while they slide past each other over 0.5s.
-				GameObject gameObject = ((!special) ? rankingSpecial : rankingNormal);
-				GameObject gameObject2 = ((!special) ? rankingNormal : rankingSpecial);
-				gameObject.SetActive(true);
-				gameObject2.SetActive(true);
-				gameObject2.transform.localPosition = widgetStartPosition.localPosition;
-				nodeActionParallel.Add(NodeActionParallel.Create(NodeActionMoveTo.Create(0.5f, Vector2.zero).SetTargetObject(gameObject2), NodeActionMoveTo.Create(0.5f, widgetEndPosition.localPosition).SetTargetObject(gameObject)).OnEnd(delegate
+				GameObject leavingPanel = ((!special) ? rankingSpecial : rankingNormal);
+				GameObject arrivingPanel = ((!special) ? rankingNormal : rankingSpecial);
+				leavingPanel.SetActive(true);
+				arrivingPanel.SetActive(true);
+				arrivingPanel.transform.localPosition = widgetStartPosition.localPosition;
+				nodeActionParallel.Add(NodeActionParallel.Create(NodeActionMoveTo.Create(0.5f, Vector2.zero).SetTargetObject(arrivingPanel), NodeActionMoveTo.Create(0.5f, widgetEndPosition.localPosition).SetTargetObject(leavingPanel)).OnEnd(delegate
 				{
 					((!special) ? rankingNormal : rankingSpecial).transform.localPosition = Vector3.zero;
 					rankingNormal.SetActive(!special);
@@ -383,10 +383,10 @@ namespace TaldaRio.Bingo
 			{
 				return;
 			}
-			int num = Mathf.Min(gameStatus.CalledBingos - calledBingos, gameStatus.MaxBingos - calledBingos);
-			for (int i = 1; i <= num; i++)
+			int shoutCount = Mathf.Min(gameStatus.CalledBingos - calledBingos, gameStatus.MaxBingos - calledBingos);
+			for (int i = 1; i <= shoutCount; i++)
 			{
-				Bingo75SFX.PlayBingo(GetBingoShoutIndex(i), 1f / (float)num, delegate
+				Bingo75SFX.PlayBingo(GetBingoShoutIndex(i), MAX_BINGO_SOUND_DURATION / shoutCount, delegate
 				{
 					if ((bool)OnRemainingBingoChangedEffect)
 					{
@@ -405,15 +405,16 @@ namespace TaldaRio.Bingo
 		/// </summary>
 		private int GetBingoShoutIndex(int indexInBatch)
 		{
-			int num = calledBingos + indexInBatch;
-			if (num < 4)
+			int bingoNumber = calledBingos + indexInBatch;
+			if (bingoNumber < 4)
 			{
-				return num;
+				return bingoNumber;
 			}
-			if (num > maxBingos - 4)
+			if (bingoNumber > maxBingos - 4)
 			{
-				int num2 = 4 - (maxBingos - num);
-				return 3 + num2;
+				int positionInLastFour = 4 - (maxBingos - bingoNumber);
+				return 3 + positionInLastFour;
+
 			}
 			return 0;
 		}
