@@ -118,7 +118,6 @@ namespace Bingo
                 param.FloatVal = 1f;
                 // The owning shader is marked dirty next to each value change.
                 param.Owner.Dirty = true;
-
             }
         }
     }
