@@ -61,20 +61,20 @@ namespace TaldaRio.Extensions
         public static bool IsEmpty<T>(this IEnumerable<T> enumerable) => !enumerable.Any();
 
         /// <summary>
-        /// def is returned only for an empty sequence, because the flag makes the first element
+        /// def is returned only for an empty sequence, because isFirst makes the first element
         /// replace it unconditionally. Only a strictly smaller item replaces the result, so ties
         /// keep the earliest. For keys 3, 1, 1 the first 1 wins.
         /// </summary>
         public static T MinByOrDef<T>(this IEnumerable<T> e, T def, Func<T, T, Comparison> cmp)
         {
-            bool flag = true;
+            bool isFirst = true;
             T result = def;
             foreach (T t in e)
             {
-                if (flag || cmp(t, result).IsLT())
+                if (isFirst || cmp(t, result).IsLT())
                 {
                     result = t;
-                    flag = false;
+                    isFirst = false;
                 }
             }
             return result;
@@ -88,14 +88,14 @@ namespace TaldaRio.Extensions
         /// </summary>
         public static T MaxByOrDef<T>(this IEnumerable<T> e, T def, Func<T, T, Comparison> cmp)
         {
-            bool flag = true;
+            bool isFirst = true;
             T result = def;
             foreach (T t in e)
             {
-                if (flag || cmp(t, result).IsGT())
+                if (isFirst || cmp(t, result).IsGT())
                 {
                     result = t;
-                    flag = false;
+                    isFirst = false;
                 }
             }
             return result;
