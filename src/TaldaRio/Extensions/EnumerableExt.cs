@@ -113,10 +113,10 @@ namespace TaldaRio.Extensions
             IEnumerator enumerator = e.GetEnumerator();
             try
             {
-                object obj = null;
+                object current = null;
                 while (enumerator.MoveNext())
                 {
-                    obj = enumerator.Current;
+                    current = enumerator.Current;
                 }
             }
             finally
