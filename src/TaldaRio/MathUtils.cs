@@ -68,24 +68,24 @@ namespace TaldaRio
 				var fCenterX = 0f;
 				var fCenterY = 0f;
 
-				var fTemp = 0f;
+				var areaSum = 0f;
 				var v = 0;
-				var vv = polygon.Count - 1;
+				var prev = polygon.Count - 1;
 				while(v < polygon.Count)
 				{
-					var cross = polygon[vv].x * polygon[v].y - polygon[v].x * polygon[vv].y;
-					fTemp += cross;
-					fCenterX += (polygon[v].x + polygon[vv].x) * cross;
-					fCenterY += (polygon[v].y + polygon[vv].y) * cross;
-					vv = v++;
+					var cross = polygon[prev].x * polygon[v].y - polygon[v].x * polygon[prev].y;
+					areaSum += cross;
+					fCenterX += (polygon[v].x + polygon[prev].x) * cross;
+					fCenterY += (polygon[v].y + polygon[prev].y) * cross;
+					prev = v++;
 				}
 
 				// Only counter-clockwise polygons, with positive signed area, return a centroid;
 				// clockwise or degenerate shapes give (0,0).
-				if(fTemp > 0)
+				if(areaSum > 0)
 				{
-					fTemp *= 3f;
-					return new Vector2(fCenterX / fTemp, fCenterY / fTemp);
+					areaSum *= 3f;
+					return new Vector2(fCenterX / areaSum, fCenterY / areaSum);
 				}
 
 			}
