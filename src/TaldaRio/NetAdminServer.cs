@@ -170,9 +170,9 @@ namespace TaldaRio
                     return;
                 EnableRemoteLog = false;
                 GameClient.Instance.UnregisterAdminCommand(AdminCommandType.ToggleRemoteLogging, OnToggleRemoteLogging);
-                var l = listener;
+                var oldListener = listener;
                 listener = null;
-                l.Stop();
+                oldListener.Stop();
                 lock (clients)
                 {
                     foreach (var client in clients)
