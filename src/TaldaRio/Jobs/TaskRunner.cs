@@ -208,7 +208,7 @@ namespace TaldaRio.Jobs
         {
             try
             {
-                float _timeTracker = 0.0f;
+                float deltaTimeSum = 0.0f;
 
                 List<System.Action> actions = new List<System.Action>();
                 lock (_actions)
@@ -247,11 +247,11 @@ namespace TaldaRio.Jobs
                     // The check comes before each job, so at least one job always runs. Example:
                     // with deltaTime 0.033, the fourth job is skipped because the total reaches
                     // 0.132 after three.
-                    if (_timeTracker > QUEUE_PROCESS_TIME)
+                    if (deltaTimeSum > QUEUE_PROCESS_TIME)
                     {
                         PSLog.D(CommonLogCategories.Core)
                               (
-                               PSLog.Format ("TaskRunner exceeded processing time limit: {0} > {1} ", _timeTracker, QUEUE_PROCESS_TIME)
+                               PSLog.Format ("TaskRunner exceeded processing time limit: {0} > {1} ", deltaTimeSum, QUEUE_PROCESS_TIME)
                               );
                         break;
                     }
@@ -269,7 +269,7 @@ namespace TaldaRio.Jobs
                         PSLog.F(CommonLogCategories.Core    , e: e).Invoke(PSLog.Format("Failed to execute task runner action"));
                     }
 
-                    _timeTracker += Time.deltaTime;
+                    deltaTimeSum += Time.deltaTime;
                 }
 
                 // Only jobs that ran are removed. Those from index up were executed, and the
