@@ -102,10 +102,10 @@ namespace TaldaRio.Helpers.CrossPlatform
 
 			for(var i = 0; i < array.Count; i++)
 			{
-				var obj = array[i].ToSfsDataWrapper();
-				if(obj == null)
+				var wrapper = array[i].ToSfsDataWrapper();
+				if(wrapper == null)
 					throw new InvalidOperationException("JSON > ISFSArray error: could not decode value for object: "+array[i]);
-				returnArray.Add(obj);
+				returnArray.Add(wrapper);
 			}
 			return returnArray;
 		}
