@@ -45,8 +45,7 @@ public class NodeActionFollowSpline : NodeAction {
 	}
 
 	public static NodeActionFollowSpline Create(float duration, BSpline spline, bool lookAt = false, float startTime = 0f, float endTime = 1f) {
-		var obj = NodeActionFactory.BuildNodeAction<NodeActionFollowSpline>(duration, spline, lookAt, startTime, endTime);
-		return obj;
+		return NodeActionFactory.BuildNodeAction<NodeActionFollowSpline>(duration, spline, lookAt, startTime, endTime);
 	}
 }
 }
