@@ -46,9 +46,8 @@ namespace TaldaRio {
 			var x = Interpolator.Eval(initialScaleX, finalScaleX, Percent);
 			var y = Interpolator.Eval(initialScaleY, finalScaleY, Percent);
 
-			var val = new Vector2(x,y);
 			// Assigning a Vector2 sets z scale to 0.
-			GameObject.transform.localScale = val;
+			GameObject.transform.localScale = new Vector2(x,y);
 		}
 
 		public static NodeActionScaleBy Create(float duration, float scaleX, float scaleY) {
