@@ -1773,9 +1773,9 @@ namespace TaldaRio
                 return;
             }
             var data = SFSObject.NewInstance();
-            foreach (var value in dict)
+            foreach (var entry in dict)
             {
-                data.PutUtfString(value.Key, value.Value);
+                data.PutUtfString(entry.Key, entry.Value);
             }
             // This bypasses SendExtensionRequest, so nothing is queued during a pause and no
             // connection-lost hint is raised.
