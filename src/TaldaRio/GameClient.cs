@@ -1897,17 +1897,17 @@ namespace TaldaRio
 
                 var player = this.Player;
                 if (player != null && evt.Params.Contains("changedVars")) {
-                    List<String> changedValues = evt.Params["changedVars"] as List<string>;
+                    List<String> changedVars = evt.Params["changedVars"] as List<string>;
 
-                    foreach (string value in changedValues) {
+                    foreach (string varName in changedVars) {
                         // A change to the "ben" variable drops the cached avatars so they are
                         // downloaded again.
-                        if (value.ToLowerInvariant().Equals("ben")) {
+                        if (varName.ToLowerInvariant().Equals("ben")) {
                             SearchAndRefreshAvatars();
                         }
                     }
 
-                    player.UpdateUservariables(user, changedValues);
+                    player.UpdateUservariables(user, changedVars);
                 }
             }
         }
