@@ -20,12 +20,12 @@ public class WidgetLifeHeart : Widget
 		public void UpdateState(int numPieces)
 		{
 			this.container.SetActive(true);
-			bool flag = numPieces >= 4;
-			this.full.SetActive(flag);
+			bool isFull = numPieces >= 4;
+			this.full.SetActive(isFull);
 			for (int i = 0; i < 4; i++)
 			{
 				// For example, 3 pieces lights pieces 0 to 2 and hides piece 3.
-				this.pieces[i].SetActive(!flag && i < numPieces);
+				this.pieces[i].SetActive(!isFull && i < numPieces);
 			}
 		}
 	}
@@ -54,9 +54,9 @@ public class WidgetLifeHeart : Widget
 		// and 4 pieces shows no label.
 		if (numPieces > 4)
 		{
-			int num = numPieces / 4;
+			int wholeHearts = numPieces / 4;
 			labelAmount.SetActive(true);
-			labelAmount.text = num.ToString();
+			labelAmount.text = wholeHearts.ToString();
 		}
 	}
 }
