@@ -44,11 +44,11 @@ namespace TaldaRio
 			}
 			// oldLocation is captured only when the lobby minigame is allowed and the player is
 			// neither new with the welcome popup nor on the 1x platform.
-			bool flag = gameClient.FeaturesWelcomePopup() && gameClient.IsNewPlayer;
-			bool flag2 = ScreenUtils.CurrentScreenTk2dPlatform() == "1x";
+			bool newPlayerWithWelcome = gameClient.FeaturesWelcomePopup() && gameClient.IsNewPlayer;
+			bool onOneXPlatform = ScreenUtils.CurrentScreenTk2dPlatform() == "1x";
 			if (!ShowingOnLobbyScene || Settings.DefaultGameServerSettings.Options.ShowLobbyMinigame)
 			{
-				if (!(flag || flag2))
+				if (!(newPlayerWithWelcome || onOneXPlatform))
 				{
 					oldLocation = base.transform.position;
 				}
@@ -98,20 +98,20 @@ namespace TaldaRio
 			// The URL-edit and tint debug buttons are shown only to admins, and only admins
 			// register for update callbacks.
 			bool isAdmin = PersistentSingleton<GameClient, ShowInHierarchyNoSpawn>.Instance.IsPlayerAdmin();
-			Button button = GetChildButton("ButtonEditUrl");
-			Button button2 = GetChildButton("ButtonToggleColor");
-			button.Map(delegate(Button b)
+			Button editUrlButton = GetChildButton("ButtonEditUrl");
+			Button toggleColorButton = GetChildButton("ButtonToggleColor");
+			editUrlButton.Map(delegate(Button b)
 			{
 				b.SetActive(isAdmin);
 			});
-			button2.Map(delegate(Button b)
+			toggleColorButton.Map(delegate(Button b)
 			{
 				b.SetActive(isAdmin);
 			});
 			if (isAdmin)
 			{
 				GameController.RegisterUpdateCallback(this);
-				button.Map(delegate(Button b)
+				editUrlButton.Map(delegate(Button b)
 				{
 					b.OnBeginTouch += delegate
 					{
@@ -121,7 +121,7 @@ namespace TaldaRio
 						kb.text = minigamePopup.CurrentUrl;
 					};
 				});
-				button2.Map(delegate(Button b)
+				toggleColorButton.Map(delegate(Button b)
 				{
 					b.OnBeginTouch += delegate
 					{
