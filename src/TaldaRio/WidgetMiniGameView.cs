@@ -178,7 +178,7 @@ namespace TaldaRio
 				minigamePopup.UpdateVisibility();
 			}
 			SimpleMutex miniGameMutexStatic = SceneMutexes.MiniGameMutexStatic;
-			if (miniGameMutexStatic != null && (bool)sprite)
+			if (miniGameMutexStatic != null && sprite)
 			{
 				// The placeholder sprite is visible only when verbose webview logging is on and
 				// the minigame mutex is open; otherwise its alpha is 0.
