@@ -262,9 +262,9 @@ namespace TaldaRio.UI.Friends
 			spriteRenderer.material.mainTexture = texture;
 			spriteRenderer.sprite = sprite;
 
-			Color c1 = spriteRenderer.color;
-			c1.a = 0f;
-			spriteRenderer.color = c1;
+			Color spriteColor = spriteRenderer.color;
+			spriteColor.a = 0f;
+			spriteRenderer.color = spriteColor;
 
 			tk2dCamera cam = ScreenUtils.GetGameCamera().GetComponent<tk2dCamera>();
 			dim.transform.position = new Vector3(0, 0, -1);
@@ -288,26 +288,26 @@ namespace TaldaRio.UI.Friends
 
 			Rect screenRect = ScreenUtils.GetScreenRect();
 			float width = screenRect.width;
-			float floatForX;
+			float startX;
 			// Puts the panel a full screen width plus its own width to the left, clear of the view
 			// whatever its anchor.
-			floatForX = -(width + GetComponent<Renderer>().bounds.size.x);
+			startX = -(width + GetComponent<Renderer>().bounds.size.x);
 
 			// For a 1024 wide screen and a 300 wide panel, the target X is -(512 - 150) = -362.
-			float num = -(screenRect.width / 2f - GetComponent<Renderer>().bounds.size.x / 2f);
+			float targetX = -(screenRect.width / 2f - GetComponent<Renderer>().bounds.size.x / 2f);
 
 			float z = transform.position.z;
-			transform.position = new Vector3(floatForX, 0f, z);
+			transform.position = new Vector3(startX, 0f, z);
 
-			var moveTo = NodeActionMoveTo.Create(0.314f, new Vector3(num, 0f, z), false, Interpolator.FadeInst);
+			var moveTo = NodeActionMoveTo.Create(0.314f, new Vector3(targetX, 0f, z), false, Interpolator.FadeInst);
 
 			var open = NodeActionInvoke.Create(delegate
 			{
-				Node component = dim.GetOrAddComponent<Node>();
-				component.gameObject.SetActive(true);
+				Node dimNode = dim.GetOrAddComponent<Node>();
+				dimNode.gameObject.SetActive(true);
 				NodeActionFadeIn action = NodeActionFadeIn.Create(0.314f);
 
-				component.RunAction(action);
+				dimNode.RunAction(action);
 			});
 
 			var parallel = NodeActionParallel.Create(new NodeAction[]
@@ -518,8 +518,8 @@ namespace TaldaRio.UI.Friends
 		static Vector3 GetOffscreenPosition(Component container)
 		{
 			Rect screenRect = ScreenUtils.GetScreenRect();
-			float num = screenRect.width / 2f;
-			float x = -(num + container.GetMaxBounds().size.x);
+			float halfScreenWidth = screenRect.width / 2f;
+			float x = -(halfScreenWidth + container.GetMaxBounds().size.x);
 
 			return new Vector3(x, container.transform.position.y, container.transform.position.z);
 		}
