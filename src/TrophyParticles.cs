@@ -64,21 +64,21 @@ public class TrophyParticles : Node
         // label.
         if (BingoTournamentWidget.shown)
         {
-            GameObject obj_rankingLayout = GetGameObject("RankingLayout");
-            if (obj_rankingLayout != null)
+            GameObject rankingLayout = GetGameObject("RankingLayout");
+            if (rankingLayout != null)
             {
-                if (obj_rankingLayout.gameObject.activeSelf)
+                if (rankingLayout.gameObject.activeSelf)
                 {
-                    var _scene = PersistentSingleton<GameController>.Instance.CurrentScene as BingoGameScene;
-                    if (_scene != null && _scene.TournamentsWidget != null && _scene.TournamentsWidget.RankingWidgets != null)
+                    var gameScene = PersistentSingleton<GameController>.Instance.CurrentScene as BingoGameScene;
+                    if (gameScene != null && gameScene.TournamentsWidget != null && gameScene.TournamentsWidget.RankingWidgets != null)
                     {
-                        for (int i = 0; i < _scene.TournamentsWidget.RankingWidgets.Count; i++)
+                        for (int i = 0; i < gameScene.TournamentsWidget.RankingWidgets.Count; i++)
                         {
                             // This matches only the local player's row. If no row matches, it
                             // falls through to the tournament label.
-                            if (_scene.TournamentsWidget.RankingWidgets[i].PlayerId == gameClient.GetPlayerTalsavikId())
+                            if (gameScene.TournamentsWidget.RankingWidgets[i].PlayerId == gameClient.GetPlayerTalsavikId())
                             {
-                                destinationObj = _scene.TournamentsWidget.RankingWidgets[i].GetChildTransform("Avatar");
+                                destinationObj = gameScene.TournamentsWidget.RankingWidgets[i].GetChildTransform("Avatar");
                                 return;
                             }
                         }
@@ -86,28 +86,28 @@ public class TrophyParticles : Node
                 }
                 else
                 {
-                    GameObject obj_tabRanking = GetGameObject("TabRanking");
-                    if (obj_tabRanking != null)
+                    GameObject tabRanking = GetGameObject("TabRanking");
+                    if (tabRanking != null)
                     {
-                        destinationObj = obj_tabRanking.transform;
+                        destinationObj = tabRanking.transform;
                     }
                     return;
                 }
             }
             else
             {
-                GameObject obj = GetGameObject("TabRanking");
-                if (obj != null)
+                GameObject tabRanking = GetGameObject("TabRanking");
+                if (tabRanking != null)
                 {
-                    destinationObj = obj.transform;
+                    destinationObj = tabRanking.transform;
                 }
                 return;
             }
         }
-        GameObject _obj = GetGameObject("LabeTournament");
-        if (_obj != null)
+        GameObject tournamentLabel = GetGameObject("LabeTournament");
+        if (tournamentLabel != null)
         {
-            destinationObj = _obj.transform;
+            destinationObj = tournamentLabel.transform;
         }
         
     }
