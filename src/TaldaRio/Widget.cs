@@ -60,12 +60,12 @@ namespace TaldaRio
         /// </summary>
         public virtual List<UITypes.IInputHandler> GetInputWidgetList()
         {
-            var val = Widget.GetAllChildrenInputProcessors(gameObject);
-            var hash = val.GetOrderIndependentHashCode();
-            if (WidgetContainer.ClearInputCaches || !lastInputListHash.HasValue || lastInputListHash.Value != hash || sortedInputList.Count != val.Count) {
+            var inputProcessors = Widget.GetAllChildrenInputProcessors(gameObject);
+            var hash = inputProcessors.GetOrderIndependentHashCode();
+            if (WidgetContainer.ClearInputCaches || !lastInputListHash.HasValue || lastInputListHash.Value != hash || sortedInputList.Count != inputProcessors.Count) {
                 lastInputListHash = hash;
-                val.Sort(widgetInputSorter);
-                sortedInputList = val;
+                inputProcessors.Sort(widgetInputSorter);
+                sortedInputList = inputProcessors;
             }
             return sortedInputList;
         }
@@ -93,14 +93,14 @@ namespace TaldaRio
             try {
                 WidgetContainer.PushInputEvent(this, "HandleChildrenInput", inputData, true);
 
-                var fgw = GetInputWidgetList();
-                if (fgw != null && fgw.Count > 0) {
-                    for (int i = 0, m = fgw.Count; i < m; ++i) {
+                var inputWidgets = GetInputWidgetList();
+                if (inputWidgets != null && inputWidgets.Count > 0) {
+                    for (int i = 0, m = inputWidgets.Count; i < m; ++i) {
                         try {
-                            WidgetContainer.PushInputEvent(fgw[i], "HandleInput", inputData, true);
-                            if (fgw[i].HandleInput(inputData)) {
+                            WidgetContainer.PushInputEvent(inputWidgets[i], "HandleInput", inputData, true);
+                            if (inputWidgets[i].HandleInput(inputData)) {
                                 if (inputData.IsHeld) {
-                                    WidgetContainer.PushInputEvent(fgw[i], "Consumed", null, true);
+                                    WidgetContainer.PushInputEvent(inputWidgets[i], "Consumed", null, true);
                                     // The early return pops once here, once in the inner finally
                                     // and once in the outer one; each pop matches one earlier
                                     // push.
