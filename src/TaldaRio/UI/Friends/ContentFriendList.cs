@@ -46,15 +46,15 @@ namespace TaldaRio.UI.Friends
 
 					// Index 12 gives the name WidgetFriendBar012, since the 0 is always prefixed.
 					string friendBarName = string.Format("WidgetFriendBar0{0}", i);
-					GameObject obj = InstantiateFriendBar(transToUse, fe, friendBarName);
-					obj.GetComponent<WidgetFriendBar>().OnTouched = BarSelected;
-					friendBars.Add(obj);
+					GameObject friendBar = InstantiateFriendBar(transToUse, fe, friendBarName);
+					friendBar.GetComponent<WidgetFriendBar>().OnTouched = BarSelected;
+					friendBars.Add(friendBar);
 				}
 				else
 				{
-					GameObject obj = friendBars[i];
-					obj.SetActive(true);
-					obj.GetComponent<WidgetFriendBar>().Init(fe);
+					GameObject friendBar = friendBars[i];
+					friendBar.SetActive(true);
+					friendBar.GetComponent<WidgetFriendBar>().Init(fe);
 				}
 			}
 
