@@ -43,9 +43,9 @@ namespace TaldaRio.UI.Friends
 				Transform transToUse = (i == 0) ? scrollRegion.Content : matchBars.Last().GetComponent<WidgetMatchLogBar>().GetChildTransform("NextPosition");
 
 				string matchBarName = string.Format("WidgetMatchLogBar0{0}", i);
-				GameObject obj = InstantiateMatchBar(transToUse, game, matchBarName);
-				obj.GetComponent<WidgetMatchLogBar>().OnTouched = BarSelected;
-				matchBars.Add(obj);
+				GameObject matchBar = InstantiateMatchBar(transToUse, game, matchBarName);
+				matchBar.GetComponent<WidgetMatchLogBar>().OnTouched = BarSelected;
+				matchBars.Add(matchBar);
 			}
 		}
 
@@ -84,14 +84,14 @@ namespace TaldaRio.UI.Friends
 
 		private GameObject InstantiateMatchBar(Transform parent, Game game, string barName)
 		{
-			GameObject friendBar = InstantiateObject(PrefabMatchLogBarWidget.gameObject, parent, Vector3.zero);
-			friendBar.GetComponent<WidgetMatchLogBar>().Init(game);
+			GameObject matchBar = InstantiateObject(PrefabMatchLogBarWidget.gameObject, parent, Vector3.zero);
+			matchBar.GetComponent<WidgetMatchLogBar>().Init(game);
 
-			friendBar.transform.parent = scrollRegion.Content;
-			friendBar.transform.localScale = Vector3.one;
-			friendBar.name = barName;
+			matchBar.transform.parent = scrollRegion.Content;
+			matchBar.transform.localScale = Vector3.one;
+			matchBar.name = barName;
 
-			return friendBar;
+			return matchBar;
 		}
 
 		public void OnHideWidget()
