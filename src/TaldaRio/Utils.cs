@@ -202,9 +202,9 @@ namespace TaldaRio {
             // Leading separators are trimmed from every element, and elements left empty are
             // dropped. Example: ("/root", "", "sub") gives "root/sub", and the first element's
             // leading "/" is put back, giving "/root/sub".
-            string str = string.Join(sep, elements.Select<string, string>((string s) => s.TrimStart(separator)).Where<string>((string s) => !string.IsNullOrEmpty(s)).ToArray<string>());
+            string joined = string.Join(sep, elements.Select<string, string>((string s) => s.TrimStart(separator)).Where<string>((string s) => !string.IsNullOrEmpty(s)).ToArray<string>());
             // Only the first element decides whether the result is rooted.
-            return (elements.Length > 0 && elements[0].StartsWith(separator.ToString()) ? (separator + str) : str);
+            return (elements.Length > 0 && elements[0].StartsWith(separator.ToString()) ? (separator + joined) : joined);
         }
 
         // Combine path and filename in a UNIX style way (using / instead of \)
@@ -219,31 +219,31 @@ namespace TaldaRio {
         public static string FileNameFromURL(string url) {
             // Path.GetExtension keeps whatever follows the last dot, so a prefix match is used
             // rather than equality.
-            string name = Path.GetExtension(url).ToLowerInvariant();
+            string extension = Path.GetExtension(url).ToLowerInvariant();
             bool imageFile = false;
             foreach(var imExt in IMAGE_EXTENSIONS) {
-                if (name.StartsWith(imExt)) {
-                    name = imExt;
+                if (extension.StartsWith(imExt)) {
+                    extension = imExt;
                     imageFile = true;
                     break;
                 }
             }
-            string r = url;
+            string baseName = url;
             if (!imageFile) {
-                name = ".png";                
+                extension = ".png";                
             }
-            else if (!string.IsNullOrEmpty(name)) {
-                r = r.Substring(0, r.Length - name.Length);
+            else if (!string.IsNullOrEmpty(extension)) {
+                baseName = baseName.Substring(0, baseName.Length - extension.Length);
             }
             
-            r = r.Replace("://", "_")
+            baseName = baseName.Replace("://", "_")
                  .Replace(".", "_")
                  .Replace("/", "_")
                  .Replace(":", "_")
                  .Replace("&", "__")
                  .Replace("?", "__");
 
-            return (r + name);
+            return (baseName + extension);
         }
 
         public static void DeleteDir(string dirName, bool recursive = false) {
