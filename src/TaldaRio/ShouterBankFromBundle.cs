@@ -183,13 +183,12 @@ namespace TaldaRio
 		/// </summary>
 		public static T CreateOrNull(string BankName)
 		{
-			ShouterBankBundle b = null;
-			b = AssetBundleManager.Instance.LoadAssetBundle<ShouterBankBundle> (BankName);
-			if(b != null)
+			ShouterBankBundle bundle = AssetBundleManager.Instance.LoadAssetBundle<ShouterBankBundle> (BankName);
+			if(bundle != null)
 			{
 				try
 				{
-					return (T)System.Activator.CreateInstance (typeof(T), new object[] { b });
+					return (T)System.Activator.CreateInstance (typeof(T), new object[] { bundle });
 				}
 				catch(Exception e)
 				{
