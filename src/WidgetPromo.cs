@@ -144,15 +144,15 @@ public class WidgetPromo : Node
 
 	private void GetLocaleCoin(out string label, out string spriteName, int value)
 	{
-		string arg = Singleton<Locales, SingletonNoFeatures>.Instance.Get(string.Format("{0}.coins", BaseSettings<ProjectSettings>.GetInstance().GameSettings.GameName));
-		label = $"{value} {arg}";
+		string currencyName = Singleton<Locales, SingletonNoFeatures>.Instance.Get(string.Format("{0}.coins", BaseSettings<ProjectSettings>.GetInstance().GameSettings.GameName));
+		label = $"{value} {currencyName}";
 		spriteName = "IconBenefit_Coin_1";
 	}
 
 	private void GetLocaleCredit(out string label, out string spriteName, int value)
 	{
-		string arg = Singleton<Locales, SingletonNoFeatures>.Instance.Get(string.Format("{0}.credits", BaseSettings<ProjectSettings>.GetInstance().GameSettings.GameName));
-		label = $"{value} {arg}";
+		string currencyName = Singleton<Locales, SingletonNoFeatures>.Instance.Get(string.Format("{0}.credits", BaseSettings<ProjectSettings>.GetInstance().GameSettings.GameName));
+		label = $"{value} {currencyName}";
 		spriteName = "IconBenefit_Credit_0";
 	}
 
