@@ -66,6 +66,17 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => Client.Rookies?.Count == 3 && !Traveler.IsTraveling, 20), "the lobby did not get its room modes");
 		}
 
+		// From the lobby back to the login scene, and the guest's log-in again with the server answering from data.
+		static void GuestLogsInAgainWith(string data)
+		{
+			GuestInLobby();
+			Server.GameServer.Start(data);
+			GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.GoToLogin);
+			Assert.True(Reach<LoginScene>(), "the login scene was not reached");
+			Tap<PopupLoginSelector>("ButtonGuestLogin");
+			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
+		}
+
 		// The Entry scene's gate opens on the server settings (game modes, rooms, log-in configuration); the texts are the server's
 		// translations (api/translations, fetched as the game starts).
 		[Fact]
@@ -83,12 +94,7 @@ namespace Game.Tests
 		[Fact]
 		public void OldGameVersionIsStoppedAtLogIn()
 		{
-			GuestInLobby();
-			Server.GameServer.Start(DataWith(("sfs/login.json", File.ReadAllText(Path.Combine(ServerData, "sfs/login.json")).Replace("\"minDeviceGameVersion\": 0", "\"minDeviceGameVersion\": 2000000000"))));
-			GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.GoToLogin);
-			Assert.True(Reach<LoginScene>(), "the login scene was not reached");
-			Tap<PopupLoginSelector>("ButtonGuestLogin");
-			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
+			GuestLogsInAgainWith(DataWith(("sfs/login.json", File.ReadAllText(Path.Combine(ServerData, "sfs/login.json")).Replace("\"minDeviceGameVersion\": 0", "\"minDeviceGameVersion\": 2000000000"))));
 			Assert.True(Host.WaitFor(() => Host.Look().Contains("labelTitle \"New version\""), 20), "no update prompt\n" + Host.Look());
 			Host.Wait(3);
 			Assert.DoesNotContain("ConnectionLost", Host.Look());
@@ -103,12 +109,7 @@ namespace Game.Tests
 		[Fact]
 		public void RefusedSessionIsStoppedAtLogIn()
 		{
-			GuestInLobby();
-			Server.GameServer.Start(DataWith(("rest/GET/api/platform/status/{}/{}.json", "{ \"errorCode\": 7, \"error\": \"Invalid session\" }")));
-			GameController.Instance.Connection.ForceDisconnect(DisconnectionFlag.GoToLogin);
-			Assert.True(Reach<LoginScene>(), "the login scene was not reached");
-			Tap<PopupLoginSelector>("ButtonGuestLogin");
-			Tap<PopupLoginGuestAdvice>("ButtonGuestLogin");
+			GuestLogsInAgainWith(DataWith(("rest/GET/api/platform/status/{}/{}.json", "{ \"errorCode\": 7, \"error\": \"Invalid session\" }")));
 			Assert.True(Host.WaitFor(() => Host.Look().Contains("LabelText \"PSLoginError.error7\""), 20), "no log-in error\n" + Host.Look());
 			Assert.IsType<LoginScene>(GameController.GetCurrentScene());
 			Assert.False(GameClient.Instance.IsLoggedIn);

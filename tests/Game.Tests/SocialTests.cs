@@ -291,21 +291,8 @@ namespace Game.Tests
 			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupWebview>()) != null && page.widgetWebview.Visible, 10), "the help page did not show");
 			Assert.Null(UnityEngine.Object.FindObjectOfType<PopupMenuOptions>());
 			Assert.EndsWith("/home/help", page.CurrentUrl);
-			Tap(PathOf(page.transform.Find("ButtonClose")));
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the page did not close");
-		}
-
-		// A popup opened over the help page hides it; a pause and resume of the app then leave it hidden under that popup,
-		// and it shows again once the popup has gone.
-		[Fact]
-		public void TheHelpPageStaysUnderAPopupOverItAcrossAPause()
-		{
-			Tap("LobbyScene/LobbyButtons/Slot0/BingoMenuMetroButton(Clone)");
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupMenuOptions>() != null, 5), "no options menu");
-			Host.Wait(1);
-			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/help");
-			PopupWebview page = null;
-			Assert.True(Host.WaitFor(() => (page = UnityEngine.Object.FindObjectOfType<PopupWebview>()) != null && page.widgetWebview.Visible, 10), "the help page did not show");
+			// A popup opened over the page hides it; a pause and resume of the app leave it hidden under that popup, and it
+			// shows again once the popup has gone.
 			lobby.ShowErrorMessage("over the page", PopupError.FeedbackType.Neutral, false);
 			PopupError error = null;
 			Assert.True(Host.WaitFor(() => (error = UnityEngine.Object.FindObjectOfType<PopupError>()) != null && !page.widgetWebview.Visible, 5), "the page was not hidden under the popup");
