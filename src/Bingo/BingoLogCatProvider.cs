@@ -13,7 +13,7 @@ namespace Bingo
 		}
 
 		/// <summary>
-		/// The BINGO category is logged by default; all others fall back to the base rule.
+		/// The Game category is logged by default; all others fall back to the base rule.
 		/// </summary>
 		public override bool IsDefaultEnabled(System.Enum category) {
 			var enumCategory = (BingoLogCategories)category;

@@ -8,7 +8,6 @@ namespace Bingo {
 		Status,
 		Buy,
 		Timer,
-		Bingo75,
-		BINGO
+		Bingo75
 	}
 }
