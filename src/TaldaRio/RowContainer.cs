@@ -347,9 +347,7 @@ namespace TaldaRio
                 ScrollSnap.Initialize();
 
                 IsBuilding = false;
-                // Invoked without a null check, so OnInitFinished must be assigned before the
-                // layout completes.
-                OnInitFinished();                
+                if (OnInitFinished != null) OnInitFinished();
                 ScrollPanel.enabled = true;
                 onFinished();
             });

@@ -220,6 +220,12 @@ namespace Game.Tests
 			var lounge = (BingoLoungeScene)GameController.GetCurrentScene();
 			Assert.True(Host.WaitFor(() => lounge.RoomList.Count == 2, 10), "no room list");
 			Assert.Equal(new[] { "tombola1", "tombola2" }, lounge.RoomList.Select(r => r.RoomName));
+			var grid = lounge.RoomContainer;
+			// Its grid rebuilt with no init handler still finishes and can be scrolled.
+			grid.OnInitFinished = null;
+			bool built = false;
+			grid.BuildGrid(lounge.RoomList.Count, 2, 1f, ok => built = ok);
+			Assert.True(built && grid.ScrollPanel.enabled, "the grid was not rebuilt");
 			Assert.True(lounge.OnBackButtonPressed());
 			Assert.True(Reach<BingoLobbyScene>(), "Back did not return to the lobby");
 			Tap<BingoLobbyWidget>("ButtonCreateGame");
