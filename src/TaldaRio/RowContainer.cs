@@ -528,7 +528,7 @@ namespace TaldaRio
             {
                 ScrollPanel.StopDrag(TaldaRio.UI.UITypes.Axis2D.X);
                 ScrollPanel.StopMoveTo(TaldaRio.UI.UITypes.Axis2D.X);
-                ScrollPanel.SetScrollPosition(Mathf.FloorToInt(((float)cell) / Rows) / (Columns - 1f), TaldaRio.UI.UITypes.Axis2D.X);
+                ScrollPanel.SetScrollPosition(Mathf.FloorToInt(((float)cell) / Rows) / Mathf.Max(1f, Columns - 1f), TaldaRio.UI.UITypes.Axis2D.X);
             }
         }
 

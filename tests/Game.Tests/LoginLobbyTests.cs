@@ -220,8 +220,11 @@ namespace Game.Tests
 			var lounge = (BingoLoungeScene)GameController.GetCurrentScene();
 			Assert.True(Host.WaitFor(() => lounge.RoomList.Count == 2, 10), "no room list");
 			Assert.Equal(new[] { "tombola1", "tombola2" }, lounge.RoomList.Select(r => r.RoomName));
+			// Its grid of two covers is one column: a snap to the first cover keeps the covers in place.
 			var grid = lounge.RoomContainer;
-			// Its grid rebuilt with no init handler still finishes and can be scrolled.
+			grid.SnapTo(0);
+			Assert.False(float.IsNaN(grid.ScrollPanel.Content.localPosition.x), "the snap lost the covers");
+			// A rebuild with no init handler still finishes and can be scrolled.
 			grid.OnInitFinished = null;
 			bool built = false;
 			grid.BuildGrid(lounge.RoomList.Count, 2, 1f, ok => built = ok);
