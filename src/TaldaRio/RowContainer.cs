@@ -429,8 +429,7 @@ namespace TaldaRio
 
         public void RefreshVisibility()
         {
-            // Only the first SortLength indices are visited.
-            for (var c = 0; c < SortLength; c++)
+            for (var c = 0; c < Cells.Count; c++)
             {
                 ComputeCellVisibility(c);
             }

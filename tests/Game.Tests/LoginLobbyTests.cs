@@ -224,6 +224,13 @@ namespace Game.Tests
 			var grid = lounge.RoomContainer;
 			grid.SnapTo(0);
 			Assert.False(float.IsNaN(grid.ScrollPanel.Content.localPosition.x), "the snap lost the covers");
+			// With the sort limited to the first cover and hidden cells deactivated, the covers scrolled off the screen are all hidden.
+			grid.DeactivateOnHidden = true;
+			grid.SortLength = 1;
+			grid.ScrollPanel.Content.localPosition += new Vector3(100000f, 0f, 0f);
+			grid.RefreshCells();
+			Host.Wait(1);
+			Assert.Equal(new[] { false, false }, grid.Cells.Select(c => c.activeSelf));
 			// A rebuild with no init handler still finishes and can be scrolled.
 			grid.OnInitFinished = null;
 			bool built = false;
