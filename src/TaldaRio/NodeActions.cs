@@ -270,17 +270,18 @@ namespace TaldaRio
             if (runningActionList == null || runningActionList.Count == 0)
                 return;
 
-            bool hasAtLeastOneFinished = false;
+            bool haveAllFinished = true;
             foreach (NodeAction runningAction in runningActionList)
             {
-                runningAction.Update(dt);
-                if (runningAction.HasFinished)
-                    hasAtLeastOneFinished = true;
+                // A finished child is not updated again, so a finished sequence does not end twice.
+                if (!runningAction.HasFinished)
+                    runningAction.Update(dt);
+                if (!runningAction.HasFinished)
+                    haveAllFinished = false;
             }
 
-            // The spawn stops as soon as any one child finishes, not when all of them do, so
-            // longer children are cut short.
-            if (hasAtLeastOneFinished)
+            // The spawn stops when the last of its children finishes.
+            if (haveAllFinished)
                 Stop(false);
         }
 
