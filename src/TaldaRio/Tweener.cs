@@ -36,22 +36,18 @@ namespace TaldaRio
             float EaseOut(float t, float b, float c, float d, params float[] data);
         }
 
-        /// <summary>
-        /// Returns t unchanged and ignores b, c and d, so it only gives a correct value on the
-        /// normalised range b = 0, c = 1, d = 1.
-        /// </summary>
         public class LinearEasingFunction : IEasingFunction
         {
             #region IEasingFunction Members
 
             public float EaseIn(float t, float b, float c, float d, params float[] data)
             {
-                return t;
+                return c*t/d + b;
             }
 
             public float EaseOut(float t, float b, float c, float d, params float[] data)
             {
-                return t;
+                return c*t/d + b;
             }
 
             #endregion
@@ -62,8 +58,7 @@ namespace TaldaRio
             #region IEasingFunction Members
 
             /// <summary>
-            /// Jumps from 0 to 1 once alpha passes 0.5; exactly 0.5 still gives 0. Like Linear it
-            /// ignores b, c and d.
+            /// Jumps from 0 to 1 once alpha passes 0.5; exactly 0.5 still gives 0.
             /// </summary>
             private float StepFunction(float alpha, params float[] data)
             {
@@ -72,12 +67,12 @@ namespace TaldaRio
 
             public float EaseIn(float t, float b, float c, float d, params float[] data)
             {
-                return StepFunction(t);
+                return c*StepFunction(t/d) + b;
             }
 
             public float EaseOut(float t, float b, float c, float d, params float[] data)
             {
-                return StepFunction(t);
+                return c*StepFunction(t/d) + b;
             }
 
             #endregion
