@@ -347,9 +347,7 @@ namespace TaldaRio
                 ScrollSnap.Initialize();
 
                 IsBuilding = false;
-                // Invoked without a null check, so OnInitFinished must be assigned before the
-                // layout completes.
-                OnInitFinished();                
+                if (OnInitFinished != null) OnInitFinished();
                 ScrollPanel.enabled = true;
                 onFinished();
             });
@@ -431,8 +429,7 @@ namespace TaldaRio
 
         public void RefreshVisibility()
         {
-            // Only the first SortLength indices are visited.
-            for (var c = 0; c < SortLength; c++)
+            for (var c = 0; c < Cells.Count; c++)
             {
                 ComputeCellVisibility(c);
             }
@@ -530,7 +527,7 @@ namespace TaldaRio
             {
                 ScrollPanel.StopDrag(TaldaRio.UI.UITypes.Axis2D.X);
                 ScrollPanel.StopMoveTo(TaldaRio.UI.UITypes.Axis2D.X);
-                ScrollPanel.SetScrollPosition(Mathf.FloorToInt(((float)cell) / Rows) / (Columns - 1f), TaldaRio.UI.UITypes.Axis2D.X);
+                ScrollPanel.SetScrollPosition(Mathf.FloorToInt(((float)cell) / Rows) / Mathf.Max(1f, Columns - 1f), TaldaRio.UI.UITypes.Axis2D.X);
             }
         }
 
