@@ -162,7 +162,7 @@ public class CardCellWidget : MonoBehaviour {
     UpdateCell();
 
     // When the line has no remaining cells, Line wins over PopCard, because GetFeedbackSound
-    // prefers its first argument whenever it is not None.
+    // prefers Line, and otherwise its first argument whenever it is not None.
     BingoSFX.CellAudioSFX soundToPlay = Line.RemainingCells != 0 ? BingoSFX.CellAudioSFX.None : BingoSFX.CellAudioSFX.Line;
     return GetFeedbackSound(soundToPlay, sound);
   }
@@ -174,7 +174,7 @@ public class CardCellWidget : MonoBehaviour {
     if (sound == BingoSFX.CellAudioSFX.None) {
       return soundToPlay;
     }
-    return soundToPlay;
+    return sound == BingoSFX.CellAudioSFX.Line ? sound : soundToPlay;
   }
 
   private void OnEnable() {

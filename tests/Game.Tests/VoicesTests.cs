@@ -13,12 +13,17 @@ namespace Game.Tests
 	[TestCaseOrderer("Game.Tests.ByName", "Game.Tests")]
 	public class VoicesTests : IClassFixture<VoicesTests.Room>
 	{
-		// The game is started once: after a drop the server puts the guest back in the 90-ball room bingo1.
+		// The game is started once: after a drop the server puts the guest back in the 90-ball room bingo1. The first card bought
+		// has each row's last number in the second card's rows, so each ball that completes a row of the second card also marks a cell
+		// of the first.
 		public class Room
 		{
 			public Room()
 			{
-				Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json")))));
+				string buy = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/store.buy.json"));
+				Start(DataWith(("sfs/lobby.clientready.json", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData/sfs/rooms/bingo1/room.join.json"))),
+					("sfs/rooms/bingo1/store.buy.json", buy.Replace("\"c\": [1, 1, 12, 23, 34, 45, 56, 67, 78, 89, 5, 17, 28, 39, 50, 61, 2, 2, 13, 24, 35, 46, 57, 68, 79, 90, 6, 18, 29, 40, 51, 62]",
+						"\"c\": [1, 2, 13, 24, 35, 45, 57, 68, 79, 90, 5, 18, 29, 40, 51, 61, 2, 1, 12, 23, 34, 45, 56, 67, 78, 89, 5, 17, 28, 39, 50, 61]"))));
 				GameController.Instance.Connection.Retry(TalsavikConnection.LoginType.Guest, null);
 				Assert.True(Until(() => GameController.GetCurrentScene() is BingoGameScene s && s.IsSceneReady, 40), "the room was not reached");
 			}
@@ -44,7 +49,8 @@ namespace Game.Tests
 		}
 
 		// The scene settings of GameScene name the master bundle BingoSFX, whose bank (a BingoShouterBankBundle) the travel registers;
-		// a called ball marks a card's cell with a pop, and the ball that completes a line plays the line's sound instead.
+		// a called ball marks a card's cell with a pop, and the ball that completes a line plays the line's sound instead, also where it
+		// marks another card's cell before.
 		[Fact]
 		public void B_TheSfxBankPlaysTheMarksAndTheLine()
 		{
