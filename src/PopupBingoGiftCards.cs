@@ -343,8 +343,8 @@ public class PopupBingoGiftCards : Popup
   
   private void ToggleCheckAll()
   {
-    // The selection is rebuilt from scratch. The widgets' Select calls are then the only way it
-    // fills again, so the price is recomputed after them.
+    // The selection is rebuilt from scratch: hidden widgets that are ticked go back in as they are,
+    // and the visible ones through their Select calls, so the price is recomputed after them.
     this.selectedPlayers = null;
     this.selectedPlayers = new List<WidgetUserGiftCard>();
     foreach (WidgetUserGiftCard widgetUserGiftCard in this.nonFriends)
@@ -354,6 +354,10 @@ public class PopupBingoGiftCards : Popup
         // Only visible widgets follow the select-all box, so on the friends tab non-friends keep
         // their state.
         widgetUserGiftCard.Select(this.checkAllWidget.IsChecked());
+      }
+      else if (widgetUserGiftCard.IsSelected())
+      {
+        this.selectedPlayers.Add(widgetUserGiftCard);
       }
     }
     foreach (WidgetUserGiftCard widgetUserGiftCard in this.friends)

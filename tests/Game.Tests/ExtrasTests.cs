@@ -147,8 +147,9 @@ namespace Game.Tests
 			return end;
 		}
 	
-		// The gift button asks how many cards are left to gift (store.amountOfCardsToGift) and opens the room's other players;
-		// selecting all prices a card for each, and Gift sends them (store.giftCards, its answer caught here) and closes the popup.
+		// The gift button asks how many cards are left to gift (store.amountOfCardsToGift) and opens the room's other players, the
+		// friend Marta first; Pablo, picked on the all-players tab, stays picked when select-all on the friends tab picks Marta, so a
+		// card is priced for each, and Gift sends them (store.giftCards, its answer caught here) and closes the popup.
 		[Fact]
 		public void GiftCardsToThePlayersInTheRoom()
 		{
@@ -160,9 +161,16 @@ namespace Game.Tests
 			Assert.True(WaitReal(() => PlayerHost.Player.Find(Popup + "CheckBoxSelectAll") != null, 5), "the gift popup did not open");
 			WaitReal(() => false, 2);
 			Assert.Equal(new[] { "Marta", "Pablo" }, PlayerHost.Player.Find(Popup + "UsersScrollZone").GetComponentsInChildren<WidgetUserGiftCard>().Select(w => w.GetChildLabel("LabelName").text));
+			PlayerHost.Player.Tap(Popup + "UsersScrollZone/WidgetUserGiftCard(Clone)[1]");
+			PlayerHost.Player.Wait(0.5f);
+			// The tabs are blanks made on demand, with no sprite for a tap to find.
+			var friendsTab = PlayerHost.Player.Find(Popup + "ButtonFriends").GetComponent<Button>();
+			friendsTab.OnTouched(friendsTab);
+			PlayerHost.Player.Wait(0.5f);
 			PlayerHost.Player.Tap(Popup + "CheckBoxSelectAll");
 			PlayerHost.Player.Wait(0.5f);
 			Assert.Equal("200", Text(Popup + "LabelTotalPrice"));
+			Assert.Equal(new long[] { 2003, 2002 }, PlayerHost.Player.Find("PopupBingoGiftCards(Clone)").GetComponent<PopupBingoGiftCards>().selectedPlayers.Select(w => w.userId));
 			PlayerHost.Player.Tap(Popup + "ButtonGift");
 			Assert.True(WaitReal(() => sent != null, 5), "the cards were not sent");
 			Assert.Equal(1, sent.GetInt("gc"));
