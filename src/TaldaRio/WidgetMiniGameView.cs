@@ -66,16 +66,13 @@ namespace TaldaRio
 					if (kb.done)
 					{
 						// Confirming the keyboard sets the URL. Both confirming and cancelling
-						// drop the popup reference, which stops following until the popup opens
-						// again.
+						// drop only the keyboard; the popup stays tracked while it is shown.
 						minigamePopup.CurrentUrl = kb.text;
 						kb = null;
-						minigamePopup = null;
 					}
 					else if (kb.wasCanceled)
 					{
 						kb = null;
-						minigamePopup = null;
 					}
 				}
 				// Webview margins are updated only when this widget has moved and the view is not
