@@ -39,15 +39,15 @@ namespace TaldaRio
         {
             var requirement =
                 $"payment/{ProjectSettings.GetPlatformLabel()}/{BaseSettings<ProjectSettings>.GetInstance().GameSettings.GameName}/pack/uid/{packToRequestUId}";
-            // Unlike the legacy variant, both callbacks are called directly, so callers must pass
-            // non-null delegates.
+            // Unlike the legacy variant, onSuccess is called directly, so callers must pass a
+            // non-null delegate; onError may be null.
             RESTClient.Get(requirement, null, null, response =>
             {
                 if (StringUtils.IsValid(response.GetError()))
                 {
                     // On error the message comes from the result body, not from the error string
                     // that was tested.
-                    onError.Invoke(response.Result.Message);
+                    onError.SafeInvoke(response.Result.Message);
                 }
                 else
                 {

@@ -251,17 +251,35 @@ namespace Game.Tests
 
 		// The special-offer sticker of a campaign's "label.specialoffer" command, placed as the framework's lobby places it
 		// (this game's lobby leaves the command empty): over the named button with the pack's price; a tap buys it, unpaid from the player.
+		// A pack the server answers with an error leaves the sticker hidden and the button shown, without an exception.
 		[Fact]
 		public void SpecialOfferStickerShowsThePriceAndBuysUnpaid()
 		{
-			GuestToLobby(DataWith(("rest/GET/api/payment/{}/{}/pack/uid/{}.json", "{ \"currencyPacks\": [ { \"idCurrencyPack\": 13, \"paymentUid\": \"bingo.coins.150000\", \"formatPrice\": \"4.99 EUR\"," +
-				" \"filterBenefits\": [ { \"benefit\": { \"id\": 1, \"type\": \"COINS\", \"int\": 150000 } } ] } ] }")));
+			string noPack = DataWith();
+			File.Delete(Path.Combine(noPack, "rest/GET/api/payment/{}/{}/pack/uid/{}.json"));
+			GuestToLobby(noPack);
 			var lobby = (LobbyScene)GameController.GetCurrentScene();
 			GameObject sticker = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Widgets/WidgetSpecialOffer"), lobby.transform);
 			sticker.name = "WidgetSpecialOffer";
 			// LobbyScene's own ConfigureSpecialOffer, called past the bingo lobby's empty override.
 			var configure = (Action<System.Collections.Hashtable>)Activator.CreateInstance(typeof(Action<System.Collections.Hashtable>), lobby, typeof(LobbyScene).GetMethod("ConfigureSpecialOffer").MethodHandle.GetFunctionPointer());
-			configure(new System.Collections.Hashtable { { "button", "ButtonItemStore" }, { "offsetX", 10 }, { "offsetY", -5 }, { "scale", 80 }, { "graphicUrl", "offers/{0}/image.png" }, { "pack", "SPECIAL" } });
+			var offer = new System.Collections.Hashtable { { "button", "ButtonItemStore" }, { "offsetX", 10 }, { "offsetY", -5 }, { "scale", 80 }, { "graphicUrl", "offers/{0}/image.png" }, { "pack", "SPECIAL" } };
+			RoomsTests.WithLog(log =>
+			{
+				configure(offer);
+				Assert.True(Host.WaitFor(() => log.ToString().Contains("404 GET /api/payment/"), 10), "the pack was not asked for\n" + log);
+				Host.Wait(1);
+				Assert.DoesNotContain("Exception", log.ToString());
+			});
+			Assert.True(lobby.transform.Find("ButtonItemStore").gameObject.activeSelf);
+			Assert.Equal(0, sticker.transform.localScale.x);
+			UnityEngine.Object.Destroy(sticker);
+			Host.Wait(1);
+			GuestToLobby(DataWith(("rest/GET/api/payment/{}/{}/pack/uid/{}.json", "{ \"currencyPacks\": [ { \"idCurrencyPack\": 13, \"paymentUid\": \"bingo.coins.150000\", \"formatPrice\": \"4.99 EUR\"," +
+				" \"filterBenefits\": [ { \"benefit\": { \"id\": 1, \"type\": \"COINS\", \"int\": 150000 } } ] } ] }")));
+			sticker = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Widgets/WidgetSpecialOffer"), lobby.transform);
+			sticker.name = "WidgetSpecialOffer";
+			configure(offer);
 			Assert.True(Host.WaitFor(() => sticker.transform.localScale.x == 0.8f, 10), "the sticker was not shown\n" + Host.Look());
 			Assert.Contains("\"4.99 EUR\"", Host.Look());
 			Assert.False(lobby.transform.Find("ButtonItemStore").gameObject.activeSelf);
