@@ -50,7 +50,7 @@ namespace TaldaRio.Model.Campaign
         /// Gets the name of the currency type.
         /// </summary>
         /// <value>The name of the currency type.</value>
-        public int CurrencyTypeName { get { return GetInt( "currencyTypeName", -1 ); } }
+        public string CurrencyTypeName { get { return GetString( "currencyTypeName", string.Empty ); } }
         /// <summary>
         /// Gets the title.
         /// </summary>
