@@ -385,7 +385,7 @@ namespace TaldaRio
 			{
 				object value = GetRawValue(m, defaultValue);
 
-				// The value returned here is the wire form (enum string or byte, colour hex,
+				// The value returned here is the wire form (enum string or int, colour hex,
 				// nested table and so on), not the member's own type.
 				return GetResolvedValue(value, null != Utils.GetAttribute<RejectNullorEmptyAttribute>(m));
 			}
@@ -405,9 +405,9 @@ namespace TaldaRio
 				{
 					if (null != Utils.GetAttribute<FlagsAttribute>(type))
 					{
-						// Flags enums are written as a byte, so a flags value above 255 overflows
-						// and throws; the outer catch then returns the default.
-						return Convert.ToByte(value);
+						// Flags enums are written as their number (an int), so values above 255
+						// are kept.
+						return Convert.ToInt32(value);
 					}
 					else
 					{
