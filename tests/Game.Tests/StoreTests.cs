@@ -255,9 +255,10 @@ namespace Game.Tests
 		[Fact]
 		public void SpecialOfferStickerShowsThePriceAndBuysUnpaid()
 		{
-			string noPack = DataWith();
-			File.Delete(Path.Combine(noPack, "rest/GET/api/payment/{}/{}/pack/uid/{}.json"));
-			GuestToLobby(noPack);
+			string data = DataWith();
+			string pack = Path.Combine(data, "rest/GET/api/payment/{}/{}/pack/uid/{}.json");
+			File.Delete(pack);
+			GuestToLobby(data);
 			var lobby = (LobbyScene)GameController.GetCurrentScene();
 			GameObject sticker = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Widgets/WidgetSpecialOffer"), lobby.transform);
 			sticker.name = "WidgetSpecialOffer";
@@ -273,12 +274,8 @@ namespace Game.Tests
 			});
 			Assert.True(lobby.transform.Find("ButtonItemStore").gameObject.activeSelf);
 			Assert.Equal(0, sticker.transform.localScale.x);
-			UnityEngine.Object.Destroy(sticker);
-			Host.Wait(1);
-			GuestToLobby(DataWith(("rest/GET/api/payment/{}/{}/pack/uid/{}.json", "{ \"currencyPacks\": [ { \"idCurrencyPack\": 13, \"paymentUid\": \"bingo.coins.150000\", \"formatPrice\": \"4.99 EUR\"," +
-				" \"filterBenefits\": [ { \"benefit\": { \"id\": 1, \"type\": \"COINS\", \"int\": 150000 } } ] } ] }")));
-			sticker = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Widgets/WidgetSpecialOffer"), lobby.transform);
-			sticker.name = "WidgetSpecialOffer";
+			File.WriteAllText(pack, "{ \"currencyPacks\": [ { \"idCurrencyPack\": 13, \"paymentUid\": \"bingo.coins.150000\", \"formatPrice\": \"4.99 EUR\"," +
+				" \"filterBenefits\": [ { \"benefit\": { \"id\": 1, \"type\": \"COINS\", \"int\": 150000 } } ] } ] }");
 			configure(offer);
 			Assert.True(Host.WaitFor(() => sticker.transform.localScale.x == 0.8f, 10), "the sticker was not shown\n" + Host.Look());
 			Assert.Contains("\"4.99 EUR\"", Host.Look());
