@@ -168,12 +168,21 @@ namespace Game.Tests
 			Assert.Equal("14", popup.GetChildLabel("levelStarLabel").text);
 			Assert.Equal("2", popup.GetChildLabel("LabelTrophies").text);
 			Assert.Equal("40%", popup.GetChildLabel("levelUpPercentage").text);
-			// All three achievements show, two in the "wins" subcategory (its grid's column count marks the last in a row).
+			// All three achievements show, two in the "wins" subcategory (its grid's column count marks the last in a row); each
+			// subcategory's background is as tall as its achievements.
 			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
+			void backgroundsFit()
+			{
+				foreach (var sub in popup.GetComponentsInChildren<TaldaRio.UI.Achievements.WidgetAchievementSubcategory>())
+					Assert.Equal(TaldaRio.Extensions.ComponentExt.GetMaxBounds(sub.transform.Find("AchievementsGrid")).size.y,
+						TaldaRio.Extensions.ComponentExt.GetMaxBounds(sub.GetChildSlicedSprite("Background")).size.y, 1);
+			}
+			backgroundsFit();
 			// The list answered again while the profile is open refills the rows it has: each achievement still shows once.
 			GameClient.Instance.RequestAchievementList(2002);
 			Host.Wait(1);
 			Assert.Equal(3, popup.GetComponentsInChildren<Transform>(true).Count(t => t.name.StartsWith("WidgetAchievement_(")));
+			backgroundsFit();
 			popup.Close();
 		}
 

@@ -84,8 +84,9 @@ namespace TaldaRio.UI.Achievements
         private void SetBackgroundSize()
         {
             var bounds = GetMaxBounds();
-            // Only the height follows the content; the width stays as it is.
-            backgroundSprite.dimensions = new Vector2( backgroundSprite.dimensions.x, bounds.extents.y );
+            // Only the height follows the content (its full world height, in the sprite's own
+            // units); the width stays as it is.
+            backgroundSprite.dimensions = new Vector2( backgroundSprite.dimensions.x, bounds.size.y / backgroundSprite.transform.lossyScale.y );
         }
 
         public void SetVisible( bool visible )
