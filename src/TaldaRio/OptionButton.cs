@@ -288,14 +288,14 @@ namespace TaldaRio
 			if( !Cycle )
 			{
 				// Without cycling, left is off at the first item and right is off at the last;
-				// both buttons must exist here.
-				ButtonLeft.Enable( SelectedIndex > 0 );
-				ButtonRight.Enable( SelectedIndex >= 0 && SelectedIndex < options.Count - 1 );
+				// either button may be missing, as in Enable.
+				ButtonLeft.Map( b => b.Enable( SelectedIndex > 0 ) );
+				ButtonRight.Map( b => b.Enable( SelectedIndex >= 0 && SelectedIndex < options.Count - 1 ) );
 			}
 			else
 			{
-				ButtonLeft.Enable( true );
-				ButtonRight.Enable( true );
+				ButtonLeft.Map( b => b.Enable( true ) );
+				ButtonRight.Map( b => b.Enable( true ) );
 			}
 		}
 
