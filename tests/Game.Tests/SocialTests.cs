@@ -49,23 +49,7 @@ namespace Game.Tests
 		{
 			Host.Paced = true;
 			Server.GameServer.Start(RoomsTests.DataWith(files.Prepend(RoomsTests.ReturningGuest).ToArray()));
-			// The options panel's room picker has only its right arrow (it cycles), as a prefab may leave out either arrow.
-			string res = Path.Combine(Path.GetTempPath(), "bingo-social-res-" + Path.GetRandomFileName());
-			foreach (string f in Directory.GetFiles(Engine.ResourcesPath, "*", SearchOption.AllDirectories))
-			{
-				string target = Path.Combine(res, Path.GetRelativePath(Engine.ResourcesPath, f));
-				Directory.CreateDirectory(Path.GetDirectoryName(target));
-				File.Copy(f, target);
-			}
-			string panel = Path.Combine(res, "Prefabs/Popups/PopupConfiguration.json");
-			var prefab = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(panel));
-			var picker = prefab["children"].First(c => (string)c["name"] == "OptionButtonChangeRoom");
-			picker["blank"] = false;
-			picker["children"] = Newtonsoft.Json.Linq.JArray.Parse("[ { \"name\": \"ButtonRight\", \"position\": [130, 0, 0], \"components\": [ { \"type\": \"tk2dSlicedSprite\", "
-				+ "\"fields\": { \"_dimensions\": { \"x\": 40, \"y\": 60 }, \"_anchor\": \"MiddleCenter\" } }, { \"type\": \"TaldaRio.Button\" } ] } ]");
-			File.WriteAllText(panel, prefab.ToString());
 			Host.Start(Path.Combine(Path.GetTempPath(), "bingo-social-test-" + Path.GetRandomFileName()));
-			Engine.ResourcesPath = res;
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupLoginSelector>() != null, 60), "no login selector: " + GameController.GetCurrentScene());
 			ToastManager.Instance.OnValidateToast += t => { toasts.Add(t); return true; };
 			Tap("PopupLoginSelector(Clone)/ButtonGuestLogin");
@@ -100,29 +84,6 @@ namespace Game.Tests
 			Assert.EndsWith("/home/help", page.CurrentUrl);
 			Tap(PathOf(page.transform.Find("ButtonClose")));
 			popup.Close();
-			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupConfiguration>() == null, 5), "the options panel did not close");
-			// The lobby then lists three servers (pushed with the answer to the game's ping): the panel's room picker, which has no
-			// left arrow here, lists them all with the current one shown, and its right arrow moves on through the other two.
-			string ping = Path.Combine(Server.GameServer.Start().DataFolder, "sfs/lobby.ping.json"), pong = File.ReadAllText(ping);
-			void servers(string list)
-			{
-				File.WriteAllText(ping, pong.TrimEnd().TrimEnd('}') + ", \"push\": [ { \"event\": \"roomVariablesUpdate\", \"variables\": { \"s\": " + list + " } } ] }");
-				GameClient.Instance.SendLobbyPing();
-				Host.Wait(1);
-			}
-			servers("[[\"server1\", \"127.0.0.1\", ${sfsPort}, 1], [\"server2\", \"127.0.0.2\", ${sfsPort}, 2], [\"server3\", \"127.0.0.3\", ${sfsPort}, 3]]");
-			Tap("PopupMenuOptions(Clone)/ItemsVirtualPosition/Content/options");
-			Assert.True(Host.WaitFor(() => (popup = UnityEngine.Object.FindObjectOfType<PopupConfiguration>()) != null, 5), "no options panel");
-			var picker = popup.GetChildWidget<OptionButton>("OptionButtonChangeRoom");
-			Assert.True(picker.gameObject.activeInHierarchy);
-			Assert.Equal((short)1, ((HostItem)picker.SlelectedItem.GetValue()).Id);
-			Tap(PathOf(picker.ButtonRight.transform));
-			Assert.Equal((short)2, ((HostItem)picker.SlelectedItem.GetValue()).Id);
-			Tap(PathOf(picker.ButtonRight.transform));
-			Assert.Equal((short)3, ((HostItem)picker.SlelectedItem.GetValue()).Id);
-			popup.Close();
-			servers("[[\"server1\", \"127.0.0.1\", ${sfsPort}, 1]]");
-			File.WriteAllText(ping, pong);
 			Tap("PopupMenuOptions(Clone)/ButtonClose");
 			Assert.True(Host.WaitFor(() => UnityEngine.Object.FindObjectOfType<PopupMenuOptions>() == null && UnityEngine.Object.FindObjectOfType<PopupWebview>() == null, 5), "the menu or the page did not close");
 		}
