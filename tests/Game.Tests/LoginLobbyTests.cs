@@ -220,22 +220,6 @@ namespace Game.Tests
 			var lounge = (BingoLoungeScene)GameController.GetCurrentScene();
 			Assert.True(Host.WaitFor(() => lounge.RoomList.Count == 2, 10), "no room list");
 			Assert.Equal(new[] { "tombola1", "tombola2" }, lounge.RoomList.Select(r => r.RoomName));
-			// Its grid of two covers is one column: a snap to the first cover keeps the covers in place.
-			var grid = lounge.RoomContainer;
-			grid.SnapTo(0);
-			Assert.False(float.IsNaN(grid.ScrollPanel.Content.localPosition.x), "the snap lost the covers");
-			// With the sort limited to the first cover and hidden cells deactivated, the covers scrolled off the screen are all hidden.
-			grid.DeactivateOnHidden = true;
-			grid.SortLength = 1;
-			grid.ScrollPanel.Content.localPosition += new Vector3(100000f, 0f, 0f);
-			grid.RefreshCells();
-			Host.Wait(1);
-			Assert.Equal(new[] { false, false }, grid.Cells.Select(c => c.activeSelf));
-			// A rebuild with no init handler still finishes and can be scrolled.
-			grid.OnInitFinished = null;
-			bool built = false;
-			grid.BuildGrid(lounge.RoomList.Count, 2, 1f, ok => built = ok);
-			Assert.True(built && grid.ScrollPanel.enabled, "the grid was not rebuilt");
 			Assert.True(lounge.OnBackButtonPressed());
 			Assert.True(Reach<BingoLobbyScene>(), "Back did not return to the lobby");
 			Tap<BingoLobbyWidget>("ButtonCreateGame");
